@@ -1,0 +1,24 @@
+using HutongGames.PlayMaker;
+using Storybook.BulletSystem.FireParams.FSM;
+using UnityEngine;
+namespace Storybook.BulletSystem.ActionScripts
+{
+    /// <summary>
+    /// PlayMaker action that fires using the arrow parameters set in the inspector.
+    /// </summary>
+    public class ArrowFireActionScript : BaseFireActionScript
+    {
+        [ActionSection("GameObject settings")]
+        [RequiredField]
+        [Note("GameObject Parameters")]
+        public FsmArrowFireParamsWithTransform parameters;
+
+        /// <summary>
+        /// The base class reads its fire settings through this override.
+        /// </summary>
+        protected override FSMBaseFireParams GetParameters()
+        {
+            return parameters;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Storybook
+{
+    /// <summary>
+    /// Single LastFrameUpdate callback; the caller decides when it runs.
+    /// </summary>
+    public interface ILastUpdateListener
+    {
+        void LastFrameUpdate();
+    }
+}

@@ -1,0 +1,12 @@
+namespace Storybook
+{
+    /// <summary>
+    /// QUICK is zero, so it is the default respawn type.
+    /// </summary>
+    public enum RespawnType
+    {
+        QUICK,
+        DEATH,
+        DOOR
+    }
+}

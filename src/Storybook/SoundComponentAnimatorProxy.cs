@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace Storybook {
+	public class SoundComponentAnimatorProxy : MonoBehaviour {
+		public SoundComponent soundComponent;
+	}
+}
