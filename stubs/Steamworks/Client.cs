@@ -6,10 +6,21 @@ namespace Facepunch.Steamworks
     public class Client : IDisposable
     {
         private readonly uint m_appId;
+        private readonly Achievements m_achievements = new Achievements();
 
         public Client(uint appId)
         {
             m_appId = appId;
+            Instance = this;
+        }
+
+        /// <summary>The client made last, until it is disposed.</summary>
+        public static Client Instance { get; private set; }
+
+        /// <summary>The app's achievements, kept locally.</summary>
+        public Achievements Achievements
+        {
+            get { return m_achievements; }
         }
 
         public bool IsValid
@@ -28,6 +39,10 @@ namespace Facepunch.Steamworks
 
         public void Dispose()
         {
+            if (Instance == this)
+            {
+                Instance = null;
+            }
         }
     }
 

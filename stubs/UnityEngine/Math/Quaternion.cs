@@ -406,7 +406,9 @@ namespace UnityEngine
             double ex;
             double ey;
             double ez;
-            if (Math.Abs(m12) < 1.0 - 0.000001)
+            // The general split is exact in double precision; only at (float-noise distance from) a
+            // straight up or down view are y and z no longer separable.
+            if (Math.Abs(m12) < 1.0 - 1e-9)
             {
                 ex = Math.Asin(-m12);
                 ey = Math.Atan2(m02, m22);
@@ -435,7 +437,8 @@ namespace UnityEngine
             {
                 degrees -= 360f;
             }
-            return degrees;
+            // Adding zero turns -0 into 0.
+            return degrees + 0f;
         }
     }
 }
