@@ -18,7 +18,7 @@ namespace UnityEngine
             {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || f.IsNotSerialized || f.IsDefined(typeof(CompilerGeneratedAttribute), false))
+                    if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsDefined(typeof(CompilerGeneratedAttribute), false))
                     {
                         continue;
                     }
@@ -33,7 +33,7 @@ namespace UnityEngine
         private static bool IsSerializableClass(Type type)
         {
             return !typeof(Object).IsAssignableFrom(type) && !typeof(Delegate).IsAssignableFrom(type) && type.IsClass
-                && type != typeof(string) && type.IsSerializable && !type.IsAbstract;
+                && type != typeof(string) && type.IsDefined(typeof(SerializableAttribute), false) && !type.IsAbstract;
         }
 
         private static object NewInstance(Type type)

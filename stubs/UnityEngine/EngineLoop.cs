@@ -231,16 +231,16 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>The object and its descendants; with onlyActiveSelf, not below a child that is switched off itself.</summary>
         private static void CollectSubtree(GameObject go, bool onlyActiveSelf, List<GameObject> result)
         {
-            if (onlyActiveSelf && !go.activeSelf)
-            {
-                return;
-            }
             result.Add(go);
             foreach (Transform child in go.transform.m_children.ToArray())
             {
-                CollectSubtree(child.gameObject, onlyActiveSelf, result);
+                if (!onlyActiveSelf || child.gameObject.activeSelf)
+                {
+                    CollectSubtree(child.gameObject, onlyActiveSelf, result);
+                }
             }
         }
 

@@ -61,7 +61,7 @@ namespace UnityEngine
             {
                 return IsNull(this);
             }
-            return ReferenceEquals(this, other) && !m_destroyed;
+            return ReferenceEquals(this, other);
         }
 
         public override int GetHashCode()
@@ -143,7 +143,7 @@ namespace UnityEngine
 
         public static T[] FindObjectsOfType<T>() where T : Object
         {
-            return EngineLoop.AllObjects().OfType<T>().Where(o => !(o is Component) || ((Component)o).gameObject.activeInHierarchy).ToArray();
+            return EngineLoop.AllObjects().OfType<T>().Where(o => !(o is Component) || ((Component)(Object)o).gameObject.activeInHierarchy).ToArray();
         }
 
         internal static IEnumerable<Object> AllLive()
