@@ -1,6 +1,7 @@
 using HutongGames.PlayMaker;
 using Storybook.Utils;
 using UnityEngine;
+using TooltipAttribute = HutongGames.PlayMaker.TooltipAttribute;
 
 #pragma warning disable 1591
 

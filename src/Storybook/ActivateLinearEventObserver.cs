@@ -1,6 +1,7 @@
 using UnityEngine;
 using HutongGames.PlayMaker;
 using Storybook.Utils;
+using TooltipAttribute = HutongGames.PlayMaker.TooltipAttribute;
 
 namespace Storybook
 {

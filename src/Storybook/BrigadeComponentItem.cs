@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 namespace Storybook {
-    [Serializable] public class BrigadeComponentItemSelectedEvent : UnityEngine.Events.UnityEvent<BrigadeComponentItem>{}
 
     public class BrigadeComponentItem : NewLockableItemUI
     {

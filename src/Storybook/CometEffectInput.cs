@@ -1,4 +1,3 @@
-using Brigade;
 using System;
 using UnityEngine;
 

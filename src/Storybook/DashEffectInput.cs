@@ -1,4 +1,3 @@
-using Brigade;
 using System;
 using UnityEngine;
 
@@ -31,7 +30,7 @@ namespace Storybook
 
             DashFormation dashFormation = m_formationModule.Formation as DashFormation;
 
-            SpecialManager specialManager = Brigade.Brigade.SpecialManager;
+            SpecialManager specialManager = Brigade.SpecialManager;
             // Without a special manager no character is found, and a later ACTIVATED event would
             // then use a null character.
             if (specialManager != null)

@@ -1,5 +1,6 @@
 using HutongGames.PlayMaker;
 using UnityEngine;
+using TooltipAttribute = UnityEngine.TooltipAttribute;
 
 namespace Storybook
 {

@@ -1,4 +1,3 @@
-using Brigade;
 using System;
 using UnityEngine;
 
@@ -26,7 +25,7 @@ namespace Storybook
         private EffectSystem m_effectSystem;
 
         [NonSerialized]
-        private Brigade.Brigade m_brigade;
+        private Brigade m_brigade;
 
         private ListenerMethod m_lastChanceEventMethod;
 

@@ -1,4 +1,3 @@
-using Brigade;
 using UnityEngine;
 
 namespace Storybook
@@ -9,7 +8,7 @@ namespace Storybook
     public class FormationFailAudioInput : MonoBehaviour
     {
         [SerializeField]
-        private Brigade.Brigade brigade;
+        private Brigade brigade;
 
         [SerializeField]
         private SoundComponent soundComponent;

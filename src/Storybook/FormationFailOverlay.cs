@@ -1,4 +1,3 @@
-using Brigade;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -11,7 +10,7 @@ namespace Storybook
     public class FormationFailOverlay : MonoBehaviour
     {
         [Tooltip("Reference to the brigade")]
-        public Brigade.Brigade brigade;
+        public Brigade brigade;
 
         [Tooltip("Reference to the puppet that will replace the character")]
         public GameObject puppetPrefab;

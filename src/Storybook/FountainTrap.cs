@@ -3,6 +3,7 @@ using Storybook;
 using Storybook.Utils;
 using System;
 using UnityEngine;
+using TooltipAttribute = UnityEngine.TooltipAttribute;
 
 namespace Storybook
 {

@@ -21,7 +21,7 @@ namespace Storybook
 		public static InputReader Instance => s_instance;
 
 
-		private Player m_player;
+		private Rewired.Player m_player;
 
 		private GameState m_gameState;
 
@@ -292,7 +292,7 @@ namespace Storybook
 		{
 		}
 
-		void ActiveControllerChanged(Player player, Controller controller)
+		void ActiveControllerChanged(Rewired.Player player, Controller controller)
 		{
 			if (controller != null)
 			{

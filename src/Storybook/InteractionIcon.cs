@@ -2,6 +2,7 @@ using UnityEngine;
 using HutongGames.PlayMaker;
 using Rewired;
 using Storybook.Utils;
+using TooltipAttribute = UnityEngine.TooltipAttribute;
 
 namespace Storybook
 {

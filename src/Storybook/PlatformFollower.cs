@@ -1,6 +1,5 @@
 using UnityEngine;
 using Rewired;
-using Brigade;
 using System.Linq;
 
 namespace Storybook
@@ -16,7 +15,7 @@ namespace Storybook
 		[Tooltip("Multiplier of the chara body drag for the gravity correction")]
 		public float dragMultiplier = 1f;
 
-		private Brigade.Brigade m_brigade = null;
+		private Brigade m_brigade = null;
 		private BoxCollider2D m_boxCollider2D = null;
 		private VelocityFromRB m_velocityFromRB = null;
 		private Vector2 m_prevPosition = Vector2.zero;

@@ -1,4 +1,3 @@
-using Brigade;
 using Storybook;
 using UnityEngine;
 
@@ -40,7 +39,7 @@ namespace Storybook
         }
         PortalControlerState m_portalControllerState = PortalControlerState.WAIT_INTERACTION;
 
-        private Brigade.Brigade m_brigade = null;
+        private Brigade m_brigade = null;
         private PortalRespawnCoordinator m_respawnCoordinator = new PortalRespawnCoordinator();
 
         // enter
@@ -54,7 +53,7 @@ namespace Storybook
 
         void Start()
         {
-            m_brigade = SceneReferenceSystem.Instance.Get(brigadeRefId).GetComponent<Brigade.Brigade>();
+            m_brigade = SceneReferenceSystem.Instance.Get(brigadeRefId).GetComponent<Brigade>();
             m_respawnCoordinator.InitRespawnCoordinator(m_brigade);
 
             m_saveSlotEventListener = new ListenerMethod<ObjectId, SaveGameMessage>(OnSlotSaved);

@@ -10,13 +10,13 @@ namespace Storybook
     [System.Serializable]
     public class PortalRespawnCoordinator
     {
-        private Brigade.Brigade m_brigade = null;
+        private Brigade m_brigade = null;
         private Vector3 m_destinationPos;
         private string m_destinationScene;
 
         private MainRespawnSystem m_RespawnSystem;
 
-        public void InitRespawnCoordinator(Brigade.Brigade brigade)
+        public void InitRespawnCoordinator(Brigade brigade)
         {
             m_brigade = brigade;
             m_RespawnSystem = MainRespawnSystem.Instance;

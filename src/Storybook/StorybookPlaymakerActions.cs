@@ -3,7 +3,6 @@ using UnityEngine;
 namespace Storybook
 {
     using HutongGames.PlayMaker;
-    using Brigade;
     using Storybook.Actions;
 
     #region DTales Specific Actions

@@ -2,6 +2,7 @@ using UnityEngine;
 using HutongGames.PlayMaker;
 using Storybook.ConditionalExpression;
 using Storybook.Utils;
+using TooltipAttribute = UnityEngine.TooltipAttribute;
 
 namespace Storybook.GameEntities
 {

@@ -1,4 +1,3 @@
-using Brigade;
 using Storybook.Behaviours;
 using Storybook.Triggers.Base;
 using UnityEngine;

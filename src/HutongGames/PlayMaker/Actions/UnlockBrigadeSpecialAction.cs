@@ -1,5 +1,4 @@
 using Storybook;
-using Storybook.Brigade;
 using Storybook.Simple;
 using UnityEngine;
 
