@@ -40,6 +40,23 @@ public partial class SpineRandomAnimationOnClick : MonoBehaviour
 		Invoke ("StartDelayed", 0.01f);
 	}
 
+	// Start makes the first subscription; these re-subscribe on enable and drop the handlers on disable / destroy.
+	void SubscribeEvents ()
+	{
+		if (skeletonAnimation == null) return;
+		skeletonAnimation.state.Start += HandleStart;
+		skeletonAnimation.state.Event += HandleEvent;
+		skeletonAnimation.state.End += HandleEnd;
+	}
+
+	void UnsubscribeEvents ()
+	{
+		if (skeletonAnimation == null) return;
+		skeletonAnimation.state.Start -= HandleStart;
+		skeletonAnimation.state.Event -= HandleEvent;
+		skeletonAnimation.state.End -= HandleEnd;
+	}
+
 	void StartDelayed()
 	{
 		HandleStart (skeletonAnimation.state, 0);

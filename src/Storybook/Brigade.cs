@@ -790,7 +790,7 @@ namespace Storybook
             //let the brigade die
             for (int i = 0; i < CharacterList.Count; ++i)
             {
-              CharacterList[i].SetDead();
+              CharacterList[i].SetDead(DeathType.NORMAL);
               CharacterList[i].ResetBerseker();
 
               //Set brigade member panic state: if hit by a physical attack (no ReceivedAttackInfo) the brigade memeber will panic

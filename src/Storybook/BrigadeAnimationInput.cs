@@ -116,7 +116,7 @@ namespace Storybook
         {
             // Only a fall respawn replays the respawn trigger. It also clears all formation bools
             // and blocks formation changes until the animator allows them again.
-            if (type == RespawnType.FALL)
+            if (type == RespawnType.QUICK)
             {
                 m_animator.SetTrigger(respawnParam.Id);
                 DisableAllFormationParameters();

@@ -195,7 +195,7 @@ namespace Storybook
 
             InputReader input = InputReader.Instance;
 
-            if (input.GetButtonDown(InputActionType.eNavigateUp))
+            if (input.GetButtonDown(InputConsts.Action.MenuUp))
             {
                 if (m_selectedComponent >= 0)
                 {
@@ -206,7 +206,7 @@ namespace Storybook
                     }
                 }
             }
-            else if (input.GetButtonDown(InputActionType.eNavigateDown))
+            else if (input.GetButtonDown(InputConsts.Action.MenuDown))
             {
                 if (m_selectedComponent >= 0)
                 {
@@ -218,7 +218,7 @@ namespace Storybook
                     }
                 }
             }
-            else if (input.GetButtonDown(InputActionType.eNavigateLeft))
+            else if (input.GetButtonDown(InputConsts.Action.MenuLeft))
             {
                 // Moving left needs a column on the left that is unlocked; otherwise the blocked
                 // sound plays.
@@ -236,7 +236,7 @@ namespace Storybook
                     PlayCantSelectNextAudio();
                 }
             }
-            else if (input.GetButtonDown(InputActionType.eNavigateRight))
+            else if (input.GetButtonDown(InputConsts.Action.MenuRight))
             {
                 // Moving right needs a next column that exists and is unlocked.
                 if (m_selectedComponent >= 0 && m_selectedComponent < m_componentsList.Count - 1 && m_componentsList[m_selectedComponent + 1].IsUnlocked())

@@ -237,9 +237,9 @@ namespace Storybook
                 return;
             }
 
-            ClosePortalAction = m_inputReader.GetButtonDown((int)ActionEnum.Portal_Close);
+            ClosePortalAction = m_inputReader.GetButtonDown(InputConsts.Action.PortalClose);
 
-            float vertical = m_inputReader.GetAxis((int)AxisEnum.Portal_Page);
+            float vertical = m_inputReader.GetAxis(InputConsts.Action.PortalSelectPage);
             // Page selection is edge-triggered: a tilt past the threshold raises one event, and
             // the stick must go back inside the dead zone or flip direction before the same
             // direction fires again. With threshold 0.5, holding 0.9 gives one PortalSelectNext;
@@ -303,9 +303,9 @@ namespace Storybook
 
         void CheckMovements()
         {
-            Vertical = m_inputReader.GetAxis((int)AxisEnum.VerticalAxis);
-            Horizontal = m_inputReader.GetAxis((int)AxisEnum.HorizontalAxis);
-            Jump = m_inputReader.GetAxis((int)AxisEnum.JumpAxis);
+            Vertical = m_inputReader.GetAxis(InputConsts.Action.Vertical);
+            Horizontal = m_inputReader.GetAxis(InputConsts.Action.Horizontal);
+            Jump = m_inputReader.GetAxis(InputConsts.Action.Jump);
 
             JumpDown = false;
 
@@ -331,16 +331,16 @@ namespace Storybook
 
         void CheckFormationActivation()
         {
-            ColumnActivation = m_inputReader.GetButtonDown((int)ActionEnum.Formation_Column);
-            LineActivation = m_inputReader.GetButtonDown((int)ActionEnum.Formation_Line);
-            StandardActivation = m_inputReader.GetButtonDown((int)ActionEnum.Formation_Default);
-            WheelActivation = m_inputReader.GetButtonDown((int)ActionEnum.Formation_Spin);
+            ColumnActivation = m_inputReader.GetButtonDown(InputConsts.Action.ColumnActivation);
+            LineActivation = m_inputReader.GetButtonDown(InputConsts.Action.LineActivation);
+            StandardActivation = m_inputReader.GetButtonDown(InputConsts.Action.StandardActivation);
+            WheelActivation = m_inputReader.GetButtonDown(InputConsts.Action.WheelActivation);
         }
 
         void CheckTestudoActivation(float dt)
         {
-            float trigger = m_inputReader.GetAxis((int)AxisEnum.TestudoTrigger);
-            float vertical = m_inputReader.GetAxis((int)AxisEnum.VerticalAxis);
+            float trigger = m_inputReader.GetAxis(InputConsts.Action.TestudoButton);
+            float vertical = m_inputReader.GetAxis(InputConsts.Action.Vertical);
 
             bool checkActivationConditions = vertical < verticalTestudoThreshold;
             bool buttonDownAndHold = trigger > Mathf.Epsilon;
@@ -359,14 +359,14 @@ namespace Storybook
 
         void CheckTimeFreezingActivation(float dt)
         {
-            float horizontal = m_inputReader.GetAxis((int)AxisEnum.HorizontalAxis); 
+            float horizontal = m_inputReader.GetAxis(InputConsts.Action.Horizontal); 
             // Inside an interaction area the time-stop button is kept for interaction, so freezing
             // is off and its timer is reset; that way no partial hold carries over.
             TimeFreezingActivation = false;
 
             if (!InteractionAreaActive)
             {
-                bool buttonDownAndHold = m_inputReader.GetButtonDown((int) ActionEnum.TimeStop);
+                bool buttonDownAndHold = m_inputReader.GetButtonDown(InputConsts.Action.Interaction);
                 bool checkActivationConditions = Mathf.Abs(horizontal) > horizontalTimeFreezingThreshold;
 
                 TimeFreezingActivation = timeFreezingTimedInteraction.CheckActivation(checkActivationConditions, buttonDownAndHold, dt);
@@ -384,15 +384,15 @@ namespace Storybook
             {
                 // Uses the same TimeStop button as time freezing and interaction, so one press can
                 // set several of these flags in the same frame.
-                PullPushActivation = m_inputReader.GetButtonDown((int) ActionEnum.TimeStop);
+                PullPushActivation = m_inputReader.GetButtonDown(InputConsts.Action.Interaction);
             }
         }
 
         public AxisButtonTimedInteraction dashTimedInteraction = null;
         void CheckDashActivation(float dt)
         {
-            float horizontal = m_inputReader.GetAxis((int)AxisEnum.HorizontalAxis);
-            bool buttonDownAndHold = m_inputReader.GetButtonDown((int)ActionEnum.Dash);
+            float horizontal = m_inputReader.GetAxis(InputConsts.Action.Horizontal);
+            bool buttonDownAndHold = m_inputReader.GetButtonDown(InputConsts.Action.DashActivation);
             bool checkActivationConditions = Mathf.Abs(horizontal) > horizontalDashThreshold;
 
             DashActivation = dashTimedInteraction.CheckActivation(checkActivationConditions, buttonDownAndHold, dt);
@@ -401,7 +401,7 @@ namespace Storybook
         public AxisButtonTimedInteraction teleportTimedInteraction = null;
         void CheckTeleportActivation(float dt)
         {
-            float horizontalAxisValue  = m_inputReader.GetAxis((int) AxisEnum.HorizontalAxisBokeh);
+            float horizontalAxisValue  = m_inputReader.GetAxis(InputConsts.Action.TeleportHorizontal);
             float verticalAxisValue = 0.0f;
 
             bool horizontalConditions = Mathf.Abs(horizontalAxisValue) >  horizontalTeleportThreshold;
@@ -411,13 +411,13 @@ namespace Storybook
             // pass, so at most one teleport direction is non-zero.
             if (!horizontalConditions)
             {
-                verticalAxisValue = m_inputReader.GetAxis((int) AxisEnum.VerticalAxisBokeh);
+                verticalAxisValue = m_inputReader.GetAxis(InputConsts.Action.TeleportVertical);
                 verticalConditions = Mathf.Abs(verticalAxisValue) >  verticalTeleportThreshold;
             }
 
             bool checkActivationConditions = horizontalConditions || verticalConditions;
 
-            float teleportButtonPressed = m_inputReader.GetAxis((int)AxisEnum.TeleTrigger);
+            float teleportButtonPressed = m_inputReader.GetAxis(InputConsts.Action.TeleportButton);
             bool buttonDownAndHold = teleportTimedInteraction.CheckActivation(checkActivationConditions, (teleportButtonPressed > Mathf.Epsilon) , dt);
 
             // Each result is -1, 0 or +1: the sign of the stick on the passing axis, and only
@@ -429,23 +429,23 @@ namespace Storybook
 
         void CheckBersekerActivation()
         {
-            BersekerActivation = m_inputReader.GetButtonDown((int)ActionEnum.BersekerActivation);
+            BersekerActivation = m_inputReader.GetButtonDown(InputConsts.Action.BersekerButton);
         }
 
         void CheckMermanSongActivation()
         {
-            MermanSongActivation = m_inputReader.GetButtonDown((int)ActionEnum.MermanSong);
+            MermanSongActivation = m_inputReader.GetButtonDown(InputConsts.Action.MermanSongButton);
         }
 
         void CheckWallJumpActivation()
         {
-            WallJumpActivation = m_inputReader.GetButtonDown((int)ActionEnum.WallJump);
+            WallJumpActivation = m_inputReader.GetButtonDown(InputConsts.Action.WallJumpActivation);
         }
 
         void CheckCometActivation(float dt)
         {
-            bool buttonDown = m_inputReader.GetButtonDown((int) ActionEnum.Comet);
-            float vertical = m_inputReader.GetAxis((int)AxisEnum.VerticalAxis);
+            bool buttonDown = m_inputReader.GetButtonDown(InputConsts.Action.CometButton);
+            float vertical = m_inputReader.GetAxis(InputConsts.Action.Vertical);
 
             bool checkActivationConditions = vertical < verticalCometThreshold;
             CometActivation = cometTimedInteraction.CheckActivation(checkActivationConditions, buttonDown, dt);
@@ -462,7 +462,7 @@ namespace Storybook
             // The spin trigger counts only in the wheel formation, and calling this needs an
             // active formation.
             bool spinFormation = formation.GetFormationID() == WheelFormation.WHEEL_FORMATION_ID;
-            float spin = spinFormation ? m_inputReader.GetAxis((int)AxisEnum.SpinTrigger) : 0.0f;
+            float spin = spinFormation ? m_inputReader.GetAxis(InputConsts.Action.SpinActivation) : 0.0f;
             SpinActivation = spin > Mathf.Epsilon;
 
             if (SpinActivation)
@@ -485,35 +485,35 @@ namespace Storybook
         void InitWheelSpinActionMappingsId()
         {
             mWheelSpinEnabledActionMappings.Clear();
-            mWheelSpinEnabledActionMappings.Add((int) AxisEnum.SpinTrigger);
-            mWheelSpinEnabledActionMappings.Add((int) AxisEnum.HorizontalAxis);
+            mWheelSpinEnabledActionMappings.Add(InputConsts.Action.SpinActivation);
+            mWheelSpinEnabledActionMappings.Add(InputConsts.Action.Horizontal);
         }
 
         void InitTestudoActionMappingsId()
         {
             mTestudoEnabledActionMappings.Clear();
-            mTestudoEnabledActionMappings.Add((int) AxisEnum.TestudoTrigger);
-            mTestudoEnabledActionMappings.Add((int) AxisEnum.VerticalAxis);
+            mTestudoEnabledActionMappings.Add(InputConsts.Action.TestudoButton);
+            mTestudoEnabledActionMappings.Add(InputConsts.Action.Vertical);
         }
 
         void InitCometActionMappingsId()
         {
             mCometEnabledActionMappings.Clear();
-            mCometEnabledActionMappings.Add((int) AxisEnum.ShootTrigger);
-            mCometEnabledActionMappings.Add((int) AxisEnum.VerticalAxis);
-            mCometEnabledActionMappings.Add((int) AxisEnum.HorizontalAxis);
+            mCometEnabledActionMappings.Add(InputConsts.Action.CometButton);
+            mCometEnabledActionMappings.Add(InputConsts.Action.Vertical);
+            mCometEnabledActionMappings.Add(InputConsts.Action.Horizontal);
         }
 
         void CheckInteraction()
         {
-            bool buttonDown = m_inputReader.GetButtonDown((int) ActionEnum.TimeStop);
+            bool buttonDown = m_inputReader.GetButtonDown(InputConsts.Action.Interaction);
             // InteractionDisabled suppresses the output only, not the reading of the button.
             Interaction = buttonDown && !InteractionDisabled;
         }
 
         void CheckAttack()
         {
-            bool buttonDown = m_inputReader.GetButtonDown((int) ActionEnum.NormalAttack);
+            bool buttonDown = m_inputReader.GetButtonDown(InputConsts.Action.BasicAttack);
             // Cannon fires when the stick points mostly up: with defaults, Vertical at least 0.4
             // and |Horizontal| under 0.3.
             CannonAttack = buttonDown && Vertical >= elevatorCannonMinYAxis && Mathf.Abs(Horizontal) < elevatorCannonToleranceOnXAxis;

@@ -186,7 +186,7 @@ namespace Storybook {
                                         // type changes it for later use too.
                                         var techninue = attack.GetEnemyBulletTechnique();
                                         // Chosen by whether the bomb special is unlocked.
-                                        techninue.attackType = (mEnemyBombSpecial.IsUnlocked() ? AttackType.ALTERNATIVE_BOMB_ATTACK : AttackType.BOMB_ATTACK);
+                                        techninue.attackType = (mEnemyBombSpecial.IsUnlocked() ? AttackType.ENEMY_BOMB_BELT : AttackType.ENEMY_BOMB);
                                         // Starts the bomb.
                                         attack.StartAttackTecnique(techninue, false, 0f, 0f);
                                         // Counts as an attack.

@@ -55,7 +55,7 @@ namespace Storybook
 		private void TeleportEvent(TeleportLogic.TeleportState teleportState)
 		{
 			// Only the arriving phase of a teleport makes a sound.
-			if (teleportState == TeleportLogic.TeleportState.In)
+			if (teleportState == TeleportLogic.TeleportState.POST_TELEPORT)
 			{
 				soundComponent.Play (teleport);
 			}

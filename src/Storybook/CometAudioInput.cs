@@ -34,7 +34,7 @@ namespace Storybook
 
 		private void CometFormationEvent(CometFormation.ActivationState cometState)
 		{
-			if(cometState == CometFormation.ActivationState.Start)
+			if(cometState == CometFormation.ActivationState.ACTIVATED)
 			{
 				soundComponent.Play (comet);
 			}

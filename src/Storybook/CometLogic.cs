@@ -127,7 +127,7 @@ namespace Storybook
 		{
 			// INIT turns protection, contact attack and motion block on; every other state turns
 			// them off, and only TERMINATED also explodes.
-			if (cometState == CometFormation.ActivationState.INIT)
+			if (cometState == CometFormation.ActivationState.ACTIVATED)
 			{
 				EnableProtectionModule (true);
 				cometContactAttack.StartAttack ();

@@ -237,7 +237,7 @@ namespace Storybook
 
                     // Pushes the enemy opposite the usual facing sign: an attacker facing left
                     // gives a positive x.
-                    impulseFinal.Set(attackingFacing == CharacterSide.TO_LEFT ? CosOfAngle : -CosOfAngle, SinOfAngle);
+                    impulseFinal.Set(attackingFacing == CharacterSide.LEFT ? CosOfAngle : -CosOfAngle, SinOfAngle);
                     ApplyHit(enemyChara, enemyCollider, randomImpulse * impulseFinal, damage, isImmediateRespawn, isAttackerBerseker, mode);
 
                     if (enemyChara.IsDead)

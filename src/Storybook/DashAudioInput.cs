@@ -34,7 +34,7 @@ namespace Storybook
 
 		private void DashFormationEvent(DashFormation.ActivationState dashState)
 		{
-			if(dashState == DashFormation.ActivationState.Start)
+			if(dashState == DashFormation.ActivationState.ACTIVATED)
 			{
 				soundComponent.Play (dash);
 			}

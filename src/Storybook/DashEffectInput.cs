@@ -67,7 +67,7 @@ namespace Storybook
                     Vector3 scaling = m_dashEffect.transform.localScale;
                     // The effect is mirrored horizontally when the character faces left, so it
                     // points in the dash direction.
-                    scaling.x *= (m_arthur.GetCharacterSide != Brigade.Side.LEFT) ? 1.0f : -1.0f;
+                    scaling.x *= (m_arthur.GetCharacterSide != CharacterSide.LEFT) ? 1.0f : -1.0f;
                     m_dashEffect.transform.localScale = scaling;
 
                     // A fresh updater per dash binds the effect to the character's rigidbody until

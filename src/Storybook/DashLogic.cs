@@ -98,7 +98,7 @@ namespace Storybook
 		private void DashFormationEvent(DashFormation.ActivationState dashState)
 		{
 			// Any state other than INIT ends the dash effects, including aborts.
-			if (dashState == DashFormation.ActivationState.INIT)
+			if (dashState == DashFormation.ActivationState.ACTIVATED)
 			{
 				EnableProtectionModule (true);
 				dashAttack.StartAttack ();

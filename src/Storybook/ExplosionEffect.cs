@@ -82,7 +82,7 @@ namespace Storybook
 
                 // Check the side that the Character is going to be pushed.
                 bool isCharaOnTheLeft = charaPosition.x < transform.position.x;
-                var charaSide = isCharaOnTheLeft ? CharacterSide.Left : CharacterSide.Right;
+                var charaSide = isCharaOnTheLeft ? CharacterSide.LEFT : CharacterSide.RIGHT;
 
                 attackTechnique.HitOpponent(collider, charaSide, transform, false);
             }

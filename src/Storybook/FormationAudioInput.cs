@@ -196,7 +196,7 @@ namespace Storybook
 		private void OnRespawnEnd(RespawnType type)
 		{
 			// Only a whole-brigade respawn plays the respawn sound.
-			if(type == RespawnType.BRIGADE)
+			if(type == RespawnType.DEATH)
 			{
 				soundComponent.Play (respawn);
 			}

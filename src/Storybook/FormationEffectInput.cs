@@ -100,7 +100,7 @@ namespace Storybook
         {
             switch (teleportState)
             {
-                case TeleportLogic.TeleportState.INITIAL_TIME_AVAILABLE:
+                case TeleportLogic.TeleportState.PRE_TELEPORT:
                 {
                     Vector2 formationCenterOfMass = m_formationModule.Formation.GetAvgCharaCenterOfMass();
                     // Assumes the formation trigger is a box; any other collider type gives null

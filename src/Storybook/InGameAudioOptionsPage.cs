@@ -113,11 +113,11 @@ namespace Storybook
             if (m_navigationEnabled && !DialogUI.HasDialogActive)
             {
 
-                if (InputReader.Instance.GetButtonDown(InputActionType.eNavigateUp))
+                if (InputReader.Instance.GetButtonDown(InputConsts.Action.MenuUp))
                 {
                     SelectPrev();
                 }
-                if (InputReader.Instance.GetButtonDown(InputActionType.eNavigateDown))
+                if (InputReader.Instance.GetButtonDown(InputConsts.Action.MenuDown))
                 {
                     SelectNext();
                 }
@@ -128,14 +128,14 @@ namespace Storybook
                     Slider slider = m_items[m_selectedSlide].GetComponent<Slider>();
                     if (slider != null)
                     {
-                        if (InputReader.Instance.GetButton(InputActionType.eNavigateLeft))
+                        if (InputReader.Instance.GetButton(InputConsts.Action.MenuLeft))
                         {
                             // GetButton is held input, so holding the key moves the slider by 1
                             // per second; at 60 fps that is about 0.0167 per frame, limited to the
                             // slider range.
                             slider.value -= Time.deltaTime;
                         }
-                        if (InputReader.Instance.GetButton(InputActionType.eNavigateRight))
+                        if (InputReader.Instance.GetButton(InputConsts.Action.MenuRight))
                         {
                             slider.value += Time.deltaTime;
                         }
@@ -146,11 +146,11 @@ namespace Storybook
                     {
                         // Left turns subtitles on and right turns them off, set again on every
                         // held frame.
-                        if (InputReader.Instance.GetButton(InputActionType.eNavigateLeft))
+                        if (InputReader.Instance.GetButton(InputConsts.Action.MenuLeft))
                         {
 							m_subtitleItem.Value = true;
                         }
-                        if (InputReader.Instance.GetButton(InputActionType.eNavigateRight))
+                        if (InputReader.Instance.GetButton(InputConsts.Action.MenuRight))
                         {
 							m_subtitleItem.Value = false;
                         }
@@ -160,24 +160,24 @@ namespace Storybook
                     {
                         // Held input calls the locale step on every frame while the key stays
                         // down.
-                        if (InputReader.Instance.GetButton(InputActionType.eNavigateLeft))
+                        if (InputReader.Instance.GetButton(InputConsts.Action.MenuLeft))
                         {
                             m_LocaleItem.GoToLeft();
                         }
-                        if (InputReader.Instance.GetButton(InputActionType.eNavigateRight))
+                        if (InputReader.Instance.GetButton(InputConsts.Action.MenuRight))
                         {
                             m_LocaleItem.GoToRight();
                         }
                     }
                 }
 
-                if (InputReader.Instance.GetButtonDown(InputActionType.eConfirm))
+                if (InputReader.Instance.GetButtonDown(InputConsts.Action.MenuConfirm))
                 {
                     m_applyChangesDialog.gameObject.SetActive(true);
                     m_dialogOpened = true;
                 }
 
-                if (InputReader.Instance.GetButtonDown(InputActionType.eBack))
+                if (InputReader.Instance.GetButtonDown(InputConsts.Action.MenuBack))
                 {
                     OptionsCancel();
                 }

@@ -153,7 +153,7 @@ namespace Storybook
             if (TSingleton<MarketSystem>.Instance != null && m_actSkillItem != null )
             {
                 MarketSystem.BuyActionResult buyActionResult = TSingleton<MarketSystem>.Instance.BuySpecial(m_actSkillItem.Id);
-                if (MarketSystem.BuyActionResult.SUCCESSFUL == buyActionResult)
+                if (MarketSystem.BuyActionResult.PURCHASED == buyActionResult)
                 {
                     // buy item sound.
                     if (MySoundComponent != null && m_buyItemSoundEvent != null)

@@ -233,11 +233,11 @@ namespace Storybook
                 if (m_waitUntilNextSelection <= 0f)
                 {
                     m_waitUntilNextSelection = 0f;
-                    if (InputReader.Instance.GetButton(InputConsts.Action.UI_ITEM_SELECTOR_PREV))
+                    if (InputReader.Instance.GetButton(InputConsts.Action.MenuUp))
                     {
                         SelectPrev();
                     }
-                    else if (InputReader.Instance.GetButton(InputConsts.Action.UI_ITEM_SELECTOR_NEXT))
+                    else if (InputReader.Instance.GetButton(InputConsts.Action.MenuDown))
                     {
                         SelectNext();
                     }

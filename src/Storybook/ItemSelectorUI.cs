@@ -231,15 +231,15 @@ namespace Storybook
             // Input is ignored while any dialog is open, but the marker still animates.
             if (m_manageInputInternally && !DialogUI.HasDialogActive)
             {
-                if (InputReader.Instance.GetButtonDown(InputConsts.Action.UI_ITEM_SELECTOR_PREV))
+                if (InputReader.Instance.GetButtonDown(InputConsts.Action.MenuUp))
                 {
                     SelectPrev();
                 }
-                if (InputReader.Instance.GetButtonDown(InputConsts.Action.UI_ITEM_SELECTOR_NEXT))
+                if (InputReader.Instance.GetButtonDown(InputConsts.Action.MenuDown))
                 {
                     SelectNext();
                 }
-                if (InputReader.Instance.GetButtonDown(InputConsts.Action.UI_ITEM_SELECTOR_CLICK))
+                if (InputReader.Instance.GetButtonDown(InputConsts.Action.MenuConfirm))
                 {
                     ClickOnSelectedItem();
                 }

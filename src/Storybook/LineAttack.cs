@@ -165,7 +165,7 @@ namespace Storybook {
 			if (m_attackList.Contains (LineAttackType.ENEMYBULLET)) {
 				EnemyBulletTechnique enemyBullet = attack.GetEnemyBulletTechnique ();
 				// The bomb special being unlocked decides which vomit attack type the bullet uses.
-				enemyBullet.attackType = mEnemyBombSpecial.IsUnlocked () ? AttackType.ELEMENTALVOMIT : AttackType.BLACKVOMIT;
+				enemyBullet.attackType = mEnemyBombSpecial.IsUnlocked () ? AttackType.ENEMY_BULLET_BELT : AttackType.ENEMY_BULLET;
 				attack.StartAttackTecnique (enemyBullet, false, 0f, 0f);
 			} else if (m_attackList.Contains (LineAttackType.UPPERCUT)) {
 				ConveyorBeltTechnique uppercut = attack.GetUppercutTechnique ();

@@ -49,27 +49,27 @@ namespace Storybook
 		{
 			if (m_navigationActive)
 			{
-				if ( InputReader.Instance.GetButton(ButtonId.LEFT) ) {
+				if ( InputReader.Instance.GetButton(InputConsts.Action.MenuLeft) ) {
 					// Dividing by the page scale keeps the pan speed the same at every zoom: at
 					// scale 2 the step is halved because position is later multiplied back by the
 					// zoom.
 					m_page.anchoredPosition += new Vector2( -(m_scrollSpeed.x / m_page.localScale.x) * Time.deltaTime, 0 );
 				}
-				if ( InputReader.Instance.GetButton(ButtonId.RIGHT) ) {
+				if ( InputReader.Instance.GetButton(InputConsts.Action.MenuRight) ) {
 					m_page.anchoredPosition += new Vector2( (m_scrollSpeed.x / m_page.localScale.x) * Time.deltaTime, 0 );
 				}
-				if ( InputReader.Instance.GetButton(ButtonId.UP) ) {
+				if ( InputReader.Instance.GetButton(InputConsts.Action.MenuUp) ) {
 					// Vertical panning also uses the x scroll speed, so the y component of
 					// m_scrollSpeed has no effect here.
 					m_page.anchoredPosition += new Vector2( 0 , (m_scrollSpeed.x / m_page.localScale.x) * Time.deltaTime);
 				}
-				if ( InputReader.Instance.GetButton(ButtonId.DOWN) ) {
+				if ( InputReader.Instance.GetButton(InputConsts.Action.MenuDown) ) {
 					m_page.anchoredPosition += new Vector2( 0 , -(m_scrollSpeed.x / m_page.localScale.x) * Time.deltaTime);
 				}
 
 				var inputReader = InputReader.Instance;
 
-				float zoomAxis = inputReader.GetAxis(AxisId.RIGHTY);
+				float zoomAxis = inputReader.GetAxis(InputConsts.Action.MenuRightVertical);
 
 				// Zoom is changed first and clamped by ApplyZoom before the bounds check, so the
 				// corners below are measured at the new scale.

@@ -170,13 +170,13 @@ public class MapPage : ViewController
 		// animations cannot be interrupted.
 		if (IsIdle && !m_onTransition) {
 
-			if ( InputReader.Instance.GetButtonDown(ButtonId.RIGHT_BUMPER) ) {
+			if ( InputReader.Instance.GetButtonDown(InputConsts.Action.MenuNextMap) ) {
 				ShowNextMap();
-			} else if ( InputReader.Instance.GetButtonDown(ButtonId.LEFT_BUMPER) ) {
+			} else if ( InputReader.Instance.GetButtonDown(InputConsts.Action.MenuPrevMap) ) {
 				ShowPreviousMap();
 			}
 
-			if ( InputReader.Instance.GetButtonDown(ButtonId.MENU_2) ) {
+			if ( InputReader.Instance.GetButtonDown(InputConsts.Action.MenuMapLegend) ) {
 				ShowHideLegend();
 			}
 		}

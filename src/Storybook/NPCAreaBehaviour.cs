@@ -105,11 +105,11 @@ namespace Storybook
         /// </summary>
         void Update()
         {
-            if ( BrigadeInputManager.InteractionDisabled == false )
+            if ( Brigade.BrigadeInputManager.InteractionDisabled == false )
             {
                 ActivateInteractionArea( mActivatingCollider );
             }
-            else if ( BrigadeInputManager.InteractionDisabled == true )
+            else if ( Brigade.BrigadeInputManager.InteractionDisabled == true )
             {
                 DeactivateInteractionArea();
             }
@@ -117,7 +117,7 @@ namespace Storybook
 
         void OnTriggerEnter2D( Collider2D other )
         {
-            if ( BrigadeInputManager.InteractionDisabled == false )
+            if ( Brigade.BrigadeInputManager.InteractionDisabled == false )
             {
                 ActivateInteractionArea( other );
             }
@@ -146,7 +146,7 @@ namespace Storybook
             if ( mIsActive == false )
             {
                 hintIcon.ShowIcon( Npc.State.INTERACTABLE );
-                BrigadeInputManager.InteractionAreaActive   = true;
+                Brigade.BrigadeInputManager.InteractionAreaActive   = true;
 
                 if ( EnterEvent != null )
                 {
@@ -164,7 +164,7 @@ namespace Storybook
                 {
                     hintIcon.ShowIcon( mState );
                 }
-                BrigadeInputManager.InteractionAreaActive   = false;
+                Brigade.BrigadeInputManager.InteractionAreaActive   = false;
 
                 if ( EnterEvent != null )
                 {

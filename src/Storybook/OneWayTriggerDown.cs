@@ -18,7 +18,7 @@ namespace Storybook
 
         void Update()
         {
-            if ( BrigadeInputManager.JumpDown )
+            if ( Brigade.BrigadeInputManager.JumpDown )
             {
                 // Nothing here resets the platform to solid; that happens in
                 // OneWayTrigger.OnTriggerExit2D.

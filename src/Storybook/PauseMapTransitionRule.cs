@@ -72,7 +72,7 @@ namespace Storybook
 
         public override bool Evaluate()
         {
-            return m_pausable && m_inputReader.GetButtonDown(PlayerAction.Map);
+            return m_pausable && m_inputReader.GetButtonDown(InputConsts.Action.Map);
         }
 
         void OnSlotSectionEvent(ObjectId slotId, ObjectId sectionId, SaveGameMessage saveGameMessage)

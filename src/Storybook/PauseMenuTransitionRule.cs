@@ -72,7 +72,7 @@ namespace Storybook
 
         public override bool Evaluate()
         {
-            return m_pausable && m_inputReader.GetButtonDown(PlayerAction.Menu);
+            return m_pausable && m_inputReader.GetButtonDown(InputConsts.Action.Pause);
         }
 
         void OnSlotSectionEvent(ObjectId slotId, ObjectId sectionId, SaveGameMessage saveGameMessage)

@@ -53,7 +53,7 @@ namespace Storybook
 
 			// While a jump is requested the platform leaves velocities alone, so the jump impulse
 			// is not cancelled.
-			if (BrigadeInputManager.Jump > Mathf.Epsilon)
+			if (Brigade.BrigadeInputManager.Jump > Mathf.Epsilon)
 			{
 				return;
 			}

@@ -148,32 +148,32 @@ namespace Storybook
             if (portal.IsPortalOpen() && portalAnimation.IsCurrentAnimation(animationOpenId))
             {
                 // portal is open
-                BrigadeInputManager.UpdatePortalInteraction();
+                Brigade.BrigadeInputManager.UpdatePortalInteraction();
 
-                if (BrigadeInputManager.Interaction)
+                if (Brigade.BrigadeInputManager.Interaction)
                 {
                     m_enterSceneTimer = enterSceneDuration;
 
                     // trigger animation (-jump)
-                    BrigadeInputManager.Jump = jumpStrenght;
+                    Brigade.BrigadeInputManager.Jump = jumpStrenght;
 
                     m_portalControllerState = PortalControlerState.GOTO_DESTINATION;
                 }
-                else if (BrigadeInputManager.ClosePortalAction)
+                else if (Brigade.BrigadeInputManager.ClosePortalAction)
                 {
-                    BrigadeInputManager.LockBrigadeActions(false);
+                    Brigade.BrigadeInputManager.LockBrigadeActions(false);
                     portal.ClosePortal();
                 }
-                else if (BrigadeInputManager.PortalSelectNext)
+                else if (Brigade.BrigadeInputManager.PortalSelectNext)
                 {
                     portal.SetNextDestinationCurrent();
                 }
-                else if (BrigadeInputManager.PortalSelectPrev)
+                else if (Brigade.BrigadeInputManager.PortalSelectPrev)
                 {
                     portal.SetPrevDestinationCurrent();
                 }
             }
-            else if (!portal.IsPortalOpen() && portalAnimation.IsCurrentAnimation(animationClosedId) && BrigadeInputManager.Interaction)
+            else if (!portal.IsPortalOpen() && portalAnimation.IsCurrentAnimation(animationClosedId) && Brigade.BrigadeInputManager.Interaction)
             {
                 PortalSystem portalSystem = PortalSystem.Instance;
                 // Interacting with a closed book unlocks its own location for all portals of this
@@ -185,7 +185,7 @@ namespace Storybook
                 formationManager.ResetSpeed();
 
                 // portal book is closed, open it
-                BrigadeInputManager.LockBrigadeActions(true);
+                Brigade.BrigadeInputManager.LockBrigadeActions(true);
 
                 // set available destinations
                 portal.SetFirstDestination();
@@ -248,7 +248,7 @@ namespace Storybook
                     // arrivals.
                     portalSystem.DeactivatePortalDestination();
 
-                    BrigadeInputManager.LockBrigadeActions(false);
+                    Brigade.BrigadeInputManager.LockBrigadeActions(false);
                     m_portalControllerState = PortalControlerState.WAIT_INTERACTION;
                     m_brigade.SetVisibility(true);
 

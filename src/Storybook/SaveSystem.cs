@@ -303,9 +303,9 @@ namespace Storybook {
         {
             SaveGameMessage message = new SaveGameMessage();
             this.m_slotOnDiskInfo.InitSlotOnDiskInfo(this.m_saveGameData, message);
-            // Any state other than COMPLETED is reported as SYSTEM_START_FAILED through the same
+            // Any state other than SaveOperationSucceed is reported as SYSTEM_START_FAILED through the same
             // event.
-            if (message.GetOperationState() == OperationState.COMPLETED)
+            if (message.GetOperationState() == SaveGameOperationState.SaveOperationSucceed)
             {
                 this.m_onSaveSystemEvent.FireEvent(message);
             }
@@ -784,7 +784,7 @@ namespace Storybook {
 
         private void NotifySaveSectionCompleted(SaveGameMessage saveGameMessage, ObjectId slotId, ObjectId sectionId)
         {
-            if (saveGameMessage.GetOperationState() == OperationState.COMPLETED)
+            if (saveGameMessage.GetOperationState() == SaveGameOperationState.SaveOperationSucceed)
             {
                 this.m_onSectionSaved.FireEvent(slotId, sectionId, saveGameMessage);
             }
@@ -798,7 +798,7 @@ namespace Storybook {
 
         private void ParseAndNotifyLoadSectionCompleted(SaveGameMessage saveGameMessage, ObjectId slotId, ObjectId sectionId, byte[] data)
         {
-            if (saveGameMessage.GetOperationState() == OperationState.COMPLETED)
+            if (saveGameMessage.GetOperationState() == SaveGameOperationState.SaveOperationSucceed)
             {
                 if (data != null)
                 {
@@ -850,7 +850,7 @@ namespace Storybook {
             }
             // This re-checks the state because the parsing above may have turned a completed
             // operation into an error.
-            if (saveGameMessage.GetOperationState() == OperationState.COMPLETED)
+            if (saveGameMessage.GetOperationState() == SaveGameOperationState.SaveOperationSucceed)
             {
                 this.m_onSectionLoaded.FireEvent(slotId, sectionId, saveGameMessage);
             }
@@ -865,7 +865,7 @@ namespace Storybook {
 
         private void NotifyDeleteSlotCompleted(SaveGameMessage saveGameMessage, ObjectId slotId)
         {
-            if (saveGameMessage.GetOperationState() == OperationState.COMPLETED)
+            if (saveGameMessage.GetOperationState() == SaveGameOperationState.SaveOperationSucceed)
             {
                 this.m_onSlotDeleted.FireEvent(slotId, saveGameMessage);
             }

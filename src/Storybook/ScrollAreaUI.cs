@@ -48,7 +48,7 @@ namespace Storybook
                 var inputReader = InputReader.Instance;
 
                 {
-                    var mouseAxis = inputReader.GetAxis(EInputAction.eSecondaryScroll);
+                    var mouseAxis = inputReader.GetAxis(InputConsts.Action.MenuRightVertical);
                     // The axis is negated so a positive scroll moves toward the top, and the
                     // result is clamped to the slider's 0 to 1 range.
                     m_slider.value = Mathf.Clamp01(m_slider.value + -mouseAxis * m_scrollSpeed * Time.deltaTime);

@@ -53,7 +53,7 @@ namespace Storybook
         {
             bool unlocked = m_areaSpecial.IsUnlocked();
             bool brigadeAlive = !m_brigade.IsBrigadeDead();
-            SpecialManager specialManager = m_brigade.GetFormationManager().GetActiveFormation();
+            IFormation specialManager = m_brigade.GetFormationManager().GetActiveFormation();
             bool buttonPressable = specialManager.CanStartSpecial(areaSpecialId);
 
             return unlocked && brigadeAlive && buttonPressable;

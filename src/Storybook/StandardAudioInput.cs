@@ -85,7 +85,7 @@ namespace Storybook
 
 		private void TestudoStateEvent(TestudoLogic.TestudoState testudoState)
 		{
-			if(testudoState == TestudoLogic.TestudoState.TESTUDO)
+			if(testudoState == TestudoLogic.TestudoState.PROTECTION)
 			{
 				soundComponent.Play(testudo);
 			}
@@ -94,7 +94,7 @@ namespace Storybook
 		private void TeleportEvent(TeleportLogic.TeleportState teleportState)
 		{
 			// Only the arrival state plays the teleport sound; other teleport states are ignored.
-			if(teleportState !=  TeleportLogic.TeleportState.TELEPORT_IN)
+			if(teleportState !=  TeleportLogic.TeleportState.POST_TELEPORT)
 			{
 				return;
 			}

@@ -59,7 +59,7 @@ namespace Storybook
 
         public bool IsActivationRequest()
         {
-            return BrigadeInputManager.StandardActivation;
+            return Brigade.BrigadeInputManager.StandardActivation;
         }
         /// <summary>
         /// True as soon as any slot up to the configured slot count is grounded; with no slots the

@@ -51,7 +51,7 @@ namespace Storybook
         /// The stun information.
         /// </summary>
         [Tooltip("Stun info relative to the testudo attack")]
-        public StunInfo stunInfo = null;
+        public StunInfo stunInfo;
 
         /// <summary>
         /// The collision layer mask.

@@ -48,7 +48,7 @@ namespace Storybook
         protected void ApplyDamage()
         {
             // Side is always LEFT. For All, two separate hits are made, one per group.
-            if (targetType == TargetType.Hero)	//hero
+            if (targetType == TargetType.Brigade)	//hero
                 trapAttackTecnique.HitOpponent(CharacterGroup.BRIGADE, CharacterSide.LEFT, transform, false);
             else if (targetType == TargetType.Other)//other char
                 trapAttackTecnique.HitOpponent(CharacterGroup.OTHER, CharacterSide.LEFT, transform, false);

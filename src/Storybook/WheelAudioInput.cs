@@ -117,7 +117,7 @@ namespace Storybook
 
 		private void TeleportEvent(TeleportLogic.TeleportState teleportState)
 		{
-			if (teleportState != TeleportLogic.TeleportState.TELEPORT_IN)
+			if (teleportState != TeleportLogic.TeleportState.POST_TELEPORT)
 			{
 				return;
 			}

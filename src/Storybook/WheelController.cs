@@ -86,11 +86,11 @@ namespace Storybook
                 // Horizontal running is suppressed during a wall jump so input does not fight the
                 // wall-jump motion.
                 if (!wallJumpLogic.IsWallJumpActive)
-                    wheelRunLogic.FixedUpdate(BrigadeInputManager.Horizontal, m_wheelFormation);
-                bool jumpHasToBeCanceled = jumpLogic.FixedUpdate(BrigadeInputManager.Jump, m_wheelFormation);
+                    wheelRunLogic.FixedUpdate(Brigade.BrigadeInputManager.Horizontal, m_wheelFormation);
+                bool jumpHasToBeCanceled = jumpLogic.FixedUpdate(Brigade.BrigadeInputManager.Jump, m_wheelFormation);
                 // A jump that asks to be canceled also skips the wall-jump update for this step.
                 if (!jumpHasToBeCanceled)
-                    wallJumpLogic.FixedUpdate(BrigadeInputManager.WallJumpActivation, Time.fixedDeltaTime);
+                    wallJumpLogic.FixedUpdate(Brigade.BrigadeInputManager.WallJumpActivation, Time.fixedDeltaTime);
             }
             wheelSpinLogic.FixedUpdate(Time.fixedDeltaTime);
             // The fall-speed cap runs last so it clamps the velocity after every other logic has
@@ -105,13 +105,13 @@ namespace Storybook
         {
             // Spin updates first so a spin started this frame already blocks teleport and skill
             // input below.
-            wheelSpinLogic.Update(BrigadeInputManager.SpinActivation, BrigadeInputManager.Horizontal, Time.deltaTime);
+            wheelSpinLogic.Update(Brigade.BrigadeInputManager.SpinActivation, Brigade.BrigadeInputManager.Horizontal, Time.deltaTime);
             if (!wheelSpinLogic.IsSpinActive)
             {
-                teleportLogic.Update(BrigadeInputManager.HorizontalTeleportActivation, BrigadeInputManager.VerticalTeleportActivation);
-                mechanismActivationLogic.Update(BrigadeInputManager.Interaction);
-                magicActivationLogic.Update(BrigadeInputManager.Interaction);
-                timeBendingActivationLogic.Update(BrigadeInputManager.Interaction);
+                teleportLogic.Update(Brigade.BrigadeInputManager.HorizontalTeleportActivation, Brigade.BrigadeInputManager.VerticalTeleportActivation);
+                mechanismActivationLogic.Update(Brigade.BrigadeInputManager.Interaction);
+                magicActivationLogic.Update(Brigade.BrigadeInputManager.Interaction);
+                timeBendingActivationLogic.Update(Brigade.BrigadeInputManager.Interaction);
             }
         }
 

@@ -93,7 +93,7 @@ namespace Storybook
 
         public bool IsActivationRequest()
         {
-            return BrigadeInputManager.WheelActivation;
+            return Brigade.BrigadeInputManager.WheelActivation;
         }
 
         public bool IsFormationOnGround()

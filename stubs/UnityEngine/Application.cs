@@ -126,6 +126,11 @@ namespace UnityEngine
         {
             return EngineLoop.AllObjects().OfType<T>().ToArray();
         }
+
+        public static Object[] FindObjectsOfTypeAll(Type type)
+        {
+            return EngineLoop.AllObjects().Where(type.IsInstanceOfType).ToArray();
+        }
     }
 
     public class ScriptableObject : Object

@@ -116,10 +116,10 @@ namespace Storybook.BulletSystem
                 Vector2 characterPosition = character.transform.position;
                 // The side is relative to the bullet, e.g. a character at x=2 hit by a bullet at
                 // x=5 is on the Left.
-                CharacterSide characterSide = characterPosition.x < transform.position.x ? CharacterSide.Left : CharacterSide.Right;
+                CharacterSide characterSide = characterPosition.x < transform.position.x ? CharacterSide.LEFT : CharacterSide.RIGHT;
 
                 bulletAttack.attackData.ImmediateRespawn = immediateRespawn;
-                bulletAttack.HitOpponent(collider, characterSide, transform);
+                bulletAttack.HitOpponent(collider, characterSide, transform, false);
             }
         }
 

@@ -58,7 +58,7 @@ namespace Storybook.BulletSystem
             // the state's fields are wrapped into fire params.
             if (usePrefabParameters.Value)
             {
-                mBulletSystem.Fire(mToSpawn);
+                mBulletSystem.Fire(mToSpawn, null);
             }
             else
             {

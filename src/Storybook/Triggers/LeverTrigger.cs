@@ -439,7 +439,7 @@ namespace Storybook.Triggers
         private void CheckUserInteraction()
         {
             if( mUsable && !IsDisabledAfterInteraction() && mIsColliding && mLeverState != LeverTriggerState.ActiveTimingOut && mLeverState != LeverTriggerState.InactiveTimingOut
-                && mLeverState != LeverTriggerState.Activating && mLeverState != LeverTriggerState.Deactivating && BrigadeInputManager.Interaction )
+                && mLeverState != LeverTriggerState.Activating && mLeverState != LeverTriggerState.Deactivating && Brigade.BrigadeInputManager.Interaction )
             {
                 mProcessInteraction = true;
             }

@@ -29,6 +29,11 @@ namespace UnityEngine
             get { return x * x + y * y; }
         }
 
+        public float SqrMagnitude()
+        {
+            return x * x + y * y;
+        }
+
         public float magnitude
         {
             get { return (float)Math.Sqrt(x * x + y * y); }

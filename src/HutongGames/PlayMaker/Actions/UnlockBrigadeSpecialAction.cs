@@ -32,11 +32,11 @@ namespace HutongGames.PlayMaker.Actions
             {
                 // A true unlock value unlocks the special, and a false value locks it. The action
                 // always finishes in the same entry.
-                SpecialManager.UnlockSpecialById(m_specialId, true);
+                Brigade.SpecialManager.UnlockSpecialById(m_specialId, true);
             }
             else
             {
-                SpecialManager.LockSpecialById(m_specialId);
+                Brigade.SpecialManager.LockSpecialById(m_specialId);
             }
 
             Finish();

@@ -1,0 +1,14 @@
+// Stand-in for UnityEngine.Profiling.Profiler (Unity is absent): samples are marked and nothing is measured.
+namespace UnityEngine.Profiling
+{
+    public static class Profiler
+    {
+        public static void BeginSample(string name)
+        {
+        }
+
+        public static void EndSample()
+        {
+        }
+    }
+}
