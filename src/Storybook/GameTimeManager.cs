@@ -67,16 +67,13 @@ namespace Storybook
             {
                 s_instance = this;
             }
+
+            // Created here so that OnEnable, which runs before Start, registers it.
+            m_onEventPauseMethod = new ListenerMethod(OnEventPause);
         }
 
-        /// <summary>
-        /// The handler is created here but registered in OnEnable, which runs before Start. On the
-        /// first enable the subscription therefore passes a null callback, so OnEventPause does not
-        /// run until the next enable.
-        /// </summary>
         private void Start()
         {
-            m_onEventPauseMethod = new ListenerMethod(OnEventPause);
 
             if (savableObject != null)
             {

@@ -137,8 +137,8 @@ namespace Storybook.Tests
             LevelSystem.Instance.SubscribeToPostLoadComplete(post);
             events.Clear();
 
-            LevelSystem.Instance.SceneToLoad = "Forest";
-            new GameObject("Start").AddComponent<ToLoadedScene>();
+            Host.Build<StartContinueTest>(s => { s.startLevel = true; s.firstLevelName = "Forest"; });
+            EngineLoop.RunFrame();
             Assert.False(LevelSystem.Instance.DoLoadAsync());
             Assert.True(progressor.IsStarted);
 
@@ -152,6 +152,120 @@ namespace Storybook.Tests
             LevelSystem.Instance.UnsubscribeFromPreLoadComplete(pre);
             LevelSystem.Instance.UnsubscribeFromLoadComplete(load);
             LevelSystem.Instance.UnsubscribeFromPostLoadComplete(post);
+        }
+
+        /// <summary>A level fader: a Spine skeleton holding the fade animations Fader plays.</summary>
+        private static Fader BuildFader()
+        {
+            Spine.SkeletonData data = new Spine.SkeletonData();
+            data.Animations.Add(new Spine.Animation("out", new Spine.ExposedList<Spine.Timeline>(), 0.1f));
+            data.Animations.Add(new Spine.Animation("in", new Spine.ExposedList<Spine.Timeline>(), 0.1f));
+            Spine.Unity.SkeletonDataAsset asset = ScriptableObject.CreateInstance<Spine.Unity.SkeletonDataAsset>();
+            asset.SetSkeletonData(data);
+            GameObject go = new GameObject("LevelFader");
+            go.SetActive(false);
+            SkeletonAnimation skeleton = go.AddComponent<SkeletonAnimation>();
+            skeleton.skeletonDataAsset = asset;
+            Fader fader = go.AddComponent<Fader>();
+            fader.FadeInComponent = skeleton;
+            go.SetActive(true);
+            return fader;
+        }
+
+        [Fact]
+        public void LevelFadeInFollowsTheLoadingScreenAndReportsTheLevelReady()
+        {
+            LoadingProgressor progressor = BuildLoadingBoot();
+            Fader fader = BuildFader();
+            fader.transform.SetParent(Host.Build<EffectSystem>(e => Host.Set(e, "m_levelFader", fader)).transform);
+            UnityEngine.Object.DontDestroyOnLoad(fader.transform.parent.gameObject);
+            SceneManager.SetSceneContent("Hills", () => new GameObject("Fade").AddComponent<LevelFadeIn>());
+            SceneManager.SetSceneContent("Menu", () => new GameObject("MenuRoot"));
+            bool ready = false;
+            LevelSystem.OnLoadCompleteAction onReady = () => ready = true;
+            LevelSystem.Instance.SubscribeToLevelReady(onReady);
+            InGameMenuSceneLoader menuLoader = Host.Build<InGameMenuSceneLoader>(l => Host.Set(l, "m_inGameMenuSceneName", "Menu"));
+
+            LevelSystem.Instance.SceneToLoad = "Hills";
+            LevelSystem.Instance.DoLoadAsync();
+            bool done = Host.RunUntil(() => ready);
+            LevelSystem.Instance.UnsubscribeFromLevelReady(onReady);
+
+            Assert.True(done);
+            Assert.True(progressor.IsFadeOut);
+            Assert.False(fader.IsFading());
+            Assert.True(menuLoader.IsSceneLoaded);
+            Assert.True(SceneManager.GetSceneByName("Menu").isLoaded);
+        }
+
+        [Fact]
+        public void GameExitStateLoadsTheMainMenu()
+        {
+            BuildLoadingBoot();
+            GameState gameState = Host.Build<GameState>();
+            UnityEngine.Object.DontDestroyOnLoad(gameState.gameObject);
+            Host.Build<GameExitManager>();
+            SceneManager.SetSceneContent("MainMenu", () => new GameObject("MainMenuRoot"));
+
+            gameState.SetGameExitState();
+            Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu"));
+            Assert.NotNull(GameObject.Find("MainMenuRoot"));
+        }
+
+        [Fact]
+        public void GameTimeStandsStillWhilePausedAndPlayTimeStopsOnlyInTheBackground()
+        {
+            GameState gameState = Host.Build<GameState>();
+            Host.Build<GamePauseManager>();
+            GameTimeManager timeManager = Host.Build<GameTimeManager>();
+            gameState.SetGameState();
+            EngineLoop.RunFrames(5);
+            float time = timeManager.GetTime();
+            Assert.True(time > 0.0f);
+
+            Time.timeScale = 0.5f;
+            gameState.SetPauseMenuState();
+            EngineLoop.RunFrame();
+            Assert.Equal(1.0f, Time.timeScale);
+            float play = timeManager.GetPlaySessionTime();
+            time = timeManager.GetTime();
+            EngineLoop.RunFrames(5);
+            Assert.Equal(time, timeManager.GetTime());
+            Assert.True(timeManager.GetPlaySessionTime() > play);
+
+            gameState.SetPauseBackgroundState();
+            EngineLoop.RunFrame();
+            play = timeManager.GetPlaySessionTime();
+            EngineLoop.RunFrames(5);
+            Assert.Equal(play, timeManager.GetPlaySessionTime());
+
+            gameState.SetGameState();
+            EngineLoop.RunFrames(2);
+            Assert.Equal(0.5f, Time.timeScale);
+            Assert.True(timeManager.GetTime() > time);
+        }
+
+        [Fact]
+        public void StateListenersShowTheirViewOnTheirState()
+        {
+            GameState gameState = Host.Build<GameState>();
+            GameObject view = new GameObject("PauseView", typeof(Animator));
+            ViewController controller = view.AddComponent<ViewController>();
+            view.SetActive(false);
+            Host.Build<ShowUIOnGameStateChange>(s =>
+            {
+                Host.Set(s, "m_state", EState.ePauseMenu);
+                Host.Set(s, "m_rootViewObject", view);
+                Host.Set(s, "m_view", controller);
+            });
+            Assert.True(new GameObject().AddComponent<GameStateCheckerUI>().IsInitState());
+
+            gameState.SetPauseMapState();
+            EngineLoop.RunFrame();
+            Assert.False(view.activeSelf);
+            gameState.SetPauseMenuState();
+            EngineLoop.RunFrame();
+            Assert.True(view.activeSelf);
         }
 
         /// <summary>A level object that spreads its set-up over the load, as the game's loaders do.</summary>
@@ -175,7 +289,7 @@ namespace Storybook.Tests
             bool loaded = false;
             LevelSystem.OnLoadCompleteAction onLoad = () => loaded = true;
             LevelSystem.Instance.SceneToLoad = "Cave";
-            LevelSystem.Instance.DoLoadAsync();
+            new GameObject("Start").AddComponent<ToLoadedScene>();
             Assert.True(Host.RunUntil(() => SpreadLoader.Calls.Count > 0));
             LevelSystem.Instance.SubscribeToLoadComplete(onLoad);
 
