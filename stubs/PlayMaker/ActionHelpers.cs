@@ -3,7 +3,7 @@ namespace HutongGames.PlayMaker
 {
     public static class ActionHelpers
     {
-        /// <summary>The layer mask with the given layers set (all other layers when invert).</summary>
+        /// <summary>The layer mask with the given layers set (all other layers when invert); no layers at all means every layer, as in PlayMaker.</summary>
         public static int LayerArrayToLayerMask(FsmInt[] layers, bool invert)
         {
             int mask = 0;
@@ -17,7 +17,8 @@ namespace HutongGames.PlayMaker
                     }
                 }
             }
-            return invert ? ~mask : mask;
+            mask = invert ? ~mask : mask;
+            return mask == 0 ? -1 : mask;
         }
     }
 }

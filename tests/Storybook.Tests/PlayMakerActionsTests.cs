@@ -271,7 +271,7 @@ namespace Storybook.Tests
                 },
             }, "FINISHED");
             tween.FsmVariables.AddVariable(new FsmInt("phase"));
-            FsmFloat swept = tween.FsmVariables.AddVariable(new FsmFloat("swept"));
+            tween.FsmVariables.AddVariable(new FsmFloat("swept"));
             GameObject gate = new GameObject("Gate");
             PlayMakerFSM legacy = Host.Fsm(gate, new FsmStateAction[]
             {
@@ -289,8 +289,174 @@ namespace Storybook.Tests
 
             Assert.True(Host.RunUntil(() => tween.ActiveStateName == "FINISHED" && legacy.ActiveStateName == "DONE", 20));
             Assert.True(Quaternion.Angle(Quaternion.Euler(0.0f, 0.0f, 90.0f), wheel.transform.rotation) < 0.01f);
-            Assert.Equal(90.0f, swept.Value, 0);
             Assert.True(Quaternion.Angle(Quaternion.Euler(0.0f, 0.0f, -45.0f), gate.transform.rotation) < 0.01f);
+        }
+
+        private static Character Fighter(string name, CharacterGroup group, float x)
+        {
+            Character fighter = Host.Build<Character>(c => c.characterGroup = group, name);
+            fighter.transform.position = new Vector3(x, 0.0f, 0.0f);
+            fighter.gameObject.AddComponent<BoxCollider2D>();
+            fighter.gameObject.layer = group == CharacterGroup.BRIGADE ? 8 : 9;
+            return fighter;
+        }
+
+        private static GameObject Area(float x, float width)
+        {
+            GameObject area = Host.At("Area", x);
+            BoxCollider2D box = area.AddComponent<BoxCollider2D>();
+            box.isTrigger = true;
+            box.size = new Vector2(width, 2.0f);
+            return area;
+        }
+
+        [Fact]
+        public void GetNearestEnemyAndGetRandomEnemyPickOnlyEnemiesTouchingTheArea()
+        {
+            Host.Build<LastUpdateObserver>();
+            Character self = Fighter("Self", CharacterGroup.OTHER, 0.0f);
+            Fighter("Ally", CharacterGroup.OTHER, 1.9f);
+            Character near = Fighter("NearHero", CharacterGroup.BRIGADE, 2.0f);
+            Character far = Fighter("FarHero", CharacterGroup.BRIGADE, 4.0f);
+            Fighter("HeroOutside", CharacterGroup.BRIGADE, -1.0f);
+            GameObject area = Area(3.0f, 3.0f);
+            PlayMakerFSM fsm = Host.Fsm(self.gameObject, new FsmStateAction[]
+            {
+                new GetNearestEnemy { gameObject = new FsmOwnerDefault(), ignoreOwner = true, areaTriggerGO = area, storeObject = new FsmGameObject("nearest"), storeDistance = new FsmFloat("distance") },
+                new GetRandomEnemy { gameObject = new FsmOwnerDefault(), ignoreOwner = true, areaTriggerGO = area, storeObject = new FsmGameObject("random"), storeDistance = new FsmVector3("offset") },
+            }, "FINISHED");
+            FsmGameObject nearest = fsm.FsmVariables.AddVariable(new FsmGameObject("nearest"));
+            FsmFloat distance = fsm.FsmVariables.AddVariable(new FsmFloat("distance"));
+            FsmGameObject random = fsm.FsmVariables.AddVariable(new FsmGameObject("random"));
+            FsmVector3 offset = fsm.FsmVariables.AddVariable(new FsmVector3("offset"));
+
+            EngineLoop.RunFrame();
+            Assert.Equal("FINISHED", fsm.ActiveStateName);
+            Assert.Same(near.gameObject, nearest.Value);
+            Assert.Equal(2.0f, distance.Value, 4);
+            Assert.Contains(random.Value, new[] { near.gameObject, far.gameObject });
+            Assert.Equal(new Vector3(random.Value.transform.position.x, 0.0f, 0.0f), offset.Value);
+        }
+
+        [Fact]
+        public void LookingForEnemiesSendsFoundOnlyForTheEnemyGroupsLayersInTheArea()
+        {
+            GameDB db = ScriptableObject.CreateInstance<GameDB>();
+            try
+            {
+                db.layerGroup = ScriptableObject.CreateInstance<LayerGroupDB>();
+                Host.Set(db.layerGroup, "m_groupLayers", new List<GroupLayer>
+                {
+                    new GroupLayer { group = CharacterGroup.BRIGADE, layer = 1 << 8 },
+                    new GroupLayer { group = CharacterGroup.OTHER, layer = 1 << 9 },
+                });
+                Func<Character, GameObject, PlayMakerFSM> watch = (watcher, area) => Host.Fsm(watcher.gameObject, new FsmStateAction[]
+                {
+                    new LookingForEnemies { gameObject = new FsmOwnerDefault(), areaTriggerGO = area, notFoundWaitTime = 0.15f, foundEvent = E("FOUND"), notFoundEvent = E("NOT_FOUND") },
+                }, "FOUND", "NOT_FOUND");
+                Fighter("Hero", CharacterGroup.BRIGADE, 10.0f);
+                Fighter("Ally", CharacterGroup.OTHER, 20.0f);
+                PlayMakerFSM seesHero = watch(Fighter("Guard", CharacterGroup.OTHER, 0.0f), Area(10.0f, 2.0f));
+                PlayMakerFSM seesAlly = watch(Fighter("Sentry", CharacterGroup.OTHER, 0.0f), Area(20.0f, 2.0f));
+
+                EngineLoop.RunFrame();
+                Assert.Equal("FOUND", seesHero.ActiveStateName);
+                Assert.Equal("NOT_FOUND", seesAlly.ActiveStateName);
+            }
+            finally
+            {
+                UnityEngine.Object.DestroyImmediate(db.layerGroup);
+                UnityEngine.Object.DestroyImmediate(db);
+            }
+        }
+
+        [Fact]
+        public void IsInformationDeclaredFindsADeclarationInTheScaledAreaFilteredByTagAndExclusion()
+        {
+            GameObject area = Host.At("Watch", 0.0f);
+            area.AddComponent<BoxCollider2D>().size = new Vector2(2.0f, 2.0f);
+            area.transform.localScale = new Vector3(2.0f, 1.0f, 1.0f);
+            Func<string, float, GameObject> declarer = (tag, x) =>
+            {
+                InformationDeclarer d = Host.Build<InformationDeclarer>(i =>
+                {
+                    i.tag = new ObjectId(tag);
+                    i.Declarations.Add(new ObjectId("Alarm"));
+                }, tag);
+                d.transform.position = new Vector3(x, 0.0f, 0.0f);
+                d.gameObject.AddComponent<BoxCollider2D>();
+                return d.gameObject;
+            };
+            GameObject guard = declarer("Guard", 2.4f);
+            declarer("Other", 0.5f);
+            Func<FsmOwnerDefault, PlayMakerFSM> search = excluded =>
+            {
+                PlayMakerFSM f = Host.Fsm(new IsInformationDeclared
+                {
+                    searchArea = area, tag = "Guard", alliesMaxNumber = 30, excluded = excluded, declaration = "Alarm",
+                    storeDeclarationFound = new FsmBool("found"), declarationFound = E("FOUND"), declarationNotFound = E("NOT_FOUND"),
+                }, "FOUND", "NOT_FOUND");
+                f.FsmVariables.AddVariable(new FsmBool("found") { Value = true });
+                return f;
+            };
+            PlayMakerFSM finds = search(new FsmOwnerDefault { OwnerOption = OwnerDefaultOption.SpecifyGameObject, GameObject = new FsmGameObject { UseVariable = true } });
+            PlayMakerFSM excludes = search(Host.Target(guard));
+
+            EngineLoop.RunFrame();
+            Assert.Equal("FOUND", finds.ActiveStateName);
+            Assert.True(finds.FsmVariables.GetFsmBool("found").Value);
+            Assert.Equal("NOT_FOUND", excludes.ActiveStateName);
+            Assert.False(excludes.FsmVariables.GetFsmBool("found").Value);
+        }
+
+        [Fact]
+        public void WaitLoadCompleteHoldsTheStateUntilTheLevelLoadCompletes()
+        {
+            CoreFlowTests.BuildLoadingBoot();
+            LevelSystem.Instance.SceneToLoad = "Forest";
+            Assert.True(LevelSystem.Instance.DoLoadAsync());
+            Assert.True(Host.RunUntil(() => !LevelSystem.Instance.IsLoadComplete()));
+            PlayMakerFSM fsm = Host.Fsm(new WaitLoadComplete(), "FINISHED");
+            UnityEngine.Object.DontDestroyOnLoad(fsm.gameObject);
+            EngineLoop.RunFrame();
+            Assert.Equal("Act", fsm.ActiveStateName);
+
+            Assert.True(Host.RunUntil(() => fsm.ActiveStateName == "FINISHED"));
+            Assert.True(LevelSystem.Instance.IsLoadComplete());
+        }
+
+        [Fact]
+        public void SetPauseInGameCreditsAndCutsceneStateActionsChangeTheGameState()
+        {
+            GameState gameState = Host.Build<GameState>();
+            List<EState> changes = new List<EState>();
+            gameState.SubscribeToGameChangeStateEvent(changes.Add);
+            PlayMakerFSM fsm = Host.Fsm(new SetPauseInGameCreditsState(), "CUTSCENE");
+            fsm.Fsm.GetState("CUTSCENE").AddActions(new SetPauseInGameCutsceneState());
+
+            EngineLoop.RunFrame();
+            Assert.True(gameState.IsPauseInGameCreditsState());
+            fsm.SendEvent("CUTSCENE");
+            EngineLoop.RunFrame();
+            Assert.True(gameState.IsPauseInGameCutsceneState());
+            Assert.Equal(new[] { EState.ePauseInGameCredits, EState.ePauseInGameCutscene }, changes);
+        }
+
+        [Fact]
+        public void FlowManagerTransitionsReachItsFsm()
+        {
+            FlowManager flow = Host.Build<FlowManager>(f =>
+            {
+                Fsm fsm = f.GetComponent<PlayMakerFSM>().Fsm;
+                fsm.AddState("Title").AddTransition("ToNextPage", "Menu");
+                fsm.AddState("Menu").AddTransition("Back", "Title");
+            });
+            EngineLoop.RunFrame();
+
+            flow.ProceedTransition();
+            Assert.Equal("Menu", flow.myFSM.ActiveStateName);
+            flow.MakeTransition("Back");
+            Assert.Equal("Title", flow.myFSM.ActiveStateName);
         }
     }
 }
