@@ -107,6 +107,7 @@ namespace Storybook
 		public void EndController(List<Character> characterList)
 		{
 			testudoLogic.EndLogic();
+			cometLogic.EndLogic();
 			mechanismActivationLogic.EndLogic();
 			magicActivationLogic.EndLogic();
 			timeBendingActivationLogic.EndLogic();
@@ -146,6 +147,7 @@ namespace Storybook
 			timeFreezingLogic.ResetLogic();
 			testudoLogic.ResetLogic();
 			teleportLogic.ResetLogic();
+			cometLogic.ResetLogic();
 			mechanismActivationLogic.ResetLogic();
 			magicActivationLogic.ResetLogic();
 			timeBendingActivationLogic.ResetLogic();

@@ -51,11 +51,17 @@ namespace UnityEngine
             }
             foreach (FieldInfo f in SerializedFields(target.GetType()))
             {
-                if (f.GetValue(target) != null)
+                Type type = f.FieldType;
+                object current = f.GetValue(target);
+                if (current != null)
                 {
+                    // Unity's serializer fills nulls inside field initializers' objects too.
+                    if (IsSerializableClass(current.GetType()) && depth < 7)
+                    {
+                        InitFields(current, depth + 1);
+                    }
                     continue;
                 }
-                Type type = f.FieldType;
                 if (type.IsArray)
                 {
                     f.SetValue(target, Array.CreateInstance(type.GetElementType(), 0));

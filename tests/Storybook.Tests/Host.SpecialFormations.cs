@@ -1,0 +1,206 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Rewired;
+
+namespace Storybook.Tests
+{
+    /// <summary>
+    /// A level's brigade for the special formations: the systems it reaches, its characters and the
+    /// brigade object with its FormationManager, built with the real components as a scene holds them.
+    /// </summary>
+    internal static partial class Host
+    {
+        internal sealed class SpecialBrigade
+        {
+            public Brigade Brigade;
+            public FormationManager Manager;
+            public List<Character> Characters = new List<Character>();
+
+            public IFormation Active { get { return Manager.GetActiveFormation(); } }
+
+            public Character Chara(string name)
+            {
+                return Characters.Find(c => c.characterId == new ObjectId(name));
+            }
+        }
+
+        public static readonly string[] SpecialCharacterNames = { "Aldo", "Bea", "Ciro", "Dora", "Ezio", "Fede", "Gino", "Ines" };
+
+        /// <summary>Sets a Rewired action as the device would; the brigade input reads it next frame.</summary>
+        public static void Press(int action, float value = 1.0f)
+        {
+            Player player = ReInput.players.GetPlayer(0);
+            player.SetAxis(action, value);
+            player.SetButton(action, value != 0.0f);
+        }
+
+        public static SpecialBrigade BuildSpecialBrigade(Action<FormationManager> setup = null, int count = 8)
+        {
+            SpecialBrigade result = new SpecialBrigade();
+
+            Build<SceneReferenceSystem>();
+            Build<LastUpdateObserver>();
+            Build<MainRespawnSystem>();
+            Build<EffectSystem>();
+            Build<CameraSystem.CameraSystem>(c => c.Camera = c.gameObject.AddComponent<Com.LuisPedroFonseca.ProCamera2D.ProCamera2D>());
+            Build<SaveSystem>();
+            Build<FormationStartPointSystem>(f => { f.firstLevelName = ""; f.savableObject = Savable(f.gameObject); });
+            SpecialManager specials = Build<SpecialManager>(s => s.savableObject = Savable(s.gameObject));
+            Build<CoroutineSystem>();
+            Build<LevelSystem>();
+            Build<BrigadeInputManager>(b =>
+            {
+                b.testudoTimedInteraction = new AxisButtonTimedInteraction();
+                b.cometTimedInteraction = new AxisButtonTimedInteraction();
+            });
+
+            GameObject brigadeGO = new GameObject("Brigade");
+            brigadeGO.SetActive(false);
+
+            // prefabs: active objects kept out of the scene's play under an inactive root
+            GameObject assets = new GameObject("PrefabAssets");
+            assets.SetActive(false);
+            GameObject slotPrefab = Prefab(assets, "CharacterSlot");
+            slotPrefab.AddComponent<Rigidbody2D>();
+            slotPrefab.AddComponent<BoxCollider2D>();
+            slotPrefab.AddComponent<BrigadeAnimationInput>();
+
+            GameObject referencePrefab = Prefab(assets, "FormationReferencePrefab");
+            referencePrefab.AddComponent<FormationInterpolator>();
+            referencePrefab.AddComponent<FormationReference>();
+            referencePrefab.AddComponent<BoxCollider2D>().isTrigger = true;
+
+            for (int i = 0; i < count; i++)
+            {
+                GameObject go = new GameObject(SpecialCharacterNames[i]);
+                go.SetActive(false);
+                go.AddComponent<Rigidbody2D>();
+                go.AddComponent<BoxCollider2D>();
+                go.AddComponent<Animator>();
+                AttackModuleManager attacks = go.AddComponent<AttackModuleManager>();
+                Character chara = go.AddComponent<Character>();
+                chara.attackManager = attacks;
+                attacks.comboAttackModule.normalAttack1.tecniqueId = new ObjectId("Normal1");
+                attacks.comboAttackModule.normalAttack2.tecniqueId = new ObjectId("Normal2");
+                attacks.comboAttackModule.normalAttack3.tecniqueId = new ObjectId("Normal3");
+                chara.characterId = new ObjectId(SpecialCharacterNames[i]);
+                result.Characters.Add(chara);
+            }
+
+            FormationManager manager = brigadeGO.AddComponent<FormationManager>();
+            Brigade brigade = brigadeGO.AddComponent<Brigade>();
+            brigade.allCharacterList.AddRange(result.Characters);
+            brigade.startCharacterList.AddRange(result.Characters);
+            brigade.brigadeStatistics = new BrigadeStats();
+            manager.brigade = brigade;
+            manager.formationGameObjectPrefab = referencePrefab;
+            GameObject wheelBody = Prefab(assets, "WheelBody");
+            wheelBody.AddComponent<Rigidbody2D>();
+            wheelBody.AddComponent<CircleCollider2D>();
+            manager.wheelFormation.wheelConfiguration.wheelBodyPrefab = wheelBody;
+            manager.wheelFormation.wheelController.wheelSpinLogic.spinChargingUI = Build<SpinChargingUI>();
+            manager.wheelFormation.wheelController.wheelSpinLogic.spinChooseDirectionUI = Build<SpinChooseDirectionUI>();
+            GameObject sideBody = Prefab(assets, "SideBody");
+            sideBody.AddComponent<Rigidbody2D>();
+            sideBody.AddComponent<BoxCollider2D>();
+            manager.columnFormation.columnConfiguration.sideBodyPrefab = sideBody;
+            SoundComponent sound = brigadeGO.AddComponent<SoundComponent>();
+            foreach (IFormation formation in AllFormations(manager))
+            {
+                foreach (KeyValuePair<System.Reflection.FieldInfo, object> field in Walk(formation, 0))
+                {
+                    if (field.Value is FormationAudioInput)
+                    {
+                        ((FormationAudioInput)field.Value).soundComponent = sound;
+                    }
+                }
+                FormationConfigurationWrapper configuration = formation.GetFormationConfiguration() as FormationConfigurationWrapper;
+                configuration.characterPrefab = slotPrefab;
+                configuration.brigadeGameObject = brigadeGO;
+            }
+            if (setup != null)
+            {
+                setup(manager);
+            }
+            // every special the controllers name, unlocked and owned in turn by the characters, and
+            // every continuous attack they name in each character's simple attack module
+            int owner = 0;
+            foreach (IFormation formation in AllFormations(manager))
+            {
+                foreach (KeyValuePair<System.Reflection.FieldInfo, object> field in Walk(formation, 0))
+                {
+                    if (field.Value is ContinuousAttack)
+                    {
+                        ObjectId technique = ((ContinuousAttack)field.Value).attackTechniqueId;
+                        foreach (Character chara in result.Characters)
+                        {
+                            AttackTecnique attack = new AttackTecnique();
+                            attack.tecniqueId = technique;
+                            chara.attackManager.simpleAttackModule.ListAttacks.Add(attack);
+                        }
+                    }
+                    ObjectId id = field.Value as ObjectId;
+                    if (id == null || field.Key.Name.IndexOf("special", StringComparison.OrdinalIgnoreCase) < 0 || specials.skillList.Exists(k => k.specialId == id))
+                    {
+                        continue;
+                    }
+                    Skill skill = new Skill();
+                    skill.specialId = id;
+                    skill.charaId = result.Characters[owner++ % count].characterId;
+                    skill.startLocked = false;
+                    skill.requireSpecialArea = field.Key.DeclaringType == typeof(SkillGameActivationLogic);
+                    specials.skillList.Add(skill);
+                }
+            }
+            brigadeGO.SetActive(true);
+
+            result.Brigade = brigade;
+            result.Manager = manager;
+            EngineLoop.RunFrame();
+            return result;
+        }
+
+        private static GameObject Prefab(GameObject assets, string name)
+        {
+            GameObject prefab = new GameObject(name);
+            prefab.transform.SetParent(assets.transform, false);
+            return prefab;
+        }
+
+        /// <summary>A SavableObject with the unique id the editor gives it.</summary>
+        public static SavableObject Savable(GameObject go)
+        {
+            SavableObject savable = go.AddComponent<SavableObject>();
+            Set(savable.savableUID, "uidAsByteArray", Guid.NewGuid().ToByteArray());
+            return savable;
+        }
+
+        /// <summary>Every (field, value) in a controller's tree of serializable logic objects.</summary>
+        private static IEnumerable<KeyValuePair<System.Reflection.FieldInfo, object>> Walk(object logic, int depth)
+        {
+            if (logic == null || depth > 3)
+            {
+                yield break;
+            }
+            foreach (System.Reflection.FieldInfo f in logic.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public))
+            {
+                object value = f.GetValue(logic);
+                yield return new KeyValuePair<System.Reflection.FieldInfo, object>(f, value);
+                if (value != null && f.FieldType.IsClass && f.FieldType.Namespace == "Storybook" && f.FieldType.IsDefined(typeof(SerializableAttribute), false))
+                {
+                    foreach (KeyValuePair<System.Reflection.FieldInfo, object> inner in Walk(value, depth + 1))
+                    {
+                        yield return inner;
+                    }
+                }
+            }
+        }
+
+        public static IEnumerable<IFormation> AllFormations(FormationManager m)
+        {
+            return new IFormation[] { m.standardFormation, m.lineFormation, m.wheelFormation, m.columnFormation, m.glideFormation,
+                m.hangFormation, m.dashFormation, m.cometFormation, m.pullPushFormation, m.pyramidFormation, m.petrifiedFormation, m.failFormation };
+        }
+    }
+}
