@@ -148,5 +148,151 @@ namespace Storybook.Tests
             EngineLoop.RunFrames(3);
             Assert.Equal(1, fired);
         }
-    }
+    
+        /// <summary>
+        /// The input boot, then a level whose scene holds the brigade's input manager over a
+        /// formation manager in the given formation; BrigadeInputManager.Instance once it is built.
+        /// </summary>
+        private static FormationManager LoadLevelWithBrigadeInput(bool wheel, float timedWindow, Func<bool> whileLoading)
+        {
+            Host.BuildInputBoot();
+            CoreFlowTests.BuildLoadingBoot();
+            FormationManager formations = null;
+            SceneManager.SetSceneContent("Forest", () =>
+            {
+                formations = Host.Build<FormationManager>(f => f.enabled = false);
+                // The brigade stands in its formation (the formations' part of the level).
+                Host.Set(formations, "m_activeFormation", wheel ? (IFormation)formations.wheelFormation : formations.standardFormation);
+                Host.Build<BrigadeInputManager>(m =>
+                {
+                    m.formationManager = formations;
+                    m.portalSelectPageThreshold = 0.5f;
+                    m.testudoTimedInteraction = new AxisButtonTimedInteraction();
+                    m.cometTimedInteraction = new AxisButtonTimedInteraction();
+                    m.timeFreezingTimedInteraction = new AxisButtonTimedInteraction();
+                    m.dashTimedInteraction = new AxisButtonTimedInteraction { interactionTime = timedWindow };
+                    m.teleportTimedInteraction = new AxisButtonTimedInteraction { interactionTime = timedWindow };
+                });
+            });
+            bool loaded = false;
+            LevelSystem.OnLoadCompleteAction onLoad = () => loaded = true;
+            LevelSystem.Instance.SceneToLoad = "Forest";
+            LevelSystem.Instance.DoLoadAsync();
+            Assert.True(Host.RunUntil(() => BrigadeInputManager.Instance != null));
+            LevelSystem.Instance.SubscribeToLoadComplete(onLoad);
+            Assert.True(whileLoading());
+            Assert.True(Host.RunUntil(() => loaded));
+            LevelSystem.Instance.UnsubscribeFromLoadComplete(onLoad);
+            GameState.Instance.SetGameState();
+            EngineLoop.RunFrame();
+            return formations;
+        }
+
+        private static void Press(params int[] actions)
+        {
+            foreach (int action in actions)
+            {
+                Host.Pad.SetButton(action, true);
+            }
+            EngineLoop.RunFrame();
+        }
+
+        private static void ReleaseAll()
+        {
+            for (int action = Action.Horizontal; action <= Action.BrigadeSkillModifier; action++)
+            {
+                Host.Pad.SetAxis(action, 0.0f);
+            }
+            EngineLoop.RunFrame();
+        }
+
+        [Fact]
+        public void BrigadeInputStaysLockedUntilTheLevelLoadsThenSetsItsFlags()
+        {
+            LoadLevelWithBrigadeInput(false, 0.0f, () =>
+            {
+                Press(Action.Jump, Action.BasicAttack);
+                return BrigadeInputManager.Instance.Jump == 0.0f && !BrigadeInputManager.Instance.NormalAttack;
+            });
+            BrigadeInputManager input = BrigadeInputManager.Instance;
+            ReleaseAll();
+
+            Host.Pad.SetAxis(Action.Horizontal, -0.5f);
+            Press(Action.Jump, Action.LineActivation, Action.Interaction, Action.BasicAttack);
+            Assert.Equal(-0.5f, input.Horizontal);
+            Assert.Equal(1.0f, input.Jump);
+            Assert.True(input.LineActivation && !input.ColumnActivation);
+            Assert.True(input.Interaction && input.PullPushActivation);
+            Assert.True(input.NormalAttack && !input.CannonAttack);
+            EngineLoop.RunFrame();
+            Assert.False(input.LineActivation || input.Interaction);
+            ReleaseAll();
+
+            // The stick held up turns the attack into the elevator cannon's.
+            Host.Pad.SetAxis(Action.Vertical, 0.9f);
+            Press(Action.BasicAttack);
+            Assert.True(input.CannonAttack);
+            ReleaseAll();
+
+            // Dash: the stick past its threshold and the dash button, together.
+            Host.Pad.SetAxis(Action.Horizontal, 0.9f);
+            Press(Action.DashActivation);
+            Assert.True(input.DashActivation);
+        }
+
+        [Fact]
+        public void TimedTeleportDashAndSpinNeedBothInputsWithinTheWindow()
+        {
+            LoadLevelWithBrigadeInput(true, 0.1f, () => true);
+            BrigadeInputManager input = BrigadeInputManager.Instance;
+
+            // The stick opens the window; the teleport button inside it teleports toward the stick.
+            Host.Pad.SetAxis(Action.TeleportHorizontal, -0.9f);
+            EngineLoop.RunFrames(2);
+            Press(Action.TeleportButton);
+            Assert.Equal(-1.0f, input.HorizontalTeleportActivation);
+            Assert.Equal(0.0f, input.VerticalTeleportActivation);
+            ReleaseAll();
+            Assert.Equal(0.0f, input.HorizontalTeleportActivation);
+
+            // The dash button after the window has run out does nothing until both are released.
+            Host.Pad.SetAxis(Action.Horizontal, 0.9f);
+            EngineLoop.RunFrames(8);
+            Press(Action.DashActivation);
+            Assert.False(input.DashActivation);
+            ReleaseAll();
+
+            // In the wheel formation the spin trigger spins and keeps only the spin's inputs on.
+            Host.Pad.SetAxis(Action.SpinActivation, 1.0f);
+            Press(Action.Jump);
+            Assert.True(input.SpinActivation);
+            Assert.False(InputReader.Instance.GetButton(Action.Jump));
+            Assert.Equal(1.0f, InputReader.Instance.GetAxis(Action.SpinActivation));
+        }
+
+        [Fact]
+        public void FsmStatesLockAndUnlockTheBrigadeInput()
+        {
+            LoadLevelWithBrigadeInput(false, 0.0f, () => true);
+            BrigadeInputManager input = BrigadeInputManager.Instance;
+            PlayMakerFSM fsm = new GameObject("Cutscene").AddComponent<PlayMakerFSM>();
+            fsm.Fsm.AddState("Lock", new LockBrigadeActions { lockBrigadeActions = true },
+                new SetBrigadeInputManagerInteractionState { interactionDisabled = true }).AddTransition("END", "Unlock");
+            fsm.Fsm.AddState("Unlock", new LockBrigadeActions { lockBrigadeActions = false },
+                new SetBrigadeInputManagerInteractionState { interactionDisabled = false });
+            Host.Pad.SetAxis(Action.Horizontal, 1.0f);
+            EngineLoop.RunFrame();
+            Assert.Equal(0.0f, input.Horizontal);
+
+            Press(Action.Interaction, Action.BasicAttack);
+            Assert.False(input.Interaction || input.NormalAttack);
+
+            fsm.SendEvent("END");
+            ReleaseAll();
+            Host.Pad.SetAxis(Action.Horizontal, 1.0f);
+            Press(Action.Interaction, Action.BasicAttack);
+            Assert.Equal(1.0f, input.Horizontal);
+            Assert.True(input.Interaction && input.NormalAttack);
+        }
+}
 }
