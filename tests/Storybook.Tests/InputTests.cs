@@ -294,5 +294,58 @@ namespace Storybook.Tests
             Assert.Equal(1.0f, input.Horizontal);
             Assert.True(input.Interaction && input.NormalAttack);
         }
+
+        /// <summary>The input boot, the systems the pause rules listen to, and a GameStateTransition with one rule.</summary>
+        private static GameStateTransition BuildRule(TransitionRule rule, EState to)
+        {
+            InputReader reader = Host.BuildInputBoot();
+            Host.Build<SaveSystem>();
+            Host.Build<MainRespawnSystem>();
+            Host.Build<DialogSystem>();
+            GameStateTransition transition = Host.Build<GameStateTransition>(t => Host.Set(t, "TransitionList", Host.ListOf(typeof(GameStateTransition), "Transition",
+                new object[] { "StartState", EState.eGame, "EndState", to, "TransitionRule", rule })));
+            EngineLoop.RunFrame();
+            return transition;
+        }
+
+        [Fact]
+        public void ThePauseButtonOpensThePauseMenuUnlessADeathRespawnRuns()
+        {
+            BuildRule(ScriptableObject.CreateInstance<PauseMenuTransitionRule>(), EState.ePauseMenu);
+            MainRespawnSystem.Instance.SignalStartRespawn(RespawnType.DEATH);
+            Press(Action.Pause);
+            Assert.True(GameState.Instance.IsGameState());
+
+            Host.Pad.SetButton(Action.Pause, false);
+            ReleaseAll();
+            MainRespawnSystem.Instance.SignalEndRespawn(RespawnType.DEATH);
+            Press(Action.Pause);
+            EngineLoop.RunFrame();
+            Assert.True(GameState.Instance.IsPauseMenuState());
+        }
+
+        [Fact]
+        public void TheMapButtonOpensTheMap()
+        {
+            BuildRule(ScriptableObject.CreateInstance<PauseMapTransitionRule>(), EState.ePauseMap);
+            Press(Action.Map);
+            EngineLoop.RunFrame();
+            Assert.True(GameState.Instance.IsPauseMapState());
+        }
+
+        [Fact]
+        public void APadUnpluggedOnThePcLeavesTheGameRunning()
+        {
+            Joystick pad = new Joystick("Pad", Guid.NewGuid());
+            ReInput.ConnectController(pad, Host.Pad);
+            GameStateTransition transition = BuildRule(ScriptableObject.CreateInstance<DeviceDisconnectedTransitionRule>(), EState.ePauseDeviceDisconnected);
+            ReInput.DisconnectController(pad);
+            EngineLoop.RunFrames(2);
+            // The keyboard stays connected on the PC, so no device is ever lost.
+            Assert.True(InputReader.Instance.AnyDeviceConnected());
+            Assert.True(GameState.Instance.IsGameState());
+            UnityEngine.Object.DestroyImmediate(transition.gameObject);
+            Assert.DoesNotContain(Debug.Logs, l => l.type == LogType.Exception && !l.message.Contains("STEAM_APPID"));
+        }
 }
 }
