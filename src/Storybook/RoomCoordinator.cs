@@ -27,6 +27,9 @@ namespace Storybook
 
         private event RoomEnterEvent m_roomEnterEvent;
 
+        /// <summary>The level's objects that take their warm-up calls from the coordinator.</summary>
+        private List<IWarmUp> m_warmUps = new List<IWarmUp>();
+
         public static RoomCoordinator Instance
         {
             get { return s_instance; }
@@ -105,8 +108,25 @@ namespace Storybook
             m_levelId.SetId(gameObject.scene.name);
         }
 
+        /// <summary>
+        /// Warms the level's objects up once the whole level exists: their Awake, then their Start;
+        /// each frame an enabled one gets its Update (the map elements disable themselves after it).
+        /// </summary>
+        private void Start()
+        {
+            m_warmUps = FindObjectsOfType<MonoBehaviour>().OfType<IWarmUp>().ToList();
+            m_warmUps.ForEach(w => w.WarmUpAwake());
+            m_warmUps.ForEach(w => w.WarmUpStart());
+        }
+
+        private void Update()
+        {
+            m_warmUps.Where(w => (w as MonoBehaviour) != null && ((MonoBehaviour)w).isActiveAndEnabled).ToList().ForEach(w => w.WarmUpUpdate());
+        }
+
         private void OnDestroy()
         {
+            m_warmUps.Where(w => (w as MonoBehaviour) != null).ToList().ForEach(w => w.WarmUpOnDestroy());
             if (s_instance == this)
             {
                 s_instance = null;

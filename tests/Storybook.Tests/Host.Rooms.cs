@@ -1,0 +1,48 @@
+using Com.LuisPedroFonseca.ProCamera2D;
+using UnityEngine;
+
+namespace Storybook.Tests
+{
+    internal static partial class Host
+    {
+        /// <summary>The main camera a level holds: ProCamera2D with its rooms, rails and cinematics, under CameraSystem.</summary>
+        public static CameraSystem.CameraSystem BuildCamera()
+        {
+            GameObject main = new GameObject("MainCamera");
+            ProCamera2D camera = main.AddComponent<ProCamera2D>();
+            ProCamera2DRooms rooms = main.AddComponent<ProCamera2DRooms>();
+            rooms.AddRoom(0.0f, 0.0f, 20.0f, 10.0f, 0.0f, id: "R0");
+            rooms.AddRoom(40.0f, 0.0f, 20.0f, 10.0f, 0.0f, id: "R1");
+            main.AddComponent<ProCamera2DRails>();
+            main.AddComponent<ProCamera2DCinematics>();
+            return Build<CameraSystem.CameraSystem>(c => { c.Camera = camera; c.MainCamera = main; });
+        }
+
+        /// <summary>A save system holding its game data config (no slot loaded), as the boot scene has it.</summary>
+        public static SaveSystem BuildSaveSystem()
+        {
+            StorybookSaveGameDataConfig config = new StorybookSaveGameDataConfig
+            {
+                checkpointSectionConfig = new StorybookSaveGameDataConfig.IdFile { id = new ObjectId("Checkpoint"), filename = "checkpoint.sav" },
+            };
+            return Build<SaveSystem>(s => Set(s, "m_storybookSaveGameDataConfig", config));
+        }
+
+        /// <summary>The brigade's body as the level's triggers see it.</summary>
+        public static BoxCollider2D BuildBrigadeBody(float x = 0.0f)
+        {
+            GameObject body = At("Brigade", x);
+            body.AddComponent<FormationReference>();
+            return body.AddComponent<BoxCollider2D>();
+        }
+
+        public static GameEventObserver Observer(bool checkpoint, bool quick)
+        {
+            return new GameEventObserver
+            {
+                subscribeToCheckPointActivation = checkpoint, subscribeToCheckPointRespawn = checkpoint,
+                subscribeToQuickRespawnActivation = quick, subscribeToQuickRespawnRespawn = quick,
+            };
+        }
+    }
+}
