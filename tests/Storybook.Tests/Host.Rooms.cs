@@ -36,6 +36,36 @@ namespace Storybook.Tests
             return body.AddComponent<BoxCollider2D>();
         }
 
+        /// <summary>A fader: a Spine skeleton holding the fade animations Fader plays.</summary>
+        public static Fader BuildFader(string name)
+        {
+            Spine.SkeletonData data = new Spine.SkeletonData();
+            data.Animations.Add(new Spine.Animation("out", new Spine.ExposedList<Spine.Timeline>(), 0.1f));
+            data.Animations.Add(new Spine.Animation("in", new Spine.ExposedList<Spine.Timeline>(), 0.1f));
+            Spine.Unity.SkeletonDataAsset asset = ScriptableObject.CreateInstance<Spine.Unity.SkeletonDataAsset>();
+            asset.SetSkeletonData(data);
+            GameObject go = new GameObject(name);
+            go.SetActive(false);
+            SkeletonAnimation skeleton = go.AddComponent<SkeletonAnimation>();
+            skeleton.skeletonDataAsset = asset;
+            Fader fader = go.AddComponent<Fader>();
+            fader.FadeInComponent = skeleton;
+            go.SetActive(true);
+            return fader;
+        }
+
+        /// <summary>The effect system with its level and respawn faders, kept across loads.</summary>
+        public static EffectSystem BuildFaders()
+        {
+            Fader level = BuildFader("LevelFader");
+            Fader respawn = BuildFader("RespawnFader");
+            EffectSystem effects = Build<EffectSystem>(e => { Set(e, "m_levelFader", level); Set(e, "m_respawnFader", respawn); });
+            level.transform.SetParent(effects.transform);
+            respawn.transform.SetParent(effects.transform);
+            Object.DontDestroyOnLoad(effects.gameObject);
+            return effects;
+        }
+
         public static GameEventObserver Observer(bool checkpoint, bool quick)
         {
             return new GameEventObserver
