@@ -66,6 +66,24 @@ namespace Storybook.Tests
             return effects;
         }
 
+        /// <summary>
+        /// The brigade as the camera actions reach it: its scene reference, its formation manager and
+        /// the formation reference the camera follows (kept inactive: no characters or formations).
+        /// </summary>
+        public static Brigade BuildBrigadeReference(string referenceName, float x)
+        {
+            GameObject root = new GameObject("Brigade");
+            root.SetActive(false);
+            GameObject reference = At("FormationReference", x, 0.0f, root.transform);
+            FormationManager formations = root.AddComponent<FormationManager>();
+            Set(formations, "m_formationGameObject", reference);
+            Brigade brigade = root.AddComponent<Brigade>();
+            brigade.sceneReferenceName = new ObjectId(referenceName);
+            Set(brigade, "m_formationManager", formations);
+            SceneReferenceSystem.Instance.RegisterObject(brigade);
+            return brigade;
+        }
+
         public static GameEventObserver Observer(bool checkpoint, bool quick)
         {
             return new GameEventObserver
