@@ -38,6 +38,90 @@ namespace Storybook.Tests
             return new ObjectId(point, ObjectId.Usage.Animator);
         }
 
+        /// <summary>The game's database with each group on its layer (brigade, other); destroy it after the test.</summary>
+        public static GameDB Layers(int brigade, int other)
+        {
+            LayerGroupDB layers = ScriptableObject.CreateInstance<LayerGroupDB>();
+            System.Collections.Generic.List<GroupLayer> groups = new System.Collections.Generic.List<GroupLayer>
+            {
+                new GroupLayer { group = CharacterGroup.BRIGADE, layer = 1 << brigade },
+                new GroupLayer { group = CharacterGroup.OTHER, layer = 1 << other },
+            };
+            Set(layers, "m_groupLayers", groups);
+            GameDB db = ScriptableObject.CreateInstance<GameDB>();
+            db.layerGroup = layers;
+            return db;
+        }
+
+        /// <summary>A character that can be hurt, with a trigger box on the layer.</summary>
+        public static Character Target(string name, int layer, Vector2 position)
+        {
+            if (LastUpdateObserver.Instance == null)
+            {
+                Build<LastUpdateObserver>();
+            }
+            return Build<Character>(c =>
+            {
+                c.gameObject.layer = layer;
+                c.transform.position = position;
+                c.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
+            }, name);
+        }
+
+        /// <summary>An attack that deals the given damage.</summary>
+        public static T Attack<T>(float damage) where T : AttackTecnique, new()
+        {
+            T attack = new T();
+            attack.attackData = new AttackData();
+            attack.attackData.DamageMin = damage;
+            attack.attackData.DamageMax = damage;
+            return attack;
+        }
+
+        /// <summary>A straight bullet prefab (inactive, as an asset is) hurting the layer; its animator crashes on HitTrigger.</summary>
+        public static GameObject StraightBulletPrefab(string name, int hitLayer, float defaultSpeed)
+        {
+            GameObject prefab = new GameObject(name);
+            prefab.SetActive(false);
+            Rigidbody2D body = prefab.AddComponent<Rigidbody2D>();
+            body.gravityScale = 0f;
+            BoxCollider2D box = prefab.AddComponent<BoxCollider2D>();
+            box.isTrigger = true;
+            Animator animator = prefab.AddComponent<Animator>();
+            animator.AddState("loop", 1f);
+            animator.AddState("crash", 0.1f);
+            animator.AddTransition("loop", "crash", "HitTrigger");
+            Storybook.BulletSystem.StraightFireBullet bullet = prefab.AddComponent<Storybook.BulletSystem.StraightFireBullet>();
+            bullet.BodyComponent = body;
+            bullet.ColliderComponent = box;
+            bullet.AnimatorComponent = animator;
+            bullet.bulletAttack = Attack<AttackTecnique>(3f);
+            bullet.gameEventObserver = new GameEventObserver();
+            bullet.collisionLayerMask = 1 << hitLayer;
+            bullet.waitForAnimationState = "crash";
+            bullet.defaultParameters = new Storybook.BulletSystem.FireParams.StraightBulletFireParams { speed = defaultSpeed, maxDistance = 100f, TargetPosition = Vector3.right };
+            return prefab;
+        }
+
+        /// <summary>The BulletSystem with a pool per prefab, its pools built by the level's load group.</summary>
+        public static Storybook.BulletSystem.BulletSystem Bullets(int poolSize, params GameObject[] prefabs)
+        {
+            if (CoroutineSystem.Instance == null)
+            {
+                Build<CoroutineSystem>();
+            }
+            Storybook.BulletSystem.BulletSystem system = Build<Storybook.BulletSystem.BulletSystem>(b =>
+            {
+                foreach (GameObject prefab in prefabs)
+                {
+                    b.pools.Add(new Storybook.Utils.ObjectPool { prefab = prefab, poolSize = poolSize });
+                }
+            });
+            CoroutineSystem.Instance.LaunchCoroutine(CoroutineSystem.CoroutineGroup.LOAD);
+            RunUntil(() => CoroutineSystem.Instance.IsGroupFinished(CoroutineSystem.CoroutineGroup.LOAD));
+            return system;
+        }
+
         /// <summary>An observer that follows checkpoints and quick respawns, as the scene's flags set it.</summary>
         public static GameEventObserver Observer()
         {

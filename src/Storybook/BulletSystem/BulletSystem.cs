@@ -100,10 +100,7 @@ namespace Storybook.BulletSystem
             current.SetActive(false);
             BaseBullet bullet = current.GetComponent<BaseBullet>();
 
-            if (par != null)
-            {
-                bullet.SetParams(par);
-            }
+            bullet.SetParams(par);
 
             GameObject father = pool.GetFatherGameObject();
             if (father)
