@@ -53,8 +53,8 @@ namespace Storybook.Tests
             return db;
         }
 
-        /// <summary>A character that can be hurt, with a trigger box on the layer.</summary>
-        public static Character Target(string name, int layer, Vector2 position)
+        /// <summary>A character that can be hurt, with a trigger box on the layer; the damage of each hit it takes goes to hits.</summary>
+        public static Character Target(string name, int layer, Vector2 position, System.Collections.Generic.List<float> hits = null)
         {
             if (LastUpdateObserver.Instance == null)
             {
@@ -65,6 +65,11 @@ namespace Storybook.Tests
                 c.gameObject.layer = layer;
                 c.transform.position = position;
                 c.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
+                c.damageReceivedEvent.damageEvent = new EventWithParameters();
+                if (hits != null)
+                {
+                    c.damageReceivedEvent.damageEvent.AddListener(p => hits.Add(p.GetFloatParameter(DamageEvent.DAMAGE_PARAM)));
+                }
             }, name);
         }
 
@@ -109,6 +114,10 @@ namespace Storybook.Tests
             if (CoroutineSystem.Instance == null)
             {
                 Build<CoroutineSystem>();
+            }
+            if (LevelSystem.Instance == null)
+            {
+                Build<LevelSystem>();
             }
             Storybook.BulletSystem.BulletSystem system = Build<Storybook.BulletSystem.BulletSystem>(b =>
             {

@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using HutongGames.PlayMaker;
+using Storybook.Utils;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Storybook.Tests
+{
+    public class TrapsTests : IDisposable
+    {
+        private const int HERO = 8;
+        private const int ENEMY = 9;
+        private const int WALL = 10;
+        private readonly GameDB m_db;
+
+        public TrapsTests()
+        {
+            Host.ResetWorld();
+            m_db = Host.Layers(HERO, ENEMY);
+        }
+
+        public void Dispose()
+        {
+            Object.DestroyImmediate(m_db);
+            Host.ResetWorld();
+        }
+
+        private static HiddenTrap Spikes(float damage)
+        {
+            return Host.Build<HiddenTrap>(t =>
+            {
+                BoxCollider2D box = t.gameObject.AddComponent<BoxCollider2D>();
+                box.isTrigger = true;
+                box.size = new Vector2(2f, 2f);
+                t.targetType = TargetType.Brigade;
+                t.trapAttackTecnique = Host.Attack<TrapTechnique>(damage);
+                t.trapAttackTecnique.tecniqueCollider = box;
+                t.GameObserver = new GameEventObserver();
+                t.CooldownDamage = 0.5f;
+                t.minDamageDuringCooldown = 1f;
+                t.maxDamageDuringCooldown = 1f;
+            }, "Spikes");
+        }
+
+        [Fact]
+        public void HiddenTrapHurtsTheBrigadeItOverlapsAndLessDuringItsCooldown()
+        {
+            HiddenTrap spikes = Spikes(5f);
+            List<float> heroHits = new List<float>();
+            List<float> enemyHits = new List<float>();
+            Character hero = Host.Target("Hero", HERO, new Vector2(0.5f, 0f), heroHits);
+            Host.Target("Enemy", ENEMY, new Vector2(-0.5f, 0f), enemyHits);
+            Host.Target("FarHero", HERO, new Vector2(10f, 0f), enemyHits);
+            EngineLoop.RunFrame();
+            Collider2D heroBox = hero.GetComponent<Collider2D>();
+            Collider2D spikesBox = spikes.GetComponent<Collider2D>();
+
+            Physics2DHost.SendTrigger(ContactPhase2D.Enter, spikesBox, heroBox);
+            Physics2DHost.SendTrigger(ContactPhase2D.Stay, spikesBox, heroBox);
+            for (int i = 0; i < 30; i++) { EngineLoop.RunFrame(); }
+            Physics2DHost.SendTrigger(ContactPhase2D.Stay, spikesBox, heroBox);
+            Assert.Equal(new[] { 5f, 1f, 5f }, heroHits);
+            Assert.Empty(enemyHits);
+        }
+
+        [Fact]
+        public void TrapCoordinatorGivesEveryTrapTheTechniqueNamedByTheEvent()
+        {
+            HiddenTrap first = Spikes(5f);
+            HiddenTrap second = Spikes(5f);
+            TrapTechnique fire = Host.Attack<TrapTechnique>(7f);
+            fire.tecniqueId = new ObjectId("Fire", ObjectId.Usage.Animator);
+            TrapTechnique ice = Host.Attack<TrapTechnique>(2f);
+            ice.tecniqueId = new ObjectId("Ice", ObjectId.Usage.Animator);
+            fire.tecniqueCollider = ice.tecniqueCollider = first.GetComponent<Collider2D>();
+            TrapCoordinator coordinator = Host.Build<TrapCoordinator>(c =>
+            {
+                c.trapList = new List<Trap> { first, second };
+                c.trapAttackTechniqueList = new List<TrapTechnique> { fire, ice };
+                c.parameterObjectdId = new ObjectId("Technique", ObjectId.Usage.Animator);
+            });
+            List<float> hits = new List<float>();
+            Character hero = Host.Target("Hero", HERO, Vector2.zero, hits);
+            EngineLoop.RunFrame();
+
+            EventParameters parameters = new EventParameters();
+            EventObjectIdParameter technique = new EventObjectIdParameter();
+            technique.parameterId.SetId(coordinator.parameterObjectdId);
+            technique.value.SetId(new ObjectId("Fire", ObjectId.Usage.Animator));
+            parameters.objectIdParameterList.Add(technique);
+            coordinator.SetTrapsAttackTechnique(parameters);
+
+            Physics2DHost.SendTrigger(ContactPhase2D.Enter, first.GetComponent<Collider2D>(), hero.GetComponent<Collider2D>());
+            Physics2DHost.SendTrigger(ContactPhase2D.Enter, second.GetComponent<Collider2D>(), hero.GetComponent<Collider2D>());
+            Assert.Equal(new[] { 7f, 7f }, hits);
+            Assert.Same(fire, second.trapAttackTecnique);
+        }
+    }
+}
