@@ -97,5 +97,46 @@ namespace Storybook.Tests
             Assert.Equal(new[] { 7f, 7f }, hits);
             Assert.Same(fire, second.trapAttackTecnique);
         }
+
+        [Fact]
+        public void StraightBulletTrapSwitchedOnByItsTriggerFiresAtItsFrequencyAndIsRestoredAtRespawn()
+        {
+            ObjectId checkpoint = Host.BuildRespawn();
+            Host.Bullets(3, Host.StraightBulletPrefab("Shot", HERO, 1f));
+            StraightBulletTrap trap = Host.Build<StraightBulletTrap>(t =>
+            {
+                t.BulletId = new ObjectId("Shot", ObjectId.Usage.Animator);
+                t.FrequencyMin = t.FrequencyMax = 10f;
+                t.GameObserver = Host.Observer();
+                t.Params = new Storybook.BulletSystem.FireParams.StraightBulletFireParams { speed = 20f, TargetPosition = new Vector3(4f, 0f, 0f) };
+            });
+            Storybook.Triggers.HiddenTrigger plate = Host.Build<Storybook.Triggers.HiddenTrigger>(h =>
+            {
+                h.collider2d = h.gameObject.AddComponent<BoxCollider2D>();
+                h.collisionMask = 1 << HERO;
+                h.listeners = new List<Storybook.Triggers.Base.TriggerListener> { trap };
+                h.mGameEventObserver = new GameEventObserver();
+            });
+            Collider2D hero = Host.Body("Hero", HERO, Vector2.zero, Vector2.one);
+            LevelSystem.Instance.LoadComplete();
+            EngineLoop.RunFrame();
+            Func<int> flying = () => Object.FindObjectsOfType<Storybook.BulletSystem.StraightFireBullet>().Length;
+            for (int i = 0; i < 10; i++) { EngineLoop.RunFrame(); }
+            Assert.Equal(0, flying());
+
+            Physics2DHost.SendTrigger(ContactPhase2D.Enter, plate.collider2d, hero);
+            for (int i = 0; i < 7; i++) { EngineLoop.RunFrame(); }
+            Assert.Equal(2, flying());
+            Assert.Equal(4f, trap.Params.maxDistance);
+
+            // Saved on at the checkpoint; switched off on leaving; back on at the respawn.
+            MainRespawnSystem.Instance.CheckpointSystem.TryActivate(checkpoint);
+            Physics2DHost.SendTrigger(ContactPhase2D.Exit, plate.collider2d, hero);
+            for (int i = 0; i < 30; i++) { EngineLoop.RunFrame(); }
+            Assert.Equal(0, flying());
+            MainRespawnSystem.Instance.CheckpointSystem.SignalRespawn(RespawnType.QUICK);
+            for (int i = 0; i < 3; i++) { EngineLoop.RunFrame(); }
+            Assert.Equal(1, flying());
+        }
     }
 }
