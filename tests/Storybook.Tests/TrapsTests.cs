@@ -138,5 +138,45 @@ namespace Storybook.Tests
             for (int i = 0; i < 3; i++) { EngineLoop.RunFrame(); }
             Assert.Equal(1, flying());
         }
+    
+        [Fact]
+        public void SwingTrapSwingIsSavedAtACheckpointAndForcedBackIntoItsFsmAtRespawn()
+        {
+            ObjectId checkpoint = Host.BuildRespawn();
+            PlayMakerFSM fsm = null;
+            SwingTrap swing = Host.Build<SwingTrap>(t =>
+            {
+                fsm = t.gameObject.AddComponent<PlayMakerFSM>();
+                fsm.Fsm.AddState("SWING");
+                fsm.Fsm.AddState("START");
+                FsmVariables v = fsm.Fsm.Variables;
+                v.AddVariable(new FsmBool("IsTriggered") { Value = true });
+                v.AddVariable(new FsmBool("ImmediateStop"));
+                v.AddVariable(new FsmFloat("Angle") { Value = 30f });
+                v.AddVariable(new FsmBool("m_active") { Value = true });
+                v.AddVariable(new FsmFloat("m_angle") { Value = -30f });
+                v.AddVariable(new FsmFloat("m_delay") { Value = 0.5f });
+                v.AddVariable(new FsmFloat("m_elapsedTime") { Value = 0.2f });
+                foreach (string name in new[] { "m_forceVarValue", "m_forceActiveVar" }) { v.AddVariable(new FsmBool(name)); }
+                foreach (string name in new[] { "m_forceAngleSign", "m_forceDelayVar", "m_forceElapsedTimeVar" }) { v.AddVariable(new FsmFloat(name)); }
+                v.AddVariable(new FsmQuaternion("m_forceTargetRotation"));
+                t.GameObserver = Host.Observer();
+                t.transform.localRotation = Quaternion.Euler(0f, 0f, 20f);
+            });
+            EngineLoop.RunFrame();
+
+            MainRespawnSystem.Instance.CheckpointSystem.TryActivate(checkpoint);
+            swing.transform.localRotation = Quaternion.Euler(0f, 0f, 50f);
+            fsm.Fsm.Variables.GetFsmBool("m_active").Value = false;
+            MainRespawnSystem.Instance.CheckpointSystem.SignalRespawn(RespawnType.QUICK);
+
+            FsmVariables vars = fsm.Fsm.Variables;
+            Assert.Equal("START", fsm.ActiveStateName);
+            Assert.True(vars.GetFsmBool("m_forceVarValue").Value && vars.GetFsmBool("m_forceActiveVar").Value);
+            Assert.Equal(-1f, vars.GetFsmFloat("m_forceAngleSign").Value);
+            Assert.Equal(0.5f, vars.GetFsmFloat("m_forceDelayVar").Value);
+            Assert.Equal(0f, vars.GetFsmFloat("m_forceElapsedTimeVar").Value);
+            Assert.Equal(20f, swing.transform.localRotation.eulerAngles.z, 3);
+        }
     }
 }
