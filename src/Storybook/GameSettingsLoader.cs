@@ -6,6 +6,7 @@ namespace Storybook
     {
         //------------------------------------------------------------------
         private bool m_IsLoadInProgress;
+        private bool m_settingsRequested;
         //------------------------------------------------------------------
         private SaveSystem m_saveSystem;
         //------------------------------------------------------------------
@@ -17,6 +18,17 @@ namespace Storybook
         private void Start()
         {
             m_saveSystem = SaveSystem.Instance;
+        }
+        //------------------------------------------------------------------
+        private void Update()
+        {
+            // The settings are read once the save system is set up (its slot summary tells
+            // whether they were saved), which waits for the system dialog.
+            if (!m_settingsRequested && SaveSystemInitUtil.Instance != null && SaveSystemInitUtil.Instance.InitSaveSystem())
+            {
+                m_settingsRequested = true;
+                LoadGameSettings();
+            }
         }
         //------------------------------------------------------------------
         public void LoadGameSettings()
