@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using OperationMode = Storybook.SaveSystem.OperationMode;
 
@@ -151,6 +152,66 @@ namespace Storybook.Tests
             saveSystem.LoadSlot(Host.Slot0, message, OperationMode.BLOCKING);
             Assert.Equal(SaveResultCode.SERIALIZATION_ERROR, message.GetResultCode());
             Assert.False(m_dialog.gameObject.activeSelf);
+        }
+
+        private static float BusVolume(string path)
+        {
+            float volume;
+            FMODUnity.RuntimeManager.GetBus(path).getVolume(out volume);
+            return volume;
+        }
+
+        private static InGameAudioOptionsPage BuildAudioPage()
+        {
+            GameObject root = new GameObject("AudioPage");
+            Slider Slider(string name)
+            {
+                GameObject go = new GameObject(name, typeof(RectTransform));
+                go.transform.SetParent(root.transform);
+                go.AddComponent<ItemUI>();
+                return go.AddComponent<Slider>();
+            }
+            Slider sfx = Slider("Sfx");
+            Slider music = Slider("Music");
+            return Host.Build<InGameAudioOptionsPage>(p =>
+            {
+                Host.Set(p, "m_sfxSlider", sfx);
+                Host.Set(p, "m_musicSlider", music);
+                Host.Set(p, "m_subtitleItem", Host.Build<ToggleItemUI>(t => Host.Set(t, "m_toggleSwitchItem", new GameObject("Switch", typeof(RectTransform)))));
+                Host.Set(p, "m_navBar", new GameObject("NavBar"));
+                Host.Set(p, "m_selector", Host.Build<ItemSelectorUI>(i => Host.Set(i, "m_manageInputInternally", false)));
+            });
+        }
+
+        [Fact]
+        public void AudioPageConfirmKeepsSettingsAcrossARestartAndCancelRestores()
+        {
+            Boot();
+            AudioOptions options = OptionsSystem.Instance.MyAudioOptions;
+            InGameAudioOptionsPage page = BuildAudioPage();
+            Slider sfx = (Slider)Host.Get(page, "m_sfxSlider");
+            Slider music = (Slider)Host.Get(page, "m_musicSlider");
+            ToggleItemUI subtitles = (ToggleItemUI)Host.Get(page, "m_subtitleItem");
+
+            sfx.value = 0.25f;
+            Assert.Equal(0.25f, BusVolume("bus:/SFX"));
+            page.OptionsCancel();
+            Assert.Equal(1.0f, options.SfxVolume);
+            Assert.Equal(1.0f, sfx.value);
+
+            music.value = 0.4f;
+            subtitles.Value = false;
+            subtitles.Value = true;
+            page.OptionsConfirm();
+            Assert.True(options.Subtitles);
+            Assert.True(Host.RunUntil(() => File.Exists(Host.SlotFile("settings", "settings.sav")) && InfoSaved(SaveSystem.Instance)));
+
+            Host.ResetWorld();
+            Boot();
+            options = OptionsSystem.Instance.MyAudioOptions;
+            Assert.Equal(0.4f, options.MusicVolume);
+            Assert.True(options.Subtitles);
+            Assert.Equal(0.4f, BusVolume("bus:/Music"));
         }
     }
 }
