@@ -80,8 +80,22 @@ namespace Storybook.Tests
             dialog.gameObject.SetActive(false);
             DialogUI systemDialog = dialog;
             Build<SystemDialogAssigner>(a => Set(a, "m_systemDialog", systemDialog));
-            RunUntil(() => Get(gameSettingsLoader, "m_settingsRequested").Equals(true) && !saveSystem.IsSystemBusy(), 10);
+            RunUntilSaved(() => Get(gameSettingsLoader, "m_settingsRequested").Equals(true) && !saveSystem.IsSystemBusy());
             return saveSystem;
+        }
+
+        /// <summary>
+        /// Runs frames until the condition holds, giving the save system's worker thread real time
+        /// between frames as a running game does; false when it never does.
+        /// </summary>
+        public static bool RunUntilSaved(Func<bool> condition)
+        {
+            for (int i = 0; i < 500 && !condition(); i++)
+            {
+                System.Threading.Thread.Sleep(2);
+                EngineLoop.RunFrame();
+            }
+            return condition();
         }
 
         public static string SlotFile(string slotDir, string file)

@@ -25,6 +25,8 @@ namespace Storybook.Tests
 
         public void Dispose()
         {
+            // The worker thread finishes its file before the world and the folder go.
+            Host.RunUntilSaved(() => SaveSystem.Instance == null || !SaveSystem.Instance.IsSystemBusy());
             Host.ResetWorld();
             if (Directory.Exists(Application.persistentDataPath))
             {
@@ -64,7 +66,7 @@ namespace Storybook.Tests
             saveSystem.SubscribeToSlotSavedEvent((slot, message) => saved.Add(slot));
 
             saveSystem.SaveSlot(Host.Slot0, new SaveGameMessage(), mode);
-            Assert.True(Host.RunUntil(() => saved.Contains(Host.Slot0) && InfoSaved(saveSystem)));
+            Assert.True(Host.RunUntilSaved(() => saved.Contains(Host.Slot0) && InfoSaved(saveSystem)));
             float playTime = GameTimeManager.Instance.GetPlaySessionTime();
             Assert.True(File.Exists(Host.SlotFile("slot0", "checkpoint.sav")));
 
@@ -81,7 +83,7 @@ namespace Storybook.Tests
             bool loaded = false;
             saveSystem.SubscribeToSlotLoadEvent((slot, message) => loaded = slot == Host.Slot0);
             saveSystem.LoadSlot(Host.Slot0, loadMessage, mode);
-            Assert.True(Host.RunUntil(() => loaded));
+            Assert.True(Host.RunUntilSaved(() => loaded));
             Assert.Equal(SaveResultCode.NO_ERROR, loadMessage.GetResultCode());
             Assert.True(saveSystem.IsCurrentGameplayLoaded() && saveSystem.GetCurrentGameplaySlotId() == Host.Slot0);
 
@@ -105,7 +107,7 @@ namespace Storybook.Tests
             Assert.Equal(SaveGameOperationState.SaveOperationSucceed, message.GetOperationState());
             Assert.Contains(Host.Slot1, sections);
             Assert.True(File.Exists(Host.SlotFile("slot1", "checkpoint.sav")));
-            Assert.True(Host.RunUntil(() => InfoSaved(saveSystem)));
+            Assert.True(Host.RunUntilSaved(() => InfoSaved(saveSystem)));
             Assert.True(saveSystem.IsSectionSaved(Host.Slot1, Host.Checkpoint));
             Assert.True(saveSystem.DateCreatedInTicks(Host.Slot1) > 0);
 
@@ -113,7 +115,7 @@ namespace Storybook.Tests
             saveSystem.SubscribeToSlotDeletedEvent((slot, m) => deleted.Add(slot));
             saveSystem.DeleteSlot(Host.Slot1, null, OperationMode.ASYNC);
             Assert.True(saveSystem.IsSystemBusy());
-            Assert.True(Host.RunUntil(() => deleted.Contains(Host.Slot1) && !saveSystem.IsSystemBusy()));
+            Assert.True(Host.RunUntilSaved(() => deleted.Contains(Host.Slot1) && !saveSystem.IsSystemBusy()));
             Assert.False(Directory.Exists(Path.GetDirectoryName(Host.SlotFile("slot1", "x"))));
             Assert.False(saveSystem.IsSlotSaved(Host.Slot1));
             Assert.True(saveSystem.GetCurrentGameplaySlotId().IsInvalid());
@@ -126,7 +128,7 @@ namespace Storybook.Tests
             SaveSystem saveSystem = Boot();
             WriteTwoObjects(1.0f, "Hill");
             saveSystem.SaveSlot(Host.Slot0, null, OperationMode.BLOCKING);
-            Assert.True(Host.RunUntil(() => InfoSaved(saveSystem)));
+            Assert.True(Host.RunUntilSaved(() => InfoSaved(saveSystem)));
             string file = Host.SlotFile("slot0", "checkpoint.sav");
             byte[] bytes = File.ReadAllBytes(file);
             bytes[bytes.Length - 2] ^= 0x20;
@@ -204,7 +206,7 @@ namespace Storybook.Tests
             subtitles.Value = true;
             page.OptionsConfirm();
             Assert.True(options.Subtitles);
-            Assert.True(Host.RunUntil(() => File.Exists(Host.SlotFile("settings", "settings.sav")) && InfoSaved(SaveSystem.Instance)));
+            Assert.True(Host.RunUntilSaved(() => File.Exists(Host.SlotFile("settings", "settings.sav")) && InfoSaved(SaveSystem.Instance)));
 
             Host.ResetWorld();
             Boot();
