@@ -68,6 +68,7 @@ namespace Storybook.Tests
             saveSystem.SaveSlot(Host.Slot0, new SaveGameMessage(), mode);
             Assert.True(Host.RunUntilSaved(() => saved.Contains(Host.Slot0) && InfoSaved(saveSystem)));
             float playTime = GameTimeManager.Instance.GetPlaySessionTime();
+            Assert.DoesNotContain(Debug.Logs, l => l.type == LogType.Error);
             Assert.True(File.Exists(Host.SlotFile("slot0", "checkpoint.sav")));
 
             Host.ResetWorld();
@@ -123,7 +124,7 @@ namespace Storybook.Tests
         }
 
         [Fact]
-        public void CorruptSectionShowsTheSystemDialogAndConfirmDeletesAllSlots()
+        public void SaveErrorsShowTheSystemDialogAndConfirmRunsTheRecovery()
         {
             SaveSystem saveSystem = Boot();
             WriteTwoObjects(1.0f, "Hill");
@@ -146,10 +147,28 @@ namespace Storybook.Tests
             Assert.False(Directory.Exists(Path.Combine(Application.persistentDataPath, "Saves")));
             Assert.False(saveSystem.IsSlotSaved(Host.Slot0));
 
+            // No space (the slot folder can't be made) shows the dialog; confirming saves again.
+            string slot1Dir = Path.GetDirectoryName(Host.SlotFile("slot1", "x"));
+            Directory.CreateDirectory(Path.GetDirectoryName(slot1Dir));
+            File.WriteAllBytes(slot1Dir, new byte[1]);
+            List<ObjectId> saveErrors = new List<ObjectId>();
+            saveSystem.SubscribeToSaveSlotErrorEvent((slot, m) => saveErrors.Add(slot));
+            m_dialog.gameObject.SetActive(false);
+            WriteTwoObjects(1.0f, "Hill");
+            saveSystem.SaveSlot(Host.Slot1, message, OperationMode.BLOCKING);
+            Assert.Equal(SaveResultCode.NO_SPACE, message.GetResultCode());
+            Assert.True(m_dialog.gameObject.activeSelf);
+            File.Delete(slot1Dir);
+            m_dialog.OnConfirmedEvent.Invoke();
+            Assert.True(Host.RunUntilSaved(() => File.Exists(Host.SlotFile("slot1", "checkpoint.sav")) && !saveSystem.IsSystemBusy()));
+            Assert.Equal(new[] { Host.Slot1 }, saveErrors);
+            Assert.True(saveSystem.IsSlotSaved(Host.Slot1));
+
             // A file shorter than its hash is a serialization error and shows no dialog.
             m_dialog.gameObject.SetActive(false);
             WriteTwoObjects(1.0f, "Hill");
             saveSystem.SaveSlot(Host.Slot0, null, OperationMode.BLOCKING);
+            Assert.True(Host.RunUntilSaved(() => !saveSystem.IsSystemBusy()));
             File.WriteAllBytes(file, new byte[4]);
             saveSystem.LoadSlot(Host.Slot0, message, OperationMode.BLOCKING);
             Assert.Equal(SaveResultCode.SERIALIZATION_ERROR, message.GetResultCode());
@@ -200,6 +219,7 @@ namespace Storybook.Tests
             page.OptionsCancel();
             Assert.Equal(1.0f, options.SfxVolume);
             Assert.Equal(1.0f, sfx.value);
+            Assert.Equal(1.0f, BusVolume("bus:/SFX"));
 
             music.value = 0.4f;
             subtitles.Value = false;
