@@ -48,6 +48,7 @@ namespace FMOD.Studio
         public float startTime;
         public bool released;
         public bool destroyed;
+        public int cues;
         public float[] parameterValues;
         public ATTRIBUTES_3D attributes;
         public readonly Dictionary<EVENT_PROPERTY, float> properties = new Dictionary<EVENT_PROPERTY, float>();
@@ -268,10 +269,21 @@ namespace FMOD.Studio
             return RESULT.OK;
         }
 
-        /// <summary>Lets the timeline pass a sustain point; the stand-in has no timeline content, so only validity is checked.</summary>
+        /// <summary>Lets the timeline pass a sustain point; the stand-in has no timeline content, so it only counts the cue.</summary>
         public RESULT triggerCue()
         {
-            return isValid() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
+            if (!isValid())
+            {
+                return RESULT.ERR_INVALID_HANDLE;
+            }
+            m_state.cues++;
+            return RESULT.OK;
+        }
+
+        /// <summary>Host side: how many cues this instance was given.</summary>
+        public int CuesTriggered
+        {
+            get { return isValid() ? m_state.cues : 0; }
         }
     }
 

@@ -37,5 +37,46 @@ namespace Storybook.Tests
             Assert.True(parent.GetCurrentAnimatorStateInfo(0).IsName("Open"));
             Assert.True(child.GetCurrentAnimatorStateInfo(0).IsName("Open"));
         }
+    
+        [Fact]
+        public void SpineActionsPlayAnAnimationReportItsCompletionAndSwapASlotAttachment()
+        {
+            Spine.Unity.SkeletonDataAsset asset = Host.Skeleton("jump", 0.1f);
+            Spine.SkeletonData data = asset.GetSkeletonData(true);
+            Spine.BoneData root = new Spine.BoneData("root", null);
+            data.Bones.Add(root);
+            data.Slots.Add(new Spine.SlotData("hat", root));
+            data.DefaultSkin = new Spine.Skin("default");
+            data.DefaultSkin.AddAttachment(0, "crown", new Spine.Attachment("crown"));
+            GameObject hero = new GameObject("Hero");
+            hero.SetActive(false);
+            SkeletonAnimation skeleton = hero.AddComponent<SkeletonAnimation>();
+            skeleton.skeletonDataAsset = asset;
+            hero.SetActive(true);
+
+            PlayMakerFSM fsm = Host.Fsm(hero, new FsmStateAction[]
+            {
+                new HutongGames.PlayMaker.Actions.SpineEventAction
+                {
+                    gameObject = Host.Target(hero), animationName = new FsmString("played"),
+                    animationComplete = FsmEvent.GetFsmEvent("LANDED"), events = new System.Collections.Generic.List<HutongGames.PlayMaker.Actions.SpineEventAction.AnimEvent>(),
+                },
+                new HutongGames.PlayMaker.Actions.SpineAnimationAction
+                {
+                    gameObject = Host.Target(hero), animationCommand = HutongGames.PlayMaker.Actions.SpineAnimationAction.AnimationCommand.Set,
+                    animationName = "jump", loop = false, timeScale = 1.0f, trackIndex = 0, delay = 0.0f,
+                },
+                new HutongGames.PlayMaker.Actions.SpineSlotAction
+                {
+                    gameObject = Host.Target(hero), command = HutongGames.PlayMaker.Actions.SpineSlotAction.CommandEnum.attachment,
+                    slotName = "hat", attachmentName = "crown", delay = new FsmFloat { UseVariable = true }, enabled = new FsmBool { UseVariable = true },
+                },
+            }, "LANDED");
+            fsm.FsmVariables.AddVariable(new FsmString("played"));
+
+            Assert.True(Host.RunUntil(() => fsm.ActiveStateName == "LANDED", 30));
+            Assert.Equal("jump", fsm.FsmVariables.GetFsmString("played").Value);
+            Assert.Equal("crown", skeleton.skeleton.FindSlot("hat").Attachment.Name);
+        }
     }
 }

@@ -45,6 +45,31 @@ namespace Storybook.Tests
         }
 
         [Fact]
+        public void CueGoesOnlyToAPlayingEventAndTheParameterTriggerSendsItsList()
+        {
+            SoundComponent sound = Host.Sound("event:/Test/Door", "Door", "Open");
+            SoundEventParameterTrigger trigger = Host.Build<SoundEventParameterTrigger>(t =>
+            {
+                t.soundComponent = sound;
+                t.soundEventId = new ObjectId("Door");
+                t.parameterList = new System.Collections.Generic.List<SoundEventParameter> { new SoundEventParameter { id = new ObjectId("Open"), value = 3.0f } };
+            });
+            Host.Fsm(new GameObject("Owner"), new FsmStateAction[]
+            {
+                new SoundEventTriggerCue { soundComponentGameObject = Host.Target(sound.gameObject), soundEventId = "Door" },
+                new HutongGames.PlayMaker.Actions.SoundEventPlay { soundComponentGameObject = Host.Target(sound.gameObject), soundComponentId = "", soundEventId = "Door" },
+                new SoundEventTriggerCue { soundComponentGameObject = Host.Target(sound.gameObject), soundEventId = "Door" },
+                new HutongGames.PlayMaker.Actions.SoundEventTriggerParameter { soundEventParameterTriggerGameObject = Host.Target(trigger.gameObject) },
+            });
+
+            EngineLoop.RunFrame();
+            Assert.Equal(1, Host.Instance(sound).CuesTriggered);
+            float open;
+            Host.Instance(sound).getParameterValueByIndex(0, out open);
+            Assert.Equal(3.0f, open);
+        }
+
+        [Fact]
         public void AudioSystemPausesInGameSfxWithTheGameAndMutesOnFocusLoss()
         {
             GameState gameState = Host.Build<GameState>();

@@ -46,5 +46,67 @@ namespace Storybook.Tests
 
             Assert.True(Host.RunUntil(() => !spawned.gameObject.activeSelf, 20));
         }
+    
+        private static Fader LevelFader()
+        {
+            GameObject go = new GameObject("LevelFader");
+            go.SetActive(false);
+            SkeletonAnimation skeleton = go.AddComponent<SkeletonAnimation>();
+            skeleton.skeletonDataAsset = Host.Skeleton("out", 0.1f, "in", 0.1f);
+            Fader fader = go.AddComponent<Fader>();
+            fader.FadeInComponent = skeleton;
+            go.SetActive(true);
+            Host.Build<EffectSystem>(e => Host.Set(e, "m_levelFader", fader));
+            return fader;
+        }
+
+        [Fact]
+        public void FaderTriggerFadesInAndHoldsBlackThenFadesOutAndReportsEachEnd()
+        {
+            Fader fader = LevelFader();
+            EngineLoop.RunFrame();
+            PlayMakerFSM fsm = Host.Fsm(new GameObject("Owner"), new FsmStateAction[]
+            {
+                new HutongGames.PlayMaker.Actions.FaderTrigger { triggerFadeIn = true, triggerFadeOut = false, timeScale = 2.0f, color = Color.black, fadeCompleted = FsmEvent.GetFsmEvent("BLACK") },
+            }, "BLACK", "CLEAR");
+            fsm.Fsm.GetState("BLACK").AddActions(new HutongGames.PlayMaker.Actions.FaderTrigger { triggerFadeIn = false, triggerFadeOut = true, timeScale = 0.5f, color = Color.black, fadeCompleted = FsmEvent.GetFsmEvent("CLEAR") });
+            fsm.Fsm.GetState("BLACK").AddTransition("CLEAR", "CLEAR");
+
+            EngineLoop.RunFrame();
+            Assert.True(fader.IsFading());
+            Assert.Equal(2.0f, fader.FadeInComponent.timeScale);
+            Assert.True(Host.RunUntil(() => fsm.ActiveStateName == "CLEAR", 30));
+            Assert.True(Host.RunUntil(() => !fader.IsFading(), 5));
+            Assert.Equal(1.0f, fader.FadeInComponent.timeScale);
+        }
+
+        [Fact]
+        public void FaderHoldsItsCallbacksWhileTheGameIsPausedAndWaitsTheBlackTime()
+        {
+            GameState gameState = Host.Build<GameState>();
+            Host.Build<GamePauseManager>();
+            Fader fader = LevelFader();
+            EngineLoop.RunFrame();
+            List<string> calls = new List<string>();
+
+            fader.DoFadeIn(() => calls.Add("in"), () => calls.Add("out starts"), () => calls.Add("out"), 0.2f);
+            gameState.SetPauseMenuState();
+            for (int i = 0; i < 20; i++)
+            {
+                EngineLoop.RunFrame();
+            }
+            Assert.Empty(calls);
+
+            gameState.SetGameState();
+            Assert.True(Host.RunUntil(() => calls.Count == 1, 20));
+            for (int i = 0; i < 5; i++)
+            {
+                EngineLoop.RunFrame();
+            }
+            Assert.Equal(new[] { "in" }, calls);
+            Assert.True(Host.RunUntil(() => calls.Count == 3, 40));
+            Assert.Equal(new[] { "in", "out starts", "out" }, calls);
+            Assert.False(fader.IsFading());
+        }
     }
 }
