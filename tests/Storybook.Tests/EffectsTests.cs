@@ -108,5 +108,67 @@ namespace Storybook.Tests
             Assert.Equal(new[] { "in", "out starts", "out" }, calls);
             Assert.False(fader.IsFading());
         }
+    
+        private static EffectSystem Effects(GameObject prefab)
+        {
+            return Host.Build<EffectSystem>(e => Host.Set(e, "m_effectPools", new List<ObjectPool> { new ObjectPool { prefab = prefab, poolSize = 1 } }));
+        }
+
+        [Fact]
+        public void SpawnParticleActionPlaysPooledParticlesAtTheOffsetUntilTheyDieOut()
+        {
+            GameObject prefab = new GameObject("Dust");
+            prefab.SetActive(false);
+            ParticleSystem particles = prefab.AddComponent<ParticleSystem>();
+            ParticleSystem.MainModule main = particles.main;
+            main.loop = false;
+            main.duration = 0.1f;
+            main.startLifetime = 0.1f;
+            prefab.AddComponent<ParticleEffect>().particleSystem = particles;
+            EffectSystem effects = Effects(prefab);
+            GameObject root = Host.At("Hero", 3.0f, 1.0f);
+
+            Host.Fsm(new Storybook.ActionScript.SpawnParticle { ParticleName = "Dust", RootSpawningGO = root, ParticlePositionOffsetX = 2.0f, ParticlePositionOffsetY = 0.5f });
+            EngineLoop.RunFrame();
+            ParticleEffect spawned = effects.GetComponentInChildren<ParticleEffect>();
+            Assert.NotNull(spawned);
+            Assert.Equal(new Vector3(5.0f, 1.5f, 0.0f), spawned.transform.position);
+            Assert.True(spawned.particleSystem.isPlaying);
+
+            Assert.True(Host.RunUntil(() => !spawned.gameObject.activeSelf, 30));
+        }
+
+        [Fact]
+        public void SpawnTintEffectActionTintsTheCharactersMaterialAndFinishesWhenTheTintEnds()
+        {
+            GameObject prefab = new GameObject("Flash");
+            prefab.SetActive(false);
+            prefab.AddComponent<TintEffect>().Items.Add(new Tint
+            {
+                StartColor = Color.white, TargetColor = Color.red, Duration = 0.1f, Curve = AnimationCurve.Linear(0.0f, 0.0f, 1.0f, 1.0f),
+            });
+            Effects(prefab);
+            MaterialProperties material = Host.Build<MaterialProperties>(m =>
+            {
+                m.gameObject.AddComponent<SpriteRenderer>();
+                Host.Set(m, "m_materialPropList", new List<MaterialProperties.MaterialProp>
+                {
+                    new MaterialProperties.MaterialProp { displayName = "_color", propName = "_color", propType = MaterialProperties.PropType.Color, propValue = Color.white },
+                });
+            }, "Body");
+            Character hero = Host.Build<Character>(c => c.animator = material.gameObject.AddComponent<Animator>());
+
+            PlayMakerFSM fsm = Host.Fsm(hero.gameObject, new FsmStateAction[]
+            {
+                new HutongGames.PlayMaker.Actions.SpawnTintEffectAction { tintId = "Flash", waitForTintToEnd = true, finishEvent = FsmEvent.GetFsmEvent("TINTED") },
+            }, "TINTED");
+            Host.RunUntil(() => false, 4);
+            Assert.Equal("Act", fsm.ActiveStateName);
+            Color midway = material.GetProperty(new ObjectId("_color", ObjectId.Usage.Shader)).propValue;
+            Assert.True(midway.g < 1.0f && midway.r == 1.0f);
+
+            Assert.True(Host.RunUntil(() => fsm.ActiveStateName == "TINTED", 20));
+            Assert.Equal((Vector4)Color.white, material.GetProperty(new ObjectId("_color", ObjectId.Usage.Shader)).propValue);
+        }
     }
 }
