@@ -78,5 +78,57 @@ namespace Storybook.Tests
             Assert.Equal("jump", fsm.FsmVariables.GetFsmString("played").Value);
             Assert.Equal("crown", skeleton.skeleton.FindSlot("hat").Attachment.Name);
         }
+    
+        [Fact]
+        public void SpineEventConditionActionWaitsForTheNamedEventAndTheBoneActionSetsTheBonesMode()
+        {
+            Spine.EventTimeline timeline = new Spine.EventTimeline(2);
+            timeline.SetFrame(0, new Spine.Event(0.04f, new Spine.EventData("step")));
+            timeline.SetFrame(1, new Spine.Event(0.12f, new Spine.EventData("hit")));
+            Spine.ExposedList<Spine.Timeline> timelines = new Spine.ExposedList<Spine.Timeline>();
+            timelines.Add(timeline);
+            Spine.Unity.SkeletonDataAsset asset = Host.Skeleton();
+            asset.GetSkeletonData(true).Animations.Add(new Spine.Animation("swing", timelines, 0.2f));
+            GameObject hero = new GameObject("Hero");
+            hero.SetActive(false);
+            SkeletonAnimation skeleton = hero.AddComponent<SkeletonAnimation>();
+            skeleton.skeletonDataAsset = asset;
+            hero.SetActive(true);
+            SkeletonUtilityBone bone = new GameObject("HandBone").AddComponent<SkeletonUtilityBone>();
+
+            PlayMakerFSM step = Host.Fsm(new HutongGames.PlayMaker.Actions.SpineEventAction
+            {
+                gameObject = Host.Target(hero),
+                events = new System.Collections.Generic.List<HutongGames.PlayMaker.Actions.SpineEventAction.AnimEvent>
+                {
+                    new HutongGames.PlayMaker.Actions.SpineEventAction.AnimEvent { Key = "step", Value = FsmEvent.GetFsmEvent("STEP") },
+                },
+            }, "STEP");
+            PlayMakerFSM hit = Host.Fsm(new GameObject("Watcher"), new FsmStateAction[]
+            {
+                new HutongGames.PlayMaker.Actions.SpineEventConditionAction
+                {
+                    gameObject = Host.Target(hero), animationName = "swing", eventName = "hit", conditionEvent = FsmEvent.GetFsmEvent("HIT"),
+                    eventFloat = new FsmFloat { UseVariable = true }, eventInt = new FsmInt { UseVariable = true },
+                    eventString = new FsmString { UseVariable = true }, loopCount = new FsmInt { UseVariable = true },
+                },
+                new HutongGames.PlayMaker.Actions.SpineSkeletonBoneAction
+                {
+                    gameObject = Host.Target(bone.gameObject), setMode = true, mode = SkeletonUtilityBone.Mode.Override,
+                    position = new FsmBool { UseVariable = true }, zPosition = new FsmBool { UseVariable = true }, rotation = false,
+                    scale = new FsmBool { UseVariable = true }, flip = new FsmBool { UseVariable = true },
+                    overrideAlpha = 0.5f, flipX = new FsmBool { UseVariable = true },
+                },
+            }, "HIT");
+            EngineLoop.RunFrame();
+            skeleton.state.SetAnimation(0, "swing", false);
+
+            Assert.True(Host.RunUntil(() => step.ActiveStateName == "STEP", 20));
+            Assert.Equal("Act", hit.ActiveStateName);
+            Assert.True(Host.RunUntil(() => hit.ActiveStateName == "HIT", 20));
+            Assert.Equal(SkeletonUtilityBone.Mode.Override, bone.mode);
+            Assert.False(bone.rotation);
+            Assert.Equal(0.5f, bone.overrideAlpha);
+        }
     }
 }
