@@ -70,6 +70,53 @@ namespace Storybook.Tests
         }
 
         [Fact]
+        public void SoundEventTriggerPlaysOnATaggedEnterAndStopsOnExit()
+        {
+            SoundComponent sound = Host.Sound("event:/Test/Splash", "Splash");
+            SoundEventTrigger trigger = Host.Build<SoundEventTrigger>(t =>
+            {
+                t.soundComponent = sound;
+                t.soundEventId = new ObjectId("Splash");
+                t.playEvent = FMODUnity.EmitterGameEvent.TriggerEnter2D;
+                t.stopEvent = FMODUnity.EmitterGameEvent.TriggerExit2D;
+                t.collisionTag = "Player";
+            });
+            EngineLoop.RunFrame();
+            Collider2D stone = new GameObject("Stone").AddComponent<BoxCollider2D>();
+            Collider2D hero = new GameObject("Hero").AddComponent<BoxCollider2D>();
+            hero.gameObject.tag = "Player";
+
+            trigger.SendMessage("OnTriggerEnter2D", stone);
+            Assert.False(sound.IsPlaying(new ObjectId("Splash")));
+            trigger.SendMessage("OnTriggerEnter2D", hero);
+            Assert.True(sound.IsPlaying(new ObjectId("Splash")));
+            trigger.SendMessage("OnTriggerExit2D", hero);
+            Assert.False(sound.IsPlaying(new ObjectId("Splash")));
+        }
+
+        [Fact]
+        public void AnimatorStateBehaviourPlaysOnEnterAndStopsOnExitThroughTheProxy()
+        {
+            SoundComponent sound = Host.Sound("event:/Test/Swing", "Swing");
+            Animator animator = Host.Build<SoundComponentAnimatorProxy>(p => p.soundComponent = sound).gameObject.AddComponent<Animator>();
+            animator.AddState("Idle");
+            animator.AddState("Attack");
+            animator.AddTransition("Idle", "Attack", "Attack");
+            animator.AddTransition(null, "Idle", "Rest");
+            Storybook.SoundEventPlay behaviour = animator.AddBehaviour<Storybook.SoundEventPlay>("Attack");
+            behaviour.soundEventId = new ObjectId("Swing");
+            behaviour.playEvent = Storybook.SoundEventPlay.StateMachineEvent.OnStateEnter;
+            behaviour.stopEvent = Storybook.SoundEventPlay.StateMachineEvent.OnStateExit;
+            EngineLoop.RunFrame();
+
+            animator.SetTrigger("Attack");
+            Assert.True(Host.RunUntil(() => sound.IsPlaying(new ObjectId("Swing")), 3));
+            animator.SetTrigger("Rest");
+            Assert.True(Host.RunUntil(() => !sound.IsPlaying(new ObjectId("Swing")), 3));
+            Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Idle"));
+        }
+
+        [Fact]
         public void AudioSystemPausesInGameSfxWithTheGameAndMutesOnFocusLoss()
         {
             GameState gameState = Host.Build<GameState>();
