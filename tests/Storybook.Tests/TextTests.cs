@@ -44,5 +44,48 @@ namespace Storybook.Tests
             Assert.Equal(1, changes);
             Assert.Null(localization.GetLocalizedString(new ObjectId("NO_SUCH_TEXT")));
         }
+    
+        [Fact]
+        public void MovieViewShowsTheLocalizedSubtitleOfTheVideoTimeAndExitsAtTheEnd()
+        {
+            Host.Build<PlatformSystem>();
+            Host.Build<LocalizationSystem>(l =>
+            {
+                l.fallbackLanguage = SystemLanguage.English;
+                l.AllLocalizations = new List<LocalizationData>
+                {
+                    new LocalizationData { language = SystemLanguage.English, items = new List<LocalizationItem> { new LocalizationItem("SUB_HELLO", "Hello"), new LocalizationItem("SUB_BYE", "Bye") } },
+                };
+            });
+            Subtitle subtitles = Host.Build<Subtitle>(s => Host.Set(s, "m_subsCSVDataList", new List<SubsCSVData>
+            {
+                new SubsCSVData { SubId = new ObjectId("SUB_HELLO"), Start = new Vector3(0, 0, 100), Duration = new Vector3(0, 0, 200) },
+                new SubsCSVData { SubId = new ObjectId("SUB_BYE"), Start = new Vector3(0, 0, 500), Duration = new Vector3(0, 0, 200) },
+            }));
+            TMPro.TextMeshProUGUI text = new GameObject("Subs").AddComponent<TMPro.TextMeshProUGUI>();
+            MovieViewController view = Host.Build<MovieViewController>(v =>
+            {
+                BrinoTec.Video.VideoPlayerAdapter player = v.gameObject.AddComponent<BrinoTec.Video.VideoPlayerAdapter>();
+                player.length = 0.9;
+                Host.Set(v, "m_movie", new StreamingAssetReference());
+                Host.Set(v, "m_videoPlayer", player);
+                Host.Set(v, "m_subtitleText", text);
+                Host.Set(v, "m_subtitles", subtitles);
+            });
+            BrinoTec.Video.VideoPlayerAdapter video = view.GetComponent<BrinoTec.Video.VideoPlayerAdapter>();
+            view.EnterAnimationFinished();
+
+            Assert.True(Host.RunUntil(() => video.time >= 0.2));
+            EngineLoop.RunFrame();
+            Assert.Equal("Hello", text.text);
+            Assert.True(Host.RunUntil(() => video.time >= 0.4));
+            EngineLoop.RunFrame();
+            Assert.Equal("", text.text);
+            Assert.True(Host.RunUntil(() => video.time >= 0.6));
+            EngineLoop.RunFrame();
+            Assert.Equal("Bye", text.text);
+            Assert.False(view.IsExiting);
+            Assert.True(Host.RunUntil(() => view.IsExiting, 30));
+        }
     }
 }
