@@ -10,11 +10,13 @@ namespace Storybook.Tests
         public TextTests()
         {
             Host.ResetWorld();
+            Host.ResetInput();
         }
 
         public void Dispose()
         {
             Host.ResetWorld();
+            Host.ResetInput();
         }
 
         [Fact]
@@ -86,6 +88,37 @@ namespace Storybook.Tests
             Assert.Equal("Bye", text.text);
             Assert.False(view.IsExiting);
             Assert.True(Host.RunUntil(() => view.IsExiting, 30));
+        }
+    
+        [Fact]
+        public void TextMeshLocalizerShowsTheLocaleTextAndDeviceIconsAndFollowsALocaleChange()
+        {
+            TMPro.TMP_SpriteAsset keys = ScriptableObject.CreateInstance<TMPro.TMP_SpriteAsset>();
+            InputDevice device = ScriptableObject.CreateInstance<InputDevice>();
+            Host.Set(device, "m_spriteAssetList", Host.ListOf(typeof(InputDevice), "BehaviourSpriteAsset", new object[] { "behaviour", InputDeviceBehaviour.KEYBOARD, "spriteAsset", keys }));
+            Host.BuildInputBoot(device);
+            Host.Build<TextPlatformIconsSytem>();
+            LocalizationSystem localization = Host.Build<LocalizationSystem>(l =>
+            {
+                l.fallbackLanguage = SystemLanguage.English;
+                l.AllLocalizations = new List<LocalizationData>
+                {
+                    new LocalizationData { language = SystemLanguage.English, items = new List<LocalizationItem> { new LocalizationItem("MENU_PLAY", "Start") } },
+                    new LocalizationData { language = SystemLanguage.French, fileName = "Localization.csv", items = new List<LocalizationItem>() },
+                };
+            });
+            EngineLoop.RunFrame();
+            TMPro.TextMeshProUGUI text = null;
+            Host.Build<TextMeshLocalizer>(t =>
+            {
+                text = t.gameObject.AddComponent<TMPro.TextMeshProUGUI>();
+                Host.Set(t, "m_textId", new ObjectId("MENU_PLAY"));
+            });
+
+            Assert.Equal("Start", text.text);
+            Assert.Same(keys, text.spriteAsset);
+            localization.SetCurrentLocale(SystemLanguage.French);
+            Assert.Equal("Play", text.text);
         }
     }
 }
