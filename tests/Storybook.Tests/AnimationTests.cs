@@ -130,5 +130,46 @@ namespace Storybook.Tests
             Assert.False(bone.rotation);
             Assert.Equal(0.5f, bone.overrideAlpha);
         }
+    
+        [Fact]
+        public void SetAnimationParametersAppliesEachSetterOnlyAtItsInstant()
+        {
+            Animator animator = new GameObject("Hero").AddComponent<Animator>();
+            animator.AddState("Idle");
+            animator.AddState("Jump");
+            animator.AddTransition("Idle", "Jump", "Jump");
+            animator.AddTransition("Jump", "Idle", "Land");
+            SetAnimationParameters setters = animator.AddBehaviour<SetAnimationParameters>("Jump");
+            setters.floatParameterList = new System.Collections.Generic.List<FloatAnimationParameter>
+            {
+                new FloatAnimationParameter { parameterName = new ObjectId("Lift"), value = 2.0f, setOnEnter = true },
+            };
+            setters.intParameterList = new System.Collections.Generic.List<IntAnimationParameter>
+            {
+                new IntAnimationParameter { parameterName = new ObjectId("Jumps"), value = 1, setOnExit = true },
+            };
+            setters.boolParameterList = new System.Collections.Generic.List<BoolAnimationParameter>
+            {
+                new BoolAnimationParameter { parameterName = new ObjectId("Airborne"), value = true, setOnEnter = true },
+            };
+            setters.triggerParameterList = new System.Collections.Generic.List<TriggerAnimationParameter>
+            {
+                new TriggerAnimationParameter { parameterName = new ObjectId("Land"), reset = true, setOnEnter = true },
+            };
+            EngineLoop.RunFrame();
+
+            animator.SetTrigger("Land");
+            animator.SetTrigger("Jump");
+            Host.RunUntil(() => false, 3);
+            Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Jump"));
+            Assert.Equal(2.0f, animator.GetFloat("Lift"));
+            Assert.True(animator.GetBool("Airborne"));
+            Assert.Equal(0, animator.GetInteger("Jumps"));
+
+            animator.SetTrigger("Land");
+            Host.RunUntil(() => false, 3);
+            Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Idle"));
+            Assert.Equal(1, animator.GetInteger("Jumps"));
+        }
     }
 }

@@ -117,6 +117,56 @@ namespace Storybook.Tests
         }
 
         [Fact]
+        public void SpineTrackAndEventSoundsPlayThroughTheForwarderAndStopOnCompletion()
+        {
+            SoundComponent sound = Host.Sound("event:/Test/Breath", "Breath");
+            FMODUnity.RuntimeManager.DefineEvent("event:/Test/Step", false, 0);
+            sound.soundEventList.Add(new SoundEventItem { id = new ObjectId("Step"), soundEvent = new SoundEvent { eventName = "event:/Test/Step", parameterList = new System.Collections.Generic.List<SoundEventParameter>() } });
+            sound.LoadCallback();
+            Spine.EventTimeline timeline = new Spine.EventTimeline(1);
+            timeline.SetFrame(0, new Spine.Event(0.04f, new Spine.EventData("step")));
+            Spine.ExposedList<Spine.Timeline> timelines = new Spine.ExposedList<Spine.Timeline>();
+            timelines.Add(timeline);
+            Spine.Unity.SkeletonDataAsset asset = Host.Skeleton();
+            asset.GetSkeletonData(true).Animations.Add(new Spine.Animation("walk", timelines, 0.2f));
+
+            GameObject walker = new GameObject("Walker");
+            walker.SetActive(false);
+            SkeletonAnimation skeleton = walker.AddComponent<SkeletonAnimation>();
+            skeleton.skeletonDataAsset = asset;
+            SkeletonAnimationSoundEvent trackSound = walker.AddComponent<SkeletonAnimationSoundEvent>();
+            Host.Set(trackSound, "soundComponent", sound);
+            Host.Set(trackSound, "soundEventId", new ObjectId("Breath"));
+            Host.Set(trackSound, "playEvent", SkeletonAnimationSoundEvent.SkeletonAnimationEvent.OnStart);
+            Host.Set(trackSound, "stopEvent", SkeletonAnimationSoundEvent.SkeletonAnimationEvent.OnComplete);
+            SpineEventSoundComponent eventSound = walker.AddComponent<SpineEventSoundComponent>();
+            eventSound.soundComponent = sound;
+            eventSound.eventId = new ObjectId("Surface");
+            eventSound.soundEventsList = new System.Collections.Generic.List<SpineEventSoundComponent.SpineEventSoundEvent>
+            {
+                new SpineEventSoundComponent.SpineEventSoundEvent { spineParameterId = new ObjectId("Grass"), soundEventId = new ObjectId("Step") },
+            };
+            EventParameters grass = new EventParameters();
+            grass.objectIdParameterList.Add(new EventObjectIdParameter { parameterId = new ObjectId("Surface"), value = new ObjectId("Grass") });
+            SpineEventForwarder forwarder = walker.AddComponent<SpineEventForwarder>();
+            forwarder.eventToForwardList = new System.Collections.Generic.List<SpineEventReceivers>
+            {
+                new SpineEventReceivers { eventName = new ObjectId("step"), spineEvent = new SpineEvent { parameters = grass, spineEventReceiverList = new EventWithParameters() } },
+            };
+            forwarder.eventToForwardList[0].spineEvent.spineEventReceiverList.AddListener(eventSound.Play);
+            SpineAudioEvents audioEvents = walker.AddComponent<SpineAudioEvents>();
+            audioEvents.eventPairs.Add(new SpineAudioEvents.EventPair { eventName = "step", onEvent = new UnityEngine.UI.Button.ButtonClickedEvent() });
+            audioEvents.eventPairs[0].onEvent.AddListener(() => forwarder.SendEvent("step"));
+            walker.SetActive(true);
+            EngineLoop.RunFrame();
+
+            skeleton.state.SetAnimation(0, "walk", false);
+            Assert.True(Host.RunUntil(() => sound.IsPlaying(new ObjectId("Breath")), 3));
+            Assert.True(Host.RunUntil(() => sound.IsPlaying(new ObjectId("Step")), 10));
+            Assert.True(Host.RunUntil(() => !sound.IsPlaying(new ObjectId("Breath")), 20));
+        }
+
+        [Fact]
         public void AudioSystemPausesInGameSfxWithTheGameAndMutesOnFocusLoss()
         {
             GameState gameState = Host.Build<GameState>();
