@@ -170,5 +170,74 @@ namespace Storybook.Tests
             Assert.True(Host.RunUntil(() => fsm.ActiveStateName == "TINTED", 20));
             Assert.Equal((Vector4)Color.white, material.GetProperty(new ObjectId("_color", ObjectId.Usage.Shader)).propValue);
         }
+    
+        [Fact]
+        public void OLOGfxEffectRunsFromOnToOffAndFreesItsPooledCopyAtTheEndState()
+        {
+            GameObject prefab = new GameObject("Shield");
+            prefab.SetActive(false);
+            Animator animator = prefab.AddComponent<Animator>();
+            animator.AddState("Hidden");
+            animator.AddState("Loop");
+            animator.AddState("Fade", 0.04f);
+            animator.AddState("End");
+            animator.AddTransition("Hidden", "Loop", "On");
+            animator.AddTransition("Loop", "Fade", "Off");
+            animator.AddTransition("Fade", "End");
+            prefab.AddComponent<SpriteRenderer>();
+            prefab.AddComponent<OLOGfxEffect>().animator = animator;
+            EffectSystem effects = Effects(prefab);
+
+            GameObject first = effects.SpawnOLOGfxEffect(new ObjectId("Shield"), new Vector3(1.0f, 2.0f, 0.0f), Quaternion.identity);
+            OLOGfxEffect effect = first.GetComponent<OLOGfxEffect>();
+            Host.RunUntil(() => false, 3);
+            Assert.True(effect.IsPlaying);
+            Assert.True(effect.animator.GetCurrentAnimatorStateInfo(0).IsName("Loop"));
+
+            effect.StopAnimation();
+            Assert.True(Host.RunUntil(() => !first.activeSelf, 20));
+            Assert.False(effect.IsPlaying);
+            Assert.Same(first, effects.SpawnOLOGfxEffect(new ObjectId("Shield"), Vector3.zero, Quaternion.identity));
+        }
+
+        [Fact]
+        public void StunEffectFollowsItsTargetAndIsFinishedOnceItsFadeOutTintEnds()
+        {
+            GameObject stars = new GameObject("Stars");
+            stars.SetActive(false);
+            StunEffect stun = stars.AddComponent<StunEffect>();
+            stun.FadeOutFx = new ObjectId("Fade");
+            GameObject fade = new GameObject("Fade");
+            fade.SetActive(false);
+            fade.AddComponent<TintEffect>().Items.Add(new Tint { StartColor = Color.white, TargetColor = Color.clear, Duration = 0.1f, Curve = AnimationCurve.Linear(0.0f, 0.0f, 1.0f, 1.0f) });
+            Host.Build<EffectSystem>(e => Host.Set(e, "m_effectPools", new List<ObjectPool>
+            {
+                new ObjectPool { prefab = stars, poolSize = 1 },
+                new ObjectPool { prefab = fade, poolSize = 1 },
+            }));
+            GameObject enemy = Host.At("Enemy", 4.0f, 2.0f);
+            MaterialProperties material = Host.Build<MaterialProperties>(m =>
+            {
+                m.gameObject.AddComponent<SpriteRenderer>();
+                Host.Set(m, "m_materialPropList", new List<MaterialProperties.MaterialProp>
+                {
+                    new MaterialProperties.MaterialProp { displayName = "_color", propName = "_color", propType = MaterialProperties.PropType.Color, propValue = Color.white },
+                });
+            });
+
+            StunEffect spawned = EffectSystem.Instance.SpawnStunEffect(new ObjectId("Stars"), enemy.transform);
+            spawned.materialProperty = material;
+            enemy.transform.position = new Vector3(6.0f, 2.0f, 0.0f);
+            EngineLoop.RunFrame();
+            Assert.Equal(enemy.transform.position, spawned.transform.position);
+            Assert.False(spawned.IsFinished());
+
+            spawned.FadeOut();
+            EngineLoop.RunFrame();
+            Assert.False(spawned.IsFinished());
+            Assert.True(Host.RunUntil(() => spawned.IsFinished(), 20));
+            spawned.Reset();
+            Assert.False(spawned.gameObject.activeSelf);
+        }
     }
 }
