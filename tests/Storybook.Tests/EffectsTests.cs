@@ -239,5 +239,26 @@ namespace Storybook.Tests
             spawned.Reset();
             Assert.False(spawned.gameObject.activeSelf);
         }
+    
+        [Fact]
+        public void ParticlesOnPathFlyFromStartToEndInTheTimeAndStopEmittingThere()
+        {
+            GameObject prefab = new GameObject("Soul");
+            prefab.SetActive(false);
+            PathFollower follower = prefab.AddComponent<PathFollower>();
+            follower.particle = prefab.AddComponent<ParticleSystem>();
+            EffectSystem effects = Effects(prefab);
+
+            Transform soul = effects.SpawnParticlesOnPath(new ObjectId("Soul"), new Vector3(0.0f, 0.0f, 0.0f), new Vector3(10.0f, 0.0f, 0.0f), 0.2f);
+            PathFollower spawned = soul.GetComponent<PathFollower>();
+            Assert.Equal(Vector3.zero, soul.position);
+            Assert.True(spawned.particle.isEmitting);
+            EngineLoop.RunFrame();
+            Assert.NotEqual(Vector3.zero, soul.position);
+
+            Assert.True(Host.RunUntil(() => !spawned.enabled, 20));
+            Assert.Equal(new Vector3(10.0f, 0.0f, 0.0f), soul.position);
+            Assert.False(spawned.particle.isEmitting);
+        }
     }
 }
