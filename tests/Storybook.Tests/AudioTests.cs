@@ -167,6 +167,28 @@ namespace Storybook.Tests
         }
 
         [Fact]
+        public void VideoPlayerSoundEventPlaysWithTheVideoAndStopsAtItsEnd()
+        {
+            SoundComponent sound = Host.Sound("event:/Test/Score", "Score");
+            BrinoTec.Video.VideoPlayerAdapter video = null;
+            Host.Build<VideoPlayerSoundEvent>(v =>
+            {
+                video = v.gameObject.AddComponent<BrinoTec.Video.VideoPlayerAdapter>();
+                video.length = 0.1;
+                Host.Set(v, "videoPlayer", video);
+                Host.Set(v, "soundComponent", sound);
+                Host.Set(v, "soundEventId", new ObjectId("Score"));
+                Host.Set(v, "playEvent", VideoPlayerSoundEvent.VideoPlayerEvent.Started);
+                Host.Set(v, "stopEvent", VideoPlayerSoundEvent.VideoPlayerEvent.LoopPointReached);
+            });
+
+            Assert.True(Host.RunUntil(() => video.isPlaying, 3));
+            Assert.True(sound.IsPlaying(new ObjectId("Score")));
+            Assert.True(Host.RunUntil(() => !video.isPlaying, 20));
+            Assert.False(sound.IsPlaying(new ObjectId("Score")));
+        }
+
+        [Fact]
         public void AudioSystemPausesInGameSfxWithTheGameAndMutesOnFocusLoss()
         {
             GameState gameState = Host.Build<GameState>();
