@@ -171,5 +171,40 @@ namespace Storybook.Tests
             Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Idle"));
             Assert.Equal(1, animator.GetInteger("Jumps"));
         }
+    
+        private class HitReceiver : AnimationEventReceiver
+        {
+            public readonly System.Collections.Generic.List<int> Heard = new System.Collections.Generic.List<int>();
+
+            public override void OnAnimationEvent(ObjectId eventId)
+            {
+                Heard.Add(eventId.Id);
+            }
+        }
+
+        [Fact]
+        public void AnimationEventForwarderHandsAClipsEventToItsReceiversOnItsUpdate()
+        {
+            HitReceiver receiver = new GameObject("Receiver").AddComponent<HitReceiver>();
+            AnimationEventForwarder forwarder = Host.Build<AnimationEventForwarder>(f =>
+            {
+                f.eventToForwardList = new System.Collections.Generic.List<AnimationReceiver>
+                {
+                    new AnimationReceiver { eventName = new ObjectId("Hit"), animationEventReceiverList = new System.Collections.Generic.List<AnimationEventReceiver> { receiver } },
+                };
+                Animator animator = f.gameObject.AddComponent<Animator>();
+                animator.AddState(0, "Idle");
+                AnimationClip swing = animator.AddState(0, "Swing", 0.1f);
+                animator.AddTransition("Idle", "Swing", "Swing");
+                swing.AddEvent(new AnimationEvent { time = 0.02f, functionName = "SendEvent", stringParameter = "Miss" });
+                swing.AddEvent(new AnimationEvent { time = 0.04f, functionName = "SendEvent", stringParameter = "Hit" });
+            });
+            EngineLoop.RunFrame();
+
+            forwarder.GetComponent<Animator>().SetTrigger("Swing");
+            Assert.True(Host.RunUntil(() => receiver.Heard.Count > 0, 10));
+            Host.RunUntil(() => false, 5);
+            Assert.Equal(new[] { new ObjectId("Hit").Id }, receiver.Heard);
+        }
     }
 }
