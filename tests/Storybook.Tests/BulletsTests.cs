@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using HutongGames.PlayMaker;
 using HutongGames.PlayMaker.Actions;
 using Storybook.BulletSystem;
@@ -118,6 +119,92 @@ namespace Storybook.Tests
 
             Host.Fsm("Clear", new DisableAllBullets()).SendEvent("GO");
             Assert.Empty(Object.FindObjectsOfType<StraightFireBullet>());
+        }
+
+        /// <summary>A bullet prefab (inactive, as an asset is) with its body, trigger box and an animator going loop to crash on HitTrigger.</summary>
+        private static T Prefab<T>(string name, Action<T> setup) where T : BaseBullet
+        {
+            GameObject prefab = new GameObject(name);
+            prefab.SetActive(false);
+            Rigidbody2D body = prefab.AddComponent<Rigidbody2D>();
+            body.gravityScale = 0f;
+            BoxCollider2D box = prefab.AddComponent<BoxCollider2D>();
+            box.isTrigger = true;
+            Animator animator = prefab.AddComponent<Animator>();
+            animator.AddState("loop", 1f);
+            animator.AddState("crash", 0.1f);
+            animator.AddTransition("loop", "crash", "HitTrigger");
+            T bullet = prefab.AddComponent<T>();
+            bullet.BodyComponent = body;
+            bullet.ColliderComponent = box;
+            bullet.AnimatorComponent = animator;
+            bullet.bulletAttack = Host.Attack<AttackTecnique>(3f);
+            bullet.gameEventObserver = new GameEventObserver();
+            setup(bullet);
+            return bullet;
+        }
+
+        private static T FsmParams<T>(T p, Vector3 from, Vector3 to) where T : FSMBaseFireParams
+        {
+            p.origin = new FsmGameObject();
+            p.target = new FsmGameObject();
+            p.originPosition = new FsmVector3 { Value = from };
+            p.originRotation = 0f;
+            p.targetPosition = new FsmVector3 { Value = to };
+            p.targetRotation = 0f;
+            p.immediateRespawn = false;
+            return p;
+        }
+
+        private static T Live<T>() where T : Component
+        {
+            T[] all = Object.FindObjectsOfType<T>();
+            return all.Length > 0 ? all[0] : null;
+        }
+
+        [Fact]
+        public void ArrowFireActionShootsAnArrowThatSticksInWhatItHitsHurtingOnlyItsLayer()
+        {
+            Host.Bullets(2, Prefab<ArrowBullet>("Arrow", a =>
+            {
+                a.collisionLayerMask = 1 << HERO;
+                a.deactivationStateId = new ObjectId("crash", ObjectId.Usage.Animator);
+                a.defaultParameters = new ArrowFireParams { speed = 5f, maxDistance = 1f, TargetPosition = Vector3.right };
+            }).gameObject);
+            List<float> hits = new List<float>();
+            Character hero = Host.Target("Hero", HERO, new Vector2(4f, 0f), hits);
+            Character crate = Host.Target("Crate", HERO + 1, new Vector2(4f, 0f), hits);
+            ArrowFireActionScript fire = new ArrowFireActionScript { toSpawn = "Arrow", usePrefabParameters = false };
+            fire.parameters = FsmParams(new FsmArrowFireParamsWithTransform { speed = 10f, maxDistance = 50f }, Vector3.zero, new Vector3(0f, 4f, 0f));
+            PlayMakerFSM fsm = Host.Fsm("Fire", fire);
+            fsm.SendEvent("GO");
+
+            ArrowBullet arrow = Live<ArrowBullet>();
+            EngineLoop.RunFrame();
+            Assert.Equal(10f, arrow.BodyComponent.velocity.y, 3);
+            Assert.True(arrow.transform.position.y > 0.1f);
+
+            // A crate off the arrow's layer stops it without harm; the arrow hangs in it until its crash state.
+            Physics2DHost.SendTrigger(ContactPhase2D.Enter, arrow.ColliderComponent, crate.GetComponent<Collider2D>());
+            Assert.Empty(hits);
+            Assert.Equal(Vector2.zero, arrow.BodyComponent.velocity);
+            Assert.Same(crate.transform, arrow.transform.parent.parent);
+            Assert.True(Host.RunUntil(() => !arrow.gameObject.activeSelf, 20));
+            Assert.NotSame(crate.transform, arrow.transform.parent);
+
+            fsm.SendEvent("BACK");
+            fsm.SendEvent("GO");
+            arrow = Live<ArrowBullet>();
+            Physics2DHost.SendTrigger(ContactPhase2D.Enter, arrow.ColliderComponent, hero.GetComponent<Collider2D>());
+            Assert.Equal(new[] { 3f }, hits);
+
+            // With the prefab's parameters it ends at its max distance.
+            fire.usePrefabParameters = true;
+            fsm.SendEvent("BACK");
+            fsm.SendEvent("GO");
+            arrow = Live<ArrowBullet>();
+            Assert.True(Host.RunUntil(() => !arrow.gameObject.activeSelf, 80));
+            Assert.InRange(arrow.transform.position.magnitude, 0.9f, 1.3f);
         }
     }
 }
