@@ -206,5 +206,65 @@ namespace Storybook.Tests
             Assert.True(Host.RunUntil(() => !arrow.gameObject.activeSelf, 80));
             Assert.InRange(arrow.transform.position.magnitude, 0.9f, 1.3f);
         }
+
+        private static AcidBullet AcidPrefab()
+        {
+            return Prefab<AcidBullet>("Acid", a =>
+            {
+                a.MeshRendererComponent = a.gameObject.AddComponent<MeshRenderer>();
+                a.boundingBoxUpdater = a.gameObject.AddComponent<BoundingBoxUpdater>();
+                GameObject damageBox = new GameObject("bbox_damage");
+                damageBox.transform.SetParent(a.transform, false);
+                damageBox.transform.localScale = new Vector3(2f, 2f, 1f);
+                a.bulletAttack.maxTargetAttack = 4;
+                a.collisionMaskLayer = 1 << HERO;
+                a.waitForAnimationState = "crash";
+            });
+        }
+
+        [Fact]
+        public void AcidFireActionSendsACloudThatStopsAtItsRangeHurtsItsLayerEachIntervalAndEndsOnItsTimer()
+        {
+            Host.Bullets(1, AcidPrefab().gameObject);
+            List<float> hits = new List<float>();
+            List<float> enemyHits = new List<float>();
+            Host.Target("Hero", HERO, new Vector2(0.5f, 0f), hits);
+            Host.Target("Enemy", HERO + 1, new Vector2(0.5f, 0f), enemyHits);
+            AcidFireActionScript fire = new AcidFireActionScript { toSpawn = "Acid", usePrefabParameters = false };
+            fire.parameters = FsmParams(new FsmAcidFireParamsWithTransform { timer = 1f, damageTimeInterval = 0.3f, maxDistance = 0.5f, speed = 5f, scale = 1f }, Vector3.zero, Vector3.right);
+            Host.Fsm("Fire", fire).SendEvent("GO");
+
+            AcidBullet acid = Live<AcidBullet>();
+            Assert.Equal(5f, acid.BodyComponent.velocity.x);
+            for (int i = 0; i < 10; i++) { EngineLoop.RunFrame(); }
+            Assert.Equal(Vector2.zero, acid.BodyComponent.velocity);
+            Assert.InRange(acid.transform.position.x, 0.4f, 0.7f);
+            Assert.True(Host.RunUntil(() => !acid.gameObject.activeSelf, 80));
+            Assert.Equal(new[] { 3f, 3f, 3f, 3f }, hits);
+            Assert.Empty(enemyHits);
+        }
+
+        [Fact]
+        public void FiringComponentsFireTheirKindWithTheirOwnParameters()
+        {
+            Host.Bullets(1, AcidPrefab().gameObject, Prefab<ArrowBullet>("Arrow", a => a.defaultParameters = new ArrowFireParams()).gameObject,
+                Prefab<BombBullet>("Bomb", b => { b.defaultParameters = new BombFireParams(); b.BodyComponent.gravityScale = 1f; }).gameObject,
+                Prefab<StraightWithExplosionBullet>("Rocket", r => r.defaultParameters = new StraightBulletExplosionParams()).gameObject);
+            ArrowFire bow = Host.Build<ArrowFire>(f => { f.bulletId = new ObjectId("Arrow", ObjectId.Usage.Animator); f.arrowFireParams = new ArrowFireParams { speed = 6f, maxDistance = 9f, TargetPosition = Vector3.up }; });
+            AcidFire spitter = Host.Build<AcidFire>(f => { f.bulletId = new ObjectId("Acid", ObjectId.Usage.Animator); f.acidFireParameters = new AcidFireParams { speed = 2f, maxDistance = 9f, timer = 5f, TargetPosition = Vector3.left }; });
+            BombFire mortar = Host.Build<BombFire>(f => { f.bulletId = new ObjectId("Bomb", ObjectId.Usage.Animator); f.bombFireParams = new BombFireParams { desiredlaunchAngle = 45f, maxLaunchAngle = 60f, maxSpeed = 20f, TargetPosition = new Vector3(4f, 0f, 0f) }; });
+            StraightBulletExplosionFire launcher = Host.Build<StraightBulletExplosionFire>(f => { f.bulletId = new ObjectId("Rocket", ObjectId.Usage.Animator); f.straightBulletExplosionParams = new StraightBulletExplosionParams { speed = 3f, maxDistance = 9f, TargetPosition = Vector3.down }; });
+            EngineLoop.RunFrame();
+
+            bow.DoFire();
+            spitter.DoFire();
+            mortar.DoFire();
+            launcher.DoFire();
+            Assert.Equal(new Vector2(0f, 6f), Live<ArrowBullet>().BodyComponent.velocity);
+            Assert.Equal(new Vector2(-2f, 0f), Live<AcidBullet>().BodyComponent.velocity);
+            Assert.Equal(new Vector2(0f, -3f), Live<StraightWithExplosionBullet>().BodyComponent.velocity);
+            Vector2 lob = Live<BombBullet>().BodyComponent.velocity;
+            Assert.True(lob.x > 0f && lob.y > 0f, lob.ToString());
+        }
     }
 }
