@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using HutongGames.PlayMaker;
+using Storybook.Behaviours;
 using Storybook.Triggers;
 using Storybook.Triggers.Actions;
 using Storybook.Triggers.Base;
@@ -21,6 +22,7 @@ namespace Storybook.Tests
         public void Dispose()
         {
             Host.ResetWorld();
+            Host.ResetInput();
         }
 
         /// <summary>A listener FSM: Outside --TriggerEntered--> Inside --TriggerExit--> Outside; a second TriggerEntered goes to Again.</summary>
@@ -254,6 +256,117 @@ namespace Storybook.Tests
             Physics2DHost.SendTrigger(ContactPhase2D.Stay, own, hero);
             Physics2DHost.SendTrigger(ContactPhase2D.Exit, own, hero);
             Assert.Equal(new[] { "enter Hero", "exit Hero" }, seen);
+        }
+
+        /// <summary>
+        /// A lever over the input boot: its animator goes off -> activate -> on and on -> deactivate -> off
+        /// (on -> rumble on RumbleToOff), the activate and deactivate states telling their exit; its
+        /// interaction area is a trigger box with its icons.
+        /// </summary>
+        private static LeverTrigger Lever(TriggerListener listener, float timer, bool oneTime)
+        {
+            Host.BuildInputBoot();
+            Host.Build<CoroutineSystem>();
+            Host.Build<LevelSystem>();
+            Host.Build<BrigadeInputManager>(b =>
+            {
+                b.testudoTimedInteraction = new AxisButtonTimedInteraction();
+                b.cometTimedInteraction = new AxisButtonTimedInteraction();
+                b.timeFreezingTimedInteraction = new AxisButtonTimedInteraction();
+                b.dashTimedInteraction = new AxisButtonTimedInteraction();
+                b.teleportTimedInteraction = new AxisButtonTimedInteraction();
+            });
+            EnteringAreaBehaviour area = Host.Build<EnteringAreaBehaviour>(e =>
+            {
+                e.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
+                e.interactionIcon = new InteractionIcon { HUDSoundComponentId = new ObjectId() };
+                e.interactionIcon.iconInteractionKeyboard = new GameObject("Key").AddComponent<Animator>();
+                e.interactionIcon.iconInteractionPS4 = new GameObject("PS4").AddComponent<Animator>();
+                e.interactionIcon.iconInteractionXBOX = new GameObject("Xbox").AddComponent<Animator>();
+                e.interactionIcon.iconInteractionSWITCH = new GameObject("Switch").AddComponent<Animator>();
+            }, "LeverArea");
+            LeverTrigger lever = Host.Build<LeverTrigger>(l =>
+            {
+                Animator animator = l.GetComponent<Animator>();
+                foreach (string state in new[] { "off", "activate", "on", "deactivate", "rumble" })
+                {
+                    animator.AddState(state, 0.1f);
+                }
+                animator.AddTransition("off", "activate", "Activate");
+                animator.AddTransition("activate", "on");
+                animator.AddTransition("on", "deactivate", "Deactivate");
+                animator.AddTransition("rumble", "deactivate", "Deactivate");
+                animator.AddTransition("deactivate", "off");
+                animator.AddTransition("on", "rumble", "RumbleToOff");
+                animator.AddBehaviour<StorybookAnimationStateBehaviour>("activate");
+                animator.AddBehaviour<StorybookAnimationStateBehaviour>("deactivate");
+                l.enteringAreaBehaviour = area;
+                l.gameObserver = Host.Observer();
+                l.listeners = new List<TriggerListener> { listener };
+                l.timer = timer;
+                l.oneTime = oneTime;
+                l.disableTimeAfterInteraction = 0.2f;
+            });
+            EngineLoop.RunFrame();
+            return lever;
+        }
+
+        /// <summary>The brigade's interaction button pressed for one frame.</summary>
+        private static void Interact()
+        {
+            BrigadeInputManager.Instance.Interaction = true;
+            EngineLoop.RunFrame();
+            BrigadeInputManager.Instance.Interaction = false;
+        }
+
+        private static bool IsIn(LeverTrigger lever, string state)
+        {
+            return lever.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName(state);
+        }
+
+        [Fact]
+        public void LeverFlippedInsideItsAreaSendsItsFsmEventAndRevertsOnItsTimer()
+        {
+            FSMTriggerListener listener = Listener(out PlayMakerFSM fsm);
+            LeverTrigger lever = Lever(listener, 0.5f, false);
+            Collider2D area = lever.enteringAreaBehaviour.GetComponent<Collider2D>();
+
+            Interact();
+            EngineLoop.RunFrames(10);
+            Assert.Equal("Outside", fsm.ActiveStateName);
+
+            Physics2DHost.SendTrigger(ContactPhase2D.Enter, area, Hero());
+            Interact();
+            Assert.False(area.enabled);
+            Assert.True(Host.RunUntil(() => fsm.ActiveStateName == "Inside", 20));
+            Assert.True(IsIn(lever, "on") || IsIn(lever, "rumble"));
+
+            Assert.True(Host.RunUntil(() => fsm.ActiveStateName == "Outside", 60));
+            Assert.True(IsIn(lever, "off"));
+            Assert.True(Host.RunUntil(() => area.enabled, 20));
+        }
+
+        [Fact]
+        public void OneTimeLeverWaitsOutItsCooldownThenStaysWhereItWasPut()
+        {
+            FSMTriggerListener listener = Listener(out PlayMakerFSM fsm);
+            LeverTrigger lever = Lever(listener, 0f, true);
+            Collider2D area = lever.enteringAreaBehaviour.GetComponent<Collider2D>();
+            Physics2DHost.SendTrigger(ContactPhase2D.Enter, area, Hero());
+
+            Interact();
+            EngineLoop.RunFrames(3);
+            Interact();
+            Assert.True(Host.RunUntil(() => fsm.ActiveStateName == "Inside", 20));
+            EngineLoop.RunFrames(20);
+            Assert.True(IsIn(lever, "on"));
+            Assert.Equal("Inside", fsm.ActiveStateName);
+
+            // Used once: its area stays shut and a new press leaves it on.
+            Assert.False(area.enabled);
+            Interact();
+            EngineLoop.RunFrames(20);
+            Assert.True(IsIn(lever, "on"));
         }
     }
 }
