@@ -266,5 +266,35 @@ namespace Storybook.Tests
             Vector2 lob = Live<BombBullet>().BodyComponent.velocity;
             Assert.True(lob.x > 0f && lob.y > 0f, lob.ToString());
         }
+
+        [Fact]
+        public void ArrowAndAcidTrapsFireTheirBulletAtTheirFrequencyReachingTheirTarget()
+        {
+            Host.Bullets(2, AcidPrefab().gameObject, Prefab<ArrowBullet>("Arrow", a => a.defaultParameters = new ArrowFireParams()).gameObject);
+            ArrowBulletTrap bow = Host.Build<ArrowBulletTrap>(t =>
+            {
+                t.BulletId = new ObjectId("Arrow", ObjectId.Usage.Animator);
+                t.Activate = true;
+                t.FrequencyMin = t.FrequencyMax = 10f;
+                t.GameObserver = new GameEventObserver();
+                t.Params = new ArrowFireParams { speed = 10f, TargetPosition = new Vector3(0f, 3f, 0f) };
+            });
+            AcidBulletTrap spitter = Host.Build<AcidBulletTrap>(t =>
+            {
+                t.BulletId = new ObjectId("Acid", ObjectId.Usage.Animator);
+                t.Activate = true;
+                t.FrequencyMin = t.FrequencyMax = 10f;
+                t.GameObserver = new GameEventObserver();
+                t.Params = new AcidFireParams { speed = 1f, timer = 5f, TargetPosition = new Vector3(-2f, 0f, 0f) };
+            });
+            EngineLoop.RunFrames(7);
+
+            Assert.Equal(3f, bow.Params.maxDistance);
+            Assert.Equal(2f, spitter.Params.maxDistance);
+            Assert.Equal(2, Object.FindObjectsOfType<AcidBullet>().Length);
+            Assert.Equal(2, Object.FindObjectsOfType<ArrowBullet>().Length);
+            Assert.Equal(new Vector2(0f, 10f), Live<ArrowBullet>().BodyComponent.velocity);
+            Assert.Equal(new Vector2(-1f, 0f), Live<AcidBullet>().BodyComponent.velocity);
+        }
     }
 }
