@@ -296,5 +296,20 @@ namespace Storybook.Tests
             Assert.Equal(new Vector2(0f, 10f), Live<ArrowBullet>().BodyComponent.velocity);
             Assert.Equal(new Vector2(-1f, 0f), Live<AcidBullet>().BodyComponent.velocity);
         }
+
+        [Fact]
+        public void ImmediateArrowFireStateShootsAnArrowAtItsTargetEveryTwentyFrames()
+        {
+            Host.Bullets(3, Prefab<ArrowBullet>("Arrow", a => a.defaultParameters = new ArrowFireParams()).gameObject);
+            GameObject target = new GameObject("Target");
+            target.transform.position = new Vector3(-3f, 0f, 0f);
+            Host.Fsm("Fire", new ImmediateArrowFireActionScript { toSpawn = "Arrow", target = target }).SendEvent("GO");
+
+            EngineLoop.RunFrames(20);
+            Assert.Single(Object.FindObjectsOfType<ArrowBullet>());
+            Assert.Equal(new Vector2(-5f, 0f), Live<ArrowBullet>().BodyComponent.velocity);
+            EngineLoop.RunFrames(20);
+            Assert.Equal(2, Object.FindObjectsOfType<ArrowBullet>().Length);
+        }
     }
 }
