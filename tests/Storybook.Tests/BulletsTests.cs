@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using HutongGames.PlayMaker;
 using HutongGames.PlayMaker.Actions;
 using Storybook.BulletSystem;
@@ -118,6 +119,197 @@ namespace Storybook.Tests
 
             Host.Fsm("Clear", new DisableAllBullets()).SendEvent("GO");
             Assert.Empty(Object.FindObjectsOfType<StraightFireBullet>());
+        }
+
+        /// <summary>A bullet prefab (inactive, as an asset is) with its body, trigger box and an animator going loop to crash on HitTrigger.</summary>
+        private static T Prefab<T>(string name, Action<T> setup) where T : BaseBullet
+        {
+            GameObject prefab = new GameObject(name);
+            prefab.SetActive(false);
+            Rigidbody2D body = prefab.AddComponent<Rigidbody2D>();
+            body.gravityScale = 0f;
+            BoxCollider2D box = prefab.AddComponent<BoxCollider2D>();
+            box.isTrigger = true;
+            Animator animator = prefab.AddComponent<Animator>();
+            animator.AddState("loop", 1f);
+            animator.AddState("crash", 0.1f);
+            animator.AddTransition("loop", "crash", "HitTrigger");
+            T bullet = prefab.AddComponent<T>();
+            bullet.BodyComponent = body;
+            bullet.ColliderComponent = box;
+            bullet.AnimatorComponent = animator;
+            bullet.bulletAttack = Host.Attack<AttackTecnique>(3f);
+            bullet.gameEventObserver = new GameEventObserver();
+            setup(bullet);
+            return bullet;
+        }
+
+        private static T FsmParams<T>(T p, Vector3 from, Vector3 to) where T : FSMBaseFireParams
+        {
+            p.origin = new FsmGameObject();
+            p.target = new FsmGameObject();
+            p.originPosition = new FsmVector3 { Value = from };
+            p.originRotation = 0f;
+            p.targetPosition = new FsmVector3 { Value = to };
+            p.targetRotation = 0f;
+            p.immediateRespawn = false;
+            return p;
+        }
+
+        private static T Live<T>() where T : Component
+        {
+            T[] all = Object.FindObjectsOfType<T>();
+            return all.Length > 0 ? all[0] : null;
+        }
+
+        [Fact]
+        public void ArrowFireActionShootsAnArrowThatSticksInWhatItHitsHurtingOnlyItsLayer()
+        {
+            Host.Bullets(2, Prefab<ArrowBullet>("Arrow", a =>
+            {
+                a.collisionLayerMask = 1 << HERO;
+                a.deactivationStateId = new ObjectId("crash", ObjectId.Usage.Animator);
+                a.defaultParameters = new ArrowFireParams { speed = 5f, maxDistance = 1f, TargetPosition = Vector3.right };
+            }).gameObject);
+            List<float> hits = new List<float>();
+            Character hero = Host.Target("Hero", HERO, new Vector2(4f, 0f), hits);
+            Character crate = Host.Target("Crate", HERO + 1, new Vector2(4f, 0f), hits);
+            ArrowFireActionScript fire = new ArrowFireActionScript { toSpawn = "Arrow", usePrefabParameters = false };
+            fire.parameters = FsmParams(new FsmArrowFireParamsWithTransform { speed = 10f, maxDistance = 50f }, Vector3.zero, new Vector3(0f, 4f, 0f));
+            PlayMakerFSM fsm = Host.Fsm("Fire", fire);
+            fsm.SendEvent("GO");
+
+            ArrowBullet arrow = Live<ArrowBullet>();
+            EngineLoop.RunFrame();
+            Assert.Equal(10f, arrow.BodyComponent.velocity.y, 3);
+            Assert.True(arrow.transform.position.y > 0.1f);
+
+            // A crate off the arrow's layer stops it without harm; the arrow hangs in it until its crash state.
+            Physics2DHost.SendTrigger(ContactPhase2D.Enter, arrow.ColliderComponent, crate.GetComponent<Collider2D>());
+            Assert.Empty(hits);
+            Assert.Equal(Vector2.zero, arrow.BodyComponent.velocity);
+            Assert.Same(crate.transform, arrow.transform.parent.parent);
+            Assert.True(Host.RunUntil(() => !arrow.gameObject.activeSelf, 20));
+            Assert.NotSame(crate.transform, arrow.transform.parent);
+
+            fsm.SendEvent("BACK");
+            fsm.SendEvent("GO");
+            arrow = Live<ArrowBullet>();
+            Physics2DHost.SendTrigger(ContactPhase2D.Enter, arrow.ColliderComponent, hero.GetComponent<Collider2D>());
+            Assert.Equal(new[] { 3f }, hits);
+
+            // With the prefab's parameters it ends at its max distance.
+            fire.usePrefabParameters = true;
+            fsm.SendEvent("BACK");
+            fsm.SendEvent("GO");
+            arrow = Live<ArrowBullet>();
+            Assert.True(Host.RunUntil(() => !arrow.gameObject.activeSelf, 80));
+            Assert.InRange(arrow.transform.position.magnitude, 0.9f, 1.3f);
+        }
+
+        private static AcidBullet AcidPrefab()
+        {
+            return Prefab<AcidBullet>("Acid", a =>
+            {
+                a.MeshRendererComponent = a.gameObject.AddComponent<MeshRenderer>();
+                a.boundingBoxUpdater = a.gameObject.AddComponent<BoundingBoxUpdater>();
+                GameObject damageBox = new GameObject("bbox_damage");
+                damageBox.transform.SetParent(a.transform, false);
+                damageBox.transform.localScale = new Vector3(2f, 2f, 1f);
+                a.bulletAttack.maxTargetAttack = 4;
+                a.collisionMaskLayer = 1 << HERO;
+                a.waitForAnimationState = "crash";
+            });
+        }
+
+        [Fact]
+        public void AcidFireActionSendsACloudThatStopsAtItsRangeHurtsItsLayerEachIntervalAndEndsOnItsTimer()
+        {
+            Host.Bullets(1, AcidPrefab().gameObject);
+            List<float> hits = new List<float>();
+            List<float> enemyHits = new List<float>();
+            Host.Target("Hero", HERO, new Vector2(0.5f, 0f), hits);
+            Host.Target("Enemy", HERO + 1, new Vector2(0.5f, 0f), enemyHits);
+            AcidFireActionScript fire = new AcidFireActionScript { toSpawn = "Acid", usePrefabParameters = false };
+            fire.parameters = FsmParams(new FsmAcidFireParamsWithTransform { timer = 1f, damageTimeInterval = 0.3f, maxDistance = 0.5f, speed = 5f, scale = 1f }, Vector3.zero, Vector3.right);
+            Host.Fsm("Fire", fire).SendEvent("GO");
+
+            AcidBullet acid = Live<AcidBullet>();
+            Assert.Equal(5f, acid.BodyComponent.velocity.x);
+            for (int i = 0; i < 10; i++) { EngineLoop.RunFrame(); }
+            Assert.Equal(Vector2.zero, acid.BodyComponent.velocity);
+            Assert.InRange(acid.transform.position.x, 0.4f, 0.7f);
+            Assert.True(Host.RunUntil(() => !acid.gameObject.activeSelf, 80));
+            Assert.Equal(new[] { 3f, 3f, 3f, 3f }, hits);
+            Assert.Empty(enemyHits);
+        }
+
+        [Fact]
+        public void FiringComponentsFireTheirKindWithTheirOwnParameters()
+        {
+            Host.Bullets(1, AcidPrefab().gameObject, Prefab<ArrowBullet>("Arrow", a => a.defaultParameters = new ArrowFireParams()).gameObject,
+                Prefab<BombBullet>("Bomb", b => { b.defaultParameters = new BombFireParams(); b.BodyComponent.gravityScale = 1f; }).gameObject,
+                Prefab<StraightWithExplosionBullet>("Rocket", r => r.defaultParameters = new StraightBulletExplosionParams()).gameObject);
+            ArrowFire bow = Host.Build<ArrowFire>(f => { f.bulletId = new ObjectId("Arrow", ObjectId.Usage.Animator); f.arrowFireParams = new ArrowFireParams { speed = 6f, maxDistance = 9f, TargetPosition = Vector3.up }; });
+            AcidFire spitter = Host.Build<AcidFire>(f => { f.bulletId = new ObjectId("Acid", ObjectId.Usage.Animator); f.acidFireParameters = new AcidFireParams { speed = 2f, maxDistance = 9f, timer = 5f, TargetPosition = Vector3.left }; });
+            BombFire mortar = Host.Build<BombFire>(f => { f.bulletId = new ObjectId("Bomb", ObjectId.Usage.Animator); f.bombFireParams = new BombFireParams { desiredlaunchAngle = 45f, maxLaunchAngle = 60f, maxSpeed = 20f, TargetPosition = new Vector3(4f, 0f, 0f) }; });
+            StraightBulletExplosionFire launcher = Host.Build<StraightBulletExplosionFire>(f => { f.bulletId = new ObjectId("Rocket", ObjectId.Usage.Animator); f.straightBulletExplosionParams = new StraightBulletExplosionParams { speed = 3f, maxDistance = 9f, TargetPosition = Vector3.down }; });
+            EngineLoop.RunFrame();
+
+            bow.DoFire();
+            spitter.DoFire();
+            mortar.DoFire();
+            launcher.DoFire();
+            Assert.Equal(new Vector2(0f, 6f), Live<ArrowBullet>().BodyComponent.velocity);
+            Assert.Equal(new Vector2(-2f, 0f), Live<AcidBullet>().BodyComponent.velocity);
+            Assert.Equal(new Vector2(0f, -3f), Live<StraightWithExplosionBullet>().BodyComponent.velocity);
+            Vector2 lob = Live<BombBullet>().BodyComponent.velocity;
+            Assert.True(lob.x > 0f && lob.y > 0f, lob.ToString());
+        }
+
+        [Fact]
+        public void ArrowAndAcidTrapsFireTheirBulletAtTheirFrequencyReachingTheirTarget()
+        {
+            Host.Bullets(2, AcidPrefab().gameObject, Prefab<ArrowBullet>("Arrow", a => a.defaultParameters = new ArrowFireParams()).gameObject);
+            ArrowBulletTrap bow = Host.Build<ArrowBulletTrap>(t =>
+            {
+                t.BulletId = new ObjectId("Arrow", ObjectId.Usage.Animator);
+                t.Activate = true;
+                t.FrequencyMin = t.FrequencyMax = 10f;
+                t.GameObserver = new GameEventObserver();
+                t.Params = new ArrowFireParams { speed = 10f, TargetPosition = new Vector3(0f, 3f, 0f) };
+            });
+            AcidBulletTrap spitter = Host.Build<AcidBulletTrap>(t =>
+            {
+                t.BulletId = new ObjectId("Acid", ObjectId.Usage.Animator);
+                t.Activate = true;
+                t.FrequencyMin = t.FrequencyMax = 10f;
+                t.GameObserver = new GameEventObserver();
+                t.Params = new AcidFireParams { speed = 1f, timer = 5f, TargetPosition = new Vector3(-2f, 0f, 0f) };
+            });
+            EngineLoop.RunFrames(7);
+
+            Assert.Equal(3f, bow.Params.maxDistance);
+            Assert.Equal(2f, spitter.Params.maxDistance);
+            Assert.Equal(2, Object.FindObjectsOfType<AcidBullet>().Length);
+            Assert.Equal(2, Object.FindObjectsOfType<ArrowBullet>().Length);
+            Assert.Equal(new Vector2(0f, 10f), Live<ArrowBullet>().BodyComponent.velocity);
+            Assert.Equal(new Vector2(-1f, 0f), Live<AcidBullet>().BodyComponent.velocity);
+        }
+
+        [Fact]
+        public void ImmediateArrowFireStateShootsAnArrowAtItsTargetEveryTwentyFrames()
+        {
+            Host.Bullets(3, Prefab<ArrowBullet>("Arrow", a => a.defaultParameters = new ArrowFireParams()).gameObject);
+            GameObject target = new GameObject("Target");
+            target.transform.position = new Vector3(-3f, 0f, 0f);
+            Host.Fsm("Fire", new ImmediateArrowFireActionScript { toSpawn = "Arrow", target = target }).SendEvent("GO");
+
+            EngineLoop.RunFrames(20);
+            Assert.Single(Object.FindObjectsOfType<ArrowBullet>());
+            Assert.Equal(new Vector2(-5f, 0f), Live<ArrowBullet>().BodyComponent.velocity);
+            EngineLoop.RunFrames(20);
+            Assert.Equal(2, Object.FindObjectsOfType<ArrowBullet>().Length);
         }
     }
 }
