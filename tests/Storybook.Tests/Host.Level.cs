@@ -48,17 +48,34 @@ namespace Storybook.Tests
         public static void LoadLevel(string scene, Action build)
         {
             CoreFlowTests.BuildLoadingBoot();
-            if (LastUpdateObserver.Instance == null)
-            {
-                UnityEngine.Object.DontDestroyOnLoad(new GameObject("LastUpdateObserver").AddComponent<LastUpdateObserver>().gameObject);
-            }
-            SceneManager.SetSceneContent(scene, build);
+            GameObject systems = new GameObject("LevelSystems");
+            UnityEngine.Object.DontDestroyOnLoad(systems);
+            systems.AddComponent<LastUpdateObserver>();
+            systems.AddComponent<MainRespawnSystem>();
+            systems.AddComponent<CameraSystem.CameraSystem>().Camera = systems.AddComponent<Com.LuisPedroFonseca.ProCamera2D.ProCamera2D>();
+            bool built = false;
+            SceneManager.SetSceneContent(scene, () => { build(); built = true; });
             LevelSystem.Instance.SceneToLoad = scene;
             LevelSystem.Instance.DoLoadAsync();
-            if (!RunUntil(() => LevelSystem.Instance.IsLoadComplete() && SceneManager.GetActiveScene().name == scene))
+            if (!RunUntil(() => built && LevelSystem.Instance.IsLoadComplete()))
             {
                 throw new InvalidOperationException("The level " + scene + " did not load.");
             }
+        }
+
+        /// <summary>Activates the checkpoint of that name in the checkpoint system, as a RespawnPoint does.</summary>
+        public static void ActivateCheckpoint(string name)
+        {
+            GameObject point = new GameObject(name);
+            point.SetActive(false);
+            MainRespawnSystem.Instance.CheckpointSystem.PublishRespawnPoint(point.AddComponent<RespawnPoint>());
+            MainRespawnSystem.Instance.CheckpointSystem.TryActivate(new ObjectId(name));
+        }
+
+        /// <summary>The brigade respawns at the active checkpoint.</summary>
+        public static void RespawnAtCheckpoint()
+        {
+            MainRespawnSystem.Instance.CheckpointSystem.SignalRespawn(RespawnType.QUICK);
         }
     }
 }

@@ -104,5 +104,67 @@ namespace Storybook.Tests
             Assert.True(Host.RunUntil(() => ends == 1));
             Assert.Empty(Live());
         }
+
+        private static void KillAll()
+        {
+            foreach (Character c in Live())
+            {
+                c.SetDead(DeathType.NORMAL);
+            }
+        }
+
+        [Fact]
+        public void StartSpawnerWaveStateStartsEachManualWaveAndTheWavesLoop()
+        {
+            Arena arena = LoadArena(2, 1, 2, c => { c.ManualWaveSpawn = true; c.Loop = true; });
+            int completed = 0, ends = 0;
+            arena.coordinator.WaveCompletedEvent.spawnerWaveCompletedEvent.AddListener(p => completed++);
+            arena.coordinator.EndEvent.endSpawnerEvent.AddListener(p => ends++);
+            PlayMakerFSM director = Host.Build<PlayMakerFSM>(f =>
+            {
+                f.Fsm.AddState("Wait").AddTransition("NEXT", "Start");
+                FsmOwnerDefault target = new FsmOwnerDefault { OwnerOption = OwnerDefaultOption.SpecifyGameObject };
+                target.GameObject.Value = arena.coordinator.gameObject;
+                f.Fsm.AddState("Start", new StartSpawnerWave { spawnerCoordinatorGO = target }).AddTransition("FINISHED", "Wait");
+            });
+            Assert.False(Host.RunUntil(() => Live().Count > 0, 20));
+
+            float[] expected = { 10f, 20f, 10f };
+            for (int wave = 0; wave < expected.Length; wave++)
+            {
+                director.SendEvent("NEXT");
+                Assert.True(Host.RunUntil(() => Live().Count == 1));
+                Assert.Equal(expected[wave], Live()[0].transform.position.x);
+                KillAll();
+                Assert.True(Host.RunUntil(() => completed == wave + 1));
+                Assert.False(Host.RunUntil(() => Live().Count > 0, 10));
+            }
+            Assert.Equal(0, ends);
+        }
+
+        [Fact]
+        public void TriggeredCoordinatorIsSavedAtACheckpointAndRestoredOnRespawn()
+        {
+            Arena arena = LoadArena(1, 2, 2, c =>
+            {
+                c.isTriggered = true;
+                c.GameObserver.subscribeToCheckPointActivation = true;
+                c.GameObserver.subscribeToCheckPointRespawn = true;
+            });
+            Assert.False(Host.RunUntil(() => Live().Count > 0, 20));
+
+            arena.coordinator.Activate();
+            Assert.True(Host.RunUntil(() => Live().Count == 2));
+            Host.RespawnAtCheckpoint();
+            Assert.False(arena.coordinator.enabled);
+            Assert.Empty(Live());
+
+            arena.coordinator.Activate();
+            Assert.True(Host.RunUntil(() => Live().Count == 2));
+            Host.ActivateCheckpoint("Checkpoint1");
+            Host.RespawnAtCheckpoint();
+            Assert.True(arena.coordinator.enabled);
+            Assert.Equal(2, Live().Count);
+        }
     }
 }
