@@ -31,6 +31,9 @@ namespace Storybook.Tests
             character.animator = animator;
             character.deathEvent.deathEvent = new EventWithParameters();
             character.attackManager = go.AddComponent<AttackModuleManager>();
+            character.attackManager.comboAttackModuleUsable = false;
+            character.attackManager.elevatorCannonAttackModuleUsable = false;
+            character.attackManager.tapisCannonAttackModuleUsable = false;
             EnemyAnimationInput input = go.AddComponent<EnemyAnimationInput>();
             input.character = character;
             input.stunEffectList = new List<ObjectId>();
@@ -48,11 +51,7 @@ namespace Storybook.Tests
         public static void LoadLevel(string scene, Action build)
         {
             CoreFlowTests.BuildLoadingBoot();
-            GameObject systems = new GameObject("LevelSystems");
-            UnityEngine.Object.DontDestroyOnLoad(systems);
-            systems.AddComponent<LastUpdateObserver>();
-            systems.AddComponent<MainRespawnSystem>();
-            systems.AddComponent<CameraSystem.CameraSystem>().Camera = systems.AddComponent<Com.LuisPedroFonseca.ProCamera2D.ProCamera2D>();
+            BootLevelSystems();
             bool built = false;
             SceneManager.SetSceneContent(scene, () => { build(); built = true; });
             LevelSystem.Instance.SceneToLoad = scene;
@@ -61,6 +60,84 @@ namespace Storybook.Tests
             {
                 throw new InvalidOperationException("The level " + scene + " did not load.");
             }
+        }
+
+        /// <summary>The systems level objects register with: last update, respawn, camera.</summary>
+        public static void BootLevelSystems()
+        {
+            GameObject systems = new GameObject("LevelSystems");
+            UnityEngine.Object.DontDestroyOnLoad(systems);
+            systems.AddComponent<LastUpdateObserver>();
+            systems.AddComponent<MainRespawnSystem>();
+            systems.AddComponent<CameraSystem.CameraSystem>().Camera = systems.AddComponent<Com.LuisPedroFonseca.ProCamera2D.ProCamera2D>();
+        }
+
+        private static GameObject Child(GameObject parent, string name, Vector3 localPosition)
+        {
+            GameObject go = new GameObject(name);
+            go.transform.SetParent(parent.transform, false);
+            go.transform.localPosition = localPosition;
+            return go;
+        }
+
+        /// <summary>
+        /// An enemy shield as its prefab holds it, inactive: two side bodies each holding one
+        /// generator position, two generators on springs that swap places, damage and refill FSMs,
+        /// ShieldCoordinator and ShieldCharacterResetController.
+        /// </summary>
+        public static ShieldCoordinator ShieldPrefab(GameObject protectedEnemy, GameObject parent = null)
+        {
+            GameObject root = new GameObject("Shield");
+            root.SetActive(false);
+            if (parent != null)
+            {
+                root.transform.SetParent(parent.transform, false);
+            }
+            ShieldCoordinator shield = root.AddComponent<ShieldCoordinator>();
+            shield.protectedEnemy = protectedEnemy;
+            shield.positionList = new List<Transform>();
+            foreach (float side in new[] { -1f, 1f })
+            {
+                GameObject body = Child(root, side < 0 ? "LeftBody" : "RightBody", new Vector3(side, 0, 0));
+                body.AddComponent<CapsuleCollider2D>();
+                body.AddComponent<Rigidbody2D>();
+                ShieldBody shieldBody = body.AddComponent<ShieldBody>();
+                shieldBody.enabled = true;
+                if (side < 0) shield.leftBody = shieldBody; else shield.rightBody = shieldBody;
+                shield.positionList.Add(Child(body, "Position", new Vector3(0, 1, 0)).transform);
+            }
+            GameObject[] generators = new GameObject[2];
+            for (int i = 0; i < 2; i++)
+            {
+                generators[i] = Child(root, "Generator" + i, Vector3.zero);
+                generators[i].AddComponent<Rigidbody2D>();
+                generators[i].AddComponent<SpringJoint2D>();
+                generators[i].AddComponent<Character>().deathEvent.deathEvent = new EventWithParameters();
+            }
+            shield.firstGenerator = generators[0];
+            shield.secondGenerator = generators[1];
+            shield.permutationList = new List<ShieldCoordinator.PermutationCouple>
+            {
+                Couple(0, 1, 1, 0),
+                Couple(1, 0, 0, 1),
+            };
+            shield.damage = Child(root, "Damage", Vector3.zero);
+            shield.damage.AddComponent<PlayMakerFSM>().Fsm.AddState("Ready").AddTransition("HIT", "Hit");
+            shield.damage.GetComponent<PlayMakerFSM>().Fsm.AddState("Hit");
+            shield.refill = Child(root, "Refill", Vector3.zero);
+            shield.refill.AddComponent<PlayMakerFSM>().Fsm.AddState("Ready");
+            ShieldCharacterResetController reset = root.AddComponent<ShieldCharacterResetController>();
+            reset.particleController = root.AddComponent<ParticleController>();
+            return shield;
+        }
+
+        private static ShieldCoordinator.PermutationCouple Couple(int firstStart, int firstEnd, int secondStart, int secondEnd)
+        {
+            return new ShieldCoordinator.PermutationCouple
+            {
+                firstGenerator = new ShieldCoordinator.Permutation { startPositionIndex = firstStart, endPositionIndex = firstEnd },
+                secondGenerator = new ShieldCoordinator.Permutation { startPositionIndex = secondStart, endPositionIndex = secondEnd },
+            };
         }
 
         /// <summary>Activates the checkpoint of that name in the checkpoint system, as a RespawnPoint does.</summary>

@@ -72,7 +72,7 @@ namespace Storybook.Tests
 
         private static List<Character> Live()
         {
-            return UnityEngine.Object.FindObjectsOfType<Character>().Where(c => c.gameObject.activeInHierarchy && !c.IsDead).ToList();
+            return UnityEngine.Object.FindObjectsOfType<Character>().Where(c => c.gameObject.activeInHierarchy && !c.IsDead && c.GetComponent<EnemyCharacterResetController>() != null).ToList();
         }
 
         [Fact]
@@ -165,6 +165,120 @@ namespace Storybook.Tests
             Host.RespawnAtCheckpoint();
             Assert.True(arena.coordinator.enabled);
             Assert.Equal(2, Live().Count);
+        }
+
+        private static PlayMakerFSM FsmChild(GameObject parent, string name, params NamedVariable[] variables)
+        {
+            GameObject go = new GameObject(name);
+            go.transform.SetParent(parent.transform, false);
+            PlayMakerFSM fsm = go.AddComponent<PlayMakerFSM>();
+            fsm.Fsm.AddState("Idle");
+            foreach (NamedVariable v in variables)
+            {
+                fsm.Fsm.Variables.AddVariable(v);
+            }
+            return fsm;
+        }
+
+        private static T Spawn<T>(SpawnerWave wave, string prefab, float x, Action<T> setup) where T : Spawner
+        {
+            T spawner = Host.Build<T>(s =>
+            {
+                s.SpawnNumber = 1;
+                s.SpawnableObjectId = new ObjectId(prefab);
+                s.transform.position = new Vector3(x, 0, 0);
+                setup(s);
+            }, prefab + "Spawner");
+            wave.SpawnerList.Add(spawner);
+            spawner.SetSpawnerWaveOwner(wave);
+            return spawner;
+        }
+
+        [Fact]
+        public void FlyingGenericAndProtectedSpawnersWriteTheirConfigsIntoTheSpawnedEnemy()
+        {
+            FlyingEnemyConfig flying = null;
+            HealerBehaviour templateHealer = null;
+            SpawnerWave wave = null;
+            Host.LoadLevel("Arena", () =>
+            {
+                GameObject bat = Host.EnemyPrefab("Bat", e =>
+                {
+                    FsmVariables main = e.GetComponent<PlayMakerFSM>().FsmVariables;
+                    main.FindFsmGameObject("PatrolGameObject").Value = FsmChild(e, "Patrol", new FsmGameObject("PathGameObject")).gameObject;
+                    main.FindFsmGameObject("AttackGameObject").Value = FsmChild(e, "Attack", new FsmGameObject("ChasingHeightGameObject"),
+                        new FsmFloat("ChasingHeightOffsetMin"), new FsmFloat("ChasingHeightOffsetMax"), new FsmGameObject("Attack Area")).gameObject;
+                });
+                Action<GameObject> healer = e =>
+                {
+                    e.GetComponent<PlayMakerFSM>().Fsm.Variables.AddVariable(new FsmFloat("Speed") { Value = 1 });
+                    e.AddComponent<HealerBehaviour>();
+                };
+                GameObject healerPrefab = Host.EnemyPrefab("Healer", healer);
+                GameObject template = Host.EnemyPrefab("HealerTemplate", healer);
+                template.GetComponent<PlayMakerFSM>().FsmVariables.FindFsmFloat("Speed").Value = 7;
+                templateHealer = template.GetComponent<HealerBehaviour>();
+                templateHealer.healingArea = new GameObject("HealingArea").AddComponent<BoxCollider2D>();
+                template.SetActive(true);
+                GameObject knight = new GameObject("Knight");
+                knight.SetActive(false);
+                GameObject knightBody = Host.EnemyPrefab("KnightBody");
+                knightBody.transform.SetParent(knight.transform, false);
+                knightBody.SetActive(true);
+                Host.ShieldPrefab(knightBody, knight).gameObject.SetActive(true);
+
+                Host.Build<SpawnerSystem>(s =>
+                {
+                    foreach (GameObject prefab in new[] { bat, healerPrefab, knight })
+                    {
+                        s.PoolList.Add(new ObjectPool { prefab = prefab, poolSize = 1 });
+                    }
+                });
+                flying = Host.Build<FlyingEnemyConfig>(c =>
+                {
+                    c.path = new GameObject("Path");
+                    c.chasingHeight = new GameObject("Height");
+                    c.chasingHeightOffsetMin = 2;
+                    c.chasingHeightOffsetMax = 3;
+                    c.attackArea = new GameObject("BatAttackArea");
+                });
+                GenericEnemyConfig generic = Host.Build<GenericEnemyConfig>(c =>
+                {
+                    Host.Set(c, "enemyTemplate", template);
+                    Host.Set(c, "fsmDataList", Host.ListOf(typeof(GenericEnemyConfig), "FSMData",
+                        new object[] { "fsmName", "FSM", "varNameList", new List<string> { "Speed" } }));
+                    Host.Set(c, "arrayListProxyNameList", new List<string>());
+                });
+                wave = Host.Build<SpawnerWave>();
+                Spawn<FlyingEnemySpawner>(wave, "Bat", 10, s => s.spawnerConfig = new EnemySpawnerUtils.FlyingEnemySpawnerConfig { flyingEnemyConfigReference = flying });
+                Spawn<GenericEnemySpawner>(wave, "Healer", 20, s => s.spawnerConfig = new EnemySpawnerUtils.GenericEnemySpawnerConfig { genericEnemyConfigReference = generic });
+                Spawn<ProtectedEnemySpawner>(wave, "Knight", 30, s => s.spawnerConfig = new EnemySpawnerUtils.EnemySpawnerConfig());
+                wave.NextWaveCondition = SpawnerWave.NextSpawnerWaveCondition.RemainingLiveSpawnedObjects;
+                Host.Build<SpawnerCoordinator>(c =>
+                {
+                    c.GameObserver = new GameEventObserver();
+                    c.SpawnerWaveList.Add(wave);
+                });
+            });
+
+            Assert.True(Host.RunUntil(() => Live().Count == 3));
+            Character batBody = Live().Single(c => c.name.StartsWith("Bat"));
+            PlayMakerFSM attack = batBody.transform.Find("Attack").GetComponent<PlayMakerFSM>();
+            Assert.Same(flying.path, batBody.transform.Find("Patrol").GetComponent<PlayMakerFSM>().FsmVariables.FindFsmGameObject("PathGameObject").Value);
+            Assert.Equal(2f, attack.FsmVariables.FindFsmFloat("ChasingHeightOffsetMin").Value);
+            Assert.Same(flying.attackArea, attack.FsmVariables.FindFsmGameObject("Attack Area").Value);
+
+            Character healerBody = Live().Single(c => c.name.StartsWith("Healer"));
+            Assert.Equal(7f, healerBody.GetComponent<PlayMakerFSM>().FsmVariables.FindFsmFloat("Speed").Value);
+            Assert.Same(templateHealer.healingArea, healerBody.GetComponent<HealerBehaviour>().healingArea);
+
+            Character knightBody = Live().Single(c => c.name.StartsWith("KnightBody"));
+            EngineLoop.RunFrame();
+            Assert.Equal(30f, knightBody.transform.position.x);
+            Assert.Equal(30f, knightBody.transform.parent.GetComponentInChildren<ShieldCoordinator>().transform.position.x);
+
+            KillAll();
+            Assert.True(Host.RunUntil(() => !wave.enabled));
         }
     }
 }
