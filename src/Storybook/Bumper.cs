@@ -80,6 +80,10 @@ namespace Storybook
 				// Restore to make sure that bumper is setup properly. 
 				RestoreState(null);                              
 			}
+			else
+			{
+				SaveBumperState();
+			}
 		}
 
 		private void SaveBumperState()

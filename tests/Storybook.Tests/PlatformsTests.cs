@@ -1,0 +1,257 @@
+using System;
+using System.Collections.Generic;
+using HutongGames.PlayMaker;
+using HutongGames.PlayMaker.Actions;
+using UnityEngine;
+using Xunit;
+
+namespace Storybook.Tests
+{
+    public class PlatformsTests : IDisposable
+    {
+        public PlatformsTests()
+        {
+            Host.ResetWorld();
+        }
+
+        public void Dispose()
+        {
+            Host.ResetWorld();
+        }
+
+        private static BoxCollider2D Box(string name, Vector3 position, Vector2 size, bool trigger, Transform parent = null)
+        {
+            GameObject go = new GameObject(name);
+            go.transform.SetParent(parent, false);
+            go.transform.localPosition = position;
+            BoxCollider2D box = go.AddComponent<BoxCollider2D>();
+            box.size = size;
+            box.isTrigger = trigger;
+            return box;
+        }
+
+        private static FsmOwnerDefault Owner()
+        {
+            return new FsmOwnerDefault { OwnerOption = OwnerDefaultOption.UseOwner };
+        }
+
+        [Fact]
+        public void OneWayPlatformLetsTheFormationThroughFromBelowOnly()
+        {
+            BoxCollider2D platform = Box("Platform", Vector3.zero, new Vector2(4, 1), false);
+            platform.gameObject.AddComponent<OneWayBody>();
+            BoxCollider2D top = Box("Top", new Vector3(0, 0.25f, 0), new Vector2(4, 0.5f), true, platform.transform);
+            OneWayTrigger oneWay = top.gameObject.AddComponent<OneWayTrigger>();
+            BoxCollider2D area = Box("Area", Vector3.zero, new Vector2(6, 6), true);
+            area.gameObject.AddComponent<OneWayActivator>().oneWayTrigger = oneWay;
+            BoxCollider2D feet = Box("Feet", new Vector3(0, -2, 0), new Vector2(1, 1), false);
+            Assert.False(top.gameObject.activeSelf);
+
+            Physics2DHost.SendTrigger(ContactPhase2D.Enter, area, feet);
+            Assert.True(top.gameObject.activeSelf);
+            EngineLoop.RunFrame();
+            Physics2DHost.SendTrigger(ContactPhase2D.Enter, top, feet);
+            EngineLoop.RunFrame();
+            Assert.True(platform.isTrigger);
+            Physics2DHost.SendTrigger(ContactPhase2D.Exit, top, feet);
+            Assert.False(platform.isTrigger);
+
+            feet.transform.position = new Vector3(0, 1, 0);
+            Physics2DHost.SendTrigger(ContactPhase2D.Stay, area, feet);
+            EngineLoop.RunFrame();
+            Physics2DHost.SendTrigger(ContactPhase2D.Enter, top, feet);
+            EngineLoop.RunFrame();
+            Assert.False(platform.isTrigger);
+            Physics2DHost.SendTrigger(ContactPhase2D.Exit, area, feet);
+            Assert.False(top.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void FragilePlatformShakesWhenTouchedAndPlatformTriggerMakesItPassable()
+        {
+            BoxCollider2D body = Box("Fragile", Vector3.zero, new Vector2(4, 1), false);
+            PlayMakerFSM fsm = body.gameObject.AddComponent<PlayMakerFSM>();
+            fsm.Fsm.AddState("Idle").AddTransition("SHAKE", "Shaking");
+            fsm.Fsm.AddState("Shaking");
+            FragileBehavior fragile = body.gameObject.AddComponent<FragileBehavior>();
+            fragile.FSM = fsm;
+            fragile.Collider = body;
+            BoxCollider2D occluder = Box("Occluder", Vector3.zero, new Vector2(6, 3), true);
+            occluder.gameObject.AddComponent<PlatformTrigger>().platformBehavior = fragile;
+            BoxCollider2D feet = Box("Feet", new Vector3(0, 1, 0), new Vector2(1, 1), false);
+            EngineLoop.RunFrame();
+
+            Physics2DHost.SendTrigger(ContactPhase2D.Enter, occluder, feet);
+            fragile.ManageTrigger(false);
+            Assert.True(body.isTrigger);
+            Physics2DHost.SendTrigger(ContactPhase2D.Enter, body, feet);
+            Assert.Equal("Shaking", fsm.ActiveStateName);
+            Physics2DHost.SendTrigger(ContactPhase2D.Exit, occluder, feet);
+            Assert.False(body.isTrigger);
+        }
+
+        private static PlayMakerFSM PlatformFsm(GameObject go, params NamedVariable[] variables)
+        {
+            PlayMakerFSM fsm = go.AddComponent<PlayMakerFSM>();
+            foreach (NamedVariable v in variables)
+            {
+                fsm.Fsm.Variables.AddVariable(v);
+            }
+            return fsm;
+        }
+
+        [Fact]
+        public void MagicPlatformRestoresItsVisibilityOnlyWhileActivateMagicEventObserverKeepsItObserved()
+        {
+            Host.BootLevelSystems();
+            GameObject go = new GameObject("Magic");
+            go.SetActive(false);
+            go.AddComponent<BoxCollider2D>();
+            PlayMakerFSM fsm = PlatformFsm(go, new FsmBool("IsTriggered") { Value = true }, new FsmBool("Loop"), new FsmBool("m_visible") { Value = true },
+                new FsmBool("m_active"), new FsmBool("m_forceVarValue"), new FsmBool("m_forceVisibleVar"), new FsmBool("m_forceActiveVar"));
+            fsm.Fsm.AddState("Idle").AddTransition("OFF", "Unobserved").AddTransition("ON", "Observed");
+            fsm.Fsm.AddState("Unobserved", new ActivateMagicEventObserver { magicGameObject = Owner(), activateEventObserver = false }).AddTransition("FINISHED", "Idle");
+            fsm.Fsm.AddState("Observed", new ActivateMagicEventObserver { magicGameObject = Owner(), activateEventObserver = true }).AddTransition("FINISHED", "Idle");
+            fsm.Fsm.AddState("START");
+            fsm.Fsm.AddState("INIT_VAR");
+            MagicBehavior magic = go.AddComponent<MagicBehavior>();
+            magic.GameObserver = new GameEventObserver { subscribeToCheckPointActivation = true, subscribeToCheckPointRespawn = true };
+            go.SetActive(true);
+            EngineLoop.RunFrame();
+
+            fsm.SendEvent("OFF");
+            Host.ActivateCheckpoint("Checkpoint1");
+            Host.RespawnAtCheckpoint();
+            Assert.Equal("Idle", fsm.ActiveStateName);
+
+            fsm.SendEvent("ON");
+            Host.ActivateCheckpoint("Checkpoint2");
+            fsm.FsmVariables.GetFsmBool("m_visible").Value = false;
+            Host.RespawnAtCheckpoint();
+            Assert.Equal("START", fsm.ActiveStateName);
+            Assert.True(fsm.FsmVariables.GetFsmBool("m_forceVarValue").Value);
+            Assert.True(fsm.FsmVariables.GetFsmBool("m_forceVisibleVar").Value);
+        }
+
+        [Fact]
+        public void LinearPlatformRestoresItsPathStateAndPositionAtTheCheckpoint()
+        {
+            Host.BootLevelSystems();
+            GameObject go = new GameObject("Linear");
+            go.SetActive(false);
+            PlayMakerFSM fsm = PlatformFsm(go, new FsmBool("IsTriggered") { Value = true }, new FsmBool("m_started") { Value = true },
+                new FsmBool("m_restorable") { Value = true }, new FsmBool("m_active") { Value = true }, new FsmInt("m_checkpointIntIndex") { Value = 2 },
+                new FsmInt("Z0_m_currentCheckpointIndex"), new FsmInt("m_step") { Value = 1 }, new FsmInt("m_storeInternalState") { Value = 3 },
+                new FsmFloat("m_storeStateDeltaTime") { Value = 0.5f }, new FsmFloat("Z0_m_storeDistance") { Value = 4 },
+                new FsmVector2("Z0_m_storeDirection") { Value = Vector2.right }, new FsmBool("m_forceVarValue"), new FsmInt("m_forceCheckpointIntIndexVar"),
+                new FsmInt("m_forceStepVar"), new FsmInt("m_forceInternalStateVar"), new FsmFloat("m_forceStateDeltaTimeVar"),
+                new FsmFloat("Z0_m_forceDistance"), new FsmVector2("Z0_m_forceDirection"));
+            fsm.Fsm.RestartOnEnable = false;
+            fsm.Fsm.AddState("Moving").AddTransition("OFF", "Unobserved");
+            fsm.Fsm.AddState("Unobserved", new ActivateLinearEventObserver { linearPatternGameObject = Owner(), activateEventObserver = false });
+            fsm.Fsm.AddState("RESTORE");
+            fsm.Fsm.AddState("DISABLE_MANAGEMENT");
+            fsm.Fsm.AddState("ENABLE_MANAGEMENT");
+            go.AddComponent<LinearPatternBehavior>().GameObserver = new GameEventObserver { subscribeToCheckPointActivation = true, subscribeToCheckPointRespawn = true };
+            go.transform.localPosition = new Vector3(5, 1, 0);
+            go.SetActive(true);
+            EngineLoop.RunFrame();
+
+            Host.ActivateCheckpoint("Checkpoint1");
+            go.transform.localPosition = new Vector3(9, 1, 0);
+            fsm.FsmVariables.GetFsmInt("m_checkpointIntIndex").Value = 3;
+            Host.RespawnAtCheckpoint();
+            Assert.Equal("RESTORE", fsm.ActiveStateName);
+            Assert.Equal(new Vector3(5, 1, 0), go.transform.localPosition);
+            Assert.Equal(2, fsm.FsmVariables.GetFsmInt("m_forceCheckpointIntIndexVar").Value);
+            Assert.Equal(2, fsm.FsmVariables.GetFsmInt("Z0_m_currentCheckpointIndex").Value);
+            Assert.Equal(4f, fsm.FsmVariables.GetFsmFloat("Z0_m_forceDistance").Value);
+            Assert.Equal(Vector2.right, fsm.FsmVariables.GetFsmVector2("Z0_m_forceDirection").Value);
+
+            fsm.SetState("Moving");
+            fsm.SendEvent("OFF");
+            go.transform.localPosition = new Vector3(9, 1, 0);
+            Host.RespawnAtCheckpoint();
+            Assert.Equal(new Vector3(9, 1, 0), go.transform.localPosition);
+        }
+
+        [Fact]
+        public void BumperSwitchedOffComesBackOnRespawnUnlessACheckpointSavedIt()
+        {
+            Host.BootLevelSystems();
+            Bumper bumper = Host.Build<Bumper>(b =>
+            {
+                b.ColliderObject = b.gameObject.AddComponent<Collider>();
+                b.gameEventObserver.subscribeToCheckPointActivation = true;
+                b.gameEventObserver.subscribeToCheckPointRespawn = true;
+            });
+            EngineLoop.RunFrame();
+
+            bumper.DeactivateBumper();
+            Host.RespawnAtCheckpoint();
+            Assert.True(bumper.ColliderObject.enabled);
+
+            bumper.DeactivateBumper();
+            Host.ActivateCheckpoint("Checkpoint1");
+            bumper.ActivateBumper();
+            Host.RespawnAtCheckpoint();
+            Assert.False(bumper.ColliderObject.enabled);
+        }
+
+        [Fact]
+        public void CullingGroupShowsItsObjectsOnlyWhileSomethingIsInside()
+        {
+            Host.BootLevelSystems();
+            GameObject scenery = new GameObject("Scenery");
+            BoxCollider2D camera = Box("CameraArea", Vector3.zero, Vector2.one, true);
+            GameObjectCullingGroup group = Host.Build<GameObjectCullingGroup>(g =>
+            {
+                g.gameObject.AddComponent<Rigidbody2D>();
+                g.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
+                Host.Set(g, "gameObjectGroupList", new List<GameObject> { scenery });
+            });
+            EngineLoop.RunFrame();
+            Assert.False(scenery.activeSelf);
+
+            Physics2DHost.SendTrigger(ContactPhase2D.Enter, group.GetComponent<BoxCollider2D>(), camera);
+            Assert.True(scenery.activeSelf);
+            Physics2DHost.SendTrigger(ContactPhase2D.Exit, group.GetComponent<BoxCollider2D>(), camera);
+            Assert.False(scenery.activeSelf);
+        }
+
+        [Fact]
+        public void CopyPositionMovesItsBodyOntoTheTargetEachFixedStep()
+        {
+            Transform target = new GameObject("Target").transform;
+            target.position = new Vector3(3, 4, 0);
+            CopyPosition copy = Host.Build<CopyPosition>(c =>
+            {
+                c.gameObject.AddComponent<Rigidbody2D>();
+                c.positionToCopy = target;
+            });
+            EngineLoop.RunFrame();
+            EngineLoop.RunFrame();
+            Assert.Equal(new Vector3(3, 4, 0), copy.transform.position);
+        }
+
+        [Fact]
+        public void BrotherizeInsertsANewParentAndGathersChildrenUnderIt()
+        {
+            GameObject root = new GameObject("Root");
+            GameObject platform = new GameObject("Platform");
+            platform.transform.SetParent(root.transform, false);
+            platform.transform.position = new Vector3(2, 3, 0);
+            Brotherize brotherize = platform.AddComponent<Brotherize>();
+
+            GameObject parent = Brotherize.CreateNewParent(platform);
+            brotherize.SetNewParent(parent);
+            GameObject crate = new GameObject("Crate");
+            brotherize.AddChild(crate);
+
+            Assert.Same(root.transform, parent.transform.parent);
+            Assert.Equal(new Vector3(2, 3, 0), parent.transform.position);
+            Assert.Same(parent.transform, platform.transform.parent);
+            Assert.Same(parent.transform, crate.transform.parent);
+        }
+    }
+}
