@@ -52,11 +52,14 @@ namespace Storybook.Tests
         {
             CoreFlowTests.BuildLoadingBoot();
             BootLevelSystems();
-            bool built = false;
-            SceneManager.SetSceneContent(scene, () => { build(); built = true; });
+            bool loaded = false;
+            LevelSystem.OnLoadCompleteAction onLoad = () => loaded = true;
+            SceneManager.SetSceneContent(scene, () => { build(); LevelSystem.Instance.SubscribeToLoadComplete(onLoad); });
             LevelSystem.Instance.SceneToLoad = scene;
             LevelSystem.Instance.DoLoadAsync();
-            if (!RunUntil(() => built && LevelSystem.Instance.IsLoadComplete()))
+            bool done = RunUntil(() => loaded);
+            LevelSystem.Instance.UnsubscribeFromLoadComplete(onLoad);
+            if (!done)
             {
                 throw new InvalidOperationException("The level " + scene + " did not load.");
             }

@@ -253,5 +253,61 @@ namespace Storybook.Tests
             Assert.Same(parent.transform, platform.transform.parent);
             Assert.Same(parent.transform, crate.transform.parent);
         }
+
+        private static PlatformAudioInputAction AudioAt(PlatformAudioInput.PlatformEvent platformEvent, int checkpoint)
+        {
+            return new PlatformAudioInputAction
+            {
+                platformAudioInputGameObject = Owner(),
+                platformEvent = new FsmEnum("", typeof(PlatformAudioInput.PlatformEvent), (int)platformEvent),
+                checkpointIndex = checkpoint,
+                hasAudio = true,
+            };
+        }
+
+        private static PlatformAudioInput.PlatformCheckpointEvent At(PlatformAudioInput.PlatformEvent platformEvent, int checkpoint)
+        {
+            return new PlatformAudioInput.PlatformCheckpointEvent { platformEvent = platformEvent, checkpointIndex = checkpoint };
+        }
+
+        [Fact]
+        public void PlatformAudioPlaysAndStopsItsSoundsOnThePathEventsItsStatesSend()
+        {
+            SoundEvent motor = new SoundEvent { eventName = "event:/Platform/Motor", parameterList = new List<SoundEventParameter>() };
+            PlayMakerFSM fsm = null;
+            Host.LoadLevel("Mill", () =>
+            {
+                GameObject go = new GameObject("Platform");
+                go.SetActive(false);
+                SoundComponent sound = go.AddComponent<SoundComponent>();
+                sound.id = new ObjectId("");
+                sound.soundEventList = new List<SoundEventItem> { new SoundEventItem { id = new ObjectId("Motor"), soundEvent = motor } };
+                PlatformAudioInput audio = go.AddComponent<PlatformAudioInput>();
+                Host.Set(audio, "soundComponent", sound);
+                Host.Set(audio, "platformAudioEventList", new List<PlatformAudioInput.PlatformAudioEvent>
+                {
+                    new PlatformAudioInput.PlatformAudioEvent
+                    {
+                        soundEventId = new ObjectId("Motor"),
+                        playEvent = At(PlatformAudioInput.PlatformEvent.Start, 0),
+                        stopEvent = At(PlatformAudioInput.PlatformEvent.End, 1),
+                        cueEvent = At(PlatformAudioInput.PlatformEvent.None, 0),
+                    },
+                });
+                fsm = go.AddComponent<PlayMakerFSM>();
+                fsm.Fsm.AddState("Leave", AudioAt(PlatformAudioInput.PlatformEvent.Start, 0)).AddTransition("ARRIVE", "Arrive").AddTransition("HALT", "Halt");
+                fsm.Fsm.AddState("Arrive", AudioAt(PlatformAudioInput.PlatformEvent.End, 1)).AddTransition("GO", "Leave");
+                fsm.Fsm.AddState("Halt", new PlatformAudioInputStopAction { platformAudioInputGameObject = Owner(), hasAudio = true });
+                go.SetActive(true);
+            });
+
+            Assert.True(motor.IsPlaying());
+            fsm.SendEvent("ARRIVE");
+            Assert.False(motor.IsPlaying());
+            fsm.SendEvent("GO");
+            Assert.True(motor.IsPlaying());
+            fsm.SendEvent("HALT");
+            Assert.False(motor.IsPlaying());
+        }
     }
 }
