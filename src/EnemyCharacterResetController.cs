@@ -170,9 +170,9 @@ public class EnemyCharacterResetController : MonoBehaviour, IRestorableObject, I
             transform.position = mSavedState.Position;
             transform.rotation = mSavedState.Rotation;
             Vector3 scaleVec = transform.localScale;
-            // A LEFT side gives positive x scale and RIGHT gives negative, keeping the scale's
-            // size.
-            scaleVec.x = Mathf.Abs(scaleVec.x) * (mSavedState.side == CharacterSide.LEFT ? 1 : -1);
+            // A RIGHT side gives positive x scale and LEFT gives negative, as GetCharacterSide
+            // reads it, keeping the scale's size.
+            scaleVec.x = Mathf.Abs(scaleVec.x) * (mSavedState.side == CharacterSide.RIGHT ? 1 : -1);
             transform.localScale = scaleVec;
         }
         else
