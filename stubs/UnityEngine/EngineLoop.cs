@@ -20,6 +20,12 @@ namespace UnityEngine
         private static readonly List<KeyValuePair<Object, float>> s_destroyQueue = new List<KeyValuePair<Object, float>>();
         private static readonly List<InvokeEntry> s_invokes = new List<InvokeEntry>();
 
+        /// <summary>
+        /// The project's Script Execution Order settings (absent, so the host fills them): a type's
+        /// order number; lower runs first, unlisted types run at 0, each group in creation order.
+        /// </summary>
+        public static readonly Dictionary<Type, int> ExecutionOrder = new Dictionary<Type, int>();
+
         /// <summary>Runs inside each fixed step after FixedUpdate, where physics moves bodies.</summary>
         internal static event Action PhysicsStep;
 
@@ -94,7 +100,7 @@ namespace UnityEngine
 
         private static void CallAll(string method)
         {
-            foreach (MonoBehaviour mb in LiveBehaviours<MonoBehaviour>().ToArray())
+            foreach (MonoBehaviour mb in LiveBehaviours<MonoBehaviour>().OrderBy(OrderOf).ToArray())
             {
                 if (mb.m_started && mb.isActiveAndEnabled)
                 {
@@ -105,6 +111,12 @@ namespace UnityEngine
                     }
                 }
             }
+        }
+
+        private static int OrderOf(MonoBehaviour mb)
+        {
+            int order;
+            return ExecutionOrder.TryGetValue(mb.GetType(), out order) ? order : 0;
         }
 
         private static void RunStarts()

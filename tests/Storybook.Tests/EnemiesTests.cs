@@ -13,13 +13,38 @@ namespace Storybook.Tests
         public EnemiesTests()
         {
             Host.ResetWorld();
+            EngineLoop.ExecutionOrder[typeof(LastUpdateObserver)] = 1000;
             Host.BootLevelSystems();
-            Host.Build<EffectSystem>();
+            m_gameDB = ScriptableObject.CreateInstance<GameDB>();
+            m_gameDB.gameConstants = ScriptableObject.CreateInstance<GameConstantsDB>();
+            m_gameDB.gameConstants.maxSpeedUnderAttack = 100;
         }
+
+        private readonly GameDB m_gameDB;
 
         public void Dispose()
         {
             Host.ResetWorld();
+            UnityEngine.Object.DestroyImmediate(m_gameDB);
+            EngineLoop.ExecutionOrder.Remove(typeof(LastUpdateObserver));
+        }
+
+        /// <summary>The effect system with a pool for each of the effect prefabs.</summary>
+        private static EffectSystem Effects(params GameObject[] prefabs)
+        {
+            return Host.Build<EffectSystem>(e => Host.Set(e, "m_effectPools", prefabs.Select(p => new Utils.ObjectPool { prefab = p, poolSize = 2 }).ToList()));
+        }
+
+        private static T EffectPrefab<T>(string name) where T : Component
+        {
+            GameObject go = new GameObject(name);
+            go.SetActive(false);
+            return go.AddComponent<T>();
+        }
+
+        private static AttackInfo Attack(float impulse, float damage)
+        {
+            return new AttackInfo { Impulse = new Vector2(impulse, 0), Damage = damage };
         }
 
         /// <summary>An enemy placed in the scene, active, with its main FSM's health variables.</summary>
@@ -107,6 +132,72 @@ namespace Storybook.Tests
             float before = health.Value;
             EngineLoop.RunFrame();
             Assert.Equal(before, health.Value);
+        }
+
+        [Fact]
+        public void EnemyAnimationInputTurnsReceivedAttacksAndStatesIntoAnimatorParametersAndEffects()
+        {
+            Effects.BloodParticleBehaviour blood = EffectPrefab<Effects.BloodParticleBehaviour>("BloodEffect");
+            GameObject drops = new GameObject("Drops");
+            drops.transform.SetParent(blood.transform, false);
+            drops.AddComponent<ParticleSystem>();
+            blood.particleSystemOwners = new List<GameObject> { drops };
+            Effects(blood.gameObject, EffectPrefab<StunEffect>("StunStars").gameObject);
+            Character enemy = Enemy("Goblin", Vector3.zero, e =>
+            {
+                EnemyAnimationInput input = e.GetComponent<EnemyAnimationInput>();
+                input.strongHitImpulseThreshold = 5;
+                input.stunEffectList.Add(new ObjectId("StunStars"));
+                input.StunDummy = e.transform;
+                input.FreezeEffect = false;
+                input.ParryAnimationEnabled = true;
+                Character c = e.GetComponent<Character>();
+                c.parryModule.enabled = true;
+                c.parryModule.protectionModuleList = new[] { new ProtectionModule { moduleEnabled = true, parryMask = (BitMask)1, protectionModuleId = new ObjectId("Shield block") } };
+            });
+            EnemyAnimationInput anim = enemy.GetComponent<EnemyAnimationInput>();
+            Animator animator = enemy.animator;
+            EngineLoop.RunFrame();
+
+            enemy.ReceiveAttack(Attack(2, 10));
+            EngineLoop.RunFrame();
+            Assert.True(animator.GetTrigger(anim.NormalHitParam.Id));
+            Assert.False(animator.GetTrigger(anim.StrongHitParam.Id));
+            Assert.True(GameObject.Find("BloodEffect(Clone)").activeSelf);
+
+            enemy.ReceiveAttack(Attack(8, 10));
+            EngineLoop.RunFrame();
+            Assert.True(animator.GetTrigger(anim.StrongHitParam.Id));
+
+            animator.ResetTrigger(anim.NormalHitParam.Id);
+            AttackInfo parried = Attack(2, 10);
+            parried.ParryLayer = (BitMask)1;
+            parried.AttackCollider = new GameObject("Sword").AddComponent<BoxCollider2D>();
+            enemy.ReceiveAttack(parried);
+            EngineLoop.RunFrame();
+            Assert.True(animator.GetTrigger(new ObjectId("Shield block").Id));
+            Assert.False(animator.GetTrigger(anim.NormalHitParam.Id));
+
+            AttackInfo stun = Attack(2, 0);
+            stun.StunInfo = new StunInfo { stunEffectId = new ObjectId("StunStars") };
+            enemy.ReceiveAttack(stun);
+            enemy.SetStunned();
+            EngineLoop.RunFrame();
+            Assert.True(animator.GetBool(anim.stunParam.Id));
+            StunEffect stars = UnityEngine.Object.FindObjectOfType<StunEffect>();
+            Assert.True(stars != null && stars.gameObject.activeSelf);
+            enemy.ResetStunned();
+            EngineLoop.RunFrame();
+            Assert.False(animator.GetBool(anim.stunParam.Id));
+            Assert.False(stars.gameObject.activeSelf);
+
+            enemy.SetFreezed();
+            EngineLoop.RunFrame();
+            Assert.True(animator.GetBool(anim.freezeParam.Id));
+            enemy.SetDead(DeathType.NORMAL);
+            EngineLoop.RunFrame();
+            Assert.True(animator.GetBool(anim.NormalDeadParam.Id));
+            Assert.False(animator.GetBool(anim.freezeParam.Id));
         }
     }
 }
