@@ -199,5 +199,55 @@ namespace Storybook.Tests
             Assert.True(animator.GetBool(anim.NormalDeadParam.Id));
             Assert.False(animator.GetBool(anim.freezeParam.Id));
         }
+
+        [Fact]
+        public void EnemyHudShowsAPooledGaugeWithTheFsmHealthWhileTheEnemyIsHit()
+        {
+            GameObject gaugePrefab = null;
+            Character enemy = null;
+            Host.LoadLevel("Den", () =>
+            {
+                gaugePrefab = new GameObject("EnemyGauge");
+                gaugePrefab.SetActive(false);
+                Spine.SkeletonData data = new Spine.SkeletonData();
+                data.Animations.Add(new Spine.Animation("fill", null, 1));
+                Spine.Unity.SkeletonDataAsset asset = ScriptableObject.CreateInstance<Spine.Unity.SkeletonDataAsset>();
+                asset.SetSkeletonData(data);
+                BarGauge gauge = gaugePrefab.AddComponent<BarGauge>();
+                gauge.targetGauge = gaugePrefab.AddComponent<SkeletonRenderer>();
+                gauge.targetGauge.skeletonDataAsset = asset;
+                gauge.animationName = "fill";
+                Host.Build<SpawnerSystem>(s => s.PoolList.Add(new Utils.ObjectPool { prefab = gaugePrefab, poolSize = 1 }));
+                Effects();
+                enemy = Enemy("Goblin", new Vector3(3, 0, 0));
+                Host.Build<EnemyHUD>(h =>
+                {
+                    h.enemy = enemy.gameObject;
+                    h.damageFSM = enemy.GetComponent<PlayMakerFSM>();
+                    h.initialHealthVariable = "InitialHealth";
+                    h.currentHealthVariable = "CurrentHealth";
+                    h.showTime = 0.5f;
+                    h.gaugeId = new ObjectId("EnemyGauge");
+                    h.positionOffset = new Vector3(0, 2, 0);
+                });
+            });
+            PlayMakerFSM damage = enemy.GetComponent<PlayMakerFSM>();
+            EngineLoop.RunFrame();
+            BarGauge shown = Resources.FindObjectsOfTypeAll<BarGauge>().Single(g => g.gameObject != gaugePrefab);
+            Assert.False(shown.gameObject.activeSelf);
+
+            enemy.ReceiveAttack(Attack(0, 30));
+            damage.FsmVariables.FindFsmFloat("CurrentHealth").Value = 70;
+            EngineLoop.RunFrame();
+            Assert.True(shown.gameObject.activeSelf);
+            Assert.Equal(enemy.transform.position + new Vector3(0, 2, 0), shown.transform.position);
+            Assert.Equal(0.7f, (float)Host.Get(shown, "m_currentFillPercentage"), 3);
+            Assert.True(Host.RunUntil(() => !shown.gameObject.activeSelf, 40));
+
+            enemy.ReceiveAttack(Attack(0, 70));
+            damage.FsmVariables.FindFsmFloat("CurrentHealth").Value = 0;
+            EngineLoop.RunFrame();
+            Assert.False(shown.gameObject.activeSelf);
+        }
     }
 }

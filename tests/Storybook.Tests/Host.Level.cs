@@ -30,7 +30,9 @@ namespace Storybook.Tests
             character.charaRigidBody = body;
             character.animator = animator;
             character.deathEvent.deathEvent = new EventWithParameters();
-            character.attackManager = go.AddComponent<AttackModuleManager>();
+            GameObject attacks = new GameObject("Attacks");
+            attacks.transform.SetParent(go.transform, false);
+            character.attackManager = attacks.AddComponent<AttackModuleManager>();
             character.attackManager.comboAttackModuleUsable = false;
             character.attackManager.elevatorCannonAttackModuleUsable = false;
             character.attackManager.tapisCannonAttackModuleUsable = false;
@@ -68,6 +70,10 @@ namespace Storybook.Tests
         /// <summary>The systems level objects register with: last update, respawn, camera.</summary>
         public static void BootLevelSystems()
         {
+            if (LastUpdateObserver.Instance != null)
+            {
+                return;
+            }
             GameObject systems = new GameObject("LevelSystems");
             UnityEngine.Object.DontDestroyOnLoad(systems);
             systems.AddComponent<LastUpdateObserver>();
