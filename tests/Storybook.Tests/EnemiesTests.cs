@@ -249,5 +249,54 @@ namespace Storybook.Tests
             EngineLoop.RunFrame();
             Assert.False(shown.gameObject.activeSelf);
         }
+
+        [Fact]
+        public void ShieldFollowsItsEnemyTakesItsFsmActionsAndIsRestoredAtTheCheckpoint()
+        {
+            Character knight = Enemy("Knight", Vector3.zero);
+            knight.RigidBody.gravityScale = 0;
+            ShieldCoordinator shield = Host.ShieldPrefab(knight.gameObject);
+            ShieldCharacterResetController reset = shield.GetComponent<ShieldCharacterResetController>();
+            reset.eventObserver.subscribeToCheckPointActivation = true;
+            reset.eventObserver.subscribeToCheckPointRespawn = true;
+            FsmOwnerDefault target = new FsmOwnerDefault { OwnerOption = OwnerDefaultOption.SpecifyGameObject };
+            target.GameObject.Value = shield.gameObject;
+            PlayMakerFSM damage = shield.damage.GetComponent<PlayMakerFSM>();
+            damage.Fsm.GetState("Hit").AddActions(new SetShieldAttackInfo { shieldCoordinatorGameObject = target, damage = 10 },
+                new SetShieldRefill { shieldCoordinatorGameObject = target, refilling = true });
+            shield.gameObject.SetActive(true);
+            EngineLoop.RunFrame();
+            Assert.Equal(new Vector3(1, 1, 0), shield.firstGenerator.transform.position - shield.transform.position);
+
+            knight.transform.position = new Vector3(5, 1, 0);
+            EngineLoop.RunFrame();
+            Assert.Equal(new Vector3(5, 1, 0), shield.transform.position);
+            BoxCollider2D wall = new GameObject("Wall").AddComponent<BoxCollider2D>();
+            Physics2DHost.SendCollision(ContactPhase2D.Enter, shield.leftBody.GetComponent<Collider2D>(), wall);
+            knight.transform.position = new Vector3(2, 1, 0);
+            EngineLoop.RunFrame();
+            Assert.Equal(5f, shield.transform.position.x);
+            Physics2DHost.SendCollision(ContactPhase2D.Exit, shield.leftBody.GetComponent<Collider2D>(), wall);
+            EngineLoop.RunFrame();
+            Assert.Equal(2f, shield.transform.position.x);
+
+            damage.SendEvent("HIT");
+            Assert.True(shield.ReceivedAttackInfo.IsValid && shield.ReceivedAttackInfo.Damage == 10 && shield.IsRefilling);
+            EngineLoop.RunFrame();
+            Assert.False(shield.ReceivedAttackInfo.IsValid);
+
+            Host.ActivateCheckpoint("Checkpoint1");
+            shield.firstGenerator.GetComponent<Character>().SetDead(DeathType.NORMAL);
+            shield.gameObject.SetActive(false);
+            Host.RespawnAtCheckpoint();
+            Assert.True(shield.gameObject.activeSelf);
+            Assert.False(shield.firstGenerator.GetComponent<Character>().IsDead);
+            Assert.Equal("Ready", damage.ActiveStateName);
+
+            shield.gameObject.SetActive(false);
+            Host.ActivateCheckpoint("Checkpoint2");
+            Host.RespawnAtCheckpoint();
+            Assert.False(shield.gameObject.activeSelf);
+        }
     }
 }

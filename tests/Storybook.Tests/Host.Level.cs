@@ -119,7 +119,7 @@ namespace Storybook.Tests
             for (int i = 0; i < 2; i++)
             {
                 generators[i] = Child(root, "Generator" + i, Vector3.zero);
-                generators[i].AddComponent<Rigidbody2D>();
+                generators[i].AddComponent<Rigidbody2D>().gravityScale = 0;
                 generators[i].AddComponent<SpringJoint2D>();
                 generators[i].AddComponent<Character>().deathEvent.deathEvent = new EventWithParameters();
             }
