@@ -298,5 +298,42 @@ namespace Storybook.Tests
             Host.RespawnAtCheckpoint();
             Assert.False(shield.gameObject.activeSelf);
         }
+
+        [Fact]
+        public void ExplosionAnimationEventHitsTheCharactersInsideItsScaledDamageBoxThenItEnds()
+        {
+            GameObject go = new GameObject("Explosion");
+            go.SetActive(false);
+            Animator animator = go.AddComponent<Animator>();
+            animator.AddState("Idle");
+            animator.AddState("Blast", 0.1f);
+            animator.AddState("End");
+            animator.AddTransition("Idle", "Blast", "StartTrigger");
+            animator.AddTransition("Blast", "End");
+            go.AddComponent<BoxCollider2D>();
+            go.AddComponent<BoundingBoxUpdater>();
+            new GameObject("bbox_damage").transform.SetParent(go.transform, false);
+            go.transform.Find("bbox_damage").localScale = new Vector3(4, 2, 1);
+            ExplosionEffect explosion = go.AddComponent<ExplosionEffect>();
+            explosion.waitForAnimationState = "End";
+            go.layer = 2;
+            explosion.collisionMaskLayer = 1;
+            explosion.attackTechnique = new AttackTecnique { attackData = new AttackData { DamageMin = 20, DamageMax = 20 } };
+            Character near = Enemy("Near", new Vector3(3, 0, 0), e => e.AddComponent<BoxCollider2D>());
+            Character far = Enemy("Far", new Vector3(6, 0, 0), e => e.AddComponent<BoxCollider2D>());
+            List<float> damages = new List<float>();
+            near.damageReceivedEvent.damageEvent = new EventWithParameters();
+            far.damageReceivedEvent.damageEvent = new EventWithParameters();
+            near.damageReceivedEvent.damageEvent.AddListener(p => damages.Add(near.ReceivedAttackInfo.Damage));
+            far.damageReceivedEvent.damageEvent.AddListener(p => damages.Add(-1));
+            go.SetActive(true);
+            EngineLoop.RunFrame();
+
+            explosion.SetParams(2, false);
+            explosion.DoStart();
+            explosion.SendEvent("Damage");
+            Assert.Equal(new[] { 20f }, damages);
+            Assert.True(Host.RunUntil(() => !go.activeSelf, 20));
+        }
     }
 }
