@@ -176,6 +176,34 @@ namespace Storybook.Tests
         }
 
         [Fact]
+        public void RotatingPlatformIsRestoredOnRespawnOnlyWhileActivateRotateEventObserverKeepsItObserved()
+        {
+            Host.BootLevelSystems();
+            GameObject go = new GameObject("Wheel");
+            go.SetActive(false);
+            PlayMakerFSM fsm = PlatformFsm(go, new FsmBool("IsTriggered") { Value = true });
+            fsm.Fsm.RestartOnEnable = false;
+            fsm.Fsm.AddState("Turning").AddTransition("OFF", "Unobserved").AddTransition("ON", "Observed");
+            fsm.Fsm.AddState("Unobserved", new ActivateRotateEventObserver { rotateGameObject = Owner(), activateEventObserver = false }).AddTransition("FINISHED", "Turning");
+            fsm.Fsm.AddState("Observed", new ActivateRotateEventObserver { rotateGameObject = Owner(), activateEventObserver = true }).AddTransition("FINISHED", "Turning");
+            fsm.Fsm.AddState("RESTORE");
+            go.AddComponent<RotateBehavior>().GameObserver = new GameEventObserver { subscribeToCheckPointRespawn = true };
+            go.transform.localRotation = Quaternion.Euler(0, 0, 30);
+            go.SetActive(true);
+            EngineLoop.RunFrame();
+
+            fsm.SendEvent("OFF");
+            go.transform.localRotation = Quaternion.Euler(0, 0, 90);
+            Host.RespawnAtCheckpoint();
+            Assert.Equal(90f, go.transform.localRotation.eulerAngles.z, 3);
+
+            fsm.SendEvent("ON");
+            Host.RespawnAtCheckpoint();
+            Assert.Equal(30f, go.transform.localRotation.eulerAngles.z, 3);
+            Assert.Equal("RESTORE", fsm.ActiveStateName);
+        }
+
+        [Fact]
         public void BumperSwitchedOffComesBackOnRespawnUnlessACheckpointSavedIt()
         {
             Host.BootLevelSystems();
