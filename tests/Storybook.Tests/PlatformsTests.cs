@@ -67,6 +67,34 @@ namespace Storybook.Tests
         }
 
         [Fact]
+        public void OneWayTriggerDownDropsTheFormationThroughWhenItJumpsDownStandingOnIt()
+        {
+            CoreFlowTests.BuildLoadingBoot();
+            BrigadeInputManager input = Host.Build<BrigadeInputManager>(b =>
+            {
+                b.testudoTimedInteraction = new AxisButtonTimedInteraction();
+                b.cometTimedInteraction = new AxisButtonTimedInteraction();
+                b.timeFreezingTimedInteraction = new AxisButtonTimedInteraction();
+                b.dashTimedInteraction = new AxisButtonTimedInteraction();
+                b.teleportTimedInteraction = new AxisButtonTimedInteraction();
+            });
+            input.SetFullLock(true);
+            BoxCollider2D platform = Box("Platform", Vector3.zero, new Vector2(4, 1), false);
+            platform.gameObject.AddComponent<OneWayBody>();
+            BoxCollider2D above = Box("Above", new Vector3(0, 0.75f, 0), new Vector2(4, 0.5f), true, platform.transform);
+            above.gameObject.AddComponent<OneWayTriggerDown>();
+            BoxCollider2D feet = Box("Feet", new Vector3(0, 1, 0), new Vector2(1, 1), false);
+            EngineLoop.RunFrame();
+
+            input.JumpDown = true;
+            EngineLoop.RunFrame();
+            Assert.False(platform.isTrigger);
+            Physics2DHost.SendTrigger(ContactPhase2D.Enter, above, feet);
+            EngineLoop.RunFrame();
+            Assert.True(platform.isTrigger);
+        }
+
+        [Fact]
         public void FragilePlatformShakesWhenTouchedAndPlatformTriggerMakesItPassable()
         {
             BoxCollider2D body = Box("Fragile", Vector3.zero, new Vector2(4, 1), false);
