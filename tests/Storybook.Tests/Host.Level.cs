@@ -149,6 +149,40 @@ namespace Storybook.Tests
             };
         }
 
+        /// <summary>
+        /// A brigade held in the standard formation by the given characters, as far as level
+        /// objects read it (its formation trigger with a FormationReference); the brigade's own
+        /// callbacks are left out (issue 6 brings the brigade in), so its objects stay inactive.
+        /// Also the brigade input manager, locked, whose flags the caller sets.
+        /// </summary>
+        public static Collider2D StandingBrigade(params Character[] characters)
+        {
+            GameObject brigadeGO = new GameObject("Brigade");
+            brigadeGO.SetActive(false);
+            StandardFormation formation = new StandardFormation();
+            Set(formation, "m_slotList", new List<Character>(characters));
+            FormationManager formationManager = brigadeGO.AddComponent<FormationManager>();
+            Set(formationManager, "m_activeFormation", formation);
+            Brigade brigade = brigadeGO.AddComponent<Brigade>();
+            Set(brigade, "m_formationManager", formationManager);
+            BoxCollider2D trigger = new GameObject("FormationTrigger").AddComponent<BoxCollider2D>();
+            trigger.isTrigger = true;
+            trigger.gameObject.AddComponent<FormationReference>().SetBrigade(brigade);
+            if (BrigadeInputManager.Instance == null)
+            {
+                BrigadeInputManager input = Build<BrigadeInputManager>(b =>
+                {
+                    b.testudoTimedInteraction = new AxisButtonTimedInteraction();
+                    b.cometTimedInteraction = new AxisButtonTimedInteraction();
+                    b.timeFreezingTimedInteraction = new AxisButtonTimedInteraction();
+                    b.dashTimedInteraction = new AxisButtonTimedInteraction();
+                    b.teleportTimedInteraction = new AxisButtonTimedInteraction();
+                });
+                input.SetFullLock(true);
+            }
+            return trigger;
+        }
+
         /// <summary>Activates the checkpoint of that name in the checkpoint system, as a RespawnPoint does.</summary>
         public static void ActivateCheckpoint(string name)
         {

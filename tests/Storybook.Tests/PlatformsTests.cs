@@ -70,15 +70,8 @@ namespace Storybook.Tests
         public void OneWayTriggerDownDropsTheFormationThroughWhenItJumpsDownStandingOnIt()
         {
             CoreFlowTests.BuildLoadingBoot();
-            BrigadeInputManager input = Host.Build<BrigadeInputManager>(b =>
-            {
-                b.testudoTimedInteraction = new AxisButtonTimedInteraction();
-                b.cometTimedInteraction = new AxisButtonTimedInteraction();
-                b.timeFreezingTimedInteraction = new AxisButtonTimedInteraction();
-                b.dashTimedInteraction = new AxisButtonTimedInteraction();
-                b.teleportTimedInteraction = new AxisButtonTimedInteraction();
-            });
-            input.SetFullLock(true);
+            Host.StandingBrigade();
+            BrigadeInputManager input = BrigadeInputManager.Instance;
             BoxCollider2D platform = Box("Platform", Vector3.zero, new Vector2(4, 1), false);
             platform.gameObject.AddComponent<OneWayBody>();
             BoxCollider2D above = Box("Above", new Vector3(0, 0.75f, 0), new Vector2(4, 0.5f), true, platform.transform);
@@ -92,6 +85,31 @@ namespace Storybook.Tests
             Physics2DHost.SendTrigger(ContactPhase2D.Enter, above, feet);
             EngineLoop.RunFrame();
             Assert.True(platform.isTrigger);
+        }
+
+        [Fact]
+        public void PlatformFollowerCarriesTheFormationStandingOnItUpward()
+        {
+            Host.BootLevelSystems();
+            CoreFlowTests.BuildLoadingBoot();
+            Character hero = Host.Build<Character>(c => c.charaRigidBody = c.gameObject.AddComponent<Rigidbody2D>(), "Hero");
+            hero.transform.position = new Vector3(0, 1, 0);
+            Collider2D formation = Host.StandingBrigade(hero);
+            BoxCollider2D platform = Box("Lift", Vector3.zero, new Vector2(4, 1), true);
+            Rigidbody2D lift = platform.gameObject.AddComponent<Rigidbody2D>();
+            lift.gravityScale = 0;
+            lift.velocity = new Vector2(0, 2);
+            platform.gameObject.AddComponent(typeof(Character).Assembly.GetType("Storybook.PlatformFollower"));
+            EngineLoop.RunFrame();
+
+            Physics2DHost.SendTrigger(ContactPhase2D.Enter, platform, formation);
+            EngineLoop.RunFrame();
+            hero.RigidBody.velocity = Vector2.zero; // the contact stops the fall, as the engine would
+            EngineLoop.RunFrames(3);
+            Assert.Equal(2f, hero.RigidBody.velocity.y, 1);
+            Physics2DHost.SendTrigger(ContactPhase2D.Exit, platform, formation);
+            EngineLoop.RunFrames(3);
+            Assert.True(hero.RigidBody.velocity.y < 1.5f);
         }
 
         [Fact]
