@@ -51,8 +51,14 @@ namespace UnityEngine
             }
             foreach (FieldInfo f in SerializedFields(target.GetType()))
             {
-                if (f.GetValue(target) != null)
+                object current = f.GetValue(target);
+                if (current != null)
                 {
+                    // Unity fills the nested fields of a value set by a field initializer as well.
+                    if (IsSerializableClass(current.GetType()) && depth < 7)
+                    {
+                        InitFields(current, depth + 1);
+                    }
                     continue;
                 }
                 Type type = f.FieldType;
