@@ -48,5 +48,38 @@ namespace Storybook.Tests
             Assert.Equal(2.0f, xs[2] - xs[0], 1);
             Assert.True(ys.Max() - ys.Min() < 0.1f);
         }
+    
+        [Fact]
+        public void RefusedRequestKeepsTheFormationAndShowsTheFailOverlay()
+        {
+            Brigade brigade = Host.BuildBrigade();
+            FormationManager manager = brigade.GetFormationManager();
+            GameObject puppet = Host.Prefab("Puppet");
+            puppet.AddComponent<SpriteRenderer>();
+            MaterialProperties tint = puppet.AddComponent<MaterialProperties>();
+            ((System.Collections.Generic.List<MaterialProperties.MaterialProp>)Host.Get(tint, "m_materialPropList")).Add(new MaterialProperties.MaterialProp
+            {
+                displayName = "Color", propName = "_color", propType = MaterialProperties.PropType.Color, propId = new ObjectId("_color", ObjectId.Usage.Shader),
+            });
+            puppet.AddComponent<TintEffect>();
+            FormationFailOverlay overlay = Host.Build<FormationFailOverlay>(o => { o.brigade = brigade; o.puppetPrefab = puppet; o.maxPuppetCount = 4; });
+            int fails = 0;
+            manager.formationFailEvent.AddListener(() => fails++);
+            Host.BuildGround(new Vector2(0.0f, 2.5f), new Vector2(6.0f, 0.4f), "Ceiling");
+            Assert.True(Host.RunUntil(manager.IsFormationReady));
+
+            Tap(Action.ColumnActivation);
+            Assert.Same(manager.standardFormation, manager.GetActiveFormation());
+            Assert.Equal(1, fails);
+            Assert.Equal(FailedFormationReason.PHYSICAL, manager.columnFormation.GetFailedFormationReason());
+            Assert.True(overlay.enabled);
+            Assert.Equal(3, overlay.GetComponentsInChildren<SpriteRenderer>().Count(r => r.enabled));
+            Assert.True(Host.RunUntil(() => !overlay.enabled, 100));
+            Assert.Equal(0, overlay.GetComponentsInChildren<SpriteRenderer>().Count(r => r.enabled));
+
+            Tap(Action.LineActivation);
+            Assert.Same(manager.lineFormation, manager.GetActiveFormation());
+            Assert.Equal(1, fails);
+        }
     }
 }

@@ -64,8 +64,13 @@ namespace Storybook.Tests
         }
 
         /// <summary>An object kept under an inactive root, as a prefab asset is: copies come out active.</summary>
-        private static GameObject Prefab(string name, Transform root)
+        public static GameObject Prefab(string name, Transform root = null)
         {
+            if (root == null)
+            {
+                root = new GameObject("Prefabs").transform;
+                root.gameObject.SetActive(false);
+            }
             GameObject go = new GameObject(name);
             go.transform.SetParent(root, false);
             return go;
