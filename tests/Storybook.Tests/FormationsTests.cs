@@ -81,5 +81,43 @@ namespace Storybook.Tests
             Assert.Same(manager.lineFormation, manager.GetActiveFormation());
             Assert.Equal(1, fails);
         }
+    
+        [Fact]
+        public void StandardFormationRunsJumpsAndDoubleJumpsOnce()
+        {
+            Brigade brigade = Host.BuildBrigade(3, m =>
+            {
+                m.standardFormation.standardController.jumpLogic.jumpSpeed = 8.0f;
+                m.standardFormation.standardController.jumpLogic.doubleJumpAvailable = 1;
+            });
+            FormationManager manager = brigade.GetFormationManager();
+            Assert.True(Host.RunUntil(manager.IsFormationReady));
+            float startX = brigade.CharacterList.Average(c => c.transform.position.x);
+
+            Host.Press(Action.Horizontal, 1.0f);
+            Host.RunUntil(() => false, 10);
+            // The stand-in solves no joints, so only the grounded base is pushed.
+            Assert.All(brigade.CharacterList.Where(c => c.IsOnGround), c => Assert.True(c.RigidBody.velocity.x > 1.0f));
+            Assert.True(brigade.CharacterList.Where(c => c.IsOnGround).Average(c => c.transform.position.x) > startX + 0.1f);
+            Host.Press(Action.Horizontal, 0.0f);
+
+            Tap(Action.Jump, 10);
+            Assert.All(brigade.CharacterList, c => Assert.Equal(8.0f, c.RigidBody.velocity.y, 1));
+            Host.RunUntil(() => false, 2);
+            Assert.False(manager.standardFormation.IsFormationOnGround());
+            foreach (Character c in brigade.CharacterList)
+            {
+                c.RigidBody.velocity = Vector2.zero;
+            }
+            Tap(Action.Jump);
+            Assert.All(brigade.CharacterList, c => Assert.Equal(8.0f, c.RigidBody.velocity.y, 1));
+            Host.RunUntil(() => false, 12);
+            foreach (Character c in brigade.CharacterList)
+            {
+                c.RigidBody.velocity = Vector2.zero;
+            }
+            Tap(Action.Jump);
+            Assert.All(brigade.CharacterList, c => Assert.Equal(0.0f, c.RigidBody.velocity.y, 1));
+        }
     }
 }

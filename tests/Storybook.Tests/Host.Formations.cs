@@ -121,6 +121,7 @@ namespace Storybook.Tests
                 c.gameObject.AddComponent<Com.LuisPedroFonseca.ProCamera2D.ProCamera2DRails>();
             });
             Build<DialogSystem>();
+            Build<EffectSystem>();
             Build<FormationStartPointSystem>(s => { s.transform.position = new Vector3(0.0f, 0.4f, 0.0f); s.savableObject = Savable(s.gameObject); s.firstLevelName = "Level"; });
             Build<InputReader>();
             Build<BrigadeInputManager>();
@@ -182,7 +183,7 @@ namespace Storybook.Tests
             manager.columnFormation.columnAudioInput.soundComponent = sound;
             manager.failFormation.failAudioInput.soundComponent = sound;
             manager.petrifiedFormation.petrifiedAudioInput.soundComponent = sound;
-            brigade.brigadeStatistics = new BrigadeStats { initialMaxHealth = 10.0f, initialMaxStamina = 3.0f, initialMaxPower = 3.0f };
+            brigade.brigadeStatistics = new BrigadeStats { initialMaxHealth = 10.0f, initialMaxStamina = 3.0f, initialMaxPower = 3.0f, initialSingleStaminaDoseRefillTime = 1.0f, staminaSingleDose = 1.0f };
             brigade.gameEventObserver = new GameEventObserver();
             for (int i = 0; i <= count; i++)
             {
