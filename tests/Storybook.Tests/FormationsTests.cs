@@ -119,5 +119,30 @@ namespace Storybook.Tests
             Tap(Action.Jump);
             Assert.All(brigade.CharacterList, c => Assert.Equal(0.0f, c.RigidBody.velocity.y, 1));
         }
+    
+        [Fact]
+        public void BrokenFormationWhoseFallbackIsBlockedBecomesTheFailFormationUntilItFits()
+        {
+            Brigade brigade = Host.BuildBrigade(3, m => m.failFormation.failMinDuration = 0.2f);
+            FormationManager manager = brigade.GetFormationManager();
+            Assert.True(Host.RunUntil(manager.IsFormationReady));
+            BoxCollider2D block = Host.BuildGround(new Vector2(0.0f, 2.0f), new Vector2(0.4f, 0.4f), "Block");
+
+            // The top hero knocked down beside the base: the shape is broken.
+            Character top = manager.standardFormation.GetCharacterInSlot(2);
+            top.RigidBody.transform.position = new Vector3(2.5f, 0.0f, 0.0f);
+            Assert.True(Host.RunUntil(() => manager.GetActiveFormation() != manager.standardFormation, 60));
+            Assert.Same(manager.failFormation, manager.GetActiveFormation());
+            Assert.True(manager.standardFormation.IsFallbackFormationFailed());
+            Assert.Equal(StandardFormation.STANDARD_FORMATION_ID, manager.failFormation.fallbackFormation);
+            Assert.True(Host.RunUntil(manager.IsFormationReady));
+            Assert.False(manager.failFormation.NeedReset());
+
+            // While the way back is blocked the fail formation stays; once clear, it goes back.
+            Host.RunUntil(() => false, 20);
+            Assert.Same(manager.failFormation, manager.GetActiveFormation());
+            block.enabled = false;
+            Assert.True(Host.RunUntil(() => manager.GetActiveFormation() == manager.standardFormation, 30));
+        }
     }
 }
