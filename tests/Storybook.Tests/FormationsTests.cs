@@ -144,5 +144,46 @@ namespace Storybook.Tests
             block.enabled = false;
             Assert.True(Host.RunUntil(() => manager.GetActiveFormation() == manager.standardFormation, 30));
         }
+    
+        /// <summary>A jump lifts every hero; holding right then drives the base hero right (the stand-in solves no joints).</summary>
+        private static void AssertJumpsAndRuns(Brigade brigade)
+        {
+            Tap(Action.Jump);
+            Assert.All(brigade.CharacterList, c => Assert.Equal(6.0f, c.RigidBody.velocity.y, 1));
+            Character baseHero = brigade.GetFormationManager().GetActiveFormation().GetCharacterInSlot(0);
+            float startX = baseHero.transform.position.x;
+            Host.Press(Action.Horizontal, 1.0f);
+            Host.RunUntil(() => false, 10);
+            Host.Press(Action.Horizontal, 0.0f);
+            Assert.True(baseHero.RigidBody.velocity.x > 1.0f);
+            Assert.True(baseHero.transform.position.x > startX + 0.1f);
+        }
+
+        [Fact]
+        public void LineFormationPutsTheHeroesSideBySideAndJumpsAndRuns()
+        {
+            Brigade brigade = Host.BuildBrigade(3, m => m.lineFormation.lineController.jumpLogic.jumpSpeed = 6.0f);
+            FormationManager manager = brigade.GetFormationManager();
+            Assert.True(Host.RunUntil(manager.IsFormationReady));
+            Tap(Action.LineActivation);
+            Assert.True(Host.RunUntil(manager.IsFormationReady));
+            Assert.Same(manager.lineFormation, manager.GetActiveFormation());
+            Assert.All(brigade.CharacterList, c => Assert.True(c.IsOnGround));
+            AssertJumpsAndRuns(brigade);
+        }
+
+        [Fact]
+        public void ColumnFormationStacksTheHeroesAndJumpsAndRuns()
+        {
+            Brigade brigade = Host.BuildBrigade(3, m => m.columnFormation.columnController.jumpLogic.jumpSpeed = 6.0f);
+            FormationManager manager = brigade.GetFormationManager();
+            Assert.True(Host.RunUntil(manager.IsFormationReady));
+            Tap(Action.ColumnActivation);
+            Assert.True(Host.RunUntil(manager.IsFormationReady));
+            Assert.Same(manager.columnFormation, manager.GetActiveFormation());
+            float[] ys = brigade.CharacterList.Select(c => c.transform.position.y).OrderBy(y => y).ToArray();
+            Assert.Equal(2.0f, ys[2] - ys[0], 1);
+            AssertJumpsAndRuns(brigade);
+        }
     }
 }

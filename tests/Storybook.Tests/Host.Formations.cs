@@ -85,6 +85,8 @@ namespace Storybook.Tests
             body.gravityScale = 0.0f;
             CircleCollider2D circle = slot.AddComponent<CircleCollider2D>();
             circle.radius = 0.4f;
+            // The pivot is at the feet, as the heroes' art has it.
+            circle.offset = new Vector2(0.0f, 0.4f);
             slot.AddComponent<CharacterCollisionInfo>();
             slot.AddComponent<TInput>();
             return slot;
@@ -122,11 +124,11 @@ namespace Storybook.Tests
             });
             Build<DialogSystem>();
             Build<EffectSystem>();
-            Build<FormationStartPointSystem>(s => { s.transform.position = new Vector3(0.0f, 0.4f, 0.0f); s.savableObject = Savable(s.gameObject); s.firstLevelName = "Level"; });
+            Build<FormationStartPointSystem>(s => { s.transform.position = new Vector3(0.0f, 0.05f, 0.0f); s.savableObject = Savable(s.gameObject); s.firstLevelName = "Level"; });
             Build<InputReader>();
             Build<BrigadeInputManager>();
             SpecialManager specials = Build<SpecialManager>(s => s.savableObject = Savable(s.gameObject));
-            BuildGround(new Vector2(0.0f, -0.9f), new Vector2(60.0f, 1.0f));
+            BuildGround(new Vector2(0.0f, -0.5f), new Vector2(60.0f, 1.0f));
 
             Transform prefabs = new GameObject("Prefabs").transform;
             prefabs.gameObject.SetActive(false);
@@ -170,6 +172,9 @@ namespace Storybook.Tests
             manager.columnFormation.columnConfiguration.sideBodyPrefab = sideBody;
             Configure(manager.columnFormation.columnConfiguration, "Column", SlotPrefab<ColumnAnimationInput>(prefabs), brigadeGo);
             manager.columnFormation.addAtStart = true;
+            manager.columnFormation.angleThreshold = 30.0f;
+            manager.columnFormation.angleThresholdTime = 0.3f;
+            manager.columnFormation.resetAfterTime = 0.4f;
             manager.failFormation.failConfiguration.charaGap = 1.0f;
             Configure(manager.failFormation.failConfiguration, "Fail", SlotPrefab<BrigadeAnimationInput>(prefabs), brigadeGo);
 
@@ -205,7 +210,7 @@ namespace Storybook.Tests
             foreach (KeyValuePair<int, string> entry in ids)
             {
                 int id = entry.Key;
-                Skill skill = new Skill { startLocked = false, requireSpecialArea = entry.Value == "skillGameSpecialId" };
+                Skill skill = new Skill { startLocked = false, requireSpecialArea = entry.Value == "skillGameSpecialId" || entry.Value == "hangSpecialId" || entry.Value == "pullPushSpecialId" };
                 skill.specialId = new ObjectId();
                 Set(skill.specialId, "objectId", id);
                 skill.charaId = new ObjectId(brigade.allCharacterList[count].characterId);
