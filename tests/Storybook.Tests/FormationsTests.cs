@@ -49,11 +49,9 @@ namespace Storybook.Tests
             Assert.True(ys.Max() - ys.Min() < 0.1f);
         }
     
-        [Fact]
-        public void RefusedRequestKeepsTheFormationAndShowsTheFailOverlay()
+        /// <summary>The fail overlay's puppet: a sprite tinted through its material properties.</summary>
+        private static GameObject Puppet()
         {
-            Brigade brigade = Host.BuildBrigade();
-            FormationManager manager = brigade.GetFormationManager();
             GameObject puppet = Host.Prefab("Puppet");
             puppet.AddComponent<SpriteRenderer>();
             MaterialProperties tint = puppet.AddComponent<MaterialProperties>();
@@ -62,7 +60,15 @@ namespace Storybook.Tests
                 displayName = "Color", propName = "_color", propType = MaterialProperties.PropType.Color, propId = new ObjectId("_color", ObjectId.Usage.Shader),
             });
             puppet.AddComponent<TintEffect>();
-            FormationFailOverlay overlay = Host.Build<FormationFailOverlay>(o => { o.brigade = brigade; o.puppetPrefab = puppet; o.maxPuppetCount = 4; });
+            return puppet;
+        }
+
+        [Fact]
+        public void RefusedRequestKeepsTheFormationAndShowsTheFailOverlay()
+        {
+            Brigade brigade = Host.BuildBrigade();
+            FormationManager manager = brigade.GetFormationManager();
+            FormationFailOverlay overlay = Host.Build<FormationFailOverlay>(o => { o.brigade = brigade; o.puppetPrefab = Puppet(); o.maxPuppetCount = 4; });
             int fails = 0;
             manager.formationFailEvent.AddListener(() => fails++);
             Host.BuildGround(new Vector2(0.0f, 2.5f), new Vector2(6.0f, 0.4f), "Ceiling");
@@ -184,6 +190,39 @@ namespace Storybook.Tests
             float[] ys = brigade.CharacterList.Select(c => c.transform.position.y).OrderBy(y => y).ToArray();
             Assert.Equal(2.0f, ys[2] - ys[0], 1);
             AssertJumpsAndRuns(brigade);
+        }
+    
+        [Fact]
+        public void TeleportMovesTheFormationUpToAWallOrShowsTheFailOverlay()
+        {
+            Brigade brigade = Host.BuildBrigade(3, m =>
+            {
+                TeleportLogic t = m.standardFormation.standardController.teleportLogic;
+                t.teleportDistance = 4.0f;
+                t.distanceThreshold = 0.5f;
+                t.stopLayer = 1 << Host.GroundLayer;
+            });
+            FormationManager manager = brigade.GetFormationManager();
+            FormationFailOverlay overlay = Host.Build<FormationFailOverlay>(o => { o.brigade = brigade; o.puppetPrefab = Puppet(); o.maxPuppetCount = 4; });
+            System.Collections.Generic.List<TeleportLogic.TeleportState> events = new System.Collections.Generic.List<TeleportLogic.TeleportState>();
+            manager.standardFormation.standardController.teleportLogic.SubscribeToTeleportEvent(events.Add);
+            Assert.True(Host.RunUntil(manager.IsFormationReady));
+
+            Host.Press(Action.TeleportButton);
+            Tap(Action.TeleportHorizontal);
+            Host.Press(Action.TeleportButton, 0.0f);
+            Assert.Equal(new[] { TeleportLogic.TeleportState.PRE_TELEPORT, TeleportLogic.TeleportState.POST_TELEPORT }, events);
+            Assert.Equal(4.0f, manager.standardFormation.GetFormationPosition().x, 1);
+            EngineLoop.RunFrame();
+
+            // A wall right beside the formation leaves no room: nothing moves, the fail overlay shows.
+            Host.BuildGround(new Vector2(5.6f, 1.0f), new Vector2(0.4f, 3.0f), "Wall");
+            Host.Press(Action.TeleportButton);
+            Tap(Action.TeleportHorizontal);
+            Host.Press(Action.TeleportButton, 0.0f);
+            Assert.Equal(2, events.Count);
+            Assert.Equal(4.0f, manager.standardFormation.GetFormationPosition().x, 1);
+            Assert.True(overlay.enabled);
         }
     }
 }
