@@ -224,5 +224,64 @@ namespace Storybook.Tests
             Assert.Equal(4.0f, manager.standardFormation.GetFormationPosition().x, 1);
             Assert.True(overlay.enabled);
         }
+    
+        [Fact]
+        public void TestudoShieldsAndBlocksMotionUntilItsAnimationEnds()
+        {
+            Brigade brigade = Host.BuildBrigade(3, m => m.standardFormation.standardController.testudoLogic.maxDuration = 5.0f);
+            FormationManager manager = brigade.GetFormationManager();
+            TestudoLogic testudo = manager.standardFormation.standardController.testudoLogic;
+            foreach (Character hero in brigade.CharacterList)
+            {
+                hero.parryModule.protectionModuleList = new[] { new ProtectionModule { protectionModuleId = testudo.protectionModuleId } };
+            }
+            System.Collections.Generic.List<TestudoLogic.TestudoState> events = new System.Collections.Generic.List<TestudoLogic.TestudoState>();
+            testudo.SubscribeToTestudoStateEvent(events.Add);
+            Assert.True(Host.RunUntil(manager.IsFormationReady));
+
+            Host.Press(Action.Vertical, -1.0f);
+            Host.Press(Action.TestudoButton);
+            Host.RunUntil(() => false, 3);
+            Assert.Equal(new[] { TestudoLogic.TestudoState.PROTECTION }, events);
+            Assert.True(brigade.IsTestudo);
+            Assert.All(brigade.CharacterList, h => Assert.True(h.parryModule.protectionModuleList[0].moduleEnabled));
+            Host.Press(Action.Vertical, 0.0f);
+            Host.Press(Action.Horizontal, 1.0f);
+            Host.RunUntil(() => false, 5);
+            Assert.All(brigade.CharacterList, h => Assert.Equal(0.0f, h.RigidBody.velocity.x));
+
+            // Released: the shield stays until the animator reports the testudo terminated.
+            Host.Press(Action.TestudoButton, 0.0f);
+            Host.RunUntil(() => false, 3);
+            Assert.True(brigade.IsTestudo);
+            foreach (Character hero in brigade.CharacterList)
+            {
+                hero.Animator.SetBool("Is Testudo Terminated bool", true);
+            }
+            Host.RunUntil(() => false, 3);
+            Assert.False(brigade.IsTestudo);
+            Assert.All(brigade.CharacterList, h => Assert.False(h.parryModule.protectionModuleList[0].moduleEnabled));
+            Assert.Contains(brigade.CharacterList, h => h.RigidBody.velocity.x > 1.0f);
+        }
+
+        [Fact]
+        public void StuckSolverMovesAHeroCaughtUnderALedgeBesideIt()
+        {
+            Brigade brigade = Host.BuildBrigade(3, m => m.standardFormation.resetAfterTime = 5.0f);
+            FormationManager manager = brigade.GetFormationManager();
+            Assert.True(Host.RunUntil(manager.IsFormationReady));
+            Host.BuildGround(new Vector2(-1.85f, 0.75f), new Vector2(4.3f, 1.5f), "Step");
+            Host.BuildGround(new Vector2(1.5f, 1.5f), new Vector2(1.8f, 0.16f), "Slab");
+            StandardFormation standard = manager.standardFormation;
+            standard.GetCharacterInSlot(0).RigidBody.transform.position = new Vector3(-0.5f, 1.55f, 0.0f);
+            standard.GetCharacterInSlot(2).RigidBody.transform.position = new Vector3(-1.5f, 1.55f, 0.0f);
+            Character caught = standard.GetCharacterInSlot(1);
+            caught.RigidBody.transform.position = new Vector3(1.0f, 0.6f, 0.0f);
+
+            Host.RunUntil(() => false, 10);
+            Assert.Equal(1.0f, caught.RigidBody.position.x, 2);
+            Host.RunUntil(() => false, 10);
+            Assert.Equal(0.8f, caught.RigidBody.position.x, 2);
+        }
     }
 }

@@ -87,7 +87,7 @@ namespace Storybook.Tests
             circle.radius = 0.4f;
             // The pivot is at the feet, as the heroes' art has it.
             circle.offset = new Vector2(0.0f, 0.4f);
-            slot.AddComponent<CharacterCollisionInfo>();
+            slot.AddComponent<CharacterCollisionInfo>().executeCeilContactTest = true;
             slot.AddComponent<TInput>();
             return slot;
         }
