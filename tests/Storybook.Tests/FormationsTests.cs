@@ -64,11 +64,17 @@ namespace Storybook.Tests
         }
 
         [Fact]
-        public void RefusedRequestKeepsTheFormationAndShowsTheFailOverlay()
+        public void RefusedRequestKeepsTheFormationWithTheFailOverlayAndSound()
         {
             Brigade brigade = Host.BuildBrigade();
             FormationManager manager = brigade.GetFormationManager();
             FormationFailOverlay overlay = Host.Build<FormationFailOverlay>(o => { o.brigade = brigade; o.puppetPrefab = Puppet(); o.maxPuppetCount = 4; });
+            ObjectId failSound = new ObjectId("Formation fail sound event Id", ObjectId.Usage.Animator);
+            SoundComponent sound = Host.Build<SoundComponent>(c => c.soundEventList = new System.Collections.Generic.List<SoundEventItem>
+            {
+                new SoundEventItem { id = failSound, soundEvent = new SoundEvent { eventName = "event:/Brigade/FormationFail", parameterList = new System.Collections.Generic.List<SoundEventParameter>() } },
+            });
+            Host.Build<FormationFailAudioInput>(a => { Host.Set(a, "brigade", brigade); Host.Set(a, "soundComponent", sound); });
             int fails = 0;
             manager.formationFailEvent.AddListener(() => fails++);
             Host.BuildGround(new Vector2(0.0f, 2.5f), new Vector2(6.0f, 0.4f), "Ceiling");
@@ -78,6 +84,7 @@ namespace Storybook.Tests
             Assert.Same(manager.standardFormation, manager.GetActiveFormation());
             Assert.Equal(1, fails);
             Assert.Equal(FailedFormationReason.PHYSICAL, manager.columnFormation.GetFailedFormationReason());
+            Assert.True(sound.IsPlaying(failSound));
             Assert.True(overlay.enabled);
             Assert.Equal(3, overlay.GetComponentsInChildren<SpriteRenderer>().Count(r => r.enabled));
             Assert.True(Host.RunUntil(() => !overlay.enabled, 100));
@@ -107,8 +114,11 @@ namespace Storybook.Tests
             Assert.True(brigade.CharacterList.Where(c => c.IsOnGround).Average(c => c.transform.position.x) > startX + 0.1f);
             Host.Press(Action.Horizontal, 0.0f);
 
+            SoundComponent sound = brigade.GetComponent<SoundComponent>();
+            Assert.False(sound.IsPlaying(new ObjectId("Jump", ObjectId.Usage.Animator)));
             Tap(Action.Jump, 10);
             Assert.All(brigade.CharacterList, c => Assert.Equal(8.0f, c.RigidBody.velocity.y, 1));
+            Assert.True(sound.IsPlaying(new ObjectId("Jump", ObjectId.Usage.Animator)));
             Host.RunUntil(() => false, 2);
             Assert.False(manager.standardFormation.IsFormationOnGround());
             foreach (Character c in brigade.CharacterList)
@@ -117,6 +127,7 @@ namespace Storybook.Tests
             }
             Tap(Action.Jump);
             Assert.All(brigade.CharacterList, c => Assert.Equal(8.0f, c.RigidBody.velocity.y, 1));
+            Assert.True(sound.IsPlaying(new ObjectId("Double jump", ObjectId.Usage.Animator)));
             Host.RunUntil(() => false, 12);
             foreach (Character c in brigade.CharacterList)
             {

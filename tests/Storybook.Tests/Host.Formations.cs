@@ -183,6 +183,7 @@ namespace Storybook.Tests
                 formation.fallbackFormation = new ObjectId(StandardFormation.STANDARD_FORMATION_ID);
             }
             SoundComponent sound = brigadeGo.AddComponent<SoundComponent>();
+            sound.soundEventList = new List<SoundEventItem> { Sound("Jump"), Sound("Double jump") };
             manager.standardFormation.standardAudioInput.soundComponent = sound;
             manager.lineFormation.lineAudioInput.soundComponent = sound;
             manager.columnFormation.columnAudioInput.soundComponent = sound;
@@ -250,6 +251,16 @@ namespace Storybook.Tests
                     }
                 }
             }
+        }
+
+        /// <summary>A sound event of the brigade's SoundComponent, under the id the audio inputs play.</summary>
+        private static SoundEventItem Sound(string id)
+        {
+            return new SoundEventItem
+            {
+                id = new ObjectId(id, ObjectId.Usage.Animator),
+                soundEvent = new SoundEvent { eventName = "event:/Brigade/" + id, parameterList = new List<SoundEventParameter>() },
+            };
         }
 
         private static SavableObject Savable(GameObject go)
