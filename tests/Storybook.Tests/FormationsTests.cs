@@ -204,7 +204,7 @@ namespace Storybook.Tests
         }
     
         [Fact]
-        public void TeleportMovesTheFormationUpToAWallOrShowsTheFailOverlay()
+        public void TeleportMovesTheFormationThroughTriggersUpToAWallOrShowsTheFailOverlay()
         {
             Brigade brigade = Host.BuildBrigade(3, m =>
             {
@@ -212,11 +212,30 @@ namespace Storybook.Tests
                 t.teleportDistance = 4.0f;
                 t.distanceThreshold = 0.5f;
                 t.stopLayer = 1 << Host.GroundLayer;
+                t.triggerLayer = 1 << 10;
+                t.notOverlapObjectsLayer = 1 << 11;
             });
             FormationManager manager = brigade.GetFormationManager();
             FormationFailOverlay overlay = Host.Build<FormationFailOverlay>(o => { o.brigade = brigade; o.puppetPrefab = Puppet(); o.maxPuppetCount = 4; });
             System.Collections.Generic.List<TeleportLogic.TeleportState> events = new System.Collections.Generic.List<TeleportLogic.TeleportState>();
             manager.standardFormation.standardController.teleportLogic.SubscribeToTeleportEvent(events.Add);
+            // On the way, a hidden trigger that opens a door; at the landing spot, a one-way platform.
+            Storybook.Triggers.HiddenTrigger hidden = Host.Build<Storybook.Triggers.HiddenTrigger>(h =>
+            {
+                h.gameObject.layer = 10;
+                h.transform.position = new Vector3(2.0f, 1.0f, 0.0f);
+                BoxCollider2D box = h.gameObject.AddComponent<BoxCollider2D>();
+                box.isTrigger = true;
+                h.collider2d = box;
+                h.collisionMask = 1 << Host.BrigadeLayer;
+                AnimationTriggerOnTriggerEvent door = h.gameObject.AddComponent<AnimationTriggerOnTriggerEvent>();
+                door.triggerOnEnterEvent = "Open";
+                h.gameObject.AddComponent<Animator>();
+                h.listeners = new System.Collections.Generic.List<Storybook.Triggers.Base.TriggerListener> { door };
+            }, "HiddenDoorTrigger");
+            BoxCollider2D platform = Host.BuildGround(new Vector2(4.0f, 1.0f), new Vector2(1.0f, 0.2f), "OneWayPlatform");
+            platform.gameObject.layer = 11;
+            platform.gameObject.AddComponent<OneWayBody>();
             Assert.True(Host.RunUntil(manager.IsFormationReady));
 
             Host.Press(Action.TeleportButton);
@@ -224,6 +243,8 @@ namespace Storybook.Tests
             Host.Press(Action.TeleportButton, 0.0f);
             Assert.Equal(new[] { TeleportLogic.TeleportState.PRE_TELEPORT, TeleportLogic.TeleportState.POST_TELEPORT }, events);
             Assert.Equal(4.0f, manager.standardFormation.GetFormationPosition().x, 1);
+            Assert.True(hidden.GetComponent<Animator>().GetTrigger(Animator.StringToHash("Open")));
+            Assert.True(platform.isTrigger);
             EngineLoop.RunFrame();
 
             // A wall right beside the formation leaves no room: nothing moves, the fail overlay shows.
