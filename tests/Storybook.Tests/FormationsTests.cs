@@ -258,7 +258,7 @@ namespace Storybook.Tests
         }
     
         [Fact]
-        public void TestudoShieldsAndBlocksMotionUntilItsAnimationEnds()
+        public void TestudoShieldsAndBlocksMotionThenDropsItsBombOnExit()
         {
             Brigade brigade = Host.BuildBrigade(3, m => m.standardFormation.standardController.testudoLogic.maxDuration = 5.0f);
             FormationManager manager = brigade.GetFormationManager();
@@ -286,6 +286,15 @@ namespace Storybook.Tests
             Host.Press(Action.TestudoButton, 0.0f);
             Host.RunUntil(() => false, 3);
             Assert.True(brigade.IsTestudo);
+            foreach (Character hero in brigade.CharacterList)
+            {
+                hero.Animator.SetBool("Is Testudo Exiting bool", true);
+            }
+            Host.RunUntil(() => false, 2);
+            Assert.Equal(new[] { TestudoLogic.TestudoState.PROTECTION, TestudoLogic.TestudoState.ATTACK }, events);
+            ExplosionEffect bomb = EffectSystem.Instance.GetComponentsInChildren<ExplosionEffect>(true).Single();
+            Assert.True(bomb.gameObject.activeSelf);
+            Assert.Equal(brigade.CharacterList.Average(h => h.transform.position.x), bomb.transform.position.x, 2);
             foreach (Character hero in brigade.CharacterList)
             {
                 hero.Animator.SetBool("Is Testudo Terminated bool", true);

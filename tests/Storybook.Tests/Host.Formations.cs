@@ -123,7 +123,7 @@ namespace Storybook.Tests
                 c.gameObject.AddComponent<Com.LuisPedroFonseca.ProCamera2D.ProCamera2DRails>();
             });
             Build<DialogSystem>();
-            Build<EffectSystem>();
+            Build<EffectSystem>(e => Set(e, "m_effectPools", new List<Utils.ObjectPool> { new Utils.ObjectPool { prefab = BombPrefab(), poolSize = 1 } }));
             Build<FormationStartPointSystem>(s => { s.transform.position = new Vector3(0.0f, 0.05f, 0.0f); s.savableObject = Savable(s.gameObject); s.firstLevelName = "Level"; });
             Build<InputReader>();
             Build<BrigadeInputManager>();
@@ -251,6 +251,18 @@ namespace Storybook.Tests
                     }
                 }
             }
+        }
+
+        /// <summary>The testudo's bomb effect, pooled by EffectSystem under its name.</summary>
+        private static GameObject BombPrefab()
+        {
+            GameObject bomb = Prefab("Testudo Effect ID");
+            bomb.AddComponent<Animator>();
+            bomb.AddComponent<BoxCollider2D>().isTrigger = true;
+            new GameObject("bbox_damage").transform.SetParent(bomb.transform, false);
+            bomb.AddComponent<BoundingBoxUpdater>();
+            bomb.AddComponent<ExplosionEffect>().waitForAnimationState = "End";
+            return bomb;
         }
 
         /// <summary>A sound event of the brigade's SoundComponent, under the id the audio inputs play.</summary>
