@@ -48,7 +48,7 @@ namespace Storybook.Tests
             Assert.Equal(2.0f, xs[2] - xs[0], 1);
             Assert.True(ys.Max() - ys.Min() < 0.1f);
         }
-    
+
         /// <summary>The fail overlay's puppet: a sprite tinted through its material properties.</summary>
         private static GameObject Puppet()
         {
@@ -94,7 +94,7 @@ namespace Storybook.Tests
             Assert.Same(manager.lineFormation, manager.GetActiveFormation());
             Assert.Equal(1, fails);
         }
-    
+
         [Fact]
         public void StandardFormationRunsJumpsAndDoubleJumpsOnce()
         {
@@ -136,7 +136,7 @@ namespace Storybook.Tests
             Tap(Action.Jump);
             Assert.All(brigade.CharacterList, c => Assert.Equal(0.0f, c.RigidBody.velocity.y, 1));
         }
-    
+
         [Fact]
         public void BrokenFormationWhoseFallbackIsBlockedBecomesTheFailFormationUntilItFits()
         {
@@ -161,7 +161,7 @@ namespace Storybook.Tests
             block.enabled = false;
             Assert.True(Host.RunUntil(() => manager.GetActiveFormation() == manager.standardFormation, 30));
         }
-    
+
         /// <summary>A jump lifts every hero; holding right then drives the base hero right (the stand-in solves no joints).</summary>
         private static void AssertJumpsAndRuns(Brigade brigade)
         {
@@ -202,7 +202,7 @@ namespace Storybook.Tests
             Assert.Equal(2.0f, ys[2] - ys[0], 1);
             AssertJumpsAndRuns(brigade);
         }
-    
+
         [Fact]
         public void TeleportMovesTheFormationThroughTriggersUpToAWallOrShowsTheFailOverlay()
         {
@@ -256,7 +256,7 @@ namespace Storybook.Tests
             Assert.Equal(4.0f, manager.standardFormation.GetFormationPosition().x, 1);
             Assert.True(overlay.enabled);
         }
-    
+
         [Fact]
         public void TestudoShieldsAndBlocksMotionThenDropsItsBombOnExit()
         {
