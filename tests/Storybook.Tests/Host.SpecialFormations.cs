@@ -27,14 +27,6 @@ namespace Storybook.Tests
 
         public static readonly string[] SpecialCharacterNames = { "Aldo", "Bea", "Ciro", "Dora", "Ezio", "Fede", "Gino", "Ines" };
 
-        /// <summary>Sets a Rewired action as the device would; the brigade input reads it next frame.</summary>
-        public static void Press(int action, float value = 1.0f)
-        {
-            Player player = ReInput.players.GetPlayer(0);
-            player.SetAxis(action, value);
-            player.SetButton(action, value != 0.0f);
-        }
-
         public static SpecialBrigade BuildSpecialBrigade(Action<FormationManager> setup = null, int count = 8)
         {
             SpecialBrigade result = new SpecialBrigade();
