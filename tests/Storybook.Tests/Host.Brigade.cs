@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Storybook.Utils;
 using UnityEngine;
 
 namespace Storybook.Tests
@@ -54,12 +55,28 @@ namespace Storybook.Tests
                 Loaded(s);
             });
             Build<MainRespawnSystem>();
-            Build<EffectSystem>();
+            Build<EffectSystem>(e =>
+            {
+                Set(e, "m_respawnFader", BuildFader("RespawnFader"));
+                Set(e, "m_effectPools", new List<ObjectPool>
+                {
+                    EffectPool("SplashInk", go =>
+                    {
+                        SkeletonAnimation skeleton = go.AddComponent<SkeletonAnimation>();
+                        skeleton.skeletonDataAsset = Skeleton("splash");
+                        skeleton.AnimationName = "splash";
+                        go.AddComponent<MeshRenderer>();
+                        go.AddComponent<SimpleGfxEffect>().target = skeleton;
+                    }),
+                    EffectPool("RespawnParticle", go => go.AddComponent<PathFollower>().particle = go.AddComponent<ParticleSystem>()),
+                });
+            });
             Build<CameraSystem.CameraSystem>(c =>
             {
                 c.Camera = new GameObject("Main Camera").AddComponent<Com.LuisPedroFonseca.ProCamera2D.ProCamera2D>();
                 c.Camera.gameObject.AddComponent<Com.LuisPedroFonseca.ProCamera2D.ProCamera2DRails>();
                 c.Camera.gameObject.AddComponent<Com.LuisPedroFonseca.ProCamera2D.ProCamera2DRooms>();
+                c.Camera.gameObject.AddComponent<Com.LuisPedroFonseca.ProCamera2D.ProCamera2DCinematics>();
             });
             Build<FormationStartPointSystem>(f =>
             {
@@ -78,7 +95,7 @@ namespace Storybook.Tests
             });
             Build<SpecialManager>(s =>
             {
-                s.gameEventObserver = new GameEventObserver();
+                s.gameEventObserver = Checkpoints();
                 s.savableObject = Savable(s.gameObject);
             });
 
@@ -101,13 +118,17 @@ namespace Storybook.Tests
             formationManager.pyramidFormation = new PyramidFormation();
             formationManager.petrifiedFormation = new PetrifiedFormation();
             formationManager.failFormation = new FailFormation();
+            // Prefab assets: active themselves, but out of the running scene.
+            GameObject prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
             GameObject reference = new GameObject("FormationReferencePrefab");
+            reference.transform.parent = prefabs.transform;
             reference.AddComponent<FormationInterpolator>().enabled = false;
             reference.AddComponent<FormationReference>();
             reference.AddComponent<BoxCollider2D>().isTrigger = true;
             formationManager.formationGameObjectPrefab = reference;
 
-            brigade.gameEventObserver = new GameEventObserver();
+            brigade.gameEventObserver = Checkpoints();
             brigade.sceneReferenceName = new ObjectId("Brigade");
             brigade.lastChanceSpecialId = new ObjectId("LastChance");
             brigade.lastChanceFillValue = 30.0f;
@@ -144,6 +165,7 @@ namespace Storybook.Tests
             Loaded(brigade);
             SoundComponent sound = Loaded(brigadeObject.AddComponent<SoundComponent>());
             GameObject slot = new GameObject("SlotPrefab");
+            slot.transform.parent = prefabs.transform;
             slot.AddComponent<Rigidbody2D>().isKinematic = true;
             slot.AddComponent<BoxCollider2D>().size = new Vector2(0.8f, 1.0f);
             slot.AddComponent<BrigadeAnimationInput>();
@@ -234,6 +256,50 @@ namespace Storybook.Tests
                     }
                 }
             }
+        }
+
+        /// <summary>A fader over a Spine skeleton with its fade animations.</summary>
+        public static Fader BuildFader(string name)
+        {
+            Spine.Unity.SkeletonDataAsset asset = Skeleton("out", "in");
+            GameObject go = new GameObject(name);
+            go.SetActive(false);
+            SkeletonAnimation skeleton = go.AddComponent<SkeletonAnimation>();
+            skeleton.skeletonDataAsset = asset;
+            Fader fader = Loaded(go.AddComponent<Fader>());
+            fader.FadeInComponent = skeleton;
+            go.SetActive(true);
+            return fader;
+        }
+
+        /// <summary>An observer of checkpoint activations and respawns, as a scene's data sets it.</summary>
+        public static GameEventObserver Checkpoints()
+        {
+            return new GameEventObserver { subscribeToCheckPointActivation = true, subscribeToCheckPointRespawn = true };
+        }
+
+        /// <summary>Skeleton data with the named animations, a tenth of a second each.</summary>
+        public static Spine.Unity.SkeletonDataAsset Skeleton(params string[] animations)
+        {
+            Spine.SkeletonData data = new Spine.SkeletonData();
+            foreach (string animation in animations)
+            {
+                data.Animations.Add(new Spine.Animation(animation, new Spine.ExposedList<Spine.Timeline>(), 0.1f));
+            }
+            Spine.Unity.SkeletonDataAsset asset = ScriptableObject.CreateInstance<Spine.Unity.SkeletonDataAsset>();
+            asset.SetSkeletonData(data);
+            return asset;
+        }
+
+        /// <summary>An effect pool over a prefab kept out of the running scene.</summary>
+        public static ObjectPool EffectPool(string name, Action<GameObject> build)
+        {
+            GameObject holder = new GameObject(name + "Asset");
+            holder.SetActive(false);
+            GameObject prefab = new GameObject(name);
+            prefab.transform.parent = holder.transform;
+            build(prefab);
+            return new ObjectPool { prefab = prefab, poolSize = 4 };
         }
 
         /// <summary>A SavableObject with its own id, as the scene's data gives it.</summary>

@@ -1,0 +1,123 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+namespace Storybook.Tests
+{
+    public class CombatTests : IDisposable
+    {
+        public CombatTests()
+        {
+            Host.ResetWorld();
+        }
+
+        public void Dispose()
+        {
+            Host.ResetWorld();
+        }
+
+        private static AttackInfo Attack(float damage, BitMask parryLayer = BitMask.CUSTOM_BITMASK_1, BitMask freeze = 0, bool immediateRespawn = false)
+        {
+            return new AttackInfo
+            {
+                Damage = damage,
+                ParryLayer = parryLayer,
+                Impulse = new Vector2(30.0f, 0.0f),
+                Mode = DamageMode.VELOCITY,
+                FreezeInfo = new FreezeInfo { freezeMask = freeze },
+                StunInfo = new StunInfo { stunMask = BitMask.CUSTOM_BITMASK_1, stunDuration = 1.0f },
+                ImmediateRespawn = immediateRespawn,
+            };
+        }
+
+        [Fact]
+        public void ReceiveAttackAppliesMasksDamageImpulseStunAndPetrify()
+        {
+            Brigade brigade = Host.BuildBrigade(3, b => b.brigadePetrifyMask = BitMask.CUSTOM_BITMASK_3);
+            BrigadeStats stats = brigade.brigadeStatistics;
+            Character hero = brigade.GetCharacterAt(0);
+            Character shielded = brigade.GetCharacterAt(1);
+            hero.immuneAttackMask = BitMask.CUSTOM_BITMASK_2;
+            int parries = 0;
+            ((EventWithParameters)hero.parryEvent).AddListener(p => parries++);
+            shielded.parryModule.enabled = true;
+            shielded.parryModule.protectionModuleList = new[]
+            {
+                new ProtectionModule { moduleEnabled = true, parryMask = BitMask.CUSTOM_BITMASK_1, damageProtectionFactor = 0.5f, protectionModuleId = new ObjectId("Shield") },
+            };
+            List<bool> parried = new List<bool>();
+            brigade.brigadeDamageEvent.damageEvent.AddListener(p => parried.Add(p.GetBoolParameter(DamageEvent.PARRIED)));
+
+            Assert.False(hero.ReceiveAttack(Attack(10.0f, BitMask.CUSTOM_BITMASK_2)));
+            Assert.Equal(1, parries);
+            Assert.Equal(100.0f, stats.CurrentHealth);
+
+            Assert.True(hero.ReceiveAttack(Attack(10.0f)));
+            Assert.Equal(90.0f, stats.CurrentHealth);
+            Assert.True(brigade.IsStunned);
+            Assert.False(brigade.IsPetrified);
+            EngineLoop.RunFrame();
+            Assert.Equal(new Vector2(10.0f, 0.0f), hero.RigidBody.velocity);
+            Assert.Equal(Vector2.zero, hero.VelocityFromAttackCache);
+
+            AttackInfo blocked = Attack(10.0f);
+            blocked.AttackCollider = hero.GetComponent<Collider2D>();
+            shielded.ReceiveAttack(blocked);
+            Assert.Equal(85.0f, stats.CurrentHealth);
+            Assert.Equal(new[] { false, true }, parried);
+
+            hero.IsInvulnerable = true;
+            hero.ReceiveAttack(Attack(10.0f, freeze: BitMask.CUSTOM_BITMASK_3));
+            Assert.False(brigade.IsPetrified);
+            Assert.Equal(85.0f, stats.CurrentHealth);
+            hero.IsInvulnerable = false;
+            hero.ReceiveAttack(Attack(10.0f, freeze: BitMask.CUSTOM_BITMASK_3));
+            Assert.True(brigade.IsPetrified);
+            Assert.Equal(75.0f, stats.CurrentHealth);
+        }
+
+        [Fact]
+        public void DeadBrigadeRespawnsAtTheActiveCheckpoint()
+        {
+            Brigade brigade = Host.BuildBrigade();
+            GameObject point = new GameObject("Checkpoint1");
+            point.transform.position = new Vector3(20.0f, 0.0f, 0.0f);
+            point.AddComponent<RespawnPoint>();
+            Host.Build<BrigadeRespawner>(r => { r.brigade = brigade; r.respawnTime = 0.1f; r.blackTime = 0.05f; });
+            EngineLoop.RunFrame();
+            MainRespawnSystem.Instance.CheckpointSystem.TryActivate(new ObjectId("Checkpoint1"));
+            List<RespawnType> ends = new List<RespawnType>();
+            MainRespawnSystem.Instance.SubscribeToEndRespawn(ends.Add);
+
+            brigade.GetCharacterAt(0).ReceiveAttack(Attack(500.0f));
+            Assert.True(brigade.IsBrigadeDead());
+            Assert.True(Host.RunUntil(() => ends.Count > 0));
+            Assert.Equal(RespawnType.DEATH, ends[0]);
+            Assert.False(brigade.IsBrigadeDead());
+            Assert.Equal(100.0f, brigade.brigadeStatistics.CurrentHealth);
+            Assert.All(brigade.CharacterList, c => Assert.False(c.IsDead));
+            Assert.Equal(20.0f, brigade.GetFormationManager().GetActiveFormation().GetFormationPosition().x, 1);
+        }
+
+        [Fact]
+        public void ImmediateRespawnAttackBringsTheBrigadeBackAtTheQuickRespawnPoint()
+        {
+            Brigade brigade = Host.BuildBrigade();
+            GameObject point = new GameObject("Quick1");
+            point.transform.position = new Vector3(-15.0f, 0.0f, 0.0f);
+            point.AddComponent<RespawnPoint>().BehaveAsQuickRespawn = true;
+            Host.Build<BrigadeQuickRespawner>(r => { r.Brigade = brigade; r.WaitTime = 0.1f; r.BrigadeFreezeTime = 0.1f; });
+            EngineLoop.RunFrame();
+            MainRespawnSystem.Instance.QuickRespawnSystem.TryActivate(new ObjectId("Quick1"));
+            List<RespawnType> ends = new List<RespawnType>();
+            MainRespawnSystem.Instance.SubscribeToEndRespawn(ends.Add);
+
+            brigade.GetCharacterAt(0).ReceiveAttack(Attack(10.0f, immediateRespawn: true));
+            Assert.True(Host.RunUntil(() => ends.Count > 0 && brigade.DamageEnabled, 400));
+            Assert.Equal(RespawnType.QUICK, ends[0]);
+            Assert.Equal(-15.0f, brigade.GetFormationManager().GetActiveFormation().GetFormationPosition().x, 1);
+            Assert.True(brigade.IsBrigadeVisible());
+        }
+    }
+}
