@@ -505,7 +505,8 @@ namespace Storybook
 	            	CharacterGroupManager.AddToEnemyTargetSet(this);
 				}
 
-	            gameObject.layer = GameDB.Instance.layerGroup.GetLayerByGroup(characterGroup);
+	            // The group gives a layer mask; the object takes its first layer.
+	            gameObject.layer = System.Numerics.BitOperations.TrailingZeroCount(GameDB.Instance.layerGroup.GetLayerByGroup(characterGroup).value);
 	        }
 	    }
 

@@ -119,5 +119,43 @@ namespace Storybook.Tests
             Assert.Equal(-15.0f, brigade.GetFormationManager().GetActiveFormation().GetFormationPosition().x, 1);
             Assert.True(brigade.IsBrigadeVisible());
         }
+    
+        [Fact]
+        public void StandardAttackHitsTheEnemiesOfTheAttackersGroupAndEnemyAttacksHitTheBrigade()
+        {
+            Brigade brigade = Host.BuildBrigade();
+            Character hero = brigade.GetCharacterAt(0);
+            Character enemy = Host.BuildCharacter("Goblin", CharacterGroup.OTHER, hero.transform.position);
+            Character turned = Host.BuildCharacter("Turned", CharacterGroup.BRIGADE, hero.transform.position);
+            List<float> enemyDamage = new List<float>();
+            List<float> turnedDamage = new List<float>();
+            enemy.damageReceivedEvent.damageEvent.AddListener(p => enemyDamage.Add(p.GetFloatParameter(DamageEvent.DAMAGE_PARAM)));
+            turned.damageReceivedEvent.damageEvent.AddListener(p => turnedDamage.Add(p.GetFloatParameter(DamageEvent.DAMAGE_PARAM)));
+            turned.SetCharacterGroup(CharacterGroup.OTHER);
+            EngineLoop.RunFrame();
+
+            IFormation formation = brigade.GetFormationManager().GetActiveFormation();
+            new StandardAttack().Update(true, formation);
+            Assert.True(hero.attackManager.IsPerformingAttack());
+            hero.attackManager.HitOpponent();
+            Assert.Equal(new[] { 5.0f }, enemyDamage);
+            Assert.Equal(Host.EnemyLayer, turned.gameObject.layer);
+            Assert.Equal(new[] { 5.0f }, turnedDamage);
+
+            EnemyAttackBehaviour bite = Host.Build<EnemyAttackBehaviour>(b =>
+            {
+                b.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(2.0f, 2.0f);
+                b.transform.position = hero.transform.position;
+                b.attackingChara = enemy;
+                AttackTecnique tecnique = Host.Loaded(new AttackTecnique { tecniqueId = new ObjectId("Bite"), tecniqueCollider = b.GetComponent<BoxCollider2D>(), maxTargetAttack = 3 });
+                Host.Set(tecnique.attackData, "m_damageMin", 4.0f);
+                Host.Set(tecnique.attackData, "m_damageMax", 4.0f);
+                b.attackList = new List<AttackTecnique> { tecnique };
+            });
+            EventParameters parameters = new EventParameters();
+            parameters.objectIdParameterList.Add(new EventObjectIdParameter { value = new ObjectId("Bite") });
+            bite.HitOpponent(parameters);
+            Assert.Equal(88.0f, brigade.brigadeStatistics.CurrentHealth);
+        }
     }
 }

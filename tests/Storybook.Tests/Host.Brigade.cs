@@ -333,8 +333,13 @@ namespace Storybook.Tests
             {
                 steps[i].tecniqueId = new ObjectId(name + "Attack" + i);
                 steps[i].tecniqueCollider = go.GetComponent<BoxCollider2D>();
+                steps[i].maxTargetAttack = 4;
+                steps[i].minDuration = 0.3f;
             }
             combo.defaultAttackTecniqueId = steps[0].tecniqueId;
+            combo.enemyDetector = go.GetComponent<BoxCollider2D>();
+            Set(steps[0].attackData, "m_damageMin", 5.0f);
+            Set(steps[0].attackData, "m_damageMax", 5.0f);
             chara.terrainLayer = 1 << GroundLayer;
             chara.groundCheckerRadius = 0.1f;
             if (setup != null)
