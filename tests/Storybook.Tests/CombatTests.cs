@@ -157,5 +157,39 @@ namespace Storybook.Tests
             bite.HitOpponent(parameters);
             Assert.Equal(88.0f, brigade.brigadeStatistics.CurrentHealth);
         }
+    
+        [Fact]
+        public void BerserkerActivationSpendsStaminaFlagsTheBrigadeAndItsHitsThenEnds()
+        {
+            Brigade brigade = Host.BuildBrigade();
+            IFormation formation = brigade.GetFormationManager().GetActiveFormation();
+            BersekerActivationLogic berserk = brigade.GetFormationManager().standardFormation.standardController.bersekerActivationLogic;
+            berserk.bersekerDuration = 1.0f;
+            berserk.bersekerEndWarning = 0.4f;
+            int started = 0;
+            ListenerMethod onStart = () => started++;
+            berserk.SubscribeToBersekerEvent(onStart);
+            Character hero = brigade.GetCharacterAt(0);
+            Character enemy = Host.BuildCharacter("Goblin", CharacterGroup.OTHER, hero.transform.position);
+            EngineLoop.RunFrame();
+
+            berserk.Update(true);
+            Assert.False(brigade.IsBerseker);
+            SpecialManager.Instance.UnlockSpecialById(berserk.bersekerSpecialId);
+            berserk.Update(true);
+            Assert.True(brigade.IsBerseker);
+            Assert.Equal(1, started);
+            Assert.Equal(20.0f, brigade.brigadeStatistics.CurrentStamina);
+            Assert.All(brigade.CharacterList, c => Assert.True(c.IsBerseker));
+
+            new StandardAttack().Update(true, formation);
+            hero.attackManager.HitOpponent();
+            Assert.True(enemy.ReceivedAttackInfo.FromBerseker);
+
+            Assert.True(Host.RunUntil(() => brigade.IsBersekerEnding, 60));
+            Assert.True(Host.RunUntil(() => !brigade.IsBerseker, 60));
+            Assert.All(brigade.CharacterList, c => Assert.False(c.IsBerseker));
+            berserk.UnsubscribeFromBersekerEvent(onStart);
+        }
     }
 }
