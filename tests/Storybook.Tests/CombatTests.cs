@@ -191,5 +191,34 @@ namespace Storybook.Tests
             Assert.All(brigade.CharacterList, c => Assert.False(c.IsBerseker));
             berserk.UnsubscribeFromBersekerEvent(onStart);
         }
+    
+        [Fact]
+        public void ComboAttackChainsWithinItsWindowAndTurnsCriticalAfterConsecutiveHits()
+        {
+            Brigade brigade = Host.BuildBrigade(1);
+            Character hero = brigade.GetCharacterAt(0);
+            ComboAttack combo = hero.attackManager.comboAttackModule;
+            combo.normalAttack1.nextTecniqueId = combo.normalAttack2.tecniqueId;
+            combo.normalAttack1.activateNextWithinTime = 1.0f;
+            combo.normalAttack2.nextTecniqueId = combo.normalAttack3.tecniqueId;
+            combo.normalAttack2.activateNextWithinTime = 1.0f;
+            combo.consecutiveAttackForCritical = 2;
+            IFormation formation = brigade.GetFormationManager().GetActiveFormation();
+            StandardAttack attack = new StandardAttack();
+
+            attack.Update(true, formation);
+            Assert.Same(combo.normalAttack1, combo.LastAttackTecnique);
+            attack.Update(true, formation);
+            Assert.Same(combo.normalAttack1, combo.LastAttackTecnique);
+            EngineLoop.RunFrames(20);
+            attack.Update(true, formation);
+            Assert.Same(combo.normalAttack2, combo.LastAttackTecnique);
+            EngineLoop.RunFrames(20);
+            attack.Update(true, formation);
+            Assert.Same(combo.criticalAttack, combo.LastAttackTecnique);
+            EngineLoop.RunFrames(100);
+            attack.Update(true, formation);
+            Assert.Same(combo.normalAttack1, combo.LastAttackTecnique);
+        }
     }
 }

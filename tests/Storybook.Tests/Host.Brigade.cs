@@ -40,6 +40,7 @@ namespace Storybook.Tests
             CoreFlowTests.BuildLoadingBoot();
             Build<SceneReferenceSystem>();
             Build<GameState>();
+            Build<GameTimeManager>();
             Build<PlatformSystem>();
             Debug.Logs.RemoveAll(l => l.message.Contains("STEAM_APPID"));
             Build<InputReader>();
