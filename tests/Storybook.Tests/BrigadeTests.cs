@@ -11,12 +11,12 @@ namespace Storybook.Tests
     {
         public BrigadeTests()
         {
-            Host.ResetWorld();
+            Host.ResetBrigadeWorld();
         }
 
         public void Dispose()
         {
-            Host.ResetWorld();
+            Host.ResetBrigadeWorld();
         }
 
         private static MultiScrollbarUI Bar(string name)

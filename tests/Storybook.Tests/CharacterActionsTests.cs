@@ -11,12 +11,12 @@ namespace Storybook.Tests
     {
         public CharacterActionsTests()
         {
-            Host.ResetWorld();
+            Host.ResetBrigadeWorld();
         }
 
         public void Dispose()
         {
-            Host.ResetWorld();
+            Host.ResetBrigadeWorld();
         }
 
         /// <summary>An FSM on the owner whose first state holds the actions; it enters at the next frame.</summary>

@@ -9,12 +9,12 @@ namespace Storybook.Tests
     {
         public CombatTests()
         {
-            Host.ResetWorld();
+            Host.ResetBrigadeWorld();
         }
 
         public void Dispose()
         {
-            Host.ResetWorld();
+            Host.ResetBrigadeWorld();
         }
 
         private static AttackInfo Attack(float damage, BitMask parryLayer = BitMask.CUSTOM_BITMASK_1, BitMask freeze = 0, bool immediateRespawn = false)

@@ -15,6 +15,13 @@ namespace Storybook.Tests
         public const int BrigadeLayer = 9;
         public const int EnemyLayer = 10;
 
+        /// <summary>ResetWorld, and the game database a brigade test loaded is unloaded too.</summary>
+        public static void ResetBrigadeWorld()
+        {
+            ResetWorld();
+            UnityEngine.Object.DestroyImmediate(GameDB.Instance);
+        }
+
         public static GameDB BuildGameDB()
         {
             GameDB db = ScriptableObject.CreateInstance<GameDB>();

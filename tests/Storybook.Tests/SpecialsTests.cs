@@ -9,12 +9,12 @@ namespace Storybook.Tests
     {
         public SpecialsTests()
         {
-            Host.ResetWorld();
+            Host.ResetBrigadeWorld();
         }
 
         public void Dispose()
         {
-            Host.ResetWorld();
+            Host.ResetBrigadeWorld();
         }
 
         private static readonly ObjectId Dash = new ObjectId("Dash");
