@@ -220,5 +220,41 @@ namespace Storybook.Tests
             attack.Update(true, formation);
             Assert.Same(combo.normalAttack1, combo.LastAttackTecnique);
         }
+    
+        [Fact]
+        public void MermanSongSpendsStaminaAndItsWaveStunsTheEnemiesAround()
+        {
+            Brigade brigade = null;
+            brigade = Host.BuildBrigade(3, b =>
+            {
+                MermanSongLogic logic = b.GetComponent<FormationManager>().standardFormation.standardController.mermanSongLogic;
+                SpecialManager.Instance.skillList.Add(new Skill { specialId = logic.mermanSongSpecialId, charaId = b.startCharacterList[1].characterId, staminaDoseRequired = 1.0f, startLocked = false });
+                logic.collisionLayerMask = 1 << Host.EnemyLayer;
+                logic.scale = 1.0f;
+                logic.stunInfo = new StunInfo { stunMask = BitMask.CUSTOM_BITMASK_1, stunDuration = 2.0f };
+            });
+            MermanSongLogic song = brigade.GetFormationManager().standardFormation.standardController.mermanSongLogic;
+            Character merman = brigade.GetCharacterAt(1);
+            Character enemy = Host.BuildCharacter("Goblin", CharacterGroup.OTHER, merman.transform.position + Vector3.right);
+            List<BitMask> stuns = new List<BitMask>();
+            enemy.damageReceivedEvent.damageEvent.AddListener(p => stuns.Add((BitMask)(int)p.GetFloatParameter(DamageEvent.STUN_MASK)));
+            EngineLoop.RunFrame();
+
+            song.Update(true);
+            ExplosionEffect wave = UnityEngine.Object.FindObjectOfType<ExplosionEffect>();
+            Assert.NotNull(wave);
+            Assert.Equal(merman.transform.position, wave.transform.position);
+            Assert.Equal(20.0f, brigade.brigadeStatistics.CurrentStamina);
+            IFormation formation = brigade.GetFormationManager().GetActiveFormation();
+            int slot = 0;
+            while (formation.GetCharacterInSlot(slot) != merman)
+            {
+                slot++;
+            }
+            Assert.True(formation.GetCharaFormationModuleInSlot(slot).IsStartMermanSong);
+
+            wave.SendEvent("hit");
+            Assert.Equal(new[] { BitMask.CUSTOM_BITMASK_1 }, stuns);
+        }
     }
 }

@@ -77,6 +77,20 @@ namespace Storybook.Tests
                         go.AddComponent<SimpleGfxEffect>().target = skeleton;
                     }),
                     EffectPool("RespawnParticle", go => go.AddComponent<PathFollower>().particle = go.AddComponent<ParticleSystem>()),
+                    EffectPool("Merman song effect ID", go =>
+                    {
+                        go.AddComponent<Animator>();
+                        BoxCollider2D hitBox = go.AddComponent<BoxCollider2D>();
+                        hitBox.isTrigger = true;
+                        GameObject damageArea = new GameObject("bbox_damage");
+                        damageArea.transform.parent = go.transform;
+                        damageArea.transform.localScale = new Vector3(4.0f, 4.0f, 1.0f);
+                        go.AddComponent<BoundingBoxUpdater>();
+                        ExplosionEffect song = Loaded(go.AddComponent<ExplosionEffect>());
+                        song.waitForAnimationState = "End";
+                        song.attackTechnique.tecniqueCollider = hitBox;
+                        song.attackTechnique.maxTargetAttack = 4;
+                    }),
                 });
             });
             Build<CameraSystem.CameraSystem>(c =>
@@ -162,10 +176,6 @@ namespace Storybook.Tests
             recruit.transform.parent = brigadeObject.transform;
             recruit.gameObject.SetActive(false);
             brigade.allCharacterList.Add(recruit);
-            if (setup != null)
-            {
-                setup(brigade);
-            }
             Loaded(formationManager);
             formationManager.standardFormation.standardConfiguration.baseCharaGap = 1.0f;
             formationManager.standardFormation.standardConfiguration.topCharaGap = 1.0f;
@@ -186,6 +196,10 @@ namespace Storybook.Tests
                     configuration.characterPrefab = slot;
                     ((FormationAudioInput)Get(f.GetValue(formationManager), "m_formationAudioInput")).soundComponent = sound;
                 }
+            }
+            if (setup != null)
+            {
+                setup(brigade);
             }
             HashSet<ObjectId> specialIds = new HashSet<ObjectId> { brigade.lastChanceSpecialId };
             StandardController controller = formationManager.standardFormation.standardController;
