@@ -33,7 +33,7 @@ namespace Storybook.Tests
         [Fact]
         public void ActivationRequestBecomesTheNewFormationThroughTheInterpolator()
         {
-            Brigade brigade = Host.BuildBrigade();
+            Brigade brigade = Host.BuildFormationBrigade();
             FormationManager manager = brigade.GetFormationManager();
             Assert.True(Host.RunUntil(manager.IsFormationReady));
             Assert.Same(manager.standardFormation, manager.GetActiveFormation());
@@ -66,7 +66,7 @@ namespace Storybook.Tests
         [Fact]
         public void RefusedRequestKeepsTheFormationWithTheFailOverlayAndSound()
         {
-            Brigade brigade = Host.BuildBrigade();
+            Brigade brigade = Host.BuildFormationBrigade();
             FormationManager manager = brigade.GetFormationManager();
             FormationFailOverlay overlay = Host.Build<FormationFailOverlay>(o => { o.brigade = brigade; o.puppetPrefab = Puppet(); o.maxPuppetCount = 4; });
             ObjectId failSound = new ObjectId("Formation fail sound event Id", ObjectId.Usage.Animator);
@@ -98,7 +98,7 @@ namespace Storybook.Tests
         [Fact]
         public void StandardFormationRunsJumpsAndDoubleJumpsOnce()
         {
-            Brigade brigade = Host.BuildBrigade(3, m =>
+            Brigade brigade = Host.BuildFormationBrigade(3, m =>
             {
                 m.standardFormation.standardController.jumpLogic.jumpSpeed = 8.0f;
                 m.standardFormation.standardController.jumpLogic.doubleJumpAvailable = 1;
@@ -140,7 +140,7 @@ namespace Storybook.Tests
         [Fact]
         public void BrokenFormationWhoseFallbackIsBlockedBecomesTheFailFormationUntilItFits()
         {
-            Brigade brigade = Host.BuildBrigade(3, m => m.failFormation.failMinDuration = 0.2f);
+            Brigade brigade = Host.BuildFormationBrigade(3, m => m.failFormation.failMinDuration = 0.2f);
             FormationManager manager = brigade.GetFormationManager();
             Assert.True(Host.RunUntil(manager.IsFormationReady));
             BoxCollider2D block = Host.BuildGround(new Vector2(0.0f, 2.0f), new Vector2(0.4f, 0.4f), "Block");
@@ -179,7 +179,7 @@ namespace Storybook.Tests
         [Fact]
         public void LineFormationPutsTheHeroesSideBySideAndJumpsAndRuns()
         {
-            Brigade brigade = Host.BuildBrigade(3, m => m.lineFormation.lineController.jumpLogic.jumpSpeed = 6.0f);
+            Brigade brigade = Host.BuildFormationBrigade(3, m => m.lineFormation.lineController.jumpLogic.jumpSpeed = 6.0f);
             FormationManager manager = brigade.GetFormationManager();
             Assert.True(Host.RunUntil(manager.IsFormationReady));
             Tap(Action.LineActivation);
@@ -192,7 +192,7 @@ namespace Storybook.Tests
         [Fact]
         public void ColumnFormationStacksTheHeroesAndJumpsAndRuns()
         {
-            Brigade brigade = Host.BuildBrigade(3, m => m.columnFormation.columnController.jumpLogic.jumpSpeed = 6.0f);
+            Brigade brigade = Host.BuildFormationBrigade(3, m => m.columnFormation.columnController.jumpLogic.jumpSpeed = 6.0f);
             FormationManager manager = brigade.GetFormationManager();
             Assert.True(Host.RunUntil(manager.IsFormationReady));
             Tap(Action.ColumnActivation);
@@ -206,7 +206,7 @@ namespace Storybook.Tests
         [Fact]
         public void TeleportMovesTheFormationThroughTriggersUpToAWallOrShowsTheFailOverlay()
         {
-            Brigade brigade = Host.BuildBrigade(3, m =>
+            Brigade brigade = Host.BuildFormationBrigade(3, m =>
             {
                 TeleportLogic t = m.standardFormation.standardController.teleportLogic;
                 t.teleportDistance = 4.0f;
@@ -260,7 +260,7 @@ namespace Storybook.Tests
         [Fact]
         public void TestudoShieldsAndBlocksMotionThenDropsItsBombOnExit()
         {
-            Brigade brigade = Host.BuildBrigade(3, m => m.standardFormation.standardController.testudoLogic.maxDuration = 5.0f);
+            Brigade brigade = Host.BuildFormationBrigade(3, m => m.standardFormation.standardController.testudoLogic.maxDuration = 5.0f);
             FormationManager manager = brigade.GetFormationManager();
             TestudoLogic testudo = manager.standardFormation.standardController.testudoLogic;
             foreach (Character hero in brigade.CharacterList)
@@ -308,7 +308,7 @@ namespace Storybook.Tests
         [Fact]
         public void StuckSolverMovesAHeroCaughtUnderALedgeBesideIt()
         {
-            Brigade brigade = Host.BuildBrigade(3, m => m.standardFormation.resetAfterTime = 5.0f);
+            Brigade brigade = Host.BuildFormationBrigade(3, m => m.standardFormation.resetAfterTime = 5.0f);
             FormationManager manager = brigade.GetFormationManager();
             Assert.True(Host.RunUntil(manager.IsFormationReady));
             Host.BuildGround(new Vector2(-1.85f, 0.75f), new Vector2(4.3f, 1.5f), "Step");

@@ -13,8 +13,6 @@ namespace Storybook.Tests
     /// </summary>
     internal static partial class Host
     {
-        public const int GroundLayer = 8;
-        public const int BrigadeLayer = 9;
 
         private static readonly List<int> s_pressedActions = new List<int>();
         private static readonly List<ScriptableObject> s_formationAssets = new List<ScriptableObject>();
@@ -98,7 +96,7 @@ namespace Storybook.Tests
         /// character left out of the start list keeps the others to those added at start).
         /// configure runs on the FormationManager before Awake.
         /// </summary>
-        public static Brigade BuildBrigade(int count = 3, Action<FormationManager> configure = null)
+        public static Brigade BuildFormationBrigade(int count = 3, Action<FormationManager> configure = null)
         {
             GameDB db = Asset<GameDB>();
             db.layerGroup = Asset<LayerGroupDB>();

@@ -37,23 +37,6 @@ namespace Storybook.Tests
         }
 
         /// <summary>A fader: a Spine skeleton holding the fade animations Fader plays.</summary>
-        public static Fader BuildFader(string name)
-        {
-            Spine.SkeletonData data = new Spine.SkeletonData();
-            data.Animations.Add(new Spine.Animation("out", new Spine.ExposedList<Spine.Timeline>(), 0.1f));
-            data.Animations.Add(new Spine.Animation("in", new Spine.ExposedList<Spine.Timeline>(), 0.1f));
-            Spine.Unity.SkeletonDataAsset asset = ScriptableObject.CreateInstance<Spine.Unity.SkeletonDataAsset>();
-            asset.SetSkeletonData(data);
-            GameObject go = new GameObject(name);
-            go.SetActive(false);
-            SkeletonAnimation skeleton = go.AddComponent<SkeletonAnimation>();
-            skeleton.skeletonDataAsset = asset;
-            Fader fader = go.AddComponent<Fader>();
-            fader.FadeInComponent = skeleton;
-            go.SetActive(true);
-            return fader;
-        }
-
         /// <summary>The effect system with its level and respawn faders, kept across loads.</summary>
         public static EffectSystem BuildFaders()
         {

@@ -160,14 +160,6 @@ namespace Storybook.Tests
             return prefab;
         }
 
-        /// <summary>A SavableObject with the unique id the editor gives it.</summary>
-        public static SavableObject Savable(GameObject go)
-        {
-            SavableObject savable = go.AddComponent<SavableObject>();
-            Set(savable.savableUID, "uidAsByteArray", Guid.NewGuid().ToByteArray());
-            return savable;
-        }
-
         /// <summary>Every (field, value) in a controller's tree of serializable logic objects.</summary>
         private static IEnumerable<KeyValuePair<System.Reflection.FieldInfo, object>> Walk(object logic, int depth)
         {
