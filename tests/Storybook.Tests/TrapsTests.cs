@@ -178,5 +178,157 @@ namespace Storybook.Tests
             Assert.Equal(0f, vars.GetFsmFloat("m_forceElapsedTimeVar").Value);
             Assert.Equal(20f, swing.transform.localRotation.eulerAngles.z, 3);
         }
+
+        /// <summary>A fountain whose FSM goes IDLE --SPRAY--> SPRAY (attack on) --STOP--> DRY (attack off); its damage box follows bbox_damage.</summary>
+        private static FountainTrap Fountain(out PlayMakerFSM fsm)
+        {
+            PlayMakerFSM machine = null;
+            FountainTrap trap = Host.Build<FountainTrap>(t =>
+            {
+                machine = t.gameObject.AddComponent<PlayMakerFSM>();
+                machine.Fsm.RestartOnEnable = false;
+                ActivateFountainAttackTechnique on = new ActivateFountainAttackTechnique { fountainTrapGameObject = new FsmOwnerDefault(), activateAttack = true };
+                ActivateFountainAttackTechnique off = new ActivateFountainAttackTechnique { fountainTrapGameObject = new FsmOwnerDefault(), activateAttack = false };
+                machine.Fsm.AddState("IDLE").AddTransition("SPRAY", "SPRAY");
+                machine.Fsm.AddState("SPRAY", on).AddTransition("STOP", "DRY");
+                machine.Fsm.AddState("DRY", off);
+                machine.Fsm.AddState("RESTORE");
+                foreach (string name in new[] { "Internal_Activate", "Z0_m_forceVarValue", "Z0_m_forceInternalActivateVar", "m_started" })
+                {
+                    machine.Fsm.Variables.AddVariable(new FsmBool(name));
+                }
+                t.gameObject.AddComponent<BoundingBoxUpdater>();
+                new GameObject("bbox_damage").transform.SetParent(t.transform, false);
+                BoxCollider2D box = t.gameObject.AddComponent<BoxCollider2D>();
+                box.isTrigger = true;
+                t.targetType = TargetType.Brigade;
+                t.trapAttackTecnique = Host.Attack<TrapTechnique>(2f);
+                t.trapAttackTecnique.tecniqueCollider = box;
+                t.GameObserver = Host.Observer();
+            }, "Fountain");
+            EngineLoop.RunFrame();
+            fsm = machine;
+            return trap;
+        }
+
+        [Fact]
+        public void FountainHurtsTheBrigadeOverItsDamageBoxWhileItsFsmStateHasTheAttackOn()
+        {
+            List<float> hits = new List<float>();
+            List<float> enemyHits = new List<float>();
+            Host.Target("Hero", HERO, new Vector2(0f, 1.2f), hits);
+            Host.Target("Enemy", ENEMY, new Vector2(0f, 0.5f), enemyHits);
+            Fountain(out PlayMakerFSM fsm);
+            EngineLoop.RunFrames(3);
+            Assert.Empty(hits);
+
+            fsm.SendEvent("SPRAY");
+            EngineLoop.RunFrames(3);
+            Assert.NotEmpty(hits);
+            Assert.All(hits, h => Assert.Equal(2f, h));
+            Assert.Empty(enemyHits);
+
+            fsm.SendEvent("STOP");
+            int count = hits.Count;
+            EngineLoop.RunFrames(3);
+            Assert.Equal(count, hits.Count);
+        }
+
+        [Fact]
+        public void FountainIsForcedIntoRestoreAtRespawnUnlessAStateMutedItsObserver()
+        {
+            ObjectId checkpoint = Host.BuildRespawn();
+            FountainTrap trap = Fountain(out PlayMakerFSM fsm);
+            fsm.SendEvent("SPRAY");
+            fsm.FsmVariables.GetFsmBool("Internal_Activate").Value = true;
+            MainRespawnSystem.Instance.CheckpointSystem.TryActivate(checkpoint);
+            fsm.FsmVariables.GetFsmBool("Internal_Activate").Value = false;
+            MainRespawnSystem.Instance.CheckpointSystem.SignalRespawn(RespawnType.QUICK);
+            Assert.Equal("RESTORE", fsm.ActiveStateName);
+            Assert.True(fsm.FsmVariables.GetFsmBool("Z0_m_forceVarValue").Value);
+            Assert.True(fsm.FsmVariables.GetFsmBool("Z0_m_forceInternalActivateVar").Value);
+            Assert.True(fsm.FsmVariables.GetFsmBool("Internal_Activate").Value);
+
+            ActivateTrapEventObserver mute = new ActivateTrapEventObserver { trapGameObject = new FsmOwnerDefault(), activateEventObserver = false };
+            mute.trapGameObject.OwnerOption = OwnerDefaultOption.SpecifyGameObject;
+            mute.trapGameObject.GameObject.Value = trap.gameObject;
+            Host.Fsm("Mute", mute).SendEvent("GO");
+            fsm.SetState("DRY");
+            MainRespawnSystem.Instance.CheckpointSystem.SignalRespawn(RespawnType.QUICK);
+            Assert.Equal("DRY", fsm.ActiveStateName);
+        }
+
+        [Fact]
+        public void SwingTrapMutedByItsStateIsNotForcedBackAtRespawn()
+        {
+            ObjectId checkpoint = Host.BuildRespawn();
+            PlayMakerFSM fsm = null;
+            SwingTrap swing = Host.Build<SwingTrap>(t =>
+            {
+                fsm = t.gameObject.AddComponent<PlayMakerFSM>();
+                fsm.Fsm.AddState("SWING");
+                fsm.Fsm.AddState("START");
+                fsm.Fsm.Variables.AddVariable(new FsmBool("IsTriggered"));
+                fsm.Fsm.Variables.AddVariable(new FsmBool("ImmediateStop"));
+                t.GameObserver = Host.Observer();
+            });
+            EngineLoop.RunFrame();
+            ActivateSwingTrapEventObserver mute = new ActivateSwingTrapEventObserver { swingTrapGameObject = new FsmOwnerDefault(), activateEventObserver = false };
+            mute.swingTrapGameObject.OwnerOption = OwnerDefaultOption.SpecifyGameObject;
+            mute.swingTrapGameObject.GameObject.Value = swing.gameObject;
+            Host.Fsm("Mute", mute).SendEvent("GO");
+
+            MainRespawnSystem.Instance.CheckpointSystem.TryActivate(checkpoint);
+            MainRespawnSystem.Instance.CheckpointSystem.SignalRespawn(RespawnType.QUICK);
+            Assert.Equal("SWING", fsm.ActiveStateName);
+        }
+
+        [Fact]
+        public void CollidingRayGrowsUntilAWallStopsItHurtingWhatItsBoxCoversUntilStopped()
+        {
+            List<float> hits = new List<float>();
+            Host.Target("Hero", HERO, new Vector2(0f, 1.5f), hits);
+            Host.Body("Wall", WALL, new Vector2(0f, 3.5f), Vector2.one);
+            Animator beam = new GameObject("Beam").AddComponent<Animator>();
+            Animator impact = new GameObject("Impact").AddComponent<Animator>();
+            CollidingRayGfx gfx = Host.Build<CollidingRayGfx>(g =>
+            {
+                g.collidingRayAnimator = beam;
+                g.impactRayAnimator = impact;
+                g.worldUnitAtUnitScale = 1f;
+                g.deactivateDuration = 0.1f;
+                g.activateParameter = new ObjectId("active", ObjectId.Usage.Animator);
+            });
+            CollidingRay ray = Host.Build<CollidingRay>(r =>
+            {
+                BoxCollider2D box = r.gameObject.AddComponent<BoxCollider2D>();
+                box.isTrigger = true;
+                box.size = new Vector2(0.5f, 0.1f);
+                r.targetType = TargetType.Brigade;
+                r.trapAttackTecnique = Host.Attack<TrapTechnique>(4f);
+                r.trapAttackTecnique.tecniqueCollider = box;
+                r.GameObserver = new GameEventObserver();
+                r.maxLenght = 6f;
+                r.timeToMaxLenght = 0.5f;
+                r.collidingLayerMask = 1 << WALL;
+                r.collidingRayGfx = gfx;
+            });
+            EngineLoop.RunFrames(5);
+            Assert.Empty(hits);
+
+            ray.StartCollidingRay();
+            EngineLoop.RunFrames(40);
+            Assert.True(ray.IsTouching());
+            Assert.Equal(3f, ray.GetRayLenght(), 2);
+            Assert.Equal(3f, impact.transform.position.y, 2);
+            Assert.Equal(3f, beam.transform.localScale.y, 2);
+            Assert.NotEmpty(hits);
+
+            ray.StopCollidingRay();
+            int count = hits.Count;
+            EngineLoop.RunFrames(5);
+            Assert.Equal(count, hits.Count);
+            Assert.Equal(0.1f, ray.GetRayLenght(), 3);
+        }
     }
 }

@@ -54,7 +54,7 @@ namespace Storybook.Tests
         }
 
         /// <summary>A pressure plate whose animator goes off -> on on "active", and back off or, with a timer, through rumble.</summary>
-        private static ButtonTrigger Plate(TriggerListener listener, float timer)
+        private static ButtonTrigger Plate(TriggerListener listener, float timer, GameEventObserver observer = null)
         {
             Host.Build<CoroutineSystem>();
             Host.Build<LevelSystem>();
@@ -74,6 +74,7 @@ namespace Storybook.Tests
                 b.collisionMask = 1 << HERO;
                 b.listeners = new List<TriggerListener> { listener };
                 b.timer = timer;
+                b.mGameEventObserver = observer ?? new GameEventObserver();
             });
             LevelSystem.Instance.LoadComplete();
             EngineLoop.RunFrame();
@@ -367,6 +368,61 @@ namespace Storybook.Tests
             Interact();
             EngineLoop.RunFrames(20);
             Assert.True(IsIn(lever, "on"));
+        }
+
+        [Fact]
+        public void ButtonHeldAtACheckpointIsHeldAgainAtRespawn()
+        {
+            ObjectId checkpoint = Host.BuildRespawn();
+            FSMTriggerListener listener = Listener(out PlayMakerFSM fsm);
+            ButtonTrigger plate = Plate(listener, 0f, Host.Observer());
+            Animator animator = plate.GetComponent<Animator>();
+            ButtonForceTargetPresence force = Action<ButtonForceTargetPresence>(plate.gameObject);
+            force.force = true;
+            PlayMakerFSM forcer = Host.Fsm("Force", force);
+            forcer.SendEvent("GO");
+            Assert.True(Host.RunUntil(() => fsm.ActiveStateName == "Inside", 10));
+
+            MainRespawnSystem.Instance.CheckpointSystem.TryActivate(checkpoint);
+            force.force = false;
+            forcer.SendEvent("BACK");
+            forcer.SendEvent("GO");
+            Assert.True(Host.RunUntil(() => animator.GetCurrentAnimatorStateInfo(0).IsName("off"), 10));
+
+            MainRespawnSystem.Instance.CheckpointSystem.SignalRespawn(RespawnType.QUICK);
+            EngineLoop.RunFrames(20);
+            Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("on"));
+        }
+
+        [Fact]
+        public void OneTimeLeverRestoredToBeforeItsUseCanBeFlippedAgain()
+        {
+            ObjectId checkpoint = Host.BuildRespawn();
+            FSMTriggerListener listener = Listener(out PlayMakerFSM fsm);
+            LeverTrigger lever = Lever(listener, 0f, true);
+            lever.GetComponent<Animator>().AddTransition("on", "off", "Reset");
+            Collider2D area = lever.enteringAreaBehaviour.GetComponent<Collider2D>();
+            Collider2D hero = Hero();
+            MainRespawnSystem.Instance.CheckpointSystem.TryActivate(checkpoint);
+            Physics2DHost.SendTrigger(ContactPhase2D.Enter, area, hero);
+            Interact();
+            EngineLoop.RunFrames(3);
+            Interact();
+            Assert.True(Host.RunUntil(() => fsm.ActiveStateName == "Inside", 20));
+            EngineLoop.RunFrames(20);
+            // Its area shut with the hero inside: the engine tells the exit.
+            Assert.False(area.enabled);
+            Physics2DHost.SendTrigger(ContactPhase2D.Exit, area, hero);
+
+            MainRespawnSystem.Instance.CheckpointSystem.SignalRespawn(RespawnType.QUICK);
+            EngineLoop.RunFrames(5);
+            Assert.True(area.enabled);
+            Assert.True(IsIn(lever, "off"));
+            Physics2DHost.SendTrigger(ContactPhase2D.Enter, area, hero);
+            Interact();
+            EngineLoop.RunFrames(3);
+            Interact();
+            Assert.True(Host.RunUntil(() => fsm.ActiveStateName == "Again", 20));
         }
     }
 }
