@@ -311,5 +311,130 @@ namespace Storybook.Tests
             EngineLoop.RunFrames(20);
             Assert.Equal(2, Object.FindObjectsOfType<ArrowBullet>().Length);
         }
+
+        /// <summary>An explosion prefab in the EffectSystem's pool: blast tells SendEvent at 0.02 s, then ends; its damage box is bbox_damage.</summary>
+        private static void Explosions(string name, int hitLayer)
+        {
+            GameObject prefab = new GameObject(name);
+            prefab.SetActive(false);
+            Animator animator = prefab.AddComponent<Animator>();
+            animator.AddState(0, "blast", 0.1f).AddEvent(new AnimationEvent { time = 0.02f, functionName = "SendEvent", stringParameter = "Damage" });
+            animator.AddState("end", 1f);
+            animator.AddTransition("blast", "end");
+            prefab.AddComponent<BoundingBoxUpdater>();
+            new GameObject("bbox_damage").transform.SetParent(prefab.transform, false);
+            BoxCollider2D box = prefab.AddComponent<BoxCollider2D>();
+            box.isTrigger = true;
+            ExplosionEffect effect = prefab.AddComponent<ExplosionEffect>();
+            effect.waitForAnimationState = "end";
+            effect.collisionMaskLayer = 1 << hitLayer;
+            effect.attackTechnique = Host.Attack<AttackTecnique>(6f);
+            effect.attackTechnique.tecniqueCollider = box;
+            Host.Build<EffectSystem>(e => Host.Set(e, "m_effectPools", new List<Storybook.Utils.ObjectPool> { new Storybook.Utils.ObjectPool { prefab = prefab, poolSize = 1 } }));
+        }
+
+        private static T Projectile<T>(string name, Vector3 target) where T : BaseBullet
+        {
+            GameObject prefab = new GameObject(name);
+            prefab.SetActive(false);
+            Rigidbody2D body = prefab.AddComponent<Rigidbody2D>();
+            BoxCollider2D box = prefab.AddComponent<BoxCollider2D>();
+            box.isTrigger = true;
+            Animator animator = prefab.AddComponent<Animator>();
+            animator.AddState("loop", 1f);
+            animator.AddState("crash", 0.1f);
+            animator.AddState("end", 1f);
+            animator.AddTransition("loop", "crash", "HitTrigger");
+            animator.AddTransition("crash", "end");
+            T bullet = prefab.AddComponent<T>();
+            bullet.BodyComponent = body;
+            bullet.ColliderComponent = box;
+            bullet.AnimatorComponent = animator;
+            bullet.bulletAttack = Host.Attack<AttackTecnique>(5f);
+            bullet.gameEventObserver = new GameEventObserver();
+            return bullet;
+        }
+
+        private static ExplosionEffect Explosion()
+        {
+            return Object.FindObjectOfType<ExplosionEffect>();
+        }
+
+        [Fact]
+        public void BombFireActionThrowsABombWhoseFuseStartsOnContactAndWhoseExplosionHurtsItsLayer()
+        {
+            Explosions("Blast", HERO);
+            BombBullet prefab = Projectile<BombBullet>("Bomb", Vector3.zero);
+            prefab.waitForAnimationState = "crash";
+            prefab.explosionFx = "Blast";
+            prefab.collisionLayerMask = 1 << HERO;
+            prefab.defaultParameters = new BombFireParams();
+            Host.Bullets(1, prefab.gameObject);
+            List<float> hits = new List<float>();
+            List<float> others = new List<float>();
+            Character hero = Host.Target("Hero", HERO, new Vector2(4f, 0f), hits);
+            Host.Target("Other", HERO + 1, new Vector2(4f, 0f), others);
+            BombFireActionScript fire = new BombFireActionScript { toSpawn = "Bomb", usePrefabParameters = false };
+            fire.parameters = new FsmBombFireParamsWithTransform
+            {
+                origin = new FsmGameObject(), target = new FsmGameObject(),
+                originPosition = new FsmVector3 { Value = Vector3.zero }, originRotation = 0f,
+                targetPosition = new FsmVector3 { Value = new Vector3(4f, 0f, 0f) }, targetRotation = 0f, immediateRespawn = false,
+                desiredlaunchAngle = 45f, maxLaunchAngle = 60f, maxSpeed = 30f, timeToExplode = 0.1f, explodeOnContact = false, explosionScale = 4f,
+            };
+            Host.Fsm("Throw", fire).SendEvent("GO");
+
+            BombBullet bomb = Object.FindObjectOfType<BombBullet>();
+            EngineLoop.RunFrames(2);
+            Assert.True(bomb.BodyComponent.velocity.x > 0f && bomb.BodyComponent.velocity.y > 0f);
+            Assert.True(Host.RunUntil(() => bomb.transform.position.x >= 3.5f, 200));
+            Assert.True(bomb.transform.position.y > -1f && bomb.transform.position.y < 1f);
+
+            Physics2DHost.SendTrigger(ContactPhase2D.Enter, bomb.ColliderComponent, hero.GetComponent<Collider2D>());
+            EngineLoop.RunFrames(2);
+            Assert.True(bomb.gameObject.activeSelf);
+            Assert.True(Host.RunUntil(() => !bomb.gameObject.activeSelf, 30));
+            ExplosionEffect explosion = Explosion();
+            Assert.NotNull(explosion);
+            Assert.Equal(4f, explosion.transform.localScale.x);
+            Assert.True(Host.RunUntil(() => hits.Count > 0, 10));
+            Assert.Equal(new[] { 6f }, hits);
+            Assert.Empty(others);
+            Assert.True(Host.RunUntil(() => !explosion.gameObject.activeSelf, 80));
+        }
+
+        [Fact]
+        public void StraightBulletWithExplosionBlowsUpAtItsRangeOrOnContactWithItsOwnAttack()
+        {
+            Explosions("Blast", HERO);
+            StraightWithExplosionBullet prefab = Projectile<StraightWithExplosionBullet>("Grenade", Vector3.right);
+            prefab.BodyComponent.gravityScale = 0f;
+            prefab.collisionLayerMask = 1 << HERO;
+            prefab.endAnimationId = new ObjectId("end", ObjectId.Usage.Animator);
+            prefab.explosionId = new ObjectId("Blast", ObjectId.Usage.Animator);
+            prefab.defaultParameters = new StraightBulletExplosionParams { speed = 10f, maxDistance = 2f, explosionScale = 1f, TargetPosition = Vector3.right };
+            BulletSystem.BulletSystem system = Host.Bullets(1, prefab.gameObject);
+            List<float> hits = new List<float>();
+            Host.Target("Hero", HERO, new Vector2(2.5f, 0f), hits);
+            ObjectId grenade = new ObjectId("Grenade", ObjectId.Usage.Animator);
+
+            StraightWithExplosionBullet shot = system.Fire(grenade, null).GetComponent<StraightWithExplosionBullet>();
+            Assert.True(Host.RunUntil(() => Explosion() != null, 30));
+            Assert.Equal(Vector2.zero, shot.BodyComponent.velocity);
+            Assert.Equal(2f, shot.transform.position.x, 0);
+            Assert.True(Host.RunUntil(() => hits.Count > 0, 10));
+            Assert.Equal(new[] { 5f }, hits);
+            Assert.True(Host.RunUntil(() => !shot.gameObject.activeSelf, 80));
+            Assert.True(Host.RunUntil(() => Explosion() == null, 80));
+
+            // Blown up at once by what it touches, far from the hero.
+            shot = system.Fire(grenade, null).GetComponent<StraightWithExplosionBullet>();
+            EngineLoop.RunFrame();
+            Physics2DHost.SendTrigger(ContactPhase2D.Enter, shot.ColliderComponent, Host.Body("Wall", HERO + 2, Vector2.zero, Vector2.one));
+            Assert.Equal(Vector2.zero, shot.BodyComponent.velocity);
+            Assert.NotNull(Explosion());
+            EngineLoop.RunFrames(10);
+            Assert.Single(hits);
+        }
     }
 }
