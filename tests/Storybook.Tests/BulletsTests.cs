@@ -436,5 +436,44 @@ namespace Storybook.Tests
             EngineLoop.RunFrames(10);
             Assert.Single(hits);
         }
+
+        [Fact]
+        public void CharacterBulletCarriesItsCharacterAlongAndKillsItOnHittingItsLayer()
+        {
+            CharacterBullet prefab = Projectile<CharacterBullet>("Cannonball", Vector3.zero);
+            prefab.BodyComponent.gravityScale = 0f;
+            prefab.collisionMaskLayer = 1 << HERO;
+            BulletSystem.BulletSystem system = Host.Bullets(1, prefab.gameObject);
+            List<float> hits = new List<float>();
+            Character hero = Host.Target("Hero", HERO, new Vector2(5f, 0f), hits);
+            Character flyer = Host.Build<Character>(c =>
+            {
+                c.gameObject.layer = HERO + 1;
+                c.charaRigidBody = c.gameObject.AddComponent<Rigidbody2D>();
+                c.charaRigidBody.gravityScale = 0f;
+                c.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(1f, 2f);
+                c.Animator = c.gameObject.AddComponent<Animator>();
+                c.damageReceivedEvent.damageEvent = new EventWithParameters();
+            }, "Flyer");
+            EngineLoop.RunFrame();
+            flyer.RigidBody.velocity = new Vector2(8f, 0f);
+
+            CharacterBulletFireParams shot = new CharacterBulletFireParams { CharacterToFollow = flyer };
+            CharacterBullet bullet = system.Fire(new ObjectId("Cannonball", ObjectId.Usage.Animator), shot).GetComponent<CharacterBullet>();
+            EngineLoop.RunFrames(5);
+            Assert.True(flyer.transform.position.x > 0.5f);
+            Assert.Equal(flyer.RigidBody.position.x, bullet.BodyComponent.position.x, 2);
+            Assert.Equal(2f, ((BoxCollider2D)bullet.ColliderComponent).size.y);
+            Assert.Equal(0f, Mathf.DeltaAngle(-90f, flyer.RigidBody.rotation), 1);
+
+            Physics2DHost.SendTrigger(ContactPhase2D.Enter, bullet.ColliderComponent, flyer.GetComponent<Collider2D>());
+            Assert.False(flyer.IsDead);
+            Physics2DHost.SendTrigger(ContactPhase2D.Enter, bullet.ColliderComponent, hero.GetComponent<Collider2D>());
+            Assert.Equal(new[] { 5f }, hits);
+            Assert.True(flyer.IsDead);
+            EngineLoop.RunFrames(2);
+            Assert.False(bullet.gameObject.activeSelf);
+            Assert.Equal(0f, flyer.RigidBody.rotation);
+        }
     }
 }
