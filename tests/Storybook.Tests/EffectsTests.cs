@@ -260,5 +260,161 @@ namespace Storybook.Tests
             Assert.Equal(new Vector3(10.0f, 0.0f, 0.0f), soul.position);
             Assert.False(spawned.particle.isEmitting);
         }
-    }
+    
+        private static MaterialProperties Material(GameObject go, Color color, params MaterialProperties.MaterialProp[] more)
+        {
+            bool active = go.activeSelf;
+            go.SetActive(false);
+            go.AddComponent<SpriteRenderer>();
+            MaterialProperties material = go.AddComponent<MaterialProperties>();
+            List<MaterialProperties.MaterialProp> props = new List<MaterialProperties.MaterialProp>
+            {
+                new MaterialProperties.MaterialProp { displayName = "_color", propName = "_color", propType = MaterialProperties.PropType.Color, propValue = color },
+            };
+            props.AddRange(more);
+            Host.Set(material, "m_materialPropList", props);
+            go.SetActive(active);
+            return material;
+        }
+
+        private static Tint Fade(Color from, Color to)
+        {
+            return new Tint { StartColor = from, TargetColor = to, Duration = 0.06f, Curve = AnimationCurve.Linear(0.0f, 0.0f, 1.0f, 1.0f) };
+        }
+
+        [Fact]
+        public void ScalableEffectFitsTheTargetsColliderFollowsItAndStopsAfterItsFadeOut()
+        {
+            GameObject prefab = new GameObject("Freeze");
+            prefab.SetActive(false);
+            SkeletonAnimation skeleton = prefab.AddComponent<SkeletonAnimation>();
+            skeleton.skeletonDataAsset = Host.Skeleton("ice", 0.1f);
+            skeleton.AnimationName = "ice";
+            Material(prefab, Color.white);
+            prefab.GetComponent<SpriteRenderer>().enabled = false;
+            prefab.AddComponent<MeshRenderer>().localBounds = new Bounds(Vector3.zero, new Vector3(2.0f, 1.0f, 0.0f));
+            TintEffect tint = prefab.AddComponent<TintEffect>();
+            tint.Items.Add(Fade(Color.white, Color.clear));
+            ScalableEffect effect = prefab.AddComponent<ScalableEffect>();
+            effect.tintEffect = tint;
+            effect.materialProperties = prefab.GetComponent<MaterialProperties>();
+            effect.depthOfSpawn = 7;
+            EffectSystem effects = Effects(prefab);
+            GameObject enemy = Host.At("Enemy", 3.0f, 1.0f);
+            BoxCollider2D box = enemy.AddComponent<BoxCollider2D>();
+            box.size = new Vector2(4.0f, 4.0f);
+            box.offset = new Vector2(0.0f, 1.0f);
+            EngineLoop.RunFrame();
+
+            ScalableEffect spawned = effects.SpawnScalableEffect(new ObjectId("Freeze"), enemy, new Vector2(0.0f, 0.5f)).GetComponent<ScalableEffect>();
+            enemy.transform.position = new Vector3(5.0f, 1.0f, 0.0f);
+            EngineLoop.RunFrame();
+            Assert.Equal(new Vector3(2.0f, 4.0f, 0.0f), spawned.transform.localScale);
+            Assert.Equal(new Vector3(5.0f, 2.5f, 0.0f), spawned.transform.position);
+            Assert.Equal(7, spawned.GetComponent<MeshRenderer>().sortingOrder);
+            Assert.Equal("ice", spawned.GetComponent<SkeletonAnimation>().state.GetCurrent(0).Animation.Name);
+            Assert.True(spawned.IsPlaying);
+
+            spawned.FadeOut();
+            Assert.True(Host.RunUntil(() => !spawned.gameObject.activeSelf, 20));
+            Assert.False(spawned.IsPlaying);
+            Assert.False(spawned.FadeOutStarted);
+        }
+
+        [Fact]
+        public void LightAnimationPulsesTheColorsAlphaThatMaterialPropertiesWritesToTheRenderer()
+        {
+            GameObject lamp = new GameObject("Lamp");
+            lamp.SetActive(false);
+            MaterialProperties material = Material(lamp, new Color(1.0f, 1.0f, 1.0f, 0.8f),
+                new MaterialProperties.MaterialProp { displayName = "_glow", propName = "_glow", propType = MaterialProperties.PropType.Float, propValue = Vector4.one });
+            LightAnimation light = lamp.AddComponent<LightAnimation>();
+            light.attenuanceAnimation = LightAnimation.AttenuanceAnimation.SINUSOIDAL;
+            light.attenuanceAnimationSpeed = 20.0f;
+            lamp.SetActive(true);
+            MaterialPropertyBlock block = new MaterialPropertyBlock();
+            SpriteRenderer renderer = lamp.GetComponent<SpriteRenderer>();
+            float low = 1.0f;
+            float high = 0.0f;
+            for (int i = 0; i < 40; i++)
+            {
+                EngineLoop.RunFrame();
+                renderer.GetPropertyBlock(block);
+                low = Mathf.Min(low, block.GetColor("_color").a);
+                high = Mathf.Max(high, block.GetColor("_color").a);
+            }
+            Assert.InRange(low, 0.39f, 0.5f);
+            Assert.InRange(high, 0.7f, 0.81f);
+
+            MaterialProperties.MaterialProp glow = new MaterialProperties.MaterialProp { propValue = new Vector4(0.3f, 9.0f, 9.0f, 9.0f) };
+            glow.propId = material.GetProperty(new ObjectId("_glow", ObjectId.Usage.Shader)).propId;
+            material.SetProperty(glow);
+            light.attenuanceAnimation = LightAnimation.AttenuanceAnimation.STATIC;
+            EngineLoop.RunFrame();
+            renderer.GetPropertyBlock(block);
+            Assert.Equal(0.3f, block.GetFloat("_glow"));
+            Assert.Equal(0.8f, block.GetColor("_color").a);
+        }
+
+        [Fact]
+        public void TintEffectRepeatsItsTintsCallsItsEndOnceAndRestoresTheStartColorWhenStopped()
+        {
+            MaterialProperties material = Material(new GameObject("Body"), Color.white);
+            MaterialProperties.MaterialProp color = material.GetProperty(new ObjectId("_color", ObjectId.Usage.Shader));
+            TintEffect tint = new GameObject("Flash").AddComponent<TintEffect>();
+            tint.Items.Add(Fade(Color.white, Color.red));
+            tint.Items.Add(Fade(Color.red, Color.white));
+            tint.RepetitionCount = 2;
+            int ends = 0;
+            EngineLoop.RunFrame();
+
+            tint.ConfigureAndStart(material, () => ends++);
+            Assert.False(tint.IsNew());
+            int frames = 0;
+            while (ends == 0 && frames < 50)
+            {
+                EngineLoop.RunFrame();
+                frames++;
+            }
+            Assert.Equal(1, ends);
+            Assert.InRange(frames, 12, 20);
+            Host.RunUntil(() => false, 5);
+            Assert.Equal(1, ends);
+            Assert.False(tint.IsRunning());
+
+            tint.ConfigureAndStart(material);
+            Host.RunUntil(() => false, 2);
+            Assert.NotEqual((Vector4)Color.white, color.propValue);
+            tint.StopAndClear();
+            Assert.Equal((Vector4)Color.white, color.propValue);
+            Assert.False(tint.IsRunning());
+        }
+
+        [Fact]
+        public void BaloonEffectColorsTheBalloonAndScalesItInAndOutCallingBackAtEachEnd()
+        {
+            GameObject balloon = new GameObject("Balloon", typeof(RectTransform));
+            MaterialProperties material = Material(new GameObject("Bubble"), Color.white);
+            BaloonEffect effect = balloon.AddComponent<BaloonEffect>();
+            effect.Configuration = new BaloonEffect.BaloonConfiguration { CompletionTime = 0.1f, EaseKind = DTEasingFunctions.Functions.Linear };
+            effect.BalloonMaterialProperties = material;
+            effect.Text = balloon.AddComponent<TMPro.TextMeshProUGUI>();
+            List<string> calls = new List<string>();
+            effect.Configure(new Vector4(0.2f, 0.4f, 0.6f, 0.0f));
+            Assert.Equal(new Vector4(0.2f, 0.4f, 0.6f, 1.0f), material.GetProperty(new ObjectId("_color", ObjectId.Usage.Shader)).propValue);
+            effect.GotoZeroScale();
+
+            effect.FadeIn(() => calls.Add("in"));
+            EngineLoop.RunFrame();
+            Assert.InRange(balloon.transform.localScale.x, 0.01f, 0.99f);
+            Assert.True(Host.RunUntil(() => calls.Count == 1, 10));
+            Assert.Equal(Vector3.one, balloon.transform.localScale);
+            Assert.False(effect.enabled);
+
+            effect.FadeOut(() => calls.Add("out"));
+            Assert.True(Host.RunUntil(() => calls.Count == 2, 10));
+            Assert.Equal(new Vector3(0.0f, 0.0f, 1.0f), balloon.transform.localScale);
+            Assert.Equal(new[] { "in", "out" }, calls);
+        }
+}
 }
