@@ -224,5 +224,64 @@ namespace Storybook.Tests
             Assert.False(muted);
             audio.SetVolume(AudioSystem.Bus.MusicBus, 1.0f);
         }
-    }
+    
+        [Fact]
+        public void BreakableAudioInputSoundsEachHitAtItsDamageShareAndTheBreakAtTheDeathValue()
+        {
+            SoundComponent sound = Host.Sound("event:/Test/Crack", "Crack", "Damage");
+            Character crate = Host.Target("Crate", 0, Vector2.zero);
+            crate.deathEvent.deathEvent = new EventWithParameters();
+            Breakable breakable = crate.gameObject.AddComponent<Breakable>();
+            breakable.resistance = 4.0f;
+            BreakableAudioInput input = Host.Build<BreakableAudioInput>(b =>
+            {
+                Host.Set(b, "soundComponent", sound);
+                Host.Set(b, "breakableObject", breakable);
+                Host.Set(b, "damageSoundEventId", new ObjectId("Crack"));
+                Host.Set(b, "damageParameterId", new ObjectId("Damage"));
+            });
+            breakable.damageEvent.AddListener(input.OnDamageReceived);
+            crate.deathEvent.deathEvent.AddListener(input.OnDeathReceived);
+            EngineLoop.RunFrame();
+            float damage;
+
+            crate.damageReceivedEvent.SetDamage(1.0f);
+            crate.damageReceivedEvent.SendDamageEvent();
+            Assert.True(sound.IsPlaying(new ObjectId("Crack")));
+            Host.Instance(sound).getParameterValueByIndex(0, out damage);
+            Assert.Equal(0.25f, damage);
+
+            crate.damageReceivedEvent.SetDamage(3.0f);
+            crate.damageReceivedEvent.SendDamageEvent();
+            Host.Instance(sound).getParameterValueByIndex(0, out damage);
+            Assert.Equal(2.0f, damage);
+        }
+
+        [Fact]
+        public void SoundEventParameterTriggerSetsItsListOnlyOnItsTaggedEvent()
+        {
+            SoundComponent sound = Host.Sound("event:/Test/Wind", "Wind", "Gust");
+            SoundEventParameterTrigger trigger = Host.Build<SoundEventParameterTrigger>(t =>
+            {
+                t.soundComponent = sound;
+                t.soundEventId = new ObjectId("Wind");
+                t.triggerEvent = FMODUnity.EmitterGameEvent.TriggerExit2D;
+                t.collisionTag = "Player";
+                t.parameterList = new System.Collections.Generic.List<SoundEventParameter> { new SoundEventParameter { id = new ObjectId("Gust"), value = 5.0f } };
+            });
+            EngineLoop.RunFrame();
+            Collider2D stone = new GameObject("Stone").AddComponent<BoxCollider2D>();
+            Collider2D hero = new GameObject("Hero").AddComponent<BoxCollider2D>();
+            hero.gameObject.tag = "Player";
+            float gust;
+
+            trigger.SendMessage("OnTriggerEnter2D", hero);
+            trigger.SendMessage("OnTriggerExit2D", stone);
+            Host.Instance(sound).getParameterValueByIndex(0, out gust);
+            Assert.Equal(0.0f, gust);
+            trigger.SendMessage("OnTriggerExit2D", hero);
+            Host.Instance(sound).getParameterValueByIndex(0, out gust);
+            Assert.Equal(5.0f, gust);
+        }
+}
 }
