@@ -120,5 +120,64 @@ namespace Storybook.Tests
             localization.SetCurrentLocale(SystemLanguage.French);
             Assert.Equal("Play", text.text);
         }
-    }
+    
+        [Fact]
+        public void CutsceneViewHandsBackToPlayAndHidesItsCanvasWhenItsExitAnimationEnds()
+        {
+            TriggerTransitionRule toGame = ScriptableObject.CreateInstance<TriggerTransitionRule>();
+            toGame.Init();
+            Canvas canvas = new GameObject("CutsceneCanvas").AddComponent<Canvas>();
+            CutsceneViewController view = Host.Build<CutsceneViewController>(v =>
+            {
+                v.transform.SetParent(canvas.transform, false);
+                BrinoTec.Video.VideoPlayerAdapter player = v.gameObject.AddComponent<BrinoTec.Video.VideoPlayerAdapter>();
+                player.length = 0.1;
+                Animator animator = v.GetComponent<Animator>() ?? v.gameObject.AddComponent<Animator>();
+                animator.AddState(0, "Shown");
+                AnimationClip exit = animator.AddState(0, "Hide", 0.1f);
+                animator.AddTransition("Shown", "Hide", "Exit");
+                exit.AddEvent(new AnimationEvent { time = 0.08f, functionName = "ExitAnimationFinished" });
+                Host.Set(v, "m_movie", new StreamingAssetReference());
+                Host.Set(v, "m_videoPlayer", player);
+                Host.Set(v, "m_pauseToGameRule", toGame);
+                Host.Set(v, "m_rootCanvas", canvas);
+            });
+            view.EnterAnimationFinished();
+
+            Assert.True(Host.RunUntil(() => view.IsExiting, 30));
+            Assert.True(canvas.gameObject.activeSelf);
+            Assert.True(Host.RunUntil(() => !canvas.gameObject.activeSelf, 20));
+            Assert.True(toGame.Evaluate());
+        }
+
+        [Fact]
+        public void SubtitleSeeksToTheRowStartedLastAndReadsMinuteSecondMillisecondTimes()
+        {
+            Host.Build<PlatformSystem>();
+            Host.Build<LocalizationSystem>(l =>
+            {
+                l.fallbackLanguage = SystemLanguage.English;
+                l.AllLocalizations = new List<LocalizationData>
+                {
+                    new LocalizationData { language = SystemLanguage.English, items = new List<LocalizationItem> { new LocalizationItem("A", "One"), new LocalizationItem("B", "Two"), new LocalizationItem("C", "Three") } },
+                };
+            });
+            Subtitle subtitles = Host.Build<Subtitle>(s => Host.Set(s, "m_subsCSVDataList", new List<SubsCSVData>
+            {
+                new SubsCSVData { SubId = new ObjectId("A"), Start = new Vector3(0, 1, 0), Duration = new Vector3(0, 2, 0) },
+                new SubsCSVData { SubId = new ObjectId("B"), Start = new Vector3(1, 2, 500), Duration = new Vector3(0, 1, 0) },
+                new SubsCSVData { SubId = new ObjectId("C"), Start = new Vector3(2, 0, 0), Duration = new Vector3(0, 5, 0) },
+            }));
+
+            subtitles.SeekAt(63.0f);
+            Assert.Equal("Two", subtitles.GetNext(63.0f));
+            Assert.Equal("", subtitles.GetNext(64.0f));
+            Assert.Equal("Three", subtitles.GetNext(121.0f));
+            subtitles.SeekAt(0.5f);
+            Assert.Equal("", subtitles.GetNext(0.5f));
+            Assert.Equal("One", subtitles.GetNext(2.0f));
+            subtitles.SeekAt(62.5f);
+            Assert.Equal("Two", subtitles.GetNext(62.5f));
+        }
+}
 }
