@@ -1,0 +1,88 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Storybook.Tests
+{
+    internal static partial class Host
+    {
+        public static ObjectId Id(string name)
+        {
+            return new ObjectId(name, ObjectId.Usage.Animator);
+        }
+
+        /// <summary>An item observer whose notes are gathered as "type:id".</summary>
+        public static List<string> ObserveItems()
+        {
+            List<string> notes = new List<string>();
+            Build<ItemChangeStateObserver>().SubscribeToItemChangeStateEvent((type, id) => notes.Add(Note(type, id)));
+            return notes;
+        }
+
+        public static string Note(EChangingStatusItemType type, ObjectId id)
+        {
+            return type + ":" + id.Id;
+        }
+
+        /// <summary>A dialog as the scene's data holds it: its id and lines, each line (line id, speaker id).</summary>
+        public static Dialog Dialog(string id, params string[] lineAndSpeaker)
+        {
+            Dialog dialog = new Dialog { DialogId = Id(id) };
+            List<DialogLine> lines = new List<DialogLine>();
+            for (int i = 0; i < lineAndSpeaker.Length; i += 2)
+            {
+                lines.Add(new DialogLine { Id = Id(lineAndSpeaker[i]), SpeakerId = Id(lineAndSpeaker[i + 1]), TextId = Id(lineAndSpeaker[i] + ".text") });
+            }
+            Set(dialog, "mSequence", lines);
+            return dialog;
+        }
+
+        public static DialogSystem DialogSystem(params Dialog[] dialogs)
+        {
+            return Build<DialogSystem>(d =>
+            {
+                d.gameEventObserver = new GameEventObserver();
+                d.Baloons = new List<Balloon>();
+                d.Dialogs = new List<Dialog>(dialogs);
+            });
+        }
+
+        public static EntitySpeaker Speaker(string id)
+        {
+            return Build<EntitySpeaker>(s => Set(s, "mSpeakerId", Id(id)), id);
+        }
+
+        /// <summary>A quest of the scene's data: its NPC and one task of each given type.</summary>
+        public static Quest Quest(string id, string npc, params Task.TaskType[] tasks)
+        {
+            Quest quest = new Quest(Id(id)) { NPCId = Id(npc) };
+            foreach (Task.TaskType type in tasks)
+            {
+                quest.TaskList.Add(new Task(Id(id + "." + type)) { Type = type });
+            }
+            return quest;
+        }
+
+        public static QuestSystem QuestSystem(params Quest[] quests)
+        {
+            return Build<QuestSystem>(q =>
+            {
+                q.gameEventObserver = new GameEventObserver();
+                q.questList = new List<Quest>(quests);
+            });
+        }
+
+        /// <summary>An NPC on its character, in the given first state.</summary>
+        public static Npc Npc(string id, Npc.State initial, string lostObjectQuest = "")
+        {
+            GameObject go = new GameObject(id);
+            go.SetActive(false);
+            Character character = go.AddComponent<Character>();
+            character.characterId = Id(id);
+            Npc npc = go.AddComponent<Npc>();
+            npc.initialState = initial;
+            npc.lostObjectQuestId = Id(lostObjectQuest);
+            go.SetActive(true);
+            return npc;
+        }
+    }
+}
