@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+namespace Storybook.Tests
+{
+    public class MapTests : IDisposable
+    {
+        private const int MapLayer = 9;
+
+        public MapTests()
+        {
+            Host.ResetWorld();
+        }
+
+        public void Dispose()
+        {
+            Host.ResetWorld();
+        }
+
+        private static T OnMapLayer<T>(string name, float x, Action<T> setup) where T : MapElement
+        {
+            GameObject go = Host.At(name, x);
+            go.SetActive(false);
+            go.layer = MapLayer;
+            go.AddComponent<BoxCollider2D>().isTrigger = true;
+            T element = go.AddComponent<T>();
+            setup(element);
+            go.SetActive(true);
+            return element;
+        }
+
+        [Fact]
+        public void EnteringARoomRecordsItsChestAndNpcAndOpeningOrRescuingTakesThemOffTheRoom()
+        {
+            Host.Build<SaveSystem>();
+            Host.Build<LevelSystem>();
+            Host.ObserveItems();
+            Host.Build<NPCSystem>();
+            RoomCoordinator coordinator = Host.Build<RoomCoordinator>();
+            MapInfoCollector collector = Host.Build<MapInfoCollector>(m => { Host.Set(m, "m_poolSize", 4); Host.Set(m, "m_worldPoolSize", 2); });
+            Host.Build<MapElementNotifier>(n =>
+            {
+                n.mapElementLayer = 1 << MapLayer;
+                n.NpcMapModule = new NpcMapModule();
+                n.ChestMapModule = new ChestMapModule();
+                n.gameEventObserver = new GameEventObserver();
+            });
+            RoomActivator hall = Host.Build<RoomActivator>(r =>
+            {
+                BoxCollider2D area = r.gameObject.AddComponent<BoxCollider2D>();
+                area.isTrigger = true;
+                area.size = new Vector2(20.0f, 10.0f);
+                Host.Set(r, "m_roomId", Host.Id("Hall"));
+            }, "Hall");
+            Character chest = Host.Build<Character>(null, "Chest1");
+            ChestMapElement chestMark = OnMapLayer<ChestMapElement>("ChestMark", 3.0f, c => c.chestCharacter = chest);
+            Npc miller = Host.Npc("Miller", Npc.State.READY);
+            NpcMapElement millerMark = OnMapLayer<NpcMapElement>("MillerMark", -3.0f, m => m.npcCharacter = miller.character);
+            EngineLoop.RunFrame();
+
+            // The warm-up calls (J7's) and the end of the level load.
+            foreach (IWarmUp warmUp in new IWarmUp[] { chestMark, millerMark }) { warmUp.WarmUpAwake(); }
+            foreach (IWarmUp warmUp in new IWarmUp[] { chestMark, millerMark }) { warmUp.WarmUpUpdate(); }
+            LevelSystem.Instance.LoadComplete();
+
+            GameObject brigade = new GameObject("Brigade");
+            brigade.AddComponent<FormationReference>();
+            hall.gameObject.SendMessage("OnTriggerEnter2D", brigade.AddComponent<BoxCollider2D>());
+            EngineLoop.RunFrame();
+
+            ObjectId level = coordinator.LevelId;
+            MapRoomInfoCollector room = collector.GetRoomInfo(Host.Id("Hall"));
+            Assert.True(room.IsVisited);
+            Assert.True(collector.HasVisitedWorld(level));
+            Assert.Equal(1, room.NumChest);
+            Assert.Equal(new[] { Host.Id("Miller") }, room.ReadyNPCs);
+            Assert.Equal(1, collector.GetTotalChestCount(level));
+            Assert.Equal(1, collector.GetTotalNPCCount(level));
+
+            chest.SetDead(DeathType.NORMAL);
+            miller.SetState(Npc.State.QUEST);
+            Assert.Equal(0, room.NumChest);
+            Assert.Empty(room.ReadyNPCs);
+            Assert.Equal(1, collector.GetOpenedChestCount(level));
+            Assert.Equal(1, collector.GetFoundNPCCount(level));
+        }
+
+        [Fact]
+        public void HintUnlockerAndAFinishedTutorialSetTheLevelsHintAndASectorTriggerNamesTheSector()
+        {
+            Host.ObserveItems();
+            ObjectId level = Host.Id("medievalLevel");
+            Type owner = typeof(HintSystem);
+            HintSystem hints = Host.Build<HintSystem>(h =>
+            {
+                Host.Set(h, "gameEventObserver", new GameEventObserver());
+                Host.Set(h, "hintList", Host.ListOf(owner, "HintLevelData", new object[]
+                {
+                    "levelId", level,
+                    "hintList", Host.ListOf(owner, "HintConditionData",
+                        new object[] { "conditionId", Host.Id("SawBridge"), "hintId", Host.Id("hint.bridge") },
+                        new object[] { "conditionId", Host.Id("Intro"), "hintId", Host.Id("hint.intro") }),
+                }));
+            });
+            HintUnlocker bridge = Host.Build<HintUnlocker>(u => Host.Set(u, "conditionId", Host.Id("SawBridge")));
+            SectorNameSystem sectors = Host.Build<SectorNameSystem>(s => Host.Set(s, "gameEventObserver", new GameEventObserver()));
+            SectorNameUnlocker square = Host.Build<SectorNameUnlocker>(u => Host.Set(u, "sectorNameId", Host.Id("Square")));
+            List<ObjectId> named = new List<ObjectId>();
+            sectors.SubscribeToSectorNameUnlockEvent(named.Add);
+            EngineLoop.RunFrame();
+
+            bridge.OnEnter(null, new GameObject("Brigade"));
+            Assert.Equal(Host.Id("hint.bridge"), hints.GetActiveHint(level));
+            ItemChangeStateObserver.Instance.NotifyItemStateChanged(EChangingStatusItemType.eTutorial, Host.Id("Intro"));
+            Assert.Equal(Host.Id("hint.intro"), hints.GetActiveHint(level));
+            ItemChangeStateObserver.Instance.NotifyItemStateChanged(EChangingStatusItemType.eNPC, Host.Id("SawBridge"));
+            Assert.Equal(Host.Id("hint.intro"), hints.GetActiveHint(level));
+
+            square.gameObject.SendMessage("OnTriggerEnter2D", new GameObject("Brigade").AddComponent<BoxCollider2D>());
+            Assert.Equal(Host.Id("Square"), sectors.LastSectorNameId);
+            Assert.Equal(new[] { Host.Id("Square") }, named);
+        }
+    }
+}
