@@ -39,5 +39,72 @@ namespace Storybook.Tests
             Assert.Equal(Npc.State.ACCOMPLISHED, npcs.GetNPCState(Host.Id("Miller")));
             Assert.Equal(new[] { Host.Note(EChangingStatusItemType.eNPC, Host.Id("Miller")) }, notes);
         }
+
+        [Fact]
+        public void NotifyItemStateChangedFlagsTheNpcListenerAndShowsTheNewMarkerUntilTheItemIsSeen()
+        {
+            Host.Build<SaveSystem>();
+            Host.Build<LevelSystem>();
+            Host.ObserveItems();
+            ItemsStatusChangeListener npcs = Host.Build<ItemsStatusChangeListener>(l => Host.Set(l, "m_mainType", EChangingStatusItemType.eNPC));
+            ItemsStatusChangeListenerSystem listeners = Host.Build<ItemsStatusChangeListenerSystem>(s => Host.Set(s, "m_listeners", new List<ItemsStatusChangeListener> { npcs }));
+            GameObject marker = new GameObject("NewMarker");
+            NewLockableItemUI npcsTab = Host.Build<NewLockableItemUI>(u => Host.Set(u, "m_newMarker", marker));
+            Host.Build<AnyChangedStatusListener>(a =>
+            {
+                Host.Set(a, "m_newLockableItem", npcsTab);
+                Host.Set(a, "m_statusChangeListeners", new List<ItemsStatusChangeListener> { npcs });
+            });
+            EngineLoop.RunFrame();
+            Assert.False(marker.activeSelf);
+
+            PlayMakerFSM fsm = new GameObject("Rescue").AddComponent<PlayMakerFSM>();
+            fsm.Fsm.AddState("Skill", new NotifyItemStateChanged { itemType = EChangingStatusItemType.eSkill, itemId = "Dash" }).AddTransition("FINISHED", "Npc");
+            fsm.Fsm.AddState("Npc", new NotifyItemStateChanged { itemType = EChangingStatusItemType.eNPC, itemId = "Miller" });
+
+            Assert.True(Host.RunUntil(() => fsm.ActiveStateName == "Npc"));
+            Assert.True(npcs.IsChanged(Host.Id("Miller")));
+            Assert.False(npcs.IsChanged(Host.Id("Dash")));
+            Assert.Same(npcs, listeners.GetListenerOfType(EChangingStatusItemType.eNPC));
+            Assert.True(marker.activeSelf);
+
+            npcs.ResetItemStatus(Host.Id("Miller"));
+            Assert.False(marker.activeSelf);
+        }
+
+        [Fact]
+        public void SendEventWithParametersHandsItsValuesThroughTheProxiesToTheReceivingFsm()
+        {
+            SendEventWithParametersProxy sender = Host.Build<SendEventWithParametersProxy>(p =>
+            {
+                p.parameters.floatParameterList.Add(new EventFloatParameter { parameterId = Host.Id("reward") });
+                p.parameters.objectIdParameterList.Add(new EventObjectIdParameter { parameterId = Host.Id("giver") });
+            });
+            PlayMakerFSM receiver = new GameObject("Receiver").AddComponent<PlayMakerFSM>();
+            receiver.Fsm.AddState("Idle").AddTransition("EventWithParametersReceived", "Got");
+            receiver.Fsm.AddState("Got");
+            receiver.FsmVariables.AddVariable(new FsmFloat("reward"));
+            receiver.FsmVariables.AddVariable(new FsmInt("giver"));
+            sender.eventToSend.AddListener(receiver.gameObject.AddComponent<ReceiveEventWithParametersProxy>().Receive);
+
+            PlayMakerFSM fsm = Host.Fsm(new SendEventWithParameters
+            {
+                senderProxy = Host.Target(sender.gameObject), sendOnEnter = true, sendOnUpdate = false, sendOnExit = false,
+                boolArrayId = Strings(), boolArray = new FsmArray("b") { ElementType = VariableType.Bool, Values = new object[0] },
+                floatArrayId = Strings("reward"), floatArray = new FsmArray("f") { ElementType = VariableType.Float, Values = new object[] { 3.5f } },
+                stringArrayId = Strings(), stringArray = Strings(),
+                objectIdArrayId = Strings("giver"), objectIdArray = Strings("Miller"),
+            }, "FINISHED");
+
+            Assert.True(Host.RunUntil(() => receiver.ActiveStateName == "Got"));
+            Assert.Equal("FINISHED", fsm.ActiveStateName);
+            Assert.Equal(3.5f, receiver.FsmVariables.GetFsmFloat("reward").Value);
+            Assert.Equal(Host.Id("Miller").Id, receiver.FsmVariables.GetFsmInt("giver").Value);
+        }
+
+        private static FsmArray Strings(params string[] values)
+        {
+            return new FsmArray("s") { ElementType = VariableType.String, Values = values };
+        }
     }
 }
