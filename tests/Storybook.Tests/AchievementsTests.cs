@@ -1,0 +1,73 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+using Steam = Facepunch.Steamworks;
+
+namespace Storybook.Tests
+{
+    public class AchievementsTests : IDisposable
+    {
+        private readonly Steam.Client m_steam = new Steam.Client(480);
+
+        public AchievementsTests()
+        {
+            Host.ResetWorld();
+        }
+
+        public void Dispose()
+        {
+            Host.ResetWorld();
+            m_steam.Dispose();
+        }
+
+        [Fact]
+        public void NotifiersBuiltByTheComponentUnlockCounterAndIdAchievementsOnSteam()
+        {
+            Host.Build<SaveSystem>();
+            Host.Build<GameState>();
+            foreach (string id in new[] { "Smash", "Slayer", "Fast" }) { m_steam.Achievements.Add(id); }
+            ItemCounterAchievement smash = new ItemCounterAchievement { gameId = Host.Id("Smash"), platformId = 1, itemCount = 2 };
+            ItemCounterWithIdConditionsAchievement slayer = new ItemCounterWithIdConditionsAchievement
+            {
+                gameId = Host.Id("Slayer"), platformId = 2, conditionGroupCount = 1,
+                conditionGroupList = new List<ItemCounterWithIdConditionsAchievement.ConditionGroup>
+                {
+                    new ItemCounterWithIdConditionsAchievement.ConditionGroup { groupId = Host.Id("Blades"), conditionIdList = new List<ObjectId> { Host.Id("Sword") }, conditionIdCount = 1 },
+                },
+            };
+            AchievementSystem achievements = Host.Build<AchievementSystem>(a =>
+            {
+                a.counterAchievementList = new List<ItemCounterAchievement> { smash };
+                a.counterWithIdConditionsAchievementList = new List<ItemCounterWithIdConditionsAchievement> { slayer };
+                a.valueCompareAchievementList = new List<ValueCompareAchievement> { new ValueCompareAchievement { gameId = Host.Id("Fast"), platformId = 3, value = 10.0f } };
+            });
+            List<int> unlocked = new List<int>();
+            achievements.SubscribeToAchievementUnlockEvent(unlocked.Add);
+            GameObject boss = new GameObject("Boss");
+            boss.SetActive(false);
+            Character character = boss.AddComponent<Character>();
+            SendEventWithParametersProxy crate = boss.AddComponent<SendEventWithParametersProxy>();
+            boss.AddComponent<AchievementNotifierComponent>().achievementEntryList = new List<AchievementNotifierComponent.AchievementEntry>
+            {
+                new AchievementNotifierComponent.AchievementEntry { type = AchievementNotifierComponent.NotifierType.SendEvent, achievementId = Host.Id("Smash") },
+                new AchievementNotifierComponent.AchievementEntry { type = AchievementNotifierComponent.NotifierType.DeathCharacter, achievementId = Host.Id("Slayer") },
+            };
+            boss.SetActive(true);
+            EngineLoop.RunFrame();
+
+            crate.Invoke();
+            Assert.True(smash.Locked);
+            crate.Invoke();
+            Assert.False(smash.Locked);
+            Assert.True(m_steam.Achievements.Find("Smash").State);
+
+            character.ReceivedAttackInfo.AttackTecnhiqueUID = Host.Id("Sword").Id;
+            character.SetDead(DeathType.NORMAL);
+            Assert.False(slayer.Locked);
+            Assert.True(m_steam.Achievements.Find("Slayer").State);
+            Assert.False(m_steam.Achievements.Find("Fast").State);
+            Assert.Equal(new[] { 1, 2 }, unlocked);
+        }
+    }
+}
