@@ -17,6 +17,12 @@ namespace Storybook.Tests
         public void Dispose()
         {
             Host.ResetWorld();
+            Host.ResetInput();
+        }
+
+        private static Animator Icon(string name)
+        {
+            return new GameObject(name).AddComponent<Animator>();
         }
 
         [Fact]
@@ -105,6 +111,56 @@ namespace Storybook.Tests
         private static FsmArray Strings(params string[] values)
         {
             return new FsmArray("s") { ElementType = VariableType.String, Values = values };
+        }
+
+        [Fact]
+        public void BrigadeInNpcAreaShowsTheInteractionIconAndItsInteractionTellsTheNpcFsm()
+        {
+            Host.BuildInputBoot();
+            Host.Build<LevelSystem>();
+            BrigadeInputManager input = Host.Build<BrigadeInputManager>(b =>
+            {
+                b.testudoTimedInteraction = new AxisButtonTimedInteraction();
+                b.cometTimedInteraction = new AxisButtonTimedInteraction();
+            });
+            ObjectId noSound = Host.Id("");
+            noSound.SetInvalid();
+            NPCHintIcon icon = new NPCHintIcon
+            {
+                iconReady = Icon("Ready"), iconQuest = Icon("Quest"), iconWaiting = Icon("Waiting"), iconAccomplished = Icon("Done"),
+                iconInteractionKeyboard = Icon("Keyboard"), iconInteractionPS4 = Icon("PS4"), iconInteractionXBOX = Icon("XBOX"), iconInteractionSWITCH = Icon("Switch"),
+                HUDSoundComponentId = noSound,
+            };
+            Animator[] interactionIcons = { icon.iconInteractionKeyboard, icon.iconInteractionPS4, icon.iconInteractionXBOX, icon.iconInteractionSWITCH };
+            NPCAreaBehaviour area = Host.Build<NPCAreaBehaviour>(a => { a.gameObject.AddComponent<BoxCollider2D>().isTrigger = true; a.hintIcon = icon; }, "MillerArea");
+            PlayMakerFSM talk = new GameObject("MillerTalk").AddComponent<PlayMakerFSM>();
+            talk.Fsm.AddState("Idle").AddTransition("NpcInteraction", "Talk");
+            talk.Fsm.AddState("Talk");
+            GameObject millerGO = new GameObject("Miller");
+            millerGO.SetActive(false);
+            millerGO.AddComponent<Character>().characterId = Host.Id("Miller");
+            Npc miller = millerGO.AddComponent<Npc>();
+            miller.initialState = Npc.State.QUEST;
+            miller.areaBehaviour = area;
+            miller.targetFSM = talk;
+            millerGO.SetActive(true);
+            EngineLoop.RunFrame();
+            Assert.True(icon.iconQuest.gameObject.activeSelf);
+            Assert.False(icon.iconReady.gameObject.activeSelf);
+
+            Collider2D brigade = new GameObject("Brigade").AddComponent<BoxCollider2D>();
+            area.gameObject.SendMessage("OnTriggerEnter2D", brigade);
+            Assert.True(input.InteractionAreaActive);
+            Assert.Single(interactionIcons, a => a.gameObject.activeSelf);
+            Assert.False(icon.iconQuest.gameObject.activeSelf);
+
+            input.Interaction = true;
+            Assert.True(Host.RunUntil(() => talk.ActiveStateName == "Talk", 3));
+
+            area.gameObject.SendMessage("OnTriggerExit2D", brigade);
+            Assert.False(input.InteractionAreaActive);
+            Assert.True(icon.iconQuest.gameObject.activeSelf);
+            Assert.DoesNotContain(interactionIcons, a => a.gameObject.activeSelf);
         }
     }
 }
