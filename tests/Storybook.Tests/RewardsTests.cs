@@ -20,11 +20,11 @@ namespace Storybook.Tests
             Host.ResetWorld();
         }
 
-        [Fact]
-        public void SpawnRewardsActionDropsTheFirstTimeRewardThatTheBrigadeCollectsThenTheStandardOne()
+        /// <summary>The brigade, the reward system with its spawner and pickup pools, and a quest for a lost object.</summary>
+        private static Host.SpecialBrigade BuildRewardScene()
         {
             Host.SpecialBrigade brigade = Host.BuildSpecialBrigade();
-            QuestSystem quests = Host.QuestSystem(Host.Quest("Ring", "Miller", Task.TaskType.FIND));
+            Host.QuestSystem(Host.Quest("Ring", "Miller", Task.TaskType.FIND));
             GameObject assets = new GameObject("PrefabAssets");
             assets.SetActive(false);
             GameObject spawnerPrefab = new GameObject("Spawner");
@@ -39,15 +39,32 @@ namespace Storybook.Tests
                 Host.Set(r, "m_brigadeReferenceId", brigade.Brigade.GetReferenceId());
                 Host.Set(r, "m_collectDistance", 3.0f);
             });
-            Vector3 reference = brigade.Brigade.GetFormationManager().GetFormationReference().transform.position;
-            RewardConfig chest = Host.Build<RewardConfig>(c => c.RewardParameters = new RewardSystem.RewardInfo
+            return brigade;
+        }
+
+        private static RewardConfig Chest(Host.SpecialBrigade brigade, RewardSystem.RewardInfo info, GameEventObserver observer = null)
+        {
+            RewardConfig chest = Host.Build<RewardConfig>(c =>
+            {
+                c.RewardParameters = info;
+                c.eventObserver = observer ?? new GameEventObserver();
+            }, "Chest");
+            chest.transform.position = brigade.Brigade.GetFormationManager().GetFormationReference().transform.position;
+            return chest;
+        }
+
+        [Fact]
+        public void SpawnRewardsActionDropsTheFirstTimeRewardThatTheBrigadeCollectsThenTheStandardOne()
+        {
+            Host.SpecialBrigade brigade = BuildRewardScene();
+            QuestSystem quests = QuestSystem.Instance;
+            RewardConfig chest = Chest(brigade, new RewardSystem.RewardInfo
             {
                 SourceType = RewardSystem.RewardSourceType.CHEST,
                 FirstTimeOnly = true, FirstTimeDropRate = 100.0f, FirstTimeMemoryOccurrence = 100.0f, FirstTimeMemoryQuantity = 5,
                 DropRate = 100.0f, MemoryOccurrence = 100.0f, MemoryQuantity = 1,
                 DropLostObject = true, LostObjectQuestId = Host.Id("Ring"),
-            }, "Chest");
-            chest.transform.position = reference;
+            });
             float memory = brigade.Brigade.brigadeStatistics.CurrentMemory;
 
             Host.Fsm(new SpawnRewardsAction { gameObject = Host.Target(chest.gameObject) }, "FINISHED");
@@ -58,6 +75,33 @@ namespace Storybook.Tests
             chest.SpawnRewards();
             Assert.True(Host.RunUntil(() => brigade.Brigade.brigadeStatistics.CurrentMemory > memory + 5.0f, 20));
             Assert.Equal(memory + 6.0f, brigade.Brigade.brigadeStatistics.CurrentMemory);
+        }
+
+        [Fact]
+        public void OneTimeRewardDropsOnceAndARespawnBeforeTheNextCheckpointGivesItBack()
+        {
+            Host.SpecialBrigade brigade = BuildRewardScene();
+            CameraSystem.CameraSystem.Instance.Camera.gameObject.AddComponent<Com.LuisPedroFonseca.ProCamera2D.ProCamera2DRooms>();
+            RewardConfig chest = Chest(brigade, new RewardSystem.RewardInfo
+            {
+                SourceType = RewardSystem.RewardSourceType.CHEST,
+                OneTimeOnly = true, FirstTimeDropRate = 100.0f, FirstTimeMemoryOccurrence = 100.0f, FirstTimeMemoryQuantity = 5,
+                DropRate = 100.0f, MemoryOccurrence = 100.0f, MemoryQuantity = 1,
+            }, new GameEventObserver { subscribeToCheckPointActivation = true, subscribeToCheckPointRespawn = true });
+            BrigadeStats stats = brigade.Brigade.brigadeStatistics;
+            float memory = stats.CurrentMemory;
+            EngineLoop.RunFrame();
+
+            chest.SpawnRewards();
+            Assert.True(Host.RunUntil(() => stats.CurrentMemory > memory, 20));
+            chest.SpawnRewards();
+            EngineLoop.RunFrames(10);
+            Assert.Equal(memory + 5.0f, stats.CurrentMemory);
+
+            MainRespawnSystem.Instance.CheckpointSystem.SignalRespawn(RespawnType.DEATH);
+            chest.SpawnRewards();
+            Assert.True(Host.RunUntil(() => stats.CurrentMemory > memory + 5.0f, 20));
+            Assert.Equal(memory + 10.0f, stats.CurrentMemory);
         }
     }
 }
