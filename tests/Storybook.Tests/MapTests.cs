@@ -122,5 +122,46 @@ namespace Storybook.Tests
             Assert.Equal(Host.Id("Square"), sectors.LastSectorNameId);
             Assert.Equal(new[] { Host.Id("Square") }, named);
         }
+
+        [Fact]
+        public void FinalPlotHintWaitsForEveryQuestThenTellsOfTheWorldsStillToExplore()
+        {
+            Host.Build<SaveSystem>();
+            Host.Build<LevelSystem>();
+            Host.Build<LastUpdateObserver>();
+            Host.ObserveItems();
+            Host.Build<NPCSystem>();
+            Host.Build<RoomCoordinator>();
+            Host.Build<MapInfoCollector>(m => Host.Set(m, "m_worldPoolSize", 2));
+            Host.Build<MapElementNotifier>(n => { n.NpcMapModule = new NpcMapModule(); n.ChestMapModule = new ChestMapModule(); n.gameEventObserver = new GameEventObserver(); });
+            QuestSystem quests = Host.QuestSystem(Host.Quest("Lost", "Miller", Task.TaskType.RETURN));
+            ObjectId library = Host.Id("libraryLevel");
+            Type owner = typeof(HintSystem);
+            HintSystem hints = Host.Build<HintSystem>(h =>
+            {
+                Host.Set(h, "gameEventObserver", new GameEventObserver());
+                Host.Set(h, "hintList", Host.ListOf(owner, "HintLevelData", new object[]
+                {
+                    "levelId", library,
+                    "hintList", Host.ListOf(owner, "HintConditionData",
+                        new object[] { "conditionId", Host.Id("PlotDone"), "hintId", Host.Id("hint.final") },
+                        new object[] { "conditionId", Host.Id("PlotNotYet"), "hintId", Host.Id("hint.explore") }),
+                }));
+            });
+            Host.Build<FinalPlotHintUnlocker>(f =>
+            {
+                Host.Set(f, "verifiedConditionId", Host.Id("PlotDone"));
+                Host.Set(f, "notVerifiedConditionId", Host.Id("PlotNotYet"));
+            });
+            EngineLoop.RunFrame();
+
+            ItemChangeStateObserver.Instance.NotifyItemStateChanged(EChangingStatusItemType.eNPC, Host.Id("Miller"));
+            EngineLoop.RunFrame();
+            Assert.Null(hints.GetActiveHint(library));
+
+            quests.SetTaskCompleted(Host.Id("Lost"), Task.TaskType.RETURN);
+            EngineLoop.RunFrame();
+            Assert.Equal(Host.Id("hint.explore"), hints.GetActiveHint(library));
+        }
     }
 }
