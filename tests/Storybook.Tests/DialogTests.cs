@@ -88,5 +88,44 @@ namespace Storybook.Tests
             MainRespawnSystem.Instance.CheckpointSystem.SignalRespawn(RespawnType.DEATH);
             Assert.False(dialogs.IsFinished(Host.Id("Intro")));
         }
+
+        [Fact]
+        public void BalloonsShowEachLineAndHideItOnInteractionUntilTheDialogEnds()
+        {
+            Host.Texts(SystemLanguage.English, "Hello.text", "Hello there", "Hi.text", "Hi");
+            Host.Build<LevelSystem>();
+            BrigadeInputManager input = Host.Build<BrigadeInputManager>(b =>
+            {
+                b.testudoTimedInteraction = new AxisButtonTimedInteraction();
+                b.cometTimedInteraction = new AxisButtonTimedInteraction();
+            });
+            Balloon heroBalloon = Host.Balloon("HeroBalloon", 0.06f);
+            Balloon millerBalloon = Host.Balloon("MillerBalloon", 0.06f);
+            DialogSystem dialogs = Host.DialogSystem(Host.Dialog("Meet", "Hello", "Hero", "Hi", "Miller"));
+            dialogs.Baloons.AddRange(new[] { heroBalloon, millerBalloon });
+            Host.Speaker("Hero").BaloonId = Host.Id("HeroBalloon");
+            Host.Speaker("Miller").BaloonId = Host.Id("MillerBalloon");
+            PlayMakerFSM fsm = new GameObject("Cutscene").AddComponent<PlayMakerFSM>();
+            fsm.Fsm.AddState("Start", new StartDialogActionScript { DialogId = "Meet" }).AddTransition("FINISHED", "Wait");
+            fsm.Fsm.AddState("Wait", new WaitInteractionActionScript { EndEvent = E("END") }).AddTransition("FINISHED", "Step").AddTransition("END", "End");
+            fsm.Fsm.AddState("Step", new StepDialogActionScript { ContinueEvent = E("CONTINUE") }).AddTransition("CONTINUE", "Wait");
+            fsm.Fsm.AddState("End");
+
+            Assert.True(Host.RunUntil(() => heroBalloon.CanSkip(), 20));
+            Assert.Equal("Hello there", heroBalloon.baloonEffect.Text.text);
+            Assert.Equal(Vector3.one, heroBalloon.transform.localScale);
+            input.Interaction = true;
+            Assert.True(Host.RunUntil(() => !heroBalloon.gameObject.activeSelf, 20));
+            input.Interaction = false;
+            Assert.True(Host.RunUntil(() => millerBalloon.CanSkip(), 20));
+            Assert.Equal("Hi", millerBalloon.baloonEffect.Text.text);
+            EngineLoop.RunFrames(5);
+            Assert.Equal("Wait", fsm.ActiveStateName);
+
+            input.Interaction = true;
+            Assert.True(Host.RunUntil(() => fsm.ActiveStateName == "End", 20));
+            Assert.False(millerBalloon.gameObject.activeSelf);
+            Assert.True(dialogs.IsFinished(Host.Id("Meet")));
+        }
     }
 }

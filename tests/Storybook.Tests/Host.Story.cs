@@ -84,5 +84,36 @@ namespace Storybook.Tests
             go.SetActive(true);
             return npc;
         }
+
+        /// <summary>A UI speech balloon, hidden until a line shows it, growing in the given time.</summary>
+        public static Balloon Balloon(string id, float growTime)
+        {
+            GameObject go = new GameObject(id, typeof(RectTransform));
+            go.SetActive(false);
+            BaloonEffect effect = go.AddComponent<BaloonEffect>();
+            effect.Configuration.CompletionTime = growTime;
+            effect.BalloonMaterialProperties = go.AddComponent<MaterialProperties>();
+            effect.Text = go.AddComponent<TMPro.TextMeshProUGUI>();
+            Balloon balloon = go.AddComponent<Balloon>();
+            balloon.BaloonId = Id(id);
+            balloon.baloonEffect = effect;
+            return balloon;
+        }
+
+        /// <summary>The localization of the given language holding the given (text id, text) pairs.</summary>
+        public static LocalizationSystem Texts(SystemLanguage language, params string[] idAndText)
+        {
+            List<LocalizationItem> items = new List<LocalizationItem>();
+            for (int i = 0; i < idAndText.Length; i += 2)
+            {
+                items.Add(new LocalizationItem(idAndText[i], idAndText[i + 1]));
+            }
+            Build<PlatformSystem>();
+            return Build<LocalizationSystem>(l =>
+            {
+                l.fallbackLanguage = language;
+                l.AllLocalizations = new List<LocalizationData> { new LocalizationData { language = language, items = items } };
+            });
+        }
     }
 }
