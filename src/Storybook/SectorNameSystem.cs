@@ -168,16 +168,13 @@ namespace Storybook
         }
         private void PrepareSaveState()
         {
-            // Assigns the same reference; later SetId calls on m_lastSectorNameId also change the
-            // save state until it is replaced.
-            m_saveState.lastSectorNameId = m_lastSectorNameId;
+            // A copy, so sectors named after the checkpoint don't change what it saved.
+            m_saveState.lastSectorNameId = new ObjectId(m_lastSectorNameId);
         }
 
         private void RestoreSaveState()
         {
-            // The live id becomes the save state object, so the two share one instance after a
-            // restore.
-            m_lastSectorNameId = m_saveState.lastSectorNameId;
+            m_lastSectorNameId = new ObjectId(m_saveState.lastSectorNameId);
 
             // Event with restored sector name id
             if (e_sectorNameRestoreEvent != null)

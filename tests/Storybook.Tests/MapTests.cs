@@ -163,5 +163,29 @@ namespace Storybook.Tests
             EngineLoop.RunFrame();
             Assert.Equal(Host.Id("hint.explore"), hints.GetActiveHint(library));
         }
+
+        [Fact]
+        public void RespawnGivesBackTheSectorNameOfTheCheckpoint()
+        {
+            Host.SpecialBrigade team = Host.BuildSpecialBrigade();
+            CameraSystem.CameraSystem.Instance.Camera.gameObject.AddComponent<Com.LuisPedroFonseca.ProCamera2D.ProCamera2DRooms>();
+            SectorNameSystem sectors = Host.Build<SectorNameSystem>(s => Host.Set(s, "gameEventObserver", new GameEventObserver { subscribeToCheckPointActivation = true, subscribeToCheckPointRespawn = true }));
+            SectorNameUnlocker square = Host.Build<SectorNameUnlocker>(u => Host.Set(u, "sectorNameId", Host.Id("Square")));
+            SectorNameUnlocker tower = Host.Build<SectorNameUnlocker>(u => Host.Set(u, "sectorNameId", Host.Id("Tower")));
+            RespawnPoint checkpoint = Host.Build<RespawnPoint>(null, "Checkpoint1");
+            List<ObjectId> restored = new List<ObjectId>();
+            sectors.SubscribeToSectorNameRestoreEvent(id => restored.Add(new ObjectId(id)));
+            EngineLoop.RunFrame();
+            Collider2D brigade = team.Characters[0].GetComponent<Collider2D>();
+
+            square.gameObject.SendMessage("OnTriggerEnter2D", brigade);
+            checkpoint.gameObject.SendMessage("OnTriggerEnter2D", brigade);
+            tower.gameObject.SendMessage("OnTriggerEnter2D", brigade);
+            Assert.Equal(Host.Id("Tower"), sectors.LastSectorNameId);
+
+            MainRespawnSystem.Instance.CheckpointSystem.SignalRespawn(RespawnType.DEATH);
+            Assert.Equal(Host.Id("Square"), sectors.LastSectorNameId);
+            Assert.Equal(new[] { Host.Id("Square") }, restored);
+        }
     }
 }
