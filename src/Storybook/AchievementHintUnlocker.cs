@@ -23,7 +23,7 @@ namespace Storybook
 
         public void Evaluate()
         {
-
+            LastUpdateObserver.Instance.Register(gameObject, this);
         }
 
         public void LastFrameUpdate()
@@ -35,6 +35,8 @@ namespace Storybook
 
         void Start()
         {
+            m_achievementSystem = AchievementSystem.Instance;
+            m_hintSystem = HintSystem.Instance;
         }
 
         private void DoEvaluation()

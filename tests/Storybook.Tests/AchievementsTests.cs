@@ -69,5 +69,56 @@ namespace Storybook.Tests
             Assert.False(m_steam.Achievements.Find("Fast").State);
             Assert.Equal(new[] { 1, 2 }, unlocked);
         }
+
+        [Fact]
+        public void AchievementHintUnlockerGivesTheHintOfTheAchievementLevelReached()
+        {
+            Host.Build<SaveSystem>();
+            Host.Build<GameState>();
+            Host.Build<LastUpdateObserver>();
+            ItemCounterAchievement first = new ItemCounterAchievement { gameId = Host.Id("First"), platformId = 1, itemCount = 1 };
+            ItemCounterAchievement second = new ItemCounterAchievement { gameId = Host.Id("Second"), platformId = 2, itemCount = 1 };
+            Host.Build<AchievementSystem>(a =>
+            {
+                a.counterAchievementList = new List<ItemCounterAchievement> { first, second };
+                a.counterWithIdConditionsAchievementList = new List<ItemCounterWithIdConditionsAchievement>();
+                a.valueCompareAchievementList = new List<ValueCompareAchievement>();
+            });
+            ObjectId library = Host.Id("libraryLevel");
+            Type owner = typeof(HintSystem);
+            HintSystem hints = Host.Build<HintSystem>(h =>
+            {
+                Host.Set(h, "gameEventObserver", new GameEventObserver());
+                Host.Set(h, "hintList", Host.ListOf(owner, "HintLevelData", new object[]
+                {
+                    "levelId", library,
+                    "hintList", Host.ListOf(owner, "HintConditionData",
+                        new object[] { "conditionId", Host.Id("AllDone"), "hintId", Host.Id("hint.master") },
+                        new object[] { "conditionId", Host.Id("HalfDone"), "hintId", Host.Id("hint.more") }),
+                }));
+            });
+            AchievementHintUnlocker unlocker = Host.Build<AchievementHintUnlocker>(u =>
+            {
+                Host.Set(u, "firstLevelConditionList", new List<ObjectId> { Host.Id("First") });
+                Host.Set(u, "secondLevelConditionList", new List<ObjectId> { Host.Id("Second") });
+                Host.Set(u, "verifiedConditionId", Host.Id("AllDone"));
+                Host.Set(u, "notVerifiedConditionId", Host.Id("HalfDone"));
+            });
+            EngineLoop.RunFrame();
+
+            unlocker.Evaluate();
+            EngineLoop.RunFrame();
+            Assert.Null(hints.GetActiveHint(library));
+
+            first.NotifyProgression();
+            unlocker.Evaluate();
+            EngineLoop.RunFrame();
+            Assert.Equal(Host.Id("hint.more"), hints.GetActiveHint(library));
+
+            second.NotifyProgression();
+            unlocker.Evaluate();
+            EngineLoop.RunFrame();
+            Assert.Equal(Host.Id("hint.master"), hints.GetActiveHint(library));
+        }
     }
 }
