@@ -120,5 +120,30 @@ namespace Storybook.Tests
             EngineLoop.RunFrame();
             Assert.Equal(Host.Id("hint.master"), hints.GetActiveHint(library));
         }
+
+        [Fact]
+        public void GameTimeNotifierUnlocksTheValueCompareAchievementOnceThePlaySessionReachesIt()
+        {
+            Host.Build<SaveSystem>();
+            Host.Build<GameState>().SetGameState();
+            Host.Build<GamePauseManager>();
+            GameTimeManager time = Host.Build<GameTimeManager>();
+            m_steam.Achievements.Add("Marathon");
+            ValueCompareAchievement marathon = new ValueCompareAchievement { gameId = Host.Id("Marathon"), platformId = 4, value = 0.2f };
+            Host.Build<AchievementSystem>(a =>
+            {
+                a.counterAchievementList = new List<ItemCounterAchievement>();
+                a.counterWithIdConditionsAchievementList = new List<ItemCounterWithIdConditionsAchievement>();
+                a.valueCompareAchievementList = new List<ValueCompareAchievement> { marathon };
+            });
+            Host.Build<AchievementNotifierComponent>(c => c.achievementEntryList = new List<AchievementNotifierComponent.AchievementEntry>
+            {
+                new AchievementNotifierComponent.AchievementEntry { type = AchievementNotifierComponent.NotifierType.GameTime, achievementId = Host.Id("Marathon") },
+            });
+
+            Assert.True(Host.RunUntil(() => !marathon.Locked, 50));
+            Assert.True(time.GetPlaySessionTime() >= 0.2f);
+            Assert.True(m_steam.Achievements.Find("Marathon").State);
+        }
     }
 }
