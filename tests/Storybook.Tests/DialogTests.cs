@@ -127,5 +127,27 @@ namespace Storybook.Tests
             Assert.False(millerBalloon.gameObject.activeSelf);
             Assert.True(dialogs.IsFinished(Host.Id("Meet")));
         }
+
+        [Fact]
+        public void UnknownDialogStartsNothingAndTheWaitEndsAtOnceAndAnUnknownSpeakerFallsBackToARegisteredOne()
+        {
+            DialogSystem dialogs = Host.DialogSystem(Host.Dialog("Intro", "Hello", "Stranger"));
+            EntitySpeaker hero = Host.Speaker("Hero");
+            PlayMakerFSM fsm = new GameObject("Cutscene").AddComponent<PlayMakerFSM>();
+            fsm.Fsm.AddState("Empty", new StartDialogActionScript { DialogId = "" }).AddTransition("FINISHED", "Unknown");
+            fsm.Fsm.AddState("Unknown", new StartDialogActionScript { DialogId = "Missing" }).AddTransition("FINISHED", "Wait");
+            fsm.Fsm.AddState("Wait", new WaitInteractionActionScript { EndEvent = E("END") }).AddTransition("END", "Ended");
+            fsm.Fsm.AddState("Ended");
+
+            Assert.True(Host.RunUntil(() => fsm.ActiveStateName == "Ended", 5));
+            Assert.Contains(Debug.Logs, l => l.message == "No Dialog to play!");
+            Assert.Contains(Debug.Logs, l => l.message == "DialogMap does not contain requested Dialog");
+            Assert.False(dialogs.IsFinished(Host.Id("Intro")));
+            Assert.False(dialogs.IsFinished(Host.Id("Missing")));
+
+            dialogs.StartDialog(Host.Id("Intro"));
+            Assert.True(hero.IsSpeaking());
+            Assert.Same(hero, dialogs.GetCurrentSpeaker());
+        }
     }
 }
