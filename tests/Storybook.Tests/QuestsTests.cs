@@ -79,6 +79,39 @@ namespace Storybook.Tests
         }
 
         [Fact]
+        public void MarkerFindsItsListenerByReferenceOnceTheLevelLoadedAndFollowsItsSkillAndTutorialFlags()
+        {
+            Host.Build<SceneReferenceSystem>();
+            Host.Build<SaveSystem>();
+            Host.Build<LevelSystem>();
+            Host.ObserveItems();
+            ItemsStatusChangeListener skills = Host.Build<ItemsStatusChangeListener>(l =>
+            {
+                Host.Set(l, "m_referenceId", Host.Id("SkillsListener"));
+                Host.Set(l, "m_mainType", EChangingStatusItemType.eSkill);
+                Host.Set(l, "m_otherTypes", EChangingStatusItemType.eTutorial);
+            });
+            GameObject marker = new GameObject("NewMarker");
+            NewLockableItemUI skillsTab = Host.Build<NewLockableItemUI>(u => Host.Set(u, "m_newMarker", marker));
+            Host.Build<AnyChangedStatusListener>(a =>
+            {
+                Host.Set(a, "m_newLockableItem", skillsTab);
+                Host.Set(a, "m_statusChangeListenersIDs", new List<ObjectId> { Host.Id("SkillsListener") });
+            });
+            EngineLoop.RunFrame();
+            ItemChangeStateObserver.Instance.NotifyItemStateChanged(EChangingStatusItemType.eTutorial, Host.Id("Intro"));
+            Assert.True(skills.IsChanged(Host.Id("Intro")));
+            Assert.False(marker.activeSelf);
+
+            LevelSystem.Instance.PostLoadComplete();
+            Assert.True(marker.activeSelf);
+            skills.Reset();
+            Assert.False(marker.activeSelf);
+            ItemChangeStateObserver.Instance.NotifyItemStateChanged(EChangingStatusItemType.eNPC, Host.Id("Miller"));
+            Assert.False(marker.activeSelf);
+        }
+
+        [Fact]
         public void SendEventWithParametersHandsItsValuesThroughTheProxiesToTheReceivingFsm()
         {
             SendEventWithParametersProxy sender = Host.Build<SendEventWithParametersProxy>(p =>
