@@ -79,10 +79,11 @@ namespace Storybook.Tests
         }
 
         [Fact]
-        public void MarkerFindsItsListenerByReferenceOnceTheLevelLoadedAndFollowsItsSkillAndTutorialFlags()
+        public void MarkerFindsItsListenerByReferenceInTheLoadedLevelAndFollowsItsMainAndOtherKinds()
         {
             Host.Build<SceneReferenceSystem>();
             Host.Build<SaveSystem>();
+            Host.Build<CoroutineSystem>();
             Host.Build<LevelSystem>();
             Host.ObserveItems();
             ItemsStatusChangeListener skills = Host.Build<ItemsStatusChangeListener>(l =>
@@ -99,11 +100,10 @@ namespace Storybook.Tests
                 Host.Set(a, "m_statusChangeListenersIDs", new List<ObjectId> { Host.Id("SkillsListener") });
             });
             EngineLoop.RunFrame();
-            ItemChangeStateObserver.Instance.NotifyItemStateChanged(EChangingStatusItemType.eTutorial, Host.Id("Intro"));
-            Assert.True(skills.IsChanged(Host.Id("Intro")));
             Assert.False(marker.activeSelf);
 
-            LevelSystem.Instance.PostLoadComplete();
+            ItemChangeStateObserver.Instance.NotifyItemStateChanged(EChangingStatusItemType.eTutorial, Host.Id("Intro"));
+            Assert.True(skills.IsChanged(Host.Id("Intro")));
             Assert.True(marker.activeSelf);
             skills.Reset();
             Assert.False(marker.activeSelf);
