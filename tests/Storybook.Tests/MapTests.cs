@@ -187,5 +187,39 @@ namespace Storybook.Tests
             Assert.Equal(Host.Id("Square"), sectors.LastSectorNameId);
             Assert.Equal(new[] { Host.Id("Square") }, restored);
         }
+
+        [Fact]
+        public void RespawnRewindsTheChestsOpenedAndNpcsRescuedSinceTheCheckpoint()
+        {
+            Host.SpecialBrigade team = Host.BuildSpecialBrigade();
+            CameraSystem.CameraSystem.Instance.Camera.gameObject.AddComponent<Com.LuisPedroFonseca.ProCamera2D.ProCamera2DRooms>();
+            Host.ObserveItems();
+            Host.Build<NPCSystem>();
+            Host.Build<RoomCoordinator>();
+            MapElementNotifier notifier = Host.Build<MapElementNotifier>(n =>
+            {
+                n.NpcMapModule = new NpcMapModule();
+                n.ChestMapModule = new ChestMapModule();
+                n.gameEventObserver = new GameEventObserver { subscribeToCheckPointActivation = true, subscribeToCheckPointRespawn = true };
+            });
+            Character[] chests = { Host.Build<Character>(null, "Chest1"), Host.Build<Character>(null, "Chest2") };
+            ChestMapElement[] chestMarks = { OnMapLayer<ChestMapElement>("Mark1", 1.0f, c => c.chestCharacter = chests[0]), OnMapLayer<ChestMapElement>("Mark2", 2.0f, c => c.chestCharacter = chests[1]) };
+            Npc miller = Host.Npc("Miller", Npc.State.READY);
+            RespawnPoint checkpoint = Host.Build<RespawnPoint>(null, "Checkpoint1");
+            EngineLoop.RunFrame();
+            foreach (ChestMapElement mark in chestMarks) { mark.WarmUpAwake(); mark.WarmUpUpdate(); }
+            Collider2D brigade = team.Characters[0].GetComponent<Collider2D>();
+
+            chests[0].SetDead(DeathType.NORMAL);
+            checkpoint.gameObject.SendMessage("OnTriggerEnter2D", brigade);
+            chests[1].SetDead(DeathType.NORMAL);
+            miller.SetState(Npc.State.QUEST);
+            Assert.Equal(2, notifier.ChestMapModule.GetOpenedChestCount());
+            Assert.Equal(1, notifier.NpcMapModule.GetRescuedNpcCount());
+
+            MainRespawnSystem.Instance.CheckpointSystem.SignalRespawn(RespawnType.DEATH);
+            Assert.Equal(1, notifier.ChestMapModule.GetOpenedChestCount());
+            Assert.Equal(0, notifier.NpcMapModule.GetRescuedNpcCount());
+        }
     }
 }
