@@ -84,12 +84,9 @@ namespace Storybook
             ExitView();
         }
 
-        /// <summary>
-        /// Sets the same exit flag as confirm, so cancelling also leaves through the exit rule.
-        /// </summary>
         public void OnDialogExitGameCanceled()
         {
-            m_exitGame = true;
+            m_exitGame = false;
             ExitView();
         }
 

@@ -475,6 +475,11 @@ namespace UnityEngine
             bool fromStart = rt.eventsFromStart;
             rt.eventsFromStart = false;
             FireEvents(rt.current, before, rt.time, fromStart);
+            // An event that disabled the animator has reset it: nothing of the old state goes on.
+            if (m_layers.Count <= index || !ReferenceEquals(m_layers[index], rt))
+            {
+                return;
+            }
 
             RuntimeAnimatorController.Transition transition = FindTransition(layer, rt);
             if (transition != null)

@@ -1,0 +1,200 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+using Action = Storybook.InputConsts.Action;
+
+namespace Storybook.Tests
+{
+    public class MenusTests : IDisposable
+    {
+        public MenusTests()
+        {
+            Host.ResetWorld();
+            Host.ResetInput();
+        }
+
+        public void Dispose()
+        {
+            Host.ResetWorld();
+            Host.ResetInput();
+        }
+
+        private static FlowPage Page(FlowManager manager, string name, float autoProceed)
+        {
+            GameObject go = new GameObject(name);
+            go.transform.SetParent(manager.transform, false);
+            go.SetActive(false);
+            Host.ViewAnimator(go);
+            go.AddComponent<ViewController>();
+            FlowPage page = go.AddComponent<FlowPage>();
+            Host.Set(page, "m_autoProceedDeltaTime", autoProceed);
+            return page;
+        }
+
+        [Fact]
+        public void FlowPagesEnterExitOnTheirTimerAndMoveTheFlowManagersStateMachine()
+        {
+            GameObject root = new GameObject("Flow");
+            root.SetActive(false);
+            PlayMakerFSM fsm = root.AddComponent<PlayMakerFSM>();
+            FlowManager manager = root.AddComponent<FlowManager>();
+            FlowPage logo = Page(manager, "Logo", 0.2f);
+            FlowPage title = Page(manager, "Title", 0.0f);
+            logo.gameObject.SetActive(true);
+            fsm.Fsm.AddState("Logo").AddTransition("ToNextPage", "Title");
+            fsm.Fsm.AddState("Title").AddTransition("ToOptions", "Options");
+            fsm.Fsm.AddState("Options");
+            root.SetActive(true);
+            // Awake hides every page; the state machine shows the one it needs.
+            Assert.False(logo.gameObject.activeSelf);
+            logo.gameObject.SetActive(true);
+            ViewController logoView = logo.GetComponent<ViewController>();
+            Assert.True(logoView.IsEntering);
+
+            Assert.True(Host.RunUntil(() => logoView.IsIdle, 10));
+            Assert.True(Host.RunUntil(() => logoView.IsExiting, 20));
+            Assert.True(Host.RunUntil(() => fsm.ActiveStateName == "Title", 20));
+
+            // A one-shot exit transition instead of ToNextPage, by an explicit ExitView.
+            title.gameObject.SetActive(true);
+            ViewController titleView = title.GetComponent<ViewController>();
+            Assert.True(Host.RunUntil(() => titleView.IsIdle, 10));
+            title.ExitTransition = "ToOptions";
+            titleView.ExitView();
+            Assert.True(Host.RunUntil(() => fsm.ActiveStateName == "Options", 20));
+            Assert.Null(title.ExitTransition);
+        }
+        private static T Child<T>(GameObject parent, string name) where T : Component
+        {
+            GameObject go = new GameObject(name);
+            go.transform.SetParent(parent.transform, false);
+            return go.AddComponent<T>();
+        }
+
+        private static ViewController MenuPage(GameObject parent, string name)
+        {
+            GameObject go = new GameObject(name);
+            go.transform.SetParent(parent.transform, false);
+            go.SetActive(false);
+            Host.ViewAnimator(go);
+            return go.AddComponent<ViewController>();
+        }
+
+        /// <summary>An entry of a serialized list whose fields are private.</summary>
+        private static object Entry(Type type, params object[] pairs)
+        {
+            object entry = Activator.CreateInstance(type);
+            for (int i = 0; i < pairs.Length; i += 2)
+            {
+                Host.Set(entry, (string)pairs[i], pairs[i + 1]);
+            }
+            return entry;
+        }
+
+        private static InGameMenuPageSelector Selector<T>(GameObject parent, InGameMenuPageCover cover, params object[] pages) where T : InGameMenuPageSelector
+        {
+            T selector = Child<T>(parent, typeof(T).Name);
+            cover.transform.SetParent(selector.transform, false);
+            Host.Set(selector, "m_covePage", cover);
+            Host.Set(selector, "m_waitBeforeUpdate", 0.1f);
+            List<InGameMenuPageSelector.ItToPage> list = new List<InGameMenuPageSelector.ItToPage>();
+            for (int i = 0; i < pages.Length; i += 2)
+            {
+                list.Add((InGameMenuPageSelector.ItToPage)Entry(typeof(InGameMenuPageSelector.ItToPage), "m_pageType", pages[i], "m_page", pages[i + 1]));
+            }
+            Host.Set(selector, "m_pages", list);
+            return selector;
+        }
+
+        [Fact]
+        public void TheInGameMenuSwitchesPagesFromTheTopMenuAndLeavesThroughTheExitDialog()
+        {
+            Host.BuildMenuInputBoot();
+            GameObject canvas = new GameObject("Canvas");
+            canvas.SetActive(false);
+            canvas.AddComponent<Canvas>();
+            GameObject root = new GameObject("InGameMenu");
+            root.transform.SetParent(canvas.transform, false);
+            Host.ViewAnimator(root, "OnAnimationSwitchGameStateCallback", 0.05f);
+            InGameMenuPage menu = root.AddComponent<InGameMenuPage>();
+
+            ViewController brigade = MenuPage(root, "BrigadePage");
+            ViewController options = MenuPage(root, "OptionsPage");
+            InGameMenuPageSelector left = Selector<InGameMenuLeftSelector>(root, Host.Cover("LeftCover"),
+                EInGameMenuPageTypes.eBrigade, brigade, EInGameMenuPageTypes.eOptions, options);
+            Host.Set(left, "m_defaultPage", EInGameMenuPageTypes.eBrigade);
+            InGameMenuPageSelector right = Selector<InGameMenuRightSelector>(root, Host.Cover("RightCover"));
+
+            ItemSelectorUI tabs = Child<ItemSelectorUI>(root, "Tabs");
+            ItemUI brigadeTab = Child<ItemUI>(tabs.gameObject, "BrigadeTab");
+            ItemUI optionsTab = Child<ItemUI>(tabs.gameObject, "OptionsTab");
+            Host.Set(tabs, "m_items", new List<ItemUI> { brigadeTab, optionsTab });
+            Host.Set(tabs, "m_selectionMarker", new GameObject("Marker"));
+            Host.Set(tabs, "m_sortItems", false);
+            Host.Set(tabs, "m_manageInputInternally", false);
+            InGameTopMenu top = Child<InGameTopMenu>(root, "TopMenu");
+            Host.Set(top, "m_selector", tabs);
+            Host.Set(top, "m_leftSelector", left);
+            Host.Set(top, "m_pages", new List<InGameTopMenu.ItemToPage>
+            {
+                (InGameTopMenu.ItemToPage)Entry(typeof(InGameTopMenu.ItemToPage), "m_item", brigadeTab, "m_pageType", EInGameMenuPageTypes.eBrigade),
+                (InGameTopMenu.ItemToPage)Entry(typeof(InGameTopMenu.ItemToPage), "m_item", optionsTab, "m_pageType", EInGameMenuPageTypes.eOptions),
+            });
+            InGameMenuBorderColor border = Child<InGameMenuBorderColor>(root, "LeftBorder");
+            UnityEngine.UI.Image borderImage = border.gameObject.AddComponent<UnityEngine.UI.Image>();
+            Host.Set(border, "m_targetSprite", borderImage);
+            Host.Set(border, "m_transitionTime", 0.1f);
+
+            TriggerTransitionRule toGame = ScriptableObject.CreateInstance<TriggerTransitionRule>();
+            TriggerTransitionRule toExit = ScriptableObject.CreateInstance<TriggerTransitionRule>();
+            Host.Set(menu, "m_topBarSelector", top);
+            Host.Set(menu, "m_leftSelector", left);
+            Host.Set(menu, "m_rightSelector", right);
+            Host.Set(menu, "m_rootCanvas", canvas.GetComponent<Canvas>());
+            Host.Set(menu, "m_pauseToGameRule", toGame);
+            Host.Set(menu, "m_pauseToExitRule", toExit);
+            Host.Set(menu, "m_leftBorderColor", border);
+            Host.Set(menu, "m_viewToColorBinding", new List<InGameMenuPage.ViewControllerColorBinding>
+            {
+                (InGameMenuPage.ViewControllerColorBinding)Entry(typeof(InGameMenuPage.ViewControllerColorBinding), "m_view", options, "m_color", Color.red),
+            });
+
+            GameObject dialogObject = new GameObject("ExitDialog");
+            dialogObject.SetActive(false);
+            DialogUI dialog = dialogObject.AddComponent<DialogUI>();
+            dialog.OnConfirmedEvent.AddListener(menu.OnDialogExitGameConfirmed);
+            dialog.OnCancelledEvent.AddListener(menu.OnDialogExitGameCanceled);
+
+            canvas.SetActive(true);
+            Assert.True(Host.RunUntil(() => menu.IsIdle && left.IsCurrentPageShowed, 20));
+            Assert.True(brigade.gameObject.activeSelf);
+
+            // The page-right button moves the top menu to the next tab and the left half to its page.
+            Host.Press(Action.MenuPageRight);
+            Assert.Same(optionsTab, tabs.CurrenItem);
+            Assert.True(Host.RunUntil(() => left.IsCurrentPageShowed && options.gameObject.activeSelf, 40));
+            Assert.False(brigade.gameObject.activeSelf);
+            Assert.True(Host.RunUntil(() => borderImage.color == Color.red, 20));
+
+            // With the exit dialog shown the menu keeps still; cancelling closes the menu back to the game.
+            dialog.Show();
+            Host.Press(Action.MenuPageLeft);
+            Assert.Same(optionsTab, tabs.CurrenItem);
+            Host.Press(Action.MenuBack);
+            Assert.True(Host.RunUntil(() => !canvas.activeSelf, 60));
+            Assert.True(toGame.Evaluate());
+            Assert.False(toExit.Evaluate());
+            Assert.False(options.gameObject.activeSelf);
+
+            // Opened again; confirming leaves through the exit rule.
+            canvas.SetActive(true);
+            Assert.True(Host.RunUntil(() => menu.IsIdle && left.IsCurrentPageShowed, 20));
+            dialog.Show();
+            Host.Press(Action.MenuConfirm);
+            Assert.True(Host.RunUntil(() => !canvas.activeSelf, 60));
+            Assert.True(toExit.Evaluate());
+            Assert.False(toGame.Evaluate());
+        }
+    }
+}
