@@ -104,5 +104,34 @@ namespace Storybook.Tests
             EngineLoop.RunFrame();
             Assert.Equal(0.5f, bar.size, 3);
         }
+        [Fact]
+        public void NotificationViewsCloseAfterTheirTimeHoldingItWhileTheGameIsPaused()
+        {
+            GameState gameState = Host.Build<GameState>();
+            Host.Build<GamePauseManager>();
+            gameState.SetGameState();
+            EngineLoop.RunFrame();
+            GameObject go = new GameObject("HintsNotice");
+            go.SetActive(false);
+            Host.ViewAnimator(go);
+            NewHintsNotificationView view = go.AddComponent<NewHintsNotificationView>();
+            Host.Set(view, "m_closeDeltaTime", 0.2f);
+            view.OnExitAnimationDone += () => go.SetActive(false);
+
+            go.SetActive(true);
+            Assert.True(Host.RunUntil(() => view.IsIdle, 10));
+            gameState.SetPauseMenuState();
+            EngineLoop.RunFrames(30);
+            Assert.True(view.IsIdle);
+            gameState.SetGameState();
+            Assert.True(Host.RunUntil(() => view.IsExiting, 15));
+            Assert.True(Host.RunUntil(() => !go.activeSelf, 10));
+
+            // Shown again, it starts its time anew and closes again.
+            go.SetActive(true);
+            EngineLoop.RunFrames(8);
+            Assert.False(view.IsExiting);
+            Assert.True(Host.RunUntil(() => !go.activeSelf, 30));
+        }
     }
 }
