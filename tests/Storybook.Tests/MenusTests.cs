@@ -196,5 +196,76 @@ namespace Storybook.Tests
             Assert.True(toExit.Evaluate());
             Assert.False(toGame.Evaluate());
         }
+        private static CreditsUI_DB Credits(params string[] keys)
+        {
+            CreditsUI_DB db = ScriptableObject.CreateInstance<CreditsUI_DB>();
+            foreach (string key in keys)
+            {
+                db.Entries.Add((CreditsUI_DB.EntryData)Entry(typeof(CreditsUI_DB.EntryData), "m_textId", new ObjectId(key), "m_fontSize", 10.0f));
+            }
+            return db;
+        }
+
+        [Fact]
+        public void FakeCreditsSetByTheActionScrollUpAndLoop()
+        {
+            Host.BuildInputBoot();
+            GameDB.Instance.inGameCredits = ScriptableObject.CreateInstance<InGameCreditsDB>();
+            Host.Build<TextPlatformIconsSytem>();
+            LocalizationData english = new LocalizationData { language = SystemLanguage.English, items = new List<LocalizationItem>() };
+            foreach (string key in new[] { "Director", "Music", "Thanks" })
+            {
+                english.items.Add(new LocalizationItem(key, key + " text"));
+            }
+            Host.Build<LocalizationSystem>(l =>
+            {
+                l.AllLocalizations = new List<LocalizationData> { english };
+                l.fallbackLanguage = SystemLanguage.English;
+            });
+            Host.Build<MenuDB>(m =>
+            {
+                Host.Set(m, "m_creditsUIDB", Credits("Director"));
+                Host.Set(m, "m_fakeCreditsUIDB", Credits("Music", "Thanks"));
+            });
+
+            GameObject view = new GameObject("Credits", typeof(RectTransform));
+            view.SetActive(false);
+            ((RectTransform)view.transform).sizeDelta = new Vector2(200.0f, 40.0f);
+            List<CreditsItem> pool = new List<CreditsItem>();
+            for (int i = 0; i < 6; i++)
+            {
+                GameObject row = new GameObject("Row" + i, typeof(RectTransform));
+                row.transform.SetParent(view.transform, false);
+                TMPro.TextMeshProUGUI text = row.AddComponent<TMPro.TextMeshProUGUI>();
+                TextMeshLocalizer localizer = row.AddComponent<TextMeshLocalizer>();
+                CreditsItem item = row.AddComponent<CreditsItem>();
+                Host.Set(item, "m_text", text);
+                Host.Set(item, "m_textLoc", localizer);
+                pool.Add(item);
+            }
+            CreditsUI credits = view.AddComponent<CreditsUI>();
+            Host.Set(credits, "m_poolItemsList", new List<CreditsItem>(pool));
+            Host.Set(credits, "autoscrollSpeed", 200.0f);
+            int loops = 0;
+            UnityEngine.Events.UnityEvent loopPoint = new UnityEngine.Events.UnityEvent();
+            loopPoint.AddListener(() => loops++);
+            Host.Set(credits, "loopPointReached", loopPoint);
+
+            PlayMakerFSM fsm = Host.Fsm(new HutongGames.PlayMaker.Actions.SetInGameCreditsType { inGameCreditsType = InGameCreditsType.FAKE }, "FINISHED");
+            Assert.True(Host.RunUntil(() => fsm.ActiveStateName == "FINISHED", 5));
+            view.SetActive(true);
+
+            // The view is filled from the fake list, top down, wrapping to its start.
+            List<CreditsItem> shown = pool.FindAll(i => i.gameObject.activeSelf);
+            shown.Sort((a, b) => ((RectTransform)b.transform).anchoredPosition.y.CompareTo(((RectTransform)a.transform).anchoredPosition.y));
+            List<string> texts = shown.ConvertAll(i => i.GetComponent<TMPro.TextMeshProUGUI>().text);
+            Assert.Equal(new[] { "Music text", "Thanks text", "Music text" }, texts.GetRange(0, 3));
+            Assert.True(loops > 0);
+            CreditsItem first = shown[0];
+            float y = ((RectTransform)first.transform).anchoredPosition.y;
+            EngineLoop.RunFrame();
+            Assert.True(((RectTransform)first.transform).anchoredPosition.y > y);
+            Assert.True(Host.RunUntil(() => !first.gameObject.activeSelf, 50));
+        }
     }
 }
