@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 using Action = Storybook.InputConsts.Action;
 
@@ -18,6 +20,9 @@ namespace Storybook.Tests
         {
             Host.ResetWorld();
             Host.ResetInput();
+            // The audio page leaves its volumes on the buses.
+            FMODUnity.RuntimeManager.GetBus("bus:/SFX").setVolume(1.0f);
+            FMODUnity.RuntimeManager.GetBus("bus:/Music").setVolume(1.0f);
         }
 
         private static FlowPage Page(FlowManager manager, string name, float autoProceed)
@@ -266,6 +271,114 @@ namespace Storybook.Tests
             EngineLoop.RunFrame();
             Assert.True(((RectTransform)first.transform).anchoredPosition.y > y);
             Assert.True(Host.RunUntil(() => !first.gameObject.activeSelf, 50));
+        }
+        private static float BusVolume(string path)
+        {
+            float volume;
+            FMODUnity.RuntimeManager.GetBus(path).getVolume(out volume);
+            return volume;
+        }
+
+        private static Slider VolumeSlider(GameObject parent, string name)
+        {
+            Slider slider = Child<Slider>(parent, name);
+            slider.gameObject.AddComponent<ItemUI>();
+            return slider;
+        }
+
+        [Fact]
+        public void TheAudioOptionsPageChangesVolumesByPadCancelsAndConfirmsThroughItsDialog()
+        {
+            Host.BuildMenuInputBoot();
+            Host.Build<EventSystem>();
+            Host.Build<CoroutineSystem>();
+            Host.Build<LevelSystem>();
+            Host.Build<AudioSystem>();
+            Host.Build<SaveSystem>(sv => Host.Set(sv, "m_storybookSaveGameDataConfig", new StorybookSaveGameDataConfig
+            {
+                saveGameDir = "saves",
+                settingsSlotConfig = new StorybookSaveGameDataConfig.IdDirectory { id = new ObjectId("Settings"), directory = "settings" },
+                settingsSectionConfig = new StorybookSaveGameDataConfig.IdFile { id = new ObjectId("Options"), filename = "options.sav" },
+                gameplaySlotConfigList = new List<StorybookSaveGameDataConfig.IdDirectory>(),
+                checkpointSectionConfig = new StorybookSaveGameDataConfig.IdFile { id = new ObjectId("Checkpoint"), filename = "checkpoint.sav" },
+            }));
+            LocalizationData english = new LocalizationData { language = SystemLanguage.English, items = new List<LocalizationItem>() };
+            Host.Build<LocalizationSystem>(l =>
+            {
+                l.AllLocalizations = new List<LocalizationData> { english };
+                l.fallbackLanguage = SystemLanguage.English;
+            });
+            OptionsSystem options = Host.Build<OptionsSystem>(o =>
+            {
+                AudioOptions audio = o.gameObject.AddComponent<AudioOptions>();
+                Host.Set(audio, "m_sfxVolume", 0.5f);
+                Host.Set(o, "m_audioOptions", audio);
+            });
+            EngineLoop.RunFrame();
+
+            GameObject root = new GameObject("AudioOptionsPage");
+            root.SetActive(false);
+            Host.ViewAnimator(root);
+            Slider sfx = VolumeSlider(root, "Sfx");
+            Slider music = VolumeSlider(root, "Music");
+            ToggleItemUI subtitles = Child<ToggleItemUI>(root, "Subtitles");
+            Host.Set(subtitles, "m_toggleSwitchItem", new GameObject("Switch"));
+            ItemSelectorUI selector = Child<ItemSelectorUI>(root, "Selector");
+            Host.Set(selector, "m_items", new List<ItemUI> { sfx.GetComponent<ItemUI>(), music.GetComponent<ItemUI>(), subtitles });
+            Host.Set(selector, "m_selectionMarker", new GameObject("Marker"));
+            Host.Set(selector, "m_sortItems", false);
+            Host.Set(selector, "m_manageInputInternally", false);
+            GameObject dialogObject = new GameObject("ApplyDialog");
+            dialogObject.SetActive(false);
+            DialogUI dialog = dialogObject.AddComponent<DialogUI>();
+            InGameAudioOptionsPage page = root.AddComponent<InGameAudioOptionsPage>();
+            Host.Set(page, "m_sfxSlider", sfx);
+            Host.Set(page, "m_musicSlider", music);
+            Host.Set(page, "m_subtitleItem", subtitles);
+            Host.Set(page, "m_applyChangesDialog", dialog);
+            Host.Set(page, "m_navBar", new GameObject("NavBar"));
+            Host.Set(page, "m_selector", selector);
+            dialog.OnConfirmedEvent.AddListener(page.OnDialogConfirm);
+            dialog.OnCancelledEvent.AddListener(page.OnDialogCancel);
+            int confirmed = 0;
+            page.OnOptionsConfirmed += () => confirmed++;
+            // The settings save asks the savables for their data, as each save does.
+            List<string> saved = new List<string>();
+            SaveSystem.Instance.SubscribeToPrepareSavableDataEvent(new ListenerMethod<ObjectId, ObjectId, SaveGameMessage>((slot, section, message) => saved.Add((slot == new ObjectId("Settings")) + "/" + (section == new ObjectId("Options")))));
+
+            root.SetActive(true);
+            Assert.Equal(0.5f, sfx.value);
+            page.EnableNavigation();
+            EngineLoop.RunFrame();
+
+            // Right held on the first item raises the sfx volume by one a second, heard at once.
+            Host.Pad.SetButton(Action.MenuRight, true);
+            EngineLoop.RunFrames(10);
+            Host.Pad.SetButton(Action.MenuRight, false);
+            EngineLoop.RunFrame();
+            Assert.Equal(0.7f, sfx.value, 2);
+            Assert.Equal(sfx.value, BusVolume("bus:/SFX"));
+            Assert.Equal(0.5f, options.MyAudioOptions.SfxVolume);
+
+            // Back drops the change.
+            Host.Press(Action.MenuBack);
+            Assert.Equal(0.5f, sfx.value);
+            Assert.Equal(0.5f, BusVolume("bus:/SFX"));
+
+            // Down twice reaches the subtitles; left turns them on; confirm asks, and the dialog's yes applies.
+            Host.Press(Action.MenuDown);
+            Host.Press(Action.MenuDown);
+            Assert.Same(subtitles, selector.CurrenItem);
+            Host.Press(Action.MenuLeft);
+            Assert.True(subtitles.Value);
+            Host.Press(Action.MenuConfirm);
+            Assert.True(dialogObject.activeSelf);
+            Host.Press(Action.MenuConfirm);
+            Assert.False(dialogObject.activeSelf);
+            Assert.Equal(1, confirmed);
+            Assert.True(options.MyAudioOptions.Subtitles);
+            Assert.Equal(new[] { "True/True" }, saved);
+            EngineLoop.RunFrame();
         }
     }
 }
