@@ -286,8 +286,8 @@ namespace Storybook.Tests
             return slider;
         }
 
-        [Fact]
-        public void TheAudioOptionsPageChangesVolumesByPadCancelsAndConfirmsThroughItsDialog()
+        /// <summary>The boot an options page needs: input, audio, localization, save and options systems.</summary>
+        private static OptionsSystem BuildOptionsBoot()
         {
             Host.BuildMenuInputBoot();
             Host.Build<EventSystem>();
@@ -308,15 +308,19 @@ namespace Storybook.Tests
                 l.AllLocalizations = new List<LocalizationData> { english };
                 l.fallbackLanguage = SystemLanguage.English;
             });
-            OptionsSystem options = Host.Build<OptionsSystem>(o =>
+            return Host.Build<OptionsSystem>(o =>
             {
                 AudioOptions audio = o.gameObject.AddComponent<AudioOptions>();
                 Host.Set(audio, "m_sfxVolume", 0.5f);
                 Host.Set(o, "m_audioOptions", audio);
             });
-            EngineLoop.RunFrame();
+        }
 
+        /// <summary>The audio options page (inactive) with its sliders, subtitles toggle, selector and apply dialog.</summary>
+        private static InGameAudioOptionsPage AudioPage(Transform parent)
+        {
             GameObject root = new GameObject("AudioOptionsPage");
+            root.transform.SetParent(parent, false);
             root.SetActive(false);
             Host.ViewAnimator(root);
             Slider sfx = VolumeSlider(root, "Sfx");
@@ -340,6 +344,20 @@ namespace Storybook.Tests
             Host.Set(page, "m_selector", selector);
             dialog.OnConfirmedEvent.AddListener(page.OnDialogConfirm);
             dialog.OnCancelledEvent.AddListener(page.OnDialogCancel);
+            return page;
+        }
+
+        [Fact]
+        public void TheAudioOptionsPageChangesVolumesByPadCancelsAndConfirmsThroughItsDialog()
+        {
+            OptionsSystem options = BuildOptionsBoot();
+            EngineLoop.RunFrame();
+            InGameAudioOptionsPage page = AudioPage(null);
+            GameObject root = page.gameObject;
+            Slider sfx = (Slider)Host.Get(page, "m_sfxSlider");
+            ToggleItemUI subtitles = (ToggleItemUI)Host.Get(page, "m_subtitleItem");
+            ItemSelectorUI selector = (ItemSelectorUI)Host.Get(page, "m_selector");
+            GameObject dialogObject = ((DialogUI)Host.Get(page, "m_applyChangesDialog")).gameObject;
             int confirmed = 0;
             page.OnOptionsConfirmed += () => confirmed++;
             // The settings save asks the savables for their data, as each save does.
@@ -379,6 +397,64 @@ namespace Storybook.Tests
             Assert.True(options.MyAudioOptions.Subtitles);
             Assert.Equal(new[] { "True/True" }, saved);
             EngineLoop.RunFrame();
+        }
+        private static InGameSelectableButtonUI OptionButton(ItemSelectorUI parent, string id, OptionsView view, UnityEngine.Events.UnityAction click)
+        {
+            InGameSelectableButtonUI item = Child<InGameSelectableButtonUI>(parent.gameObject, id);
+            item.gameObject.AddComponent<Button>().onClick.AddListener(click);
+            Host.Set(item, "m_Id", new ObjectId(id));
+            InGameButtonUIISelectedEvent selected = new InGameButtonUIISelectedEvent();
+            selected.AddListener(view.ItemSelected);
+            Host.Set(item, "OnSelectedEvent", selected);
+            Host.Set(item, "OnDeselectEvent", new InGameButtonUIISelectedEvent());
+            return item;
+        }
+
+        [Fact]
+        public void TheOptionsViewHandsNavigationToTheSoundPageAndBackAndAsksBeforeExit()
+        {
+            BuildOptionsBoot();
+            GameObject root = new GameObject("OptionsView");
+            root.SetActive(false);
+            Host.ViewAnimator(root);
+            OptionsView view = root.AddComponent<OptionsView>();
+            InGameAudioOptionsPage audio = AudioPage(root.transform);
+            InGameMenuPageSelector right = Selector<InGameMenuRightSelector>(root, Host.Cover("RightCover"), EInGameMenuPageTypes.eOptions, audio);
+            ItemSelectorUI selector = Child<ItemSelectorUI>(root, "Selector");
+            InGameSelectableButtonUI sound = OptionButton(selector, "SoundOptions", view, view.OnOptionClick);
+            InGameSelectableButtonUI exit = OptionButton(selector, "ExitGame", view, view.OnExitGameButtonClick);
+            Host.Set(selector, "m_items", new List<ItemUI> { sound, exit });
+            Host.Set(selector, "m_selectionMarker", new GameObject("Marker"));
+            Host.Set(selector, "m_sortItems", false);
+            GameObject exitDialog = new GameObject("ExitDialog");
+            exitDialog.SetActive(false);
+            exitDialog.AddComponent<DialogUI>();
+            GameObject navBar = new GameObject("NavBar");
+            Host.Set(view, "m_rightPageSelector", right);
+            Host.Set(view, "m_selector", selector);
+            Host.Set(view, "m_audioPage", audio);
+            Host.Set(view, "m_exitGameConfirmDialog", exitDialog.GetComponent<DialogUI>());
+            Host.Set(view, "m_navBar", navBar);
+            root.SetActive(true);
+            EngineLoop.RunFrames(2);
+
+            // Confirm on the sound option opens the audio page, which takes the navigation.
+            Host.Press(Action.MenuConfirm);
+            Assert.True(audio.gameObject.activeSelf);
+            Assert.False(navBar.activeSelf);
+            ItemSelectorUI audioSelector = (ItemSelectorUI)Host.Get(audio, "m_selector");
+            Host.Press(Action.MenuDown);
+            Assert.Same(((Slider)Host.Get(audio, "m_musicSlider")).GetComponent<ItemUI>(), audioSelector.CurrenItem);
+            Assert.Same(sound, selector.CurrenItem);
+
+            // Back on the audio page gives the navigation back; the exit option asks first.
+            Host.Press(Action.MenuBack);
+            Assert.True(Host.RunUntil(() => !audio.gameObject.activeSelf, 10));
+            Assert.True(navBar.activeSelf);
+            Host.Press(Action.MenuDown);
+            Assert.Same(exit, selector.CurrenItem);
+            Host.Press(Action.MenuConfirm);
+            Assert.True(exitDialog.activeSelf);
         }
     }
 }
