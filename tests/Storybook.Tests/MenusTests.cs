@@ -456,5 +456,33 @@ namespace Storybook.Tests
             Host.Press(Action.MenuConfirm);
             Assert.True(exitDialog.activeSelf);
         }
+        [Fact]
+        public void TheCloseButtonClosesAnOpenViewButNotWhileItOpensOrADialogIsUp()
+        {
+            Host.BuildMenuInputBoot();
+            GameObject go = new GameObject("MapLegend");
+            go.SetActive(false);
+            Host.ViewAnimator(go);
+            ViewController view = go.AddComponent<ViewController>();
+            CloseViewOnButtonUI close = go.AddComponent<CloseViewOnButtonUI>();
+            Host.Set(close, "m_view", view);
+            Host.Set(close, "m_action", Action.MenuBack);
+            GameObject dialog = new GameObject("Dialog");
+            dialog.SetActive(false);
+            dialog.AddComponent<DialogUI>();
+            go.SetActive(true);
+
+            Host.Pad.SetButton(Action.MenuBack, true);
+            EngineLoop.RunFrame();
+            Assert.True(view.IsEntering);
+            Host.Pad.SetButton(Action.MenuBack, false);
+            Assert.True(Host.RunUntil(() => view.IsIdle, 10));
+            dialog.SetActive(true);
+            Host.Press(Action.MenuBack);
+            Assert.False(dialog.activeSelf);
+            Assert.True(view.IsIdle);
+            Host.Press(Action.MenuBack);
+            Assert.True(view.IsExiting);
+        }
     }
 }
