@@ -286,14 +286,9 @@ namespace Storybook.Tests
             return slider;
         }
 
-        /// <summary>The boot an options page needs: input, audio, localization, save and options systems.</summary>
-        private static OptionsSystem BuildOptionsBoot()
+        /// <summary>A save system with a settings slot, as the boot scene holds it.</summary>
+        private static void BuildSaveSystem()
         {
-            Host.BuildMenuInputBoot();
-            Host.Build<EventSystem>();
-            Host.Build<CoroutineSystem>();
-            Host.Build<LevelSystem>();
-            Host.Build<AudioSystem>();
             Host.Build<SaveSystem>(sv => Host.Set(sv, "m_storybookSaveGameDataConfig", new StorybookSaveGameDataConfig
             {
                 saveGameDir = "saves",
@@ -302,6 +297,17 @@ namespace Storybook.Tests
                 gameplaySlotConfigList = new List<StorybookSaveGameDataConfig.IdDirectory>(),
                 checkpointSectionConfig = new StorybookSaveGameDataConfig.IdFile { id = new ObjectId("Checkpoint"), filename = "checkpoint.sav" },
             }));
+        }
+
+        /// <summary>The boot an options page needs: input, audio, localization, save and options systems.</summary>
+        private static OptionsSystem BuildOptionsBoot()
+        {
+            Host.BuildMenuInputBoot();
+            Host.Build<EventSystem>();
+            Host.Build<CoroutineSystem>();
+            Host.Build<LevelSystem>();
+            Host.Build<AudioSystem>();
+            BuildSaveSystem();
             LocalizationData english = new LocalizationData { language = SystemLanguage.English, items = new List<LocalizationItem>() };
             Host.Build<LocalizationSystem>(l =>
             {
@@ -483,6 +489,28 @@ namespace Storybook.Tests
             Assert.True(view.IsIdle);
             Host.Press(Action.MenuBack);
             Assert.True(view.IsExiting);
+        }
+        [Fact]
+        public void GoingBackToTheMainMenuClearsTheMapAndSetsTheRealCredits()
+        {
+            Host.BuildInputBoot();
+            GameDB.Instance.inGameCredits = ScriptableObject.CreateInstance<InGameCreditsDB>();
+            GameDB.Instance.inGameCredits.InGameCreditsType = InGameCreditsType.FAKE;
+            BuildSaveSystem();
+            MapInfoCollector map = Host.Build<MapInfoCollector>();
+            Host.Build<ItemsStatusChangeListenerSystem>();
+            Host.Build<BackToMainMenuResetUI>();
+            EngineLoop.RunFrame();
+            map.VisitRoom(new ObjectId("Forest"), new ObjectId("Clearing"));
+
+            GameState.Instance.SetPauseMenuState();
+            EngineLoop.RunFrame();
+            Assert.True(map.HasVisitedWorld(new ObjectId("Forest")));
+            GameState.Instance.SetMenuState();
+            EngineLoop.RunFrame();
+            Assert.False(map.HasVisitedWorld(new ObjectId("Forest")));
+            Assert.False(map.GetRoomVisitedInfo(new ObjectId("Clearing")));
+            Assert.Equal(InGameCreditsType.REAL, GameDB.Instance.inGameCredits.InGameCreditsType);
         }
     }
 }
