@@ -15,6 +15,10 @@ namespace Storybook.Tests
             {
                 ReInput.mapping.SetAction(menu, "A" + menu, Category.Menu);
             }
+            for (int axis = InputConsts.Action.MenuLeftVertical; axis <= InputConsts.Action.MenuRightHorizontal; axis++)
+            {
+                ReInput.mapping.SetAction(axis, "A" + axis, Category.Menu);
+            }
             GameState.Instance.SetPauseMenuState();
             EngineLoop.RunFrame();
             return reader;

@@ -512,5 +512,47 @@ namespace Storybook.Tests
             Assert.False(map.GetRoomVisitedInfo(new ObjectId("Clearing")));
             Assert.Equal(InGameCreditsType.REAL, GameDB.Instance.inGameCredits.InGameCreditsType);
         }
+        [Fact]
+        public void TheScrollAreaScrollsLongTextByTheRightStickAndHidesItsBarForShortText()
+        {
+            Host.BuildMenuInputBoot();
+            GameObject mask = new GameObject("Mask", typeof(RectTransform));
+            ((RectTransform)mask.transform).sizeDelta = new Vector2(200.0f, 100.0f);
+            GameObject content = new GameObject("Description", typeof(RectTransform));
+            content.transform.SetParent(mask.transform, false);
+            TMPro.TextMeshProUGUI text = content.AddComponent<TMPro.TextMeshProUGUI>();
+            text.fontSize = 20.0f;
+            text.text = "1\n2\n3\n4\n5\n6\n7\n8\n9\n10";
+            DynamicSizeFromTextUI size = content.AddComponent<DynamicSizeFromTextUI>();
+            Host.Set(size, "m_text", text);
+            GameObject bar = new GameObject("ScrollBar");
+            Slider slider = bar.AddComponent<Slider>();
+            ScrollAreaUI area = Host.Build<ScrollAreaUI>(a =>
+            {
+                Host.Set(a, "m_scrollBar", bar);
+                Host.Set(a, "m_slider", slider);
+                Host.Set(a, "m_scrollMask", mask.AddComponent<RectMask2D>());
+                Host.Set(a, "m_resizableArea", size);
+                Host.Set(a, "m_scrollSpeed", 2.0f);
+            });
+            float overflow = size.Height - 100.0f;
+            Assert.True(overflow > 0.0f);
+
+            // The stick pushed down for 10 frames moves the slider by 2 a second and the text up with it.
+            Host.Pad.SetAxis(Action.MenuRightVertical, -1.0f);
+            EngineLoop.RunFrames(10);
+            Host.Pad.SetAxis(Action.MenuRightVertical, 0.0f);
+            EngineLoop.RunFrames(2);
+            Assert.Equal(0.4f, slider.value, 3);
+            Assert.Equal(0.4f * overflow, ((RectTransform)content.transform).anchoredPosition.y, 2);
+            Assert.True(bar.activeSelf);
+
+            // Text that fits hides the bar and sits at the top.
+            text.text = "1";
+            area.ResetSlider();
+            EngineLoop.RunFrames(2);
+            Assert.False(bar.activeSelf);
+            Assert.Equal(0.0f, ((RectTransform)content.transform).anchoredPosition.y);
+        }
     }
 }
