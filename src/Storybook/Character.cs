@@ -505,8 +505,8 @@ namespace Storybook
 	            	CharacterGroupManager.AddToEnemyTargetSet(this);
 				}
 
-	            // The group gives a layer mask; the object takes its first layer.
-	            gameObject.layer = System.Numerics.BitOperations.TrailingZeroCount(GameDB.Instance.layerGroup.GetLayerByGroup(characterGroup).value);
+	            // The group gives a layer mask; the object takes the layer it names.
+	            gameObject.layer = System.Numerics.BitOperations.Log2((uint)GameDB.Instance.layerGroup.GetLayerByGroup(characterGroup).value);
 	        }
 	    }
 

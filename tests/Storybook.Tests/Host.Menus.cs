@@ -25,7 +25,7 @@ namespace Storybook.Tests
         }
 
         /// <summary>Presses an action for one frame, then lets it go.</summary>
-        public static void Press(int action)
+        public static void PressOnce(int action)
         {
             Pad.SetButton(action, true);
             EngineLoop.RunFrame();

@@ -60,9 +60,7 @@ namespace Storybook.Tests
             NpcMapElement millerMark = OnMapLayer<NpcMapElement>("MillerMark", -3.0f, m => m.npcCharacter = miller.character);
             EngineLoop.RunFrame();
 
-            // The warm-up calls (J7's) and the end of the level load.
-            foreach (IWarmUp warmUp in new IWarmUp[] { chestMark, millerMark }) { warmUp.WarmUpAwake(); }
-            foreach (IWarmUp warmUp in new IWarmUp[] { chestMark, millerMark }) { warmUp.WarmUpUpdate(); }
+            // RoomCoordinator has made the warm-up calls; the level load ends.
             LevelSystem.Instance.LoadComplete();
 
             GameObject brigade = new GameObject("Brigade");
@@ -206,8 +204,7 @@ namespace Storybook.Tests
             ChestMapElement[] chestMarks = { OnMapLayer<ChestMapElement>("Mark1", 1.0f, c => c.chestCharacter = chests[0]), OnMapLayer<ChestMapElement>("Mark2", 2.0f, c => c.chestCharacter = chests[1]) };
             Npc miller = Host.Npc("Miller", Npc.State.READY);
             RespawnPoint checkpoint = Host.Build<RespawnPoint>(null, "Checkpoint1");
-            EngineLoop.RunFrame();
-            foreach (ChestMapElement mark in chestMarks) { mark.WarmUpAwake(); mark.WarmUpUpdate(); }
+            EngineLoop.RunFrames(2);
             Collider2D brigade = team.Characters[0].GetComponent<Collider2D>();
 
             chests[0].SetDead(DeathType.NORMAL);

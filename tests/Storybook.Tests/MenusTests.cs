@@ -176,7 +176,7 @@ namespace Storybook.Tests
             Assert.True(brigade.gameObject.activeSelf);
 
             // The page-right button moves the top menu to the next tab and the left half to its page.
-            Host.Press(Action.MenuPageRight);
+            Host.PressOnce(Action.MenuPageRight);
             Assert.Same(optionsTab, tabs.CurrenItem);
             Assert.True(Host.RunUntil(() => left.IsCurrentPageShowed && options.gameObject.activeSelf, 40));
             Assert.False(brigade.gameObject.activeSelf);
@@ -184,9 +184,9 @@ namespace Storybook.Tests
 
             // With the exit dialog shown the menu keeps still; cancelling closes the menu back to the game.
             dialog.Show();
-            Host.Press(Action.MenuPageLeft);
+            Host.PressOnce(Action.MenuPageLeft);
             Assert.Same(optionsTab, tabs.CurrenItem);
-            Host.Press(Action.MenuBack);
+            Host.PressOnce(Action.MenuBack);
             Assert.True(Host.RunUntil(() => !canvas.activeSelf, 60));
             Assert.True(toGame.Evaluate());
             Assert.False(toExit.Evaluate());
@@ -196,7 +196,7 @@ namespace Storybook.Tests
             canvas.SetActive(true);
             Assert.True(Host.RunUntil(() => menu.IsIdle && left.IsCurrentPageShowed, 20));
             dialog.Show();
-            Host.Press(Action.MenuConfirm);
+            Host.PressOnce(Action.MenuConfirm);
             Assert.True(Host.RunUntil(() => !canvas.activeSelf, 60));
             Assert.True(toExit.Evaluate());
             Assert.False(toGame.Evaluate());
@@ -385,19 +385,19 @@ namespace Storybook.Tests
             Assert.Equal(0.5f, options.MyAudioOptions.SfxVolume);
 
             // Back drops the change.
-            Host.Press(Action.MenuBack);
+            Host.PressOnce(Action.MenuBack);
             Assert.Equal(0.5f, sfx.value);
             Assert.Equal(0.5f, BusVolume("bus:/SFX"));
 
             // Down twice reaches the subtitles; left turns them on; confirm asks, and the dialog's yes applies.
-            Host.Press(Action.MenuDown);
-            Host.Press(Action.MenuDown);
+            Host.PressOnce(Action.MenuDown);
+            Host.PressOnce(Action.MenuDown);
             Assert.Same(subtitles, selector.CurrenItem);
-            Host.Press(Action.MenuLeft);
+            Host.PressOnce(Action.MenuLeft);
             Assert.True(subtitles.Value);
-            Host.Press(Action.MenuConfirm);
+            Host.PressOnce(Action.MenuConfirm);
             Assert.True(dialogObject.activeSelf);
-            Host.Press(Action.MenuConfirm);
+            Host.PressOnce(Action.MenuConfirm);
             Assert.False(dialogObject.activeSelf);
             Assert.Equal(1, confirmed);
             Assert.True(options.MyAudioOptions.Subtitles);
@@ -445,21 +445,21 @@ namespace Storybook.Tests
             EngineLoop.RunFrames(2);
 
             // Confirm on the sound option opens the audio page, which takes the navigation.
-            Host.Press(Action.MenuConfirm);
+            Host.PressOnce(Action.MenuConfirm);
             Assert.True(audio.gameObject.activeSelf);
             Assert.False(navBar.activeSelf);
             ItemSelectorUI audioSelector = (ItemSelectorUI)Host.Get(audio, "m_selector");
-            Host.Press(Action.MenuDown);
+            Host.PressOnce(Action.MenuDown);
             Assert.Same(((Slider)Host.Get(audio, "m_musicSlider")).GetComponent<ItemUI>(), audioSelector.CurrenItem);
             Assert.Same(sound, selector.CurrenItem);
 
             // Back on the audio page gives the navigation back; the exit option asks first.
-            Host.Press(Action.MenuBack);
+            Host.PressOnce(Action.MenuBack);
             Assert.True(Host.RunUntil(() => !audio.gameObject.activeSelf, 10));
             Assert.True(navBar.activeSelf);
-            Host.Press(Action.MenuDown);
+            Host.PressOnce(Action.MenuDown);
             Assert.Same(exit, selector.CurrenItem);
-            Host.Press(Action.MenuConfirm);
+            Host.PressOnce(Action.MenuConfirm);
             Assert.True(exitDialog.activeSelf);
         }
         [Fact]
@@ -484,10 +484,10 @@ namespace Storybook.Tests
             Host.Pad.SetButton(Action.MenuBack, false);
             Assert.True(Host.RunUntil(() => view.IsIdle, 10));
             dialog.SetActive(true);
-            Host.Press(Action.MenuBack);
+            Host.PressOnce(Action.MenuBack);
             Assert.False(dialog.activeSelf);
             Assert.True(view.IsIdle);
-            Host.Press(Action.MenuBack);
+            Host.PressOnce(Action.MenuBack);
             Assert.True(view.IsExiting);
         }
         [Fact]
