@@ -179,5 +179,16 @@ namespace Storybook.Tests
             // Off the rails the camera takes the exit's target, Ciro, back among its own.
             Assert.Contains(cameraSystem.Camera.CameraTargets, t => t.TargetTransform == b.Chara("Ciro").transform);
         }
+
+        [Fact]
+        public void FollowCameraClosesOnItsTargetEachFixedStepAndHoldsStillWithoutOne()
+        {
+            GameObject hero = Host.At("Hero", 10.0f, 4.0f);
+            FollowCamera follow = Host.Build<FollowCamera>(f => f.target = hero);
+            FollowCamera idle = Host.Build<FollowCamera>(null, "Idle");
+
+            Assert.True(Host.RunUntil(() => Vector2.Distance(follow.transform.position, hero.transform.position) < 0.1f));
+            Assert.Equal(Vector3.zero, idle.transform.position);
+        }
     }
 }
