@@ -154,29 +154,11 @@ namespace Storybook.Tests
             LevelSystem.Instance.UnsubscribeFromPostLoadComplete(post);
         }
 
-        /// <summary>A level fader: a Spine skeleton holding the fade animations Fader plays.</summary>
-        private static Fader BuildFader()
-        {
-            Spine.SkeletonData data = new Spine.SkeletonData();
-            data.Animations.Add(new Spine.Animation("out", new Spine.ExposedList<Spine.Timeline>(), 0.1f));
-            data.Animations.Add(new Spine.Animation("in", new Spine.ExposedList<Spine.Timeline>(), 0.1f));
-            Spine.Unity.SkeletonDataAsset asset = ScriptableObject.CreateInstance<Spine.Unity.SkeletonDataAsset>();
-            asset.SetSkeletonData(data);
-            GameObject go = new GameObject("LevelFader");
-            go.SetActive(false);
-            SkeletonAnimation skeleton = go.AddComponent<SkeletonAnimation>();
-            skeleton.skeletonDataAsset = asset;
-            Fader fader = go.AddComponent<Fader>();
-            fader.FadeInComponent = skeleton;
-            go.SetActive(true);
-            return fader;
-        }
-
         [Fact]
         public void LevelFadeInFollowsTheLoadingScreenAndReportsTheLevelReady()
         {
             LoadingProgressor progressor = BuildLoadingBoot();
-            Fader fader = BuildFader();
+            Fader fader = Host.BuildFader("LevelFader");
             fader.transform.SetParent(Host.Build<EffectSystem>(e => Host.Set(e, "m_levelFader", fader)).transform);
             UnityEngine.Object.DontDestroyOnLoad(fader.transform.parent.gameObject);
             SceneManager.SetSceneContent("Hills", () => new GameObject("Fade").AddComponent<LevelFadeIn>());
