@@ -256,5 +256,107 @@ namespace Storybook.Tests
             wave.SendEvent("hit");
             Assert.Equal(new[] { BitMask.CUSTOM_BITMASK_1 }, stuns);
         }
-    }
+    
+        /// <summary>A brigade of one whose hero reaches the enemy in front of it, with an enemy carrying an elevator cannon.</summary>
+        private static Brigade CannonBrigade(out Character hero, out Character enemy, out ElevatorCannonComponent cannon, params ObjectId[] unlocked)
+        {
+            Brigade brigade = Host.BuildBrigade(1, b =>
+            {
+                foreach (ObjectId id in unlocked)
+                {
+                    SpecialManager.Instance.skillList.Add(new Skill { specialId = id, startLocked = false });
+                }
+            });
+            hero = brigade.GetCharacterAt(0);
+            GameObject reachObject = new GameObject("Reach");
+            reachObject.transform.SetParent(hero.transform, false);
+            BoxCollider2D reach = reachObject.AddComponent<BoxCollider2D>();
+            reach.isTrigger = true;
+            reach.size = new Vector2(20.0f, 20.0f);
+            AttackModuleManager manager = hero.attackManager;
+            manager.tapisAttackModule.enemyDetector = manager.tapisAttackModule.FrontEnemyDetector = manager.elevatorAttackModule.enemyDetector = reach;
+            foreach (AttackTecnique t in new AttackTecnique[] { manager.tapisAttackModule.firstUppercutAttackTechnique, manager.tapisAttackModule.uppercutAttackTechnique, manager.tapisAttackModule.enemyBulletTechnique, manager.elevatorAttackModule.uppercutAttackTechnique, manager.elevatorAttackModule.enemyBulletTechnique })
+            {
+                t.tecniqueCollider = reach;
+                t.minDuration = 0.3f;
+                Host.Set(t.attackData, "m_damageMin", 3.0f);
+                Host.Set(t.attackData, "m_damageMax", 3.0f);
+                Host.Set(t.attackData, "m_impulseMin", 5.0f);
+                Host.Set(t.attackData, "m_impulseMax", 5.0f);
+                Host.Set(t.attackData, "m_angleMin", 60.0f);
+                Host.Set(t.attackData, "m_angleMax", 60.0f);
+            }
+            ElevatorCannonComponent built = null;
+            enemy = Host.BuildCharacter("Cannon", CharacterGroup.OTHER, hero.transform.position, c =>
+            {
+                built = c.gameObject.AddComponent<ElevatorCannonComponent>();
+                built.chara = c;
+                built.resetOffendersCounterTimer = 10.0f;
+            });
+            cannon = built;
+            EngineLoop.RunFrame();
+            return brigade;
+        }
+
+        [Fact]
+        public void LineAttackUppercutsACannonEnemyWithTheConveyorBeltThenLaunchesItAsABullet()
+        {
+            LineAttack line = new LineAttack { NumRequiredHits = 1 };
+            Brigade brigade = CannonBrigade(out Character hero, out Character enemy, out ElevatorCannonComponent cannon, line.tapisCannonId, line.EnemyBombId);
+            SpecialManager.Instance.LockSpecialById(line.EnemyBombId);
+            ConveyorBeltAttack belt = hero.attackManager.tapisAttackModule;
+            IFormation formation = brigade.GetFormationManager().GetActiveFormation();
+            line.SetupLineAttack();
+            List<float> damage = new List<float>();
+            enemy.damageReceivedEvent.damageEvent.AddListener(p => damage.Add(p.GetFloatParameter(DamageEvent.DAMAGE_PARAM)));
+
+            line.Update(false, true, formation);
+            Assert.Same(belt.firstUppercutAttackTechnique, belt.LastAttackTecnique);
+            hero.attackManager.HitOpponent();
+            Assert.Equal(new[] { 3.0f }, damage);
+            Assert.Equal(1, cannon.GetOffendersCount());
+            Assert.True(enemy.ReceivedAttackInfo.Impulse.x < 0.0f && enemy.ReceivedAttackInfo.Impulse.y > 0.0f);
+
+            EngineLoop.RunFrames(20);
+            line.Update(false, true, formation);
+            Assert.Same(belt.enemyBulletTechnique, belt.LastAttackTecnique);
+            Assert.Equal(AttackType.ENEMY_BULLET, belt.enemyBulletTechnique.attackType);
+            hero.attackManager.HitOpponent();
+            Assert.Equal(new[] { 3.0f, 3.0f }, damage);
+            Assert.True(cannon.IsSpecialStarted());
+            Assert.Equal(0, cannon.GetOffendersCount());
+            Assert.False(enemy.DamageEnabled);
+        }
+
+        [Fact]
+        public void ColumnAttackUppercutsWithTheElevatorCannonOncePerHeroThenFiresTheBomb()
+        {
+            ColumnAttack column = new ColumnAttack();
+            Brigade brigade = CannonBrigade(out Character hero, out Character enemy, out ElevatorCannonComponent cannon, column.tapisCannonId, column.EnemyBombId);
+            ElevatorCannonAttack elevator = hero.attackManager.elevatorAttackModule;
+            IFormation formation = brigade.GetFormationManager().GetActiveFormation();
+            column.SetupColumnAttack();
+            List<float> damage = new List<float>();
+            enemy.damageReceivedEvent.damageEvent.AddListener(p => damage.Add(p.GetFloatParameter(DamageEvent.DAMAGE_PARAM)));
+
+            column.NumRequiredHits = 5;
+            column.Update(false, true, formation);
+            Assert.Same(elevator.uppercutAttackTechnique, elevator.LastAttackTecnique);
+            hero.attackManager.HitOpponent();
+            EngineLoop.RunFrames(20);
+            column.Update(false, true, formation);
+            hero.attackManager.HitOpponent();
+            Assert.Equal(new[] { 3.0f, 3.0f }, damage);
+            Assert.Equal(1, cannon.GetOffendersCount());
+
+            EngineLoop.RunFrames(20);
+            column.NumRequiredHits = 1;
+            column.Update(false, true, formation);
+            Assert.Same(elevator.enemyBulletTechnique, elevator.LastAttackTecnique);
+            Assert.Equal(AttackType.ENEMY_BOMB_BELT, elevator.enemyBulletTechnique.attackType);
+            hero.attackManager.HitOpponent();
+            Assert.True(cannon.IsSpecialStarted());
+            Assert.False(enemy.DamageEnabled);
+        }
+}
 }
