@@ -358,5 +358,60 @@ namespace Storybook.Tests
             Assert.True(cannon.IsSpecialStarted());
             Assert.False(enemy.DamageEnabled);
         }
+
+        [Fact]
+        public void TimeFreezingFiresItsBulletOnEachPressAndTheBulletsExplosionFreezesTheEnemy()
+        {
+            GameObject prefab = new GameObject("TimeBullet");
+            prefab.SetActive(false);
+            Rigidbody2D body = prefab.AddComponent<Rigidbody2D>();
+            body.gravityScale = 0.0f;
+            BoxCollider2D box = prefab.AddComponent<BoxCollider2D>();
+            box.isTrigger = true;
+            box.size = new Vector2(0.2f, 0.2f);
+            Animator animator = prefab.AddComponent<Animator>();
+            Storybook.BulletSystem.StraightWithExplosionBullet bullet = prefab.AddComponent<Storybook.BulletSystem.StraightWithExplosionBullet>();
+            bullet.BodyComponent = body;
+            bullet.ColliderComponent = box;
+            bullet.AnimatorComponent = animator;
+            bullet.gameEventObserver = new GameEventObserver();
+            bullet.bulletAttack = Host.Loaded(new AttackTecnique { maxTargetAttack = 4, freezeInfo = new FreezeInfo { freezeMask = BitMask.CUSTOM_BITMASK_2, freezeDuration = 2.0f } });
+            bullet.collisionLayerMask = 1 << Host.EnemyLayer;
+            bullet.explosionId = new ObjectId("Merman song effect ID", ObjectId.Usage.Animator);
+            Brigade brigade = Host.BuildBrigade(3, b =>
+            {
+                TimeFreezingLogic logic = b.GetComponent<FormationManager>().standardFormation.standardController.timeFreezingLogic;
+                SpecialManager.Instance.skillList.Add(new Skill { specialId = logic.freezeSpecialId, charaId = b.startCharacterList[1].characterId, staminaDoseRequired = 1.0f, startLocked = false });
+                logic.bulletId = new ObjectId("TimeBullet", ObjectId.Usage.Animator);
+                logic.firingPositionOffset = new Vector3(0.0f, 2.0f, 0.0f);
+                logic.fireParameters = new Storybook.BulletSystem.FireParams.StraightBulletExplosionParams { speed = 10.0f, maxDistance = 20.0f, explosionScale = 1.0f };
+            });
+            Host.Bullets(2, prefab);
+            TimeFreezingLogic freezing = brigade.GetFormationManager().standardFormation.standardController.timeFreezingLogic;
+            Character freezer = brigade.GetCharacterAt(1);
+            Character enemy = Host.BuildCharacter("Goblin", CharacterGroup.OTHER, freezer.transform.position + new Vector3(3.0f, 2.0f, 0.0f), c => c.FreezeMask = BitMask.CUSTOM_BITMASK_2);
+            enemy.RigidBody.gravityScale = 0.0f;
+            List<BitMask> freezes = new List<BitMask>();
+            enemy.damageReceivedEvent.damageEvent.AddListener(p => freezes.Add((BitMask)(int)p.GetFloatParameter(DamageEvent.FREEZE_MASK)));
+            EngineLoop.RunFrame();
+
+            freezing.Update(true);
+            freezing.Update(true);
+            Storybook.BulletSystem.StraightWithExplosionBullet fired = UnityEngine.Object.FindObjectOfType<Storybook.BulletSystem.StraightWithExplosionBullet>();
+            Assert.Equal(20.0f, brigade.brigadeStatistics.CurrentStamina);
+            Assert.Equal(freezer.transform.position + new Vector3(0.0f, 2.0f, 0.0f), fired.transform.position);
+            Assert.True(fired.BodyComponent.velocity.x > 0.0f);
+            freezing.Update(false);
+            freezing.Update(true);
+            Assert.Equal(10.0f, brigade.brigadeStatistics.CurrentStamina);
+
+            Collider2D enemyBox = enemy.GetComponent<Collider2D>();
+            Assert.True(Host.RunUntil(() => fired.ColliderComponent.bounds.Intersects(enemyBox.bounds), 60));
+            Physics2DHost.SendTrigger(ContactPhase2D.Enter, fired.ColliderComponent, enemyBox);
+            ExplosionEffect explosion = UnityEngine.Object.FindObjectOfType<ExplosionEffect>();
+            Assert.Equal(enemy.transform.position.x, explosion.transform.position.x, 0.5);
+            explosion.SendEvent("hit");
+            Assert.Equal(new[] { BitMask.CUSTOM_BITMASK_2 }, freezes);
+        }
 }
 }
