@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Rewired;
+using Storybook.Utils;
 
 namespace Storybook.Tests
 {
@@ -42,7 +43,7 @@ namespace Storybook.Tests
             Build<SceneReferenceSystem>();
             Build<LastUpdateObserver>();
             Build<MainRespawnSystem>();
-            Build<EffectSystem>();
+            Build<EffectSystem>(e => Set(e, "m_effectPools", new List<ObjectPool> { OloEffect("Dash effect Id") }));
             Build<CameraSystem.CameraSystem>(c => c.Camera = c.gameObject.AddComponent<Com.LuisPedroFonseca.ProCamera2D.ProCamera2D>());
             Build<SaveSystem>();
             Build<FormationStartPointSystem>(f => { f.firstLevelName = ""; f.savableObject = Savable(f.gameObject); });
@@ -65,6 +66,7 @@ namespace Storybook.Tests
             slotPrefab.AddComponent<Rigidbody2D>();
             slotPrefab.AddComponent<BoxCollider2D>();
             slotPrefab.AddComponent<BrigadeAnimationInput>();
+            slotPrefab.AddComponent<CharacterCollisionInfo>();
 
             GameObject referencePrefab = Prefab(assets, "FormationReferencePrefab");
             referencePrefab.AddComponent<FormationInterpolator>();
@@ -81,6 +83,7 @@ namespace Storybook.Tests
                 AttackModuleManager attacks = go.AddComponent<AttackModuleManager>();
                 Character chara = go.AddComponent<Character>();
                 chara.attackManager = attacks;
+                attacks.simpleAttackModuleUsable = true;
                 attacks.comboAttackModule.normalAttack1.tecniqueId = new ObjectId("Normal1");
                 attacks.comboAttackModule.normalAttack2.tecniqueId = new ObjectId("Normal2");
                 attacks.comboAttackModule.normalAttack3.tecniqueId = new ObjectId("Normal3");
@@ -137,6 +140,7 @@ namespace Storybook.Tests
                         {
                             AttackTecnique attack = new AttackTecnique();
                             attack.tecniqueId = technique;
+                            attack.attackData = new AttackData();
                             chara.attackManager.simpleAttackModule.ListAttacks.Add(attack);
                         }
                     }
@@ -159,6 +163,19 @@ namespace Storybook.Tests
             result.Manager = manager;
             EngineLoop.RunFrame();
             return result;
+        }
+
+        /// <summary>A pool of one on/off effect with the given id, as the effect system's list holds it.</summary>
+        private static ObjectPool OloEffect(string id)
+        {
+            GameObject prefab = new GameObject(id);
+            prefab.SetActive(false);
+            Animator animator = prefab.AddComponent<Animator>();
+            animator.AddState("Hidden");
+            animator.AddState("Loop");
+            animator.AddTransition("Hidden", "Loop", "On");
+            prefab.AddComponent<OLOGfxEffect>().animator = animator;
+            return new ObjectPool { prefab = prefab, poolSize = 1 };
         }
 
         private static GameObject Prefab(GameObject assets, string name)

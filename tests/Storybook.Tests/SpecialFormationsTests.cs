@@ -14,6 +14,7 @@ namespace Storybook.Tests
         {
             m_out = output;
             Host.ResetWorld();
+            Host.ResetInput();
         }
 
         public void Dispose()
@@ -22,7 +23,16 @@ namespace Storybook.Tests
             {
                 m_out.WriteLine(entry.type + ": " + entry.message);
             }
+            Host.ResetInput();
             Host.ResetWorld();
+        }
+
+        /// <summary>Holds a Rewired button down for one frame, as a press on the pad.</summary>
+        private static void Tap(int action)
+        {
+            Host.Pad.SetButton(action, true);
+            EngineLoop.RunFrame();
+            Host.Pad.SetButton(action, false);
         }
 
         private static void Hit(Host.SpecialBrigade b, bool parried)
@@ -45,6 +55,38 @@ namespace Storybook.Tests
             Assert.False(b.Manager.cometFormation.NeedReset());
             Hit(b, false);
             Assert.True(b.Manager.cometFormation.NeedReset());
+        }
+    
+
+        [Fact]
+        public void DashRequestedByTheLineControllerPushesTheBrigadeAlongTheStickUntilItsDurationEnds()
+        {
+            Host.BuildInputBoot();
+            Host.SpecialBrigade b = Host.BuildSpecialBrigade(m =>
+            {
+                m.lineFormation.lineController.dashLogic.dashDuration = 0.1f;
+                m.dashFormation.dashController.dashMaxSpeed = 10.0f;
+                m.dashFormation.dashController.dashAcceleration = 50.0f;
+                m.dashFormation.fallbackFormation = LineFormation.LINE_FORMATION_ID;
+            });
+            List<DashFormation.ActivationState> states = new List<DashFormation.ActivationState>();
+            b.Manager.dashFormation.SubscribeToDashStateEvent(new ListenerMethod<DashFormation.ActivationState>(states.Add));
+            Tap(InputConsts.Action.LineActivation);
+            Assert.True(Host.RunUntil(() => b.Active == b.Manager.lineFormation, 5));
+
+            // dash button with the stick to the right: the line's dash logic requests, the manager accepts
+            Host.Pad.SetAxis(InputConsts.Action.Horizontal, 1.0f);
+            Tap(InputConsts.Action.DashActivation);
+            Assert.True(Host.RunUntil(() => b.Active == b.Manager.dashFormation, 3));
+            Assert.Equal(new[] { DashFormation.ActivationState.ACTIVATED }, states);
+            Assert.Equal(CharacterSide.RIGHT, b.Manager.dashFormation.GetDirection());
+            Assert.True(b.Manager.dashFormation.GetFormationModule().IsMotionBlocked);
+            EngineLoop.RunFrame();
+            Assert.True(b.Manager.dashFormation.GetCharacterInSlot(0).RigidBody.velocity.x > 0.0f);
+
+            // its duration spent, it falls back to the line
+            Assert.True(Host.RunUntil(() => b.Active == b.Manager.lineFormation, 10));
+            Assert.Equal(new[] { DashFormation.ActivationState.ACTIVATED, DashFormation.ActivationState.TERMINATED }, states);
         }
     }
 }
