@@ -95,7 +95,7 @@ namespace Storybook.Tests
             Brigade brigade = brigadeGO.AddComponent<Brigade>();
             brigade.allCharacterList.AddRange(result.Characters);
             brigade.startCharacterList.AddRange(result.Characters);
-            brigade.brigadeStatistics = new BrigadeStats();
+            brigade.brigadeStatistics = new BrigadeStats { initialMaxHealth = 10.0f, initialMaxStamina = 10.0f };
             manager.brigade = brigade;
             manager.formationGameObjectPrefab = referencePrefab;
             GameObject wheelBody = Prefab(assets, "WheelBody");

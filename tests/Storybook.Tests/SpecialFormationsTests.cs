@@ -88,5 +88,39 @@ namespace Storybook.Tests
             Assert.True(Host.RunUntil(() => b.Active == b.Manager.lineFormation, 10));
             Assert.Equal(new[] { DashFormation.ActivationState.ACTIVATED, DashFormation.ActivationState.TERMINATED }, states);
         }
+    
+
+        [Fact]
+        public void PetrifyingHitOnACharacterPetrifiesTheBrigadeBlockingMotionAndInteractionUntilItWearsOff()
+        {
+            Host.BuildInputBoot();
+            Host.SpecialBrigade b = Host.BuildSpecialBrigade(m =>
+            {
+                m.brigade.brigadePetrifyMask = BitMask.CUSTOM_BITMASK_2;
+                m.brigade.petrifiedTime = 0.2f;
+                m.petrifiedFormation.fallbackFormation = StandardFormation.STANDARD_FORMATION_ID;
+            });
+            DamageEvent hit = b.Characters[2].damageReceivedEvent;
+            hit.SetDamage(0.0f);
+            hit.SetFreezeMask(BitMask.CUSTOM_BITMASK_1);
+            hit.SendDamageEvent();
+            EngineLoop.RunFrame();
+            Assert.Same(b.Manager.standardFormation, b.Active);
+
+            // a hit with the brigade's petrify flag: the petrified formation is requested and accepted
+            hit.SetFreezeMask(BitMask.CUSTOM_BITMASK_2);
+            hit.SendDamageEvent();
+            Assert.True(Host.RunUntil(() => b.Active == b.Manager.petrifiedFormation, 3));
+            Assert.True(b.Manager.petrifiedFormation.GetFormationModule().IsMotionBlocked);
+            Assert.True(BrigadeInputManager.Instance.InteractionDisabled);
+            Tap(InputConsts.Action.LineActivation);
+            EngineLoop.RunFrame();
+            Assert.Same(b.Manager.petrifiedFormation, b.Active);
+
+            // worn off: back to the standard formation, free to move and interact
+            Assert.True(Host.RunUntil(() => b.Active == b.Manager.standardFormation, 20));
+            Assert.False(BrigadeInputManager.Instance.InteractionDisabled);
+            Assert.False(b.Manager.standardFormation.GetFormationModule().IsMotionBlocked);
+        }
     }
 }
