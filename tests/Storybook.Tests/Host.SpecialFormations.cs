@@ -102,6 +102,14 @@ namespace Storybook.Tests
             wheelBody.AddComponent<Rigidbody2D>();
             wheelBody.AddComponent<CircleCollider2D>();
             manager.wheelFormation.wheelConfiguration.wheelBodyPrefab = wheelBody;
+            // the spin's blurred look of each character, as the wheel prefab links them
+            List<IdAssetLink.IdAsset> blurred = new List<IdAssetLink.IdAsset>();
+            foreach (Character chara in result.Characters)
+            {
+                blurred.Add(new IdAssetLink.IdAsset { id = new ObjectId(chara.characterId), asset = Prefab(assets, chara.name + "Blurred") });
+            }
+            manager.wheelFormation.wheelController.wheelSpinLogic.blurredCharaList = new IdAssetLink();
+            Set(manager.wheelFormation.wheelController.wheelSpinLogic.blurredCharaList, "m_idAssetList", blurred);
             manager.wheelFormation.wheelController.wheelSpinLogic.spinChargingUI = Build<SpinChargingUI>();
             manager.wheelFormation.wheelController.wheelSpinLogic.spinChooseDirectionUI = Build<SpinChooseDirectionUI>();
             GameObject sideBody = Prefab(assets, "SideBody");

@@ -122,5 +122,29 @@ namespace Storybook.Tests
             Assert.False(BrigadeInputManager.Instance.InteractionDisabled);
             Assert.False(b.Manager.standardFormation.GetFormationModule().IsMotionBlocked);
         }
+    
+
+        [Fact]
+        public void WheelButtonRollsTheEightCharactersAsAWheelAlongTheStick()
+        {
+            Host.BuildInputBoot();
+            Host.SpecialBrigade b = Host.BuildSpecialBrigade(m =>
+            {
+                m.wheelFormation.wheelConfiguration.charaHeightRef = 1.0f;
+                m.wheelFormation.fallbackFormation = StandardFormation.STANDARD_FORMATION_ID;
+            });
+            Tap(InputConsts.Action.WheelActivation);
+            Assert.True(Host.RunUntil(() => b.Active == b.Manager.wheelFormation, 3));
+            Assert.Equal(8, b.Manager.wheelFormation.GetCharacterCount());
+            Rigidbody2D wheel = b.Manager.wheelFormation.wheelConfiguration.GetWheelBody();
+            Assert.True(b.Manager.wheelFormation.wheelConfiguration.GetRadius() > 0.0f);
+
+            // the stick to the right: the run logic turns the wheel clockwise and pushes it right
+            Host.Pad.SetAxis(InputConsts.Action.Horizontal, 1.0f);
+            Host.RunUntil(() => false, 5);
+            Assert.True(wheel.angularVelocity < 0.0f);
+            Assert.True(wheel.velocity.x > 0.0f);
+            Assert.Same(b.Manager.wheelFormation, b.Active);
+        }
     }
 }
