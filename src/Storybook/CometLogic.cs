@@ -131,6 +131,8 @@ namespace Storybook
 			{
 				EnableProtectionModule (true);
 				cometContactAttack.StartAttack ();
+				// hits are heard only while the special runs: the controller that asked for it has ended
+				ResetLogic ();
 				m_cometFormation.GetFormationModule ().IsMotionBlocked = true;
 			}
 			else
@@ -144,6 +146,7 @@ namespace Storybook
 
 				EnableProtectionModule (false);
 				cometContactAttack.EndAttack ();
+				EndLogic ();
 				m_cometFormation.GetFormationModule ().IsMotionBlocked = false;
 			}
 		}

@@ -102,12 +102,15 @@ namespace Storybook
 			{
 				EnableProtectionModule (true);
 				dashAttack.StartAttack ();
+				// hits are heard only while the special runs: the controller that asked for it has ended
+				ResetLogic ();
 				m_dashFormation.GetFormationModule ().IsMotionBlocked = true;
 			}
 			else
 			{
 				EnableProtectionModule (false);
 				dashAttack.EndAttack ();
+				EndLogic ();
 				m_dashFormation.GetFormationModule ().IsMotionBlocked = false;
 			}
 		}

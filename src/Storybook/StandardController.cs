@@ -107,7 +107,6 @@ namespace Storybook
 		public void EndController(List<Character> characterList)
 		{
 			testudoLogic.EndLogic();
-			cometLogic.EndLogic();
 			mechanismActivationLogic.EndLogic();
 			magicActivationLogic.EndLogic();
 			timeBendingActivationLogic.EndLogic();
@@ -147,7 +146,6 @@ namespace Storybook
 			timeFreezingLogic.ResetLogic();
 			testudoLogic.ResetLogic();
 			teleportLogic.ResetLogic();
-			cometLogic.ResetLogic();
 			mechanismActivationLogic.ResetLogic();
 			magicActivationLogic.ResetLogic();
 			timeBendingActivationLogic.ResetLogic();

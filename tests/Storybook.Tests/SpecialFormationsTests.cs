@@ -35,36 +35,52 @@ namespace Storybook.Tests
             Host.Pad.SetButton(action, false);
         }
 
-        private static void Hit(Host.SpecialBrigade b, bool parried)
+        private static void Hit(Character chara, bool parried)
         {
-            DamageEvent hit = b.Brigade.brigadeDamageEvent;
+            DamageEvent hit = chara.damageReceivedEvent;
             hit.SetDamage(1.0f);
             hit.SetParried(parried);
             hit.SendDamageEvent();
         }
 
         [Fact]
-        public void CometLogicStartedWithTheStandardControllerAbortsTheCometOnAnUnparriedHit()
-        {
-            Host.SpecialBrigade b = Host.BuildSpecialBrigade();
-            Assert.Same(b.Manager.standardFormation, b.Active);
-
-            // the standard controller's start hands the brigade's hits to the comet logic:
-            // a parried hit leaves the comet alone, an unparried one aborts it
-            Hit(b, true);
-            Assert.False(b.Manager.cometFormation.NeedReset());
-            Hit(b, false);
-            Assert.True(b.Manager.cometFormation.NeedReset());
-        }
-    
-
-        [Fact]
-        public void DashRequestedByTheLineControllerPushesTheBrigadeAlongTheStickUntilItsDurationEnds()
+        public void CometRequestedInTheAirDivesAndAnUnparriedHitAbortsItBackToTheStandardFormation()
         {
             Host.BuildInputBoot();
             Host.SpecialBrigade b = Host.BuildSpecialBrigade(m =>
             {
-                m.lineFormation.lineController.dashLogic.dashDuration = 0.1f;
+                m.cometFormation.cometController.cometMaxSpeed = 20.0f;
+                m.cometFormation.cometController.cometAcceleration = 200.0f;
+            });
+            List<CometFormation.ActivationState> states = new List<CometFormation.ActivationState>();
+            b.Manager.cometFormation.SubscribeToCometStateEvent(new ListenerMethod<CometFormation.ActivationState>(states.Add));
+
+            // down and the comet button while falling: the standard controller's comet logic requests
+            Host.Pad.SetAxis(InputConsts.Action.Vertical, -1.0f);
+            Tap(InputConsts.Action.CometButton);
+            Assert.True(Host.RunUntil(() => b.Active == b.Manager.cometFormation, 3));
+            Assert.Equal(new[] { CometFormation.ActivationState.ACTIVATED }, states);
+            Assert.True(b.Manager.cometFormation.GetFormationModule().IsMotionBlocked);
+            Rigidbody2D first = b.Manager.cometFormation.GetCharacterInSlot(0).RigidBody;
+            Assert.True(Host.RunUntil(() => first.velocity.y < -10.0f, 60));
+
+            // a parried hit leaves the dive alone, an unparried one aborts it
+            Hit(b.Characters[0], true);
+            EngineLoop.RunFrame();
+            Assert.Same(b.Manager.cometFormation, b.Active);
+            Hit(b.Characters[0], false);
+            Assert.True(Host.RunUntil(() => b.Active == b.Manager.standardFormation, 3));
+            Assert.Equal(new[] { CometFormation.ActivationState.ACTIVATED, CometFormation.ActivationState.ABORTED }, states);
+            Assert.False(b.Manager.standardFormation.GetFormationModule().IsMotionBlocked);
+        }
+
+        [Fact]
+        public void DashRequestedByTheLineControllerPushesTheBrigadeAlongTheStickUntilItsDurationEndsOrAnUnparriedHit()
+        {
+            Host.BuildInputBoot();
+            Host.SpecialBrigade b = Host.BuildSpecialBrigade(m =>
+            {
+                m.lineFormation.lineController.dashLogic.dashDuration = 0.5f;
                 m.dashFormation.dashController.dashMaxSpeed = 10.0f;
                 m.dashFormation.dashController.dashAcceleration = 50.0f;
                 m.dashFormation.fallbackFormation = LineFormation.LINE_FORMATION_ID;
@@ -85,8 +101,17 @@ namespace Storybook.Tests
             Assert.True(b.Manager.dashFormation.GetCharacterInSlot(0).RigidBody.velocity.x > 0.0f);
 
             // its duration spent, it falls back to the line
-            Assert.True(Host.RunUntil(() => b.Active == b.Manager.lineFormation, 10));
+            Assert.False(Host.RunUntil(() => b.Active == b.Manager.lineFormation, 15));
+            Assert.True(Host.RunUntil(() => b.Active == b.Manager.lineFormation, 15));
             Assert.Equal(new[] { DashFormation.ActivationState.ACTIVATED, DashFormation.ActivationState.TERMINATED }, states);
+
+            // to the left now; an unparried hit cuts the dash short
+            Host.Pad.SetAxis(InputConsts.Action.Horizontal, -1.0f);
+            Tap(InputConsts.Action.DashActivation);
+            Assert.True(Host.RunUntil(() => b.Active == b.Manager.dashFormation, 3));
+            Assert.Equal(CharacterSide.LEFT, b.Manager.dashFormation.GetDirection());
+            Hit(b.Characters[1], false);
+            Assert.True(Host.RunUntil(() => b.Active == b.Manager.lineFormation, 3));
         }
     
 
