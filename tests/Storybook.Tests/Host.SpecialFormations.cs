@@ -161,7 +161,7 @@ namespace Storybook.Tests
                     skill.specialId = id;
                     skill.charaId = result.Characters[owner++ % count].characterId;
                     skill.startLocked = false;
-                    skill.requireSpecialArea = field.Key.DeclaringType == typeof(SkillGameActivationLogic);
+                    skill.requireSpecialArea = field.Key.DeclaringType == typeof(SkillGameActivationLogic) || field.Key.DeclaringType == typeof(PullPushActivationLogic) || field.Key.DeclaringType == typeof(HangActivationLogic);
                     specials.skillList.Add(skill);
                 }
             }

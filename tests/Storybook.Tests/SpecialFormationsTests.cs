@@ -171,5 +171,48 @@ namespace Storybook.Tests
             Assert.True(wheel.velocity.x > 0.0f);
             Assert.Same(b.Manager.wheelFormation, b.Active);
         }
+    
+
+        [Fact]
+        public void InteractionBeforeACrateAreaMakesTheLineGripItAndSetsTheCrateMoving()
+        {
+            Host.BuildInputBoot();
+            Host.SpecialBrigade b = Host.BuildSpecialBrigade(m =>
+            {
+                m.lineFormation.lineController.pullPushLogic.pullPushSpecialId = new ObjectId("Pull push special");
+                m.lineFormation.lineConfiguration.charaGap = 1.0f;
+            });
+            Tap(InputConsts.Action.LineActivation);
+            Assert.True(Host.RunUntil(() => b.Active == b.Manager.lineFormation, 5));
+
+            // a crate's pull/push area to the right, which the brigade's trigger enters
+            GameObject crate = new GameObject("Crate");
+            crate.SetActive(false);
+            crate.transform.position = b.Manager.lineFormation.GetFormationPosition() + new Vector3(1.0f, 0.0f, 0.0f);
+            Rigidbody2D body = crate.AddComponent<Rigidbody2D>();
+            body.isKinematic = true;
+            BoxCollider2D box = crate.AddComponent<BoxCollider2D>();
+            box.isTrigger = true;
+            box.size = new Vector2(20.0f, 200.0f);
+            PullPushObj obj = crate.AddComponent<PullPushObj>();
+            obj.pullPushBody = body;
+            obj.movingMass = 3.0f;
+            crate.AddComponent<PullPushObjReference>().pullPushObj = obj;
+            SpecialArea area = crate.AddComponent<SpecialArea>();
+            area.areaSpecialId = new ObjectId("Pull push special");
+            crate.SetActive(true);
+            EngineLoop.RunFrame();
+            Physics2DHost.SendTrigger(ContactPhase2D.Enter, box, b.Manager.lineFormation.GetFormationTrigger());
+            EngineLoop.RunFrame();
+            Assert.True(area.SpecialAreaSelected);
+            Assert.True(BrigadeInputManager.Instance.InteractionDisabled);
+
+            Tap(InputConsts.Action.Interaction);
+            Assert.True(Host.RunUntil(() => b.Active == b.Manager.pullPushFormation, 3));
+            Assert.True(area.SpecialAreaActivated);
+            Assert.Same(body, b.Manager.pullPushFormation.pullPushConfiguration.GetGripHandler());
+            Assert.True(Host.RunUntil(() => !body.isKinematic, 20));
+            Assert.Equal(3.0f, body.mass);
+        }
     }
 }
