@@ -214,5 +214,34 @@ namespace Storybook.Tests
             Assert.True(Host.RunUntil(() => !body.isKinematic, 20));
             Assert.Equal(3.0f, body.mass);
         }
+    
+
+        [Fact]
+        public void InteractionUnderARingMakesTheColumnHangFromIt()
+        {
+            Host.BuildInputBoot();
+            Host.SpecialBrigade b = Host.BuildSpecialBrigade(m => m.columnFormation.columnConfiguration.charaHeightGap = 1.0f);
+            Tap(InputConsts.Action.ColumnActivation);
+            Assert.True(Host.RunUntil(() => b.Active == b.Manager.columnFormation, 5));
+
+            // a ring's hang area above the column, which the brigade's trigger enters
+            GameObject ring = new GameObject("Ring");
+            ring.SetActive(false);
+            ring.transform.position = b.Manager.columnFormation.GetFormationPosition() + new Vector3(0.0f, 6.0f, 0.0f);
+            ring.AddComponent<Rigidbody2D>().isKinematic = true;
+            CircleCollider2D circle = ring.AddComponent<CircleCollider2D>();
+            circle.isTrigger = true;
+            SpecialArea area = ring.AddComponent<SpecialArea>();
+            area.areaSpecialId = b.Manager.columnFormation.columnController.hangActivationLogic.hangSpecialId;
+            ring.SetActive(true);
+            EngineLoop.RunFrame();
+            Physics2DHost.SendTrigger(ContactPhase2D.Enter, circle, b.Manager.columnFormation.GetFormationTrigger());
+            EngineLoop.RunFrame();
+            Assert.True(area.SpecialAreaSelected);
+
+            Tap(InputConsts.Action.Interaction);
+            Assert.True(Host.RunUntil(() => b.Active == b.Manager.hangFormation, 3));
+            Assert.True(Host.RunUntil(() => b.Manager.hangFormation.hangConfiguration.IsJointEnabled(), 30));
+        }
     }
 }
