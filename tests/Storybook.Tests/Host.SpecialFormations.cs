@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Rewired;
+using Storybook.Utils;
 
 namespace Storybook.Tests
 {
@@ -34,7 +35,7 @@ namespace Storybook.Tests
             Build<SceneReferenceSystem>();
             Build<LastUpdateObserver>();
             Build<MainRespawnSystem>();
-            Build<EffectSystem>();
+            Build<EffectSystem>(e => Set(e, "m_effectPools", new List<ObjectPool> { OloEffect("Dash effect Id"), OloEffect("Comet effect Id") }));
             Build<CameraSystem.CameraSystem>(c => c.Camera = c.gameObject.AddComponent<Com.LuisPedroFonseca.ProCamera2D.ProCamera2D>());
             Build<SaveSystem>();
             Build<FormationStartPointSystem>(f => { f.firstLevelName = ""; f.savableObject = Savable(f.gameObject); });
@@ -57,6 +58,7 @@ namespace Storybook.Tests
             slotPrefab.AddComponent<Rigidbody2D>();
             slotPrefab.AddComponent<BoxCollider2D>();
             slotPrefab.AddComponent<BrigadeAnimationInput>();
+            slotPrefab.AddComponent<CharacterCollisionInfo>();
 
             GameObject referencePrefab = Prefab(assets, "FormationReferencePrefab");
             referencePrefab.AddComponent<FormationInterpolator>();
@@ -73,6 +75,7 @@ namespace Storybook.Tests
                 AttackModuleManager attacks = go.AddComponent<AttackModuleManager>();
                 Character chara = go.AddComponent<Character>();
                 chara.attackManager = attacks;
+                attacks.simpleAttackModuleUsable = true;
                 attacks.comboAttackModule.normalAttack1.tecniqueId = new ObjectId("Normal1");
                 attacks.comboAttackModule.normalAttack2.tecniqueId = new ObjectId("Normal2");
                 attacks.comboAttackModule.normalAttack3.tecniqueId = new ObjectId("Normal3");
@@ -84,13 +87,21 @@ namespace Storybook.Tests
             Brigade brigade = brigadeGO.AddComponent<Brigade>();
             brigade.allCharacterList.AddRange(result.Characters);
             brigade.startCharacterList.AddRange(result.Characters);
-            brigade.brigadeStatistics = new BrigadeStats();
+            brigade.brigadeStatistics = new BrigadeStats { initialMaxHealth = 10.0f, initialMaxStamina = 10.0f };
             manager.brigade = brigade;
             manager.formationGameObjectPrefab = referencePrefab;
             GameObject wheelBody = Prefab(assets, "WheelBody");
             wheelBody.AddComponent<Rigidbody2D>();
             wheelBody.AddComponent<CircleCollider2D>();
             manager.wheelFormation.wheelConfiguration.wheelBodyPrefab = wheelBody;
+            // the spin's blurred look of each character, as the wheel prefab links them
+            List<IdAssetLink.IdAsset> blurred = new List<IdAssetLink.IdAsset>();
+            foreach (Character chara in result.Characters)
+            {
+                blurred.Add(new IdAssetLink.IdAsset { id = new ObjectId(chara.characterId), asset = Prefab(assets, chara.name + "Blurred") });
+            }
+            manager.wheelFormation.wheelController.wheelSpinLogic.blurredCharaList = new IdAssetLink();
+            Set(manager.wheelFormation.wheelController.wheelSpinLogic.blurredCharaList, "m_idAssetList", blurred);
             manager.wheelFormation.wheelController.wheelSpinLogic.spinChargingUI = Build<SpinChargingUI>();
             manager.wheelFormation.wheelController.wheelSpinLogic.spinChooseDirectionUI = Build<SpinChooseDirectionUI>();
             GameObject sideBody = Prefab(assets, "SideBody");
@@ -129,6 +140,7 @@ namespace Storybook.Tests
                         {
                             AttackTecnique attack = new AttackTecnique();
                             attack.tecniqueId = technique;
+                            attack.attackData = new AttackData();
                             chara.attackManager.simpleAttackModule.ListAttacks.Add(attack);
                         }
                     }
@@ -141,7 +153,7 @@ namespace Storybook.Tests
                     skill.specialId = id;
                     skill.charaId = result.Characters[owner++ % count].characterId;
                     skill.startLocked = false;
-                    skill.requireSpecialArea = field.Key.DeclaringType == typeof(SkillGameActivationLogic);
+                    skill.requireSpecialArea = field.Key.DeclaringType == typeof(SkillGameActivationLogic) || field.Key.DeclaringType == typeof(PullPushActivationLogic) || field.Key.DeclaringType == typeof(HangActivationLogic);
                     specials.skillList.Add(skill);
                 }
             }
@@ -151,6 +163,19 @@ namespace Storybook.Tests
             result.Manager = manager;
             EngineLoop.RunFrame();
             return result;
+        }
+
+        /// <summary>A pool of one on/off effect with the given id, as the effect system's list holds it.</summary>
+        private static ObjectPool OloEffect(string id)
+        {
+            GameObject prefab = new GameObject(id);
+            prefab.SetActive(false);
+            Animator animator = prefab.AddComponent<Animator>();
+            animator.AddState("Hidden");
+            animator.AddState("Loop");
+            animator.AddTransition("Hidden", "Loop", "On");
+            prefab.AddComponent<OLOGfxEffect>().animator = animator;
+            return new ObjectPool { prefab = prefab, poolSize = 1 };
         }
 
         private static GameObject Prefab(GameObject assets, string name)
