@@ -145,5 +145,57 @@ namespace Storybook.Tests
             Assert.True(time.GetPlaySessionTime() >= 0.2f);
             Assert.True(m_steam.Achievements.Find("Marathon").State);
         }
+            [Fact]
+        public void CounterProgressIsSavedInTheSlotAndRestoredWhenTheSlotIsLoaded()
+        {
+            string oldPath = Application.persistentDataPath;
+            Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "storybook-ach-" + Guid.NewGuid().ToString("N"));
+            SavableUID infoUid = Host.NewUid(), optionsUid = Host.NewUid(), achievementsUid = Host.NewUid();
+            try
+            {
+                SaveSystem saveSystem = Host.BootSaveSystem(infoUid, optionsUid, out _);
+                ItemCounterAchievement smash = BootCounter(achievementsUid);
+                smash.NotifyProgression();
+                smash.NotifyProgression();
+                bool saved = false;
+                saveSystem.SubscribeToSlotSavedEvent((slot, message) => saved |= slot == Host.Slot0);
+                saveSystem.SaveSlot(Host.Slot0, new SaveGameMessage(), SaveSystem.OperationMode.BLOCKING);
+                Assert.True(Host.RunUntilSaved(() => saved && !saveSystem.IsSystemBusy()));
+
+                Host.ResetWorld();
+                saveSystem = Host.BootSaveSystem(infoUid, optionsUid, out _);
+                smash = BootCounter(achievementsUid);
+                saveSystem.LoadSlot(Host.Slot0, new SaveGameMessage(), SaveSystem.OperationMode.BLOCKING);
+                Assert.True(Host.RunUntilSaved(() => !saveSystem.IsSystemBusy()));
+                Assert.True(smash.Locked);
+                smash.NotifyProgression();
+                Assert.False(smash.Locked);
+            }
+            finally
+            {
+                Host.RunUntilSaved(() => SaveSystem.Instance == null || !SaveSystem.Instance.IsSystemBusy());
+                Host.ResetWorld();
+                if (System.IO.Directory.Exists(Application.persistentDataPath))
+                {
+                    System.IO.Directory.Delete(Application.persistentDataPath, true);
+                }
+                Application.persistentDataPath = oldPath;
+            }
+        }
+
+        /// <summary>An achievement system saving in the checkpoint section, with one counter of three.</summary>
+        private static ItemCounterAchievement BootCounter(SavableUID uid)
+        {
+            ItemCounterAchievement smash = new ItemCounterAchievement { gameId = Host.Id("Smash"), platformId = 1, itemCount = 3 };
+            Host.Build<AchievementSystem>(a =>
+            {
+                a.savableObject = Host.Savable(uid, "AchievementsSavable");
+                a.counterAchievementList = new List<ItemCounterAchievement> { smash };
+                a.counterWithIdConditionsAchievementList = new List<ItemCounterWithIdConditionsAchievement>();
+                a.valueCompareAchievementList = new List<ValueCompareAchievement>();
+            });
+            EngineLoop.RunFrame();
+            return smash;
+        }
     }
 }
