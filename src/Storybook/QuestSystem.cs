@@ -195,15 +195,25 @@ namespace Storybook
         }
 
         /// <summary>
-        /// Entries are added or replaced but never removed. Quest is a class, so the live Quest
-        /// objects are stored.
+        /// Entries are added or replaced but never removed. Copies are stored, so later task
+        /// changes do not reach the snapshot.
         /// </summary>
         private void FillSaveState()
         {
             foreach (KeyValuePair<ObjectId, Quest> kv in m_questMap)
             {
-                m_saveState.questMap[kv.Key] = kv.Value;
+                m_saveState.questMap[kv.Key] = Copy(kv.Value);
             }
+        }
+
+        private static Quest Copy(Quest quest)
+        {
+            Quest copy = new Quest(quest.Id) { NPCId = quest.NPCId, Type = quest.Type };
+            foreach (Task task in quest.TaskList)
+            {
+                copy.TaskList.Add(new Task(task.Id) { Type = task.Type, Completed = task.Completed });
+            }
+            return copy;
         }
 
         /// <summary>
@@ -214,7 +224,7 @@ namespace Storybook
         {
             foreach (KeyValuePair<ObjectId, Quest> kv in m_saveState.questMap)
             {
-                m_questMap[kv.Key] = kv.Value;
+                m_questMap[kv.Key] = Copy(kv.Value);
             }
         }
 

@@ -195,5 +195,28 @@ namespace Storybook.Tests
             Assert.True(icon.iconQuest.gameObject.activeSelf);
             Assert.DoesNotContain(interactionIcons, a => a.gameObject.activeSelf);
         }
+            [Fact]
+        public void RespawnRollsQuestTasksBackToTheLastCheckpoint()
+        {
+            Host.Build<MainRespawnSystem>();
+            Host.BuildCamera();
+            QuestSystem quests = Host.Build<QuestSystem>(q =>
+            {
+                q.gameEventObserver = Host.Observer(true, false);
+                q.questList = new List<Quest> { Host.Quest("Lost", "Miller", Task.TaskType.FIND, Task.TaskType.RETURN) };
+            });
+            EngineLoop.RunFrame();
+            quests.SetTaskCompleted(Host.Id("Lost"), Task.TaskType.FIND);
+            Host.ActivateCheckpoint("CP1");
+            quests.SetTaskCompleted(Host.Id("Lost"), Task.TaskType.RETURN);
+            Assert.True(quests.IsQuestCompleted(Host.Id("Lost")));
+
+            Host.RespawnAtCheckpoint();
+            Assert.True(quests.IsTasksOfQuestCompleted(Host.Id("Lost"), Task.TaskType.FIND));
+            Assert.False(quests.IsTasksOfQuestCompleted(Host.Id("Lost"), Task.TaskType.RETURN));
+            quests.SetTaskCompleted(Host.Id("Lost"), Task.TaskType.RETURN);
+            Host.RespawnAtCheckpoint();
+            Assert.False(quests.IsTasksOfQuestCompleted(Host.Id("Lost"), Task.TaskType.RETURN));
+        }
     }
 }
