@@ -218,5 +218,57 @@ namespace Storybook.Tests
             Host.RespawnAtCheckpoint();
             Assert.False(quests.IsTasksOfQuestCompleted(Host.Id("Lost"), Task.TaskType.RETURN));
         }
+            [Fact]
+        public void NpcListItemShowsAHiddenNpcAsLockedUntilItsUnlockingDialogIsFinishedThenItsQuestIcon()
+        {
+            Host.Build<SaveSystem>();
+            Host.Build<LevelSystem>();
+            Host.ObserveItems();
+            Host.Texts(SystemLanguage.English, "npc.locked", "???", "npc.miller", "Miller");
+            Host.Build<TextPlatformIconsSytem>();
+            ItemsStatusChangeListener npcs = Host.Build<ItemsStatusChangeListener>(l => Host.Set(l, "m_mainType", EChangingStatusItemType.eNPC));
+            Host.Build<ItemsStatusChangeListenerSystem>(s => Host.Set(s, "m_listeners", new List<ItemsStatusChangeListener> { npcs }));
+            Dialog meet = Host.Dialog("Meet", "Hello", "Miller");
+            Host.DialogSystem(meet);
+            Host.Build<NPCSystem>();
+            Npc miller = Host.Npc("Miller", Npc.State.READY);
+            Sprite done = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
+            CommonLockedItemsInfoUI_DB locked = ScriptableObject.CreateInstance<CommonLockedItemsInfoUI_DB>();
+            Host.Set(locked, "m_lockedNPCText", Host.Id("npc.locked"));
+            NPCCommonInfoUI_DB icons = ScriptableObject.CreateInstance<NPCCommonInfoUI_DB>();
+            Host.Set(icons, "m_questReturnImg", done);
+            Host.Build<MenuDB>(m =>
+            {
+                Host.Set(m, "m_commonLockedItemsUIDB", locked);
+                Host.Set(m, "m_npcCommonInfoUIDB", icons);
+            });
+            NPCharacterUI_DB data = ScriptableObject.CreateInstance<NPCharacterUI_DB>();
+            Host.Set(data, "m_npcId", Host.Id("Miller"));
+            Host.Set(data, "m_unlockedById", Host.Id("Meet"));
+            Host.Set(data, "m_name", Host.Id("npc.miller"));
+            UnityEngine.UI.Image questIcon = new GameObject("QuestIcon").AddComponent<UnityEngine.UI.Image>();
+            TMPro.TextMeshProUGUI text = null;
+            NPCListItem item = Host.Build<NPCListItem>(i =>
+            {
+                text = i.gameObject.AddComponent<TMPro.TextMeshProUGUI>();
+                Host.Set(i, "m_text", i.gameObject.AddComponent<TextMeshLocalizer>());
+                Host.Set(i, "m_questIcon", questIcon);
+            });
+            EngineLoop.RunFrame();
+
+            item.UpdateFromItem(data);
+            Assert.Equal("???", text.text);
+            Assert.False(questIcon.gameObject.activeSelf);
+
+            meet.SaveState.dialogState = DialogState.Finished;
+            meet.RestoreSaveState();
+            item.UpdateFromItem(data);
+            Assert.Equal("Miller", text.text);
+
+            miller.SetState(Npc.State.ACCOMPLISHED);
+            item.UpdateFromItem(data);
+            Assert.True(questIcon.gameObject.activeSelf);
+            Assert.Same(done, questIcon.sprite);
+        }
     }
 }
