@@ -148,19 +148,14 @@ namespace Storybook.Tests
             [Fact]
         public void CounterProgressIsSavedInTheSlotAndRestoredWhenTheSlotIsLoaded()
         {
-            string oldPath = Application.persistentDataPath;
-            Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "storybook-ach-" + Guid.NewGuid().ToString("N"));
             SavableUID infoUid = Host.NewUid(), optionsUid = Host.NewUid(), achievementsUid = Host.NewUid();
-            try
+            Host.WithSaveFolder(() =>
             {
                 SaveSystem saveSystem = Host.BootSaveSystem(infoUid, optionsUid, out _);
                 ItemCounterAchievement smash = BootCounter(achievementsUid);
                 smash.NotifyProgression();
                 smash.NotifyProgression();
-                bool saved = false;
-                saveSystem.SubscribeToSlotSavedEvent((slot, message) => saved |= slot == Host.Slot0);
-                saveSystem.SaveSlot(Host.Slot0, new SaveGameMessage(), SaveSystem.OperationMode.BLOCKING);
-                Assert.True(Host.RunUntilSaved(() => saved && !saveSystem.IsSystemBusy()));
+                Assert.True(Host.SaveSlot0(saveSystem));
 
                 Host.ResetWorld();
                 saveSystem = Host.BootSaveSystem(infoUid, optionsUid, out _);
@@ -170,17 +165,7 @@ namespace Storybook.Tests
                 Assert.True(smash.Locked);
                 smash.NotifyProgression();
                 Assert.False(smash.Locked);
-            }
-            finally
-            {
-                Host.RunUntilSaved(() => SaveSystem.Instance == null || !SaveSystem.Instance.IsSystemBusy());
-                Host.ResetWorld();
-                if (System.IO.Directory.Exists(Application.persistentDataPath))
-                {
-                    System.IO.Directory.Delete(Application.persistentDataPath, true);
-                }
-                Application.persistentDataPath = oldPath;
-            }
+            });
         }
 
         /// <summary>An achievement system saving in the checkpoint section, with one counter of three.</summary>

@@ -115,5 +115,37 @@ namespace Storybook.Tests
                 l.AllLocalizations = new List<LocalizationData> { new LocalizationData { language = language, items = items } };
             });
         }
+            /// <summary>
+        /// Runs the body over a save folder of its own, then waits for the save thread, clears
+        /// the world and the folder and puts the old path back.
+        /// </summary>
+        public static void WithSaveFolder(System.Action body)
+        {
+            string oldPath = Application.persistentDataPath;
+            Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "storybook-story-" + System.Guid.NewGuid().ToString("N"));
+            try
+            {
+                body();
+            }
+            finally
+            {
+                RunUntilSaved(() => SaveSystem.Instance == null || !SaveSystem.Instance.IsSystemBusy());
+                ResetWorld();
+                if (System.IO.Directory.Exists(Application.persistentDataPath))
+                {
+                    System.IO.Directory.Delete(Application.persistentDataPath, true);
+                }
+                Application.persistentDataPath = oldPath;
+            }
+        }
+
+        /// <summary>Saves the gameplay slot 0 and runs frames until it is written.</summary>
+        public static bool SaveSlot0(SaveSystem saveSystem)
+        {
+            bool saved = false;
+            saveSystem.SubscribeToSlotSavedEvent((slot, message) => saved |= slot == Slot0);
+            saveSystem.SaveSlot(Slot0, new SaveGameMessage(), SaveSystem.OperationMode.BLOCKING);
+            return RunUntilSaved(() => saved && !saveSystem.IsSystemBusy());
+        }
     }
 }

@@ -270,5 +270,42 @@ namespace Storybook.Tests
             Assert.True(questIcon.gameObject.activeSelf);
             Assert.Same(done, questIcon.sprite);
         }
+            [Fact]
+        public void NpcStateAndItsNewMarkerAreReadBackFromTheSavedSlotWhenTheNpcIsNotInTheScene()
+        {
+            SavableUID infoUid = Host.NewUid(), optionsUid = Host.NewUid(), npcsUid = Host.NewUid(), millerUid = Host.NewUid(), listenerUid = Host.NewUid();
+            Host.WithSaveFolder(() =>
+            {
+                SaveSystem saveSystem = Host.BootSaveSystem(infoUid, optionsUid, out _);
+                ItemsStatusChangeListener listener = NpcLevel(npcsUid, listenerUid);
+                Npc miller = Host.Npc("Miller", Npc.State.QUEST);
+                miller.savableObject = Host.Savable(millerUid, "MillerSavable");
+                EngineLoop.RunFrame();
+                miller.SetState(Npc.State.ACCOMPLISHED);
+                Assert.True(listener.IsChanged(Host.Id("Miller")));
+                Assert.True(Host.SaveSlot0(saveSystem));
+
+                Host.ResetWorld();
+                saveSystem = Host.BootSaveSystem(infoUid, optionsUid, out _);
+                saveSystem.LoadSlot(Host.Slot0, new SaveGameMessage(), SaveSystem.OperationMode.BLOCKING);
+                Assert.True(Host.RunUntilSaved(() => !saveSystem.IsSystemBusy()));
+                listener = NpcLevel(npcsUid, listenerUid);
+                EngineLoop.RunFrame();
+                Assert.Equal(Npc.State.ACCOMPLISHED, NPCSystem.Instance.GetNPCState(Host.Id("Miller")));
+                Assert.True(listener.IsChanged(Host.Id("Miller")));
+            });
+        }
+
+        /// <summary>The level's NPC system and NPC "new"-marker listener, each saving in the checkpoint section.</summary>
+        private static ItemsStatusChangeListener NpcLevel(SavableUID npcsUid, SavableUID listenerUid)
+        {
+            Host.ObserveItems();
+            Host.Build<NPCSystem>(n => Host.Set(n, "savableObject", Host.Savable(npcsUid, "NpcsSavable")));
+            return Host.Build<ItemsStatusChangeListener>(l =>
+            {
+                Host.Set(l, "m_mainType", EChangingStatusItemType.eNPC);
+                l.savableObject = Host.Savable(listenerUid, "ListenerSavable");
+            });
+        }
     }
 }
