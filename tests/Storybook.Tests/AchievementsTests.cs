@@ -145,5 +145,42 @@ namespace Storybook.Tests
             Assert.True(time.GetPlaySessionTime() >= 0.2f);
             Assert.True(m_steam.Achievements.Find("Marathon").State);
         }
+            [Fact]
+        public void CounterProgressIsSavedInTheSlotAndRestoredWhenTheSlotIsLoaded()
+        {
+            SavableUID infoUid = Host.NewUid(), optionsUid = Host.NewUid(), achievementsUid = Host.NewUid();
+            Host.WithSaveFolder(() =>
+            {
+                SaveSystem saveSystem = Host.BootSaveSystem(infoUid, optionsUid, out _);
+                ItemCounterAchievement smash = BootCounter(achievementsUid);
+                smash.NotifyProgression();
+                smash.NotifyProgression();
+                Assert.True(Host.SaveSlot0(saveSystem));
+
+                Host.ResetWorld();
+                saveSystem = Host.BootSaveSystem(infoUid, optionsUid, out _);
+                smash = BootCounter(achievementsUid);
+                saveSystem.LoadSlot(Host.Slot0, new SaveGameMessage(), SaveSystem.OperationMode.BLOCKING);
+                Assert.True(Host.RunUntilSaved(() => !saveSystem.IsSystemBusy()));
+                Assert.True(smash.Locked);
+                smash.NotifyProgression();
+                Assert.False(smash.Locked);
+            });
+        }
+
+        /// <summary>An achievement system saving in the checkpoint section, with one counter of three.</summary>
+        private static ItemCounterAchievement BootCounter(SavableUID uid)
+        {
+            ItemCounterAchievement smash = new ItemCounterAchievement { gameId = Host.Id("Smash"), platformId = 1, itemCount = 3 };
+            Host.Build<AchievementSystem>(a =>
+            {
+                a.savableObject = Host.Savable(uid, "AchievementsSavable");
+                a.counterAchievementList = new List<ItemCounterAchievement> { smash };
+                a.counterWithIdConditionsAchievementList = new List<ItemCounterWithIdConditionsAchievement>();
+                a.valueCompareAchievementList = new List<ValueCompareAchievement>();
+            });
+            EngineLoop.RunFrame();
+            return smash;
+        }
     }
 }
