@@ -45,7 +45,7 @@ namespace Storybook
 
 			// Only a sound started by a matched special is cached, so nothing is stopped when none
 			// played.
-			if (!m_cachedSoundEventId.IsInvalid())
+			if (m_cachedSoundEventId != null && !m_cachedSoundEventId.IsInvalid())
 			{
 				soundComponent.Stop(m_cachedSoundEventId);
 			}

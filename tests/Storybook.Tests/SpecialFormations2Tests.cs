@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 using Xunit.Abstractions;
@@ -72,6 +73,90 @@ namespace Storybook.Tests
             Assert.InRange(b.Manager.glideFormation.GetCharacterInSlot(0).RigidBody.velocity.y, -2.5f, -1.0f);
             Host.Pad.SetButton(InputConsts.Action.Jump, false);
             Assert.True(Host.RunUntil(() => b.Active == b.Manager.standardFormation, 5));
+        }
+    
+
+        // an icon as a scene's data gives it: an animator per device and for stop, no HUD sound
+        private static InteractionIcon Icon()
+        {
+            Func<Animator> make = () => new GameObject("IconAnim").AddComponent<Animator>();
+            return new InteractionIcon
+            {
+                iconInteractionKeyboard = make(), iconInteractionPS4 = make(), iconInteractionXBOX = make(),
+                iconInteractionSWITCH = make(), iconStop = make(), HUDSoundComponentId = new ObjectId()
+            };
+        }
+
+        [Fact]
+        public void InteractionBeforeASkillGameMakesThePyramidWhosePressesFillTheGaugeAndTheWinFiresItsTrigger()
+        {
+            Host.BuildInputBoot();
+            ObjectId special = new ObjectId("Mechanism special");
+            Host.SpecialBrigade b = Host.BuildSpecialBrigade(m =>
+            {
+                m.standardFormation.standardController.mechanismActivationLogic.skillGameSpecialId = special;
+                m.pyramidFormation.fallbackFormation = StandardFormation.STANDARD_FORMATION_ID;
+            });
+            Assert.True(Host.RunUntil(() => b.Manager.standardFormation.IsInTargetShape(), 50));
+
+            // the door a won game opens, and the game's gauge, icon and area by the brigade
+            GameObject gate = new GameObject("Gate");
+            Animator bars = gate.AddComponent<Animator>();
+            bars.AddState("Down");
+            bars.AddState("Up");
+            bars.AddTransition("Down", "Up", "Raise");
+            AnimationTriggerOnTriggerEvent listener = gate.AddComponent<AnimationTriggerOnTriggerEvent>();
+            listener.triggerOnEnterEvent = "Raise";
+            Storybook.Triggers.HiddenTrigger door = Host.Build<Storybook.Triggers.HiddenTrigger>(t =>
+            {
+                t.collider2d = t.gameObject.AddComponent<BoxCollider2D>();
+                t.collisionMask = -1;
+                t.listeners = new List<Storybook.Triggers.Base.TriggerListener> { listener };
+                t.mGameEventObserver = new GameEventObserver();
+            });
+            GameObject machine = new GameObject("Machine");
+            machine.SetActive(false);
+            machine.transform.position = b.Manager.standardFormation.GetFormationPosition() + new Vector3(1.0f, 0.0f, 0.0f);
+            machine.AddComponent<Rigidbody2D>().isKinematic = true;
+            BoxCollider2D box = machine.AddComponent<BoxCollider2D>();
+            box.isTrigger = true;
+            box.size = new Vector2(20.0f, 200.0f);
+            SpecialArea area = machine.AddComponent<SpecialArea>();
+            area.areaSpecialId = special;
+            SkillGameObj game = machine.AddComponent<SkillGameObj>();
+            game.gameEventObserver = new GameEventObserver();
+            game.depletionUnitPerSec = new AnimationCurve(new Keyframe(0.0f, 0.0f), new Keyframe(1.0f, 0.0f));
+            game.unitFillPerInteraction = 30.0f;
+            game.linkedTrigger = door;
+            machine.AddComponent<SkillGameObjReference>().skillGameObj = game;
+            GameObject hud = new GameObject("SkillGameHUD");
+            hud.SetActive(false);
+            BarGauge gauge = hud.AddComponent<BarGauge>();
+            gauge.enabled = false;
+            game.skillGameHUD = hud.AddComponent<SkillGameHUD>();
+            game.skillGameHUD.skillGameObject = game;
+            game.skillGameHUD.pressIcon = Icon();
+            game.specialAreaIcon = new GameObject("Icon").AddComponent<SpecialAreaIcon>();
+            game.specialAreaIcon.specialArea = area;
+            game.specialAreaIcon.specialAreaInteractionIcon = Icon();
+            machine.SetActive(true);
+            EngineLoop.RunFrame();
+            Physics2DHost.SendTrigger(ContactPhase2D.Enter, box, b.Manager.standardFormation.GetFormationTrigger());
+            EngineLoop.RunFrame();
+            Assert.True(area.SpecialAreaSelected);
+
+            // interaction: the pyramid is made and the game shows its gauge at the start level
+            Tap(InputConsts.Action.Interaction);
+            Assert.True(Host.RunUntil(() => b.Active == b.Manager.pyramidFormation, 3));
+            Assert.True(hud.activeSelf);
+            Assert.Equal(0.5f, (float)Host.Get(gauge, "m_currentFillPercentage"), 2);
+
+            // each press fills the gauge; full, the game is won and the door's trigger fires
+            Assert.True(Host.RunUntil(() => { Tap(InputConsts.Action.Interaction); return game.IsGameWon(); }, 40));
+            Assert.False(hud.activeSelf);
+            Host.RunUntil(() => false, 3);
+            Assert.True(bars.GetCurrentAnimatorStateInfo(0).IsName("Up"));
+            Assert.True(Host.RunUntil(() => b.Active == b.Manager.standardFormation, 150));
         }
     }
 }
