@@ -150,6 +150,9 @@ namespace Storybook.Tests
             Assert.True(Host.RunUntil(() => b.Active == b.Manager.pyramidFormation, 3));
             Assert.True(hud.activeSelf);
             Assert.Equal(0.5f, (float)Host.Get(gauge, "m_currentFillPercentage"), 2);
+            Tap(InputConsts.Action.Interaction);
+            EngineLoop.RunFrame();
+            Assert.InRange((float)Host.Get(gauge, "m_currentFillPercentage"), 0.7f, 0.9f);
 
             // each press fills the gauge; full, the game is won and the door's trigger fires
             Assert.True(Host.RunUntil(() => { Tap(InputConsts.Action.Interaction); return game.IsGameWon(); }, 40));
