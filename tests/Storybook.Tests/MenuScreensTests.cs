@@ -241,5 +241,46 @@ namespace Storybook.Tests
             Assert.False(shown.m_Name.gameObject.activeSelf || shown.m_previewPlayer.gameObject.activeSelf);
             Assert.Equal(new ObjectId("Locked.text"), ((TextMeshLocalizer)Host.Get(details, "m_description")).TextId);
         }
+
+        [Fact]
+        public void AnUnlockedSkillThatCannotBeBoughtShowsItsNoticeWhichClosesItself()
+        {
+            Host.Build<GameState>().SetGameState();
+            Host.Build<GamePauseManager>();
+            Host.Build<CoroutineSystem>();
+            Host.Build<LevelSystem>();
+            English();
+            ItemChangeStateObserver observer = Host.Build<ItemChangeStateObserver>();
+            Sprite icon = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
+            SkillActionUI_DB granted = ScriptableObject.CreateInstance<SkillActionUI_DB>();
+            Host.Set(granted, "m_id", new ObjectId("Dash"));
+            Host.Set(granted, "m_smallIcon", icon);
+            Host.Set(granted, "m_nameTextId", new ObjectId("Dash.name"));
+            SkillActionUI_DB bought = ScriptableObject.CreateInstance<SkillActionUI_DB>();
+            Host.Set(bought, "m_id", new ObjectId("Fire"));
+            Host.Set(bought, "m_buyable", true);
+            Host.Build<MenuDB>(m => Host.Set(m, "m_skillsActionsUIDB", new List<SkillActionUI_DB> { granted, bought }));
+
+            GameObject go = new GameObject("SkillNotice");
+            go.SetActive(false);
+            Host.ViewAnimator(go);
+            SkillUnlockedNotificationView view = go.AddComponent<SkillUnlockedNotificationView>();
+            Host.Set(view, "m_closeDeltaTime", 0.2f);
+            Host.Set(view, "m_objectText", Text("SkillName"));
+            UnityEngine.UI.Image image = new GameObject("Icon").AddComponent<UnityEngine.UI.Image>();
+            Host.Set(view, "m_image", image);
+            Host.Build<SkillNoticeNotifierUI>(n => Host.Set(n, "m_skillUnlockedView", view));
+            EngineLoop.RunFrame();
+
+            observer.NotifyItemStateChanged(EChangingStatusItemType.eSkill, new ObjectId("Fire"));
+            observer.NotifyItemStateChanged(EChangingStatusItemType.eNPC, new ObjectId("Dash"));
+            Assert.False(go.activeSelf);
+            observer.NotifyItemStateChanged(EChangingStatusItemType.eSkill, new ObjectId("Dash"));
+            Assert.True(go.activeSelf);
+            Assert.Same(icon, image.sprite);
+            Assert.Equal(new ObjectId("Dash.name"), ((TextMeshLocalizer)Host.Get(view, "m_objectText")).TextId);
+            Assert.True(Host.RunUntil(() => view.IsExiting, 30));
+            Assert.True(Host.RunUntil(() => !go.activeSelf, 10));
+        }
     }
 }
