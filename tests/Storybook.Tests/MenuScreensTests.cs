@@ -154,6 +154,12 @@ namespace Storybook.Tests
             InGameDetailsPageViewController.TutorialDetails tutorial = (InGameDetailsPageViewController.TutorialDetails)Host.Get(view, "m_tutorialDetails");
             tutorial.m_Name = Text("TutorialName");
             tutorial.m_previewPlayer = new GameObject("Video").AddComponent<BrinoTec.Video.VideoPlayerAdapter>();
+            InGameDetailsPageViewController.NPCDetails npc = (InGameDetailsPageViewController.NPCDetails)Host.Get(view, "m_npcDetails");
+            npc.m_Name = Text("NpcName");
+            npc.m_Quote = Text("NpcQuote");
+            npc.m_lockedNPCText = Text("NpcLocked");
+            npc.m_Image = new GameObject("NpcImage").AddComponent<UnityEngine.UI.Image>();
+            npc.m_LockedNPCObject = new GameObject("NpcLockedObject");
             Host.Set(view, "m_lowerInfos", new GameObject("LowerInfos"));
             Host.Set(view, "m_tutorialLockedPanel", new GameObject("Locked"));
             Host.Set(view, "m_description", Text("Description"));
@@ -173,6 +179,44 @@ namespace Storybook.Tests
             });
         }
 
+        /// <summary>
+        /// A list page of the in-game menu as the scene holds it: the page, its list with two rows
+        /// whose select events the scene wires to the page, and the right selector; then opened.
+        /// </summary>
+        private static List<ItemUI> ListPage<TPage, TList, TRow, TEvent>(InGameMenuRightSelector selector, Action<TPage, TEvent> wire, Action<TRow> setup = null)
+            where TPage : ViewController where TList : InfiniteItemListUI where TRow : ItemUI where TEvent : new()
+        {
+            GameObject root = new GameObject(typeof(TPage).Name);
+            root.SetActive(false);
+            Host.ViewAnimator(root);
+            TPage page = root.AddComponent<TPage>();
+            GameObject listObject = new GameObject("List");
+            listObject.transform.SetParent(root.transform, false);
+            TList list = listObject.AddComponent<TList>();
+            List<ItemUI> rows = new List<ItemUI>();
+            for (int i = 0; i < 2; i++)
+            {
+                GameObject row = new GameObject("Row" + i);
+                row.SetActive(false);
+                row.transform.SetParent(list.transform, false);
+                TRow item = row.AddComponent<TRow>();
+                Host.Set(item, "m_text", Text("RowText" + i));
+                TEvent selected = new TEvent();
+                wire(page, selected);
+                Host.Set(item, "OnSelectedEvent", selected);
+                Host.Set(item, "OnDeselectEvent", new TEvent());
+                setup?.Invoke(item);
+                row.SetActive(true);
+                rows.Add(item);
+            }
+            Host.Set(list, "m_windowItemsList", rows);
+            Host.Set(list, "m_selectionMarker", new GameObject("Marker"));
+            Host.Set(page, "m_itemList", list);
+            Host.Set(page, "m_selector", selector);
+            root.SetActive(true);
+            return rows;
+        }
+
         [Fact]
         public void TheTutorialListShowsThePickedTutorialOnTheDetailsPageOrItsLockedPanel()
         {
@@ -180,6 +224,7 @@ namespace Storybook.Tests
             Host.Build<EventSystem>();
             Host.Build<ItemsStatusChangeListenerSystem>();
             English();
+            EngineLoop.RunFrame();
             Dialog seen = Host.Dialog("JumpDialog", "Hello", "Hero");
             Host.DialogSystem(seen);
             EngineLoop.RunFrame();
@@ -194,33 +239,7 @@ namespace Storybook.Tests
             });
             InGameMenuRightSelector selector = DetailsSelector(out InGameDetailsPageViewController details);
 
-            GameObject root = new GameObject("Tutorials");
-            root.SetActive(false);
-            Host.ViewAnimator(root);
-            TutorialViewController tutorials = root.AddComponent<TutorialViewController>();
-            GameObject listObject = new GameObject("List");
-            listObject.transform.SetParent(root.transform, false);
-            TutorialItemsListUI list = listObject.AddComponent<TutorialItemsListUI>();
-            List<ItemUI> rows = new List<ItemUI>();
-            for (int i = 0; i < 2; i++)
-            {
-                GameObject row = new GameObject("Row" + i);
-                row.SetActive(false);
-                row.transform.SetParent(list.transform, false);
-                TutorialListItemUI item = row.AddComponent<TutorialListItemUI>();
-                Host.Set(item, "m_text", Text("RowText" + i));
-                TutorialListItemSelectedEvent selected = new TutorialListItemSelectedEvent();
-                selected.AddListener(tutorials.TutorialItemSelected);
-                Host.Set(item, "OnSelectedEvent", selected);
-                Host.Set(item, "OnDeselectEvent", new TutorialListItemSelectedEvent());
-                row.SetActive(true);
-                rows.Add(item);
-            }
-            Host.Set(list, "m_windowItemsList", rows);
-            Host.Set(list, "m_selectionMarker", new GameObject("Marker"));
-            Host.Set(tutorials, "m_itemList", list);
-            Host.Set(tutorials, "m_selector", selector);
-            root.SetActive(true);
+            List<ItemUI> rows = ListPage<TutorialViewController, TutorialItemsListUI, TutorialListItemUI, TutorialListItemSelectedEvent>(selector, (page, e) => e.AddListener(page.TutorialItemSelected));
 
             // Opening the list fills its rows and selects the first, whose details show at once.
             Assert.True(Host.RunUntil(() => details.gameObject.activeSelf && details.SelectedItemId == new ObjectId("Jump"), 2));
@@ -281,6 +300,70 @@ namespace Storybook.Tests
             Assert.Equal(new ObjectId("Dash.name"), ((TextMeshLocalizer)Host.Get(view, "m_objectText")).TextId);
             Assert.True(Host.RunUntil(() => view.IsExiting, 30));
             Assert.True(Host.RunUntil(() => !go.activeSelf, 10));
+        }
+
+        [Fact]
+        public void TheNpcListShowsAQuestGiverWithItsIconAndQuoteAndAnUnmetOneLocked()
+        {
+            Host.BuildMenuInputBoot();
+            Host.Build<EventSystem>();
+            Host.Build<ItemsStatusChangeListenerSystem>();
+            English();
+            Host.Build<NPCSystem>();
+            Host.Npc("Miller", Npc.State.QUEST);
+            EngineLoop.RunFrame();
+            Sprite questIcon = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
+            NPCCommonInfoUI_DB common = ScriptableObject.CreateInstance<NPCCommonInfoUI_DB>();
+            Host.Set(common, "m_questGiveImg", questIcon);
+            CommonLockedItemsInfoUI_DB locked = ScriptableObject.CreateInstance<CommonLockedItemsInfoUI_DB>();
+            Host.Set(locked, "m_lockedNPCText", new ObjectId("Locked.row"));
+            Host.Set(locked, "m_lockedNPCNameText", new ObjectId("Locked.name"));
+            Host.Set(locked, "m_lockedNPCQuoteText", new ObjectId("Locked.quote"));
+            Material lockedLook = new Material((Shader)null);
+            Host.Set(locked, "m_lockedNPCImageMaterial", lockedLook);
+            List<NPCharacterUI_DB> characters = new List<NPCharacterUI_DB>();
+            foreach (string id in new[] { "Miller", "Owl" })
+            {
+                NPCharacterUI_DB character = ScriptableObject.CreateInstance<NPCharacterUI_DB>();
+                Host.Set(character, "m_npcId", new ObjectId(id));
+                Host.Set(character, "m_name", new ObjectId(id + ".name"));
+                Host.Set(character, "m_QuestGiverText", new ObjectId(id + ".ask"));
+                Host.Set(character, "m_DescriptionText", new ObjectId(id + ".text"));
+                characters.Add(character);
+            }
+            Host.Build<MenuDB>(m =>
+            {
+                Host.Set(m, "m_npcsUIDB", characters);
+                Host.Set(m, "m_npcCommonInfoUIDB", common);
+                Host.Set(m, "m_commonLockedItemsUIDB", locked);
+            });
+            InGameMenuRightSelector selector = DetailsSelector(out InGameDetailsPageViewController details);
+            List<ItemUI> rows = ListPage<NPCViewController, NPCItemsListUI, NPCListItem, NPCListItemSelectedEvent>(selector, (page, e) => e.AddListener(page.NPCItemSelected),
+                row => Host.Set(row, "m_questIcon", new GameObject("QuestIcon").AddComponent<UnityEngine.UI.Image>()));
+            UnityEngine.UI.Image millerIcon = (UnityEngine.UI.Image)Host.Get(rows[0], "m_questIcon");
+            InGameDetailsPageViewController.NPCDetails shown = (InGameDetailsPageViewController.NPCDetails)Host.Get(details, "m_npcDetails");
+
+            // The first row, a quest giver, opens on the details page with its quest quote.
+            Assert.True(Host.RunUntil(() => details.gameObject.activeSelf && details.SelectedItemId == new ObjectId("Miller"), 2));
+            Assert.Equal(new ObjectId("Miller.name"), ((TextMeshLocalizer)Host.Get(rows[0], "m_text")).TextId);
+            Assert.True(millerIcon.gameObject.activeSelf);
+            Assert.Same(questIcon, millerIcon.sprite);
+            Assert.Equal(new ObjectId("Locked.row"), ((TextMeshLocalizer)Host.Get(rows[1], "m_text")).TextId);
+            Assert.False(((UnityEngine.UI.Image)Host.Get(rows[1], "m_questIcon")).gameObject.activeSelf);
+            Assert.Equal(EInGameMenuItemType.eNPC, details.SelectedItemType);
+            Assert.True(shown.m_rootElement.activeSelf && !shown.m_LockedNPCObject.activeSelf);
+            Assert.Equal(new ObjectId("Miller.name"), shown.m_Name.TextId);
+            Assert.Equal(new ObjectId("Miller.ask"), shown.m_Quote.TextId);
+            Assert.Equal(new ObjectId("Miller.text"), ((TextMeshLocalizer)Host.Get(details, "m_description")).TextId);
+
+            // The one never met shows locked, its image in the locked look.
+            rows[1].Selected();
+            Assert.True(Host.RunUntil(() => details.SelectedItemId == new ObjectId("Owl"), 2));
+            Assert.True(shown.m_LockedNPCObject.activeSelf);
+            Assert.False(((GameObject)Host.Get(details, "m_lowerInfos")).activeSelf);
+            Assert.Equal(new ObjectId("Locked.name"), shown.m_Name.TextId);
+            Assert.Equal(new ObjectId("Locked.quote"), shown.m_Quote.TextId);
+            Assert.Same(lockedLook, shown.m_Image.material);
         }
     }
 }
