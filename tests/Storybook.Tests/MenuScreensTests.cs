@@ -21,7 +21,8 @@ namespace Storybook.Tests
         public void Dispose()
         {
             Host.RunUntilSaved(() => SaveSystem.Instance == null || !SaveSystem.Instance.IsSystemBusy());
-            Host.ResetWorld();
+            Host.ResetBrigadeWorld();
+            Host.ResetInput();
             if (Directory.Exists(Application.persistentDataPath))
             {
                 Directory.Delete(Application.persistentDataPath, true);
@@ -160,6 +161,24 @@ namespace Storybook.Tests
             npc.m_lockedNPCText = Text("NpcLocked");
             npc.m_Image = new GameObject("NpcImage").AddComponent<UnityEngine.UI.Image>();
             npc.m_LockedNPCObject = new GameObject("NpcLockedObject");
+            InGameDetailsPageViewController.SkillDetails skill = (InGameDetailsPageViewController.SkillDetails)Host.Get(view, "m_skillDetails");
+            foreach (string panel in new[] { "m_lockedPanel", "m_lockedPricePanel", "m_lockedQuestPanel" })
+            {
+                Host.Set(skill, panel, new GameObject(panel));
+            }
+            skill.m_Name = Text("SkillName");
+            skill.m_HeroName = Text("SkillHero");
+            skill.m_unlockQuestText = Text("SkillQuest");
+            skill.m_UnlockPrice = new GameObject("Price").AddComponent<TMPro.TextMeshProUGUI>();
+            skill.m_BuyToUnlockText = new GameObject("Buy").AddComponent<TMPro.TextMeshProUGUI>();
+            skill.m_noScrollsToUnlockText = new GameObject("NoScrolls").AddComponent<TMPro.TextMeshProUGUI>();
+            skill.m_previewPlayer = new GameObject("SkillVideo").AddComponent<BrinoTec.Video.VideoPlayerAdapter>();
+            skill.m_videoImage = new GameObject("VideoImage").AddComponent<UnityEngine.UI.RawImage>();
+            skill.m_IconImage = new GameObject("SkillIcon").AddComponent<UnityEngine.UI.Image>();
+            InGameDetailsPageViewController.HeroDetails hero = (InGameDetailsPageViewController.HeroDetails)Host.Get(view, "m_heroDetails");
+            hero.m_HeroName = Text("HeroName");
+            hero.m_HeroQuote = Text("HeroQuote");
+            hero.m_HeroAnimatedCh = new GameObject("HeroAnimation").AddComponent<AnimatedChUI>();
             Host.Set(view, "m_lowerInfos", new GameObject("LowerInfos"));
             Host.Set(view, "m_tutorialLockedPanel", new GameObject("Locked"));
             Host.Set(view, "m_description", Text("Description"));
@@ -364,6 +383,126 @@ namespace Storybook.Tests
             Assert.Equal(new ObjectId("Locked.name"), shown.m_Name.TextId);
             Assert.Equal(new ObjectId("Locked.quote"), shown.m_Quote.TextId);
             Assert.Same(lockedLook, shown.m_Image.material);
+        }
+
+        private static BrigadeComponentItem GridItem(string name, EInGameMenuItemType type, Action<BrigadeComponentItem> wire)
+        {
+            GameObject go = new GameObject(name);
+            go.SetActive(false);
+            go.AddComponent<UnityEngine.UI.Button>();
+            BrigadeComponentItem item = go.AddComponent<BrigadeComponentItem>();
+            Host.Set(item, "m_image", go.AddComponent<UnityEngine.UI.Image>());
+            Host.Set(item, "m_characterAnimator", new GameObject(name + "Animation").AddComponent<AnimatedChUI>());
+            Host.Set(item, "m_selectionEffectObj", new GameObject(name + "Effect"));
+            Host.Set(item, "OnDeselectEvent", new BrigadeComponentItemSelectedEvent());
+            Host.Set(item, "m_type", type);
+            wire(item);
+            go.SetActive(true);
+            return item;
+        }
+
+        [Fact]
+        public void TheBrigadePageBuysTheSelectedSkillThroughTheDetailsPage()
+        {
+            ObjectId vigour = new ObjectId("Vigour");
+            Brigade brigade = Host.BuildBrigade(3, b => SpecialManager.Instance.statModifierList.Add(new StatModifier { specialId = vigour, modifierType = StatModifier.ModifierType.MAX_HEALTH, modifierValue = 20.0f, memoryRequiredToUnlock = 15.0f }));
+            Host.SetInputData();
+            ((List<GameStateModifier>)Host.Get(GameDB.Instance.InputConfig, "GameStateModifierList")).Add(Host.StateInput(GameState.EState.ePauseMenu, InputConsts.Category.Menu, InputConsts.Category.Shared));
+            for (int menu = InputConsts.Action.MenuUp; menu <= InputConsts.Action.MenuDelete; menu++)
+            {
+                Rewired.ReInput.mapping.SetAction(menu, "A" + menu, InputConsts.Category.Menu);
+            }
+            Host.Build<MarketSystem>();
+            Host.Build<EventSystem>();
+            Host.Build<ItemsStatusChangeListenerSystem>();
+            English();
+            SkillActionUI_DB skillUI = ScriptableObject.CreateInstance<SkillActionUI_DB>();
+            Host.Set(skillUI, "m_id", vigour);
+            Host.Set(skillUI, "m_buyable", true);
+            Host.Set(skillUI, "m_nameTextId", new ObjectId("Vigour.name"));
+            BrigadeHeroUI_DB heroUI = ScriptableObject.CreateInstance<BrigadeHeroUI_DB>();
+            Host.Set(heroUI, "m_id", brigade.GetCharacterAt(0).characterId);
+            Host.Set(heroUI, "m_skillsActions", new List<SkillActionUI_DB> { skillUI });
+            BrigadeUI_DB brigadeUI = ScriptableObject.CreateInstance<BrigadeUI_DB>();
+            Host.Set(brigadeUI, "m_heroes", new List<BrigadeHeroUI_DB> { heroUI });
+            Host.Build<MenuDB>(m =>
+            {
+                Host.Set(m, "m_skillsActionsUIDB", new List<SkillActionUI_DB> { skillUI });
+                Host.Set(m, "m_brigadeUIDB", brigadeUI);
+            });
+            brigade.CollectMemory(20.0f);
+            InGameMenuRightSelector selector = DetailsSelector(out InGameDetailsPageViewController details);
+            GameState.Instance.SetPauseMenuState();
+            EngineLoop.RunFrame();
+
+            GameObject root = new GameObject("BrigadePage");
+            root.SetActive(false);
+            Host.ViewAnimator(root);
+            BrigadePageViewController page = root.AddComponent<BrigadePageViewController>();
+            Action<BrigadeComponentItem> wire = item =>
+            {
+                BrigadeComponentItemSelectedEvent selected = new BrigadeComponentItemSelectedEvent();
+                selected.AddListener(page.BrigadeInfoItemSelected);
+                Host.Set(item, "OnSelectedEvent", selected);
+            };
+            BrigadeComponentItem heroItem = GridItem("Hero", EInGameMenuItemType.eHero, wire);
+            BrigadeComponentItem skillItem = GridItem("Skill", EInGameMenuItemType.eSkill, wire);
+            GameObject column = new GameObject("Column");
+            column.transform.SetParent(root.transform, false);
+            BrigadeComponentInfo info = column.AddComponent<BrigadeComponentInfo>();
+            Host.Set(info, "m_character", heroItem);
+            Host.Set(info, "m_skillsActions", new List<BrigadeComponentItem> { skillItem });
+            GameObject grid = new GameObject("Grid");
+            grid.transform.SetParent(root.transform, false);
+            BrigadeInfo brigadeInfo = grid.AddComponent<BrigadeInfo>();
+            Host.Set(brigadeInfo, "m_brigadeId", new ObjectId("Brigade"));
+            Host.Set(brigadeInfo, "m_componentsList", new List<BrigadeComponentInfo> { info });
+            GameObject status = new GameObject("Status");
+            status.transform.SetParent(root.transform, false);
+            BrigadeStatusUI statusUI = status.AddComponent<BrigadeStatusUI>();
+            Host.Set(statusUI, "m_brigadeId", new ObjectId("Brigade"));
+            foreach (string bar in new[] { "m_healthScrollBar", "m_energyScrollBar" })
+            {
+                UnityEngine.UI.Scrollbar scrollbar = new GameObject(bar).AddComponent<UnityEngine.UI.Scrollbar>();
+                Host.Set(statusUI, bar, Host.Build<MultiScrollbarUI>(b =>
+                {
+                    Host.Set(b, "m_scrollbars", new List<UnityEngine.UI.Scrollbar> { scrollbar });
+                    Host.Set(b, "m_blinkers", new List<GameObject>());
+                }));
+            }
+            Animator memoryAnimator = new GameObject("MemoryValue").AddComponent<Animator>();
+            memoryAnimator.AddState(0, "Idle", 1.0f, "", true);
+            memoryAnimator.AddState(0, "Bounce", 1.0f, "", true);
+            memoryAnimator.AddTransition(0, null, "Bounce", "Update");
+            Host.Set(statusUI, "m_memoryValueAnimator", memoryAnimator);
+            Host.Set(page, "m_selector", selector);
+            Host.Set(page, "m_detailsViewController", details);
+            Host.Set(page, "m_brigadeInfos", brigadeInfo);
+            Host.Set(page, "m_brigadeStatus", statusUI);
+            Host.Build<InGameMenuPageSelector>(s =>
+            {
+                Host.Set(s, "m_covePage", Host.Cover("LeftCover"));
+                InGameMenuPageSelector.ItToPage entry = new InGameMenuPageSelector.ItToPage();
+                Host.Set(entry, "m_pageType", EInGameMenuPageTypes.eBrigade);
+                Host.Set(entry, "m_page", page);
+                Host.Set(s, "m_pages", new List<InGameMenuPageSelector.ItToPage> { entry });
+                Host.Set(s, "m_defaultPage", EInGameMenuPageTypes.eBrigade);
+            });
+
+            // The page opens on its hero, shown on the details page.
+            Assert.True(Host.RunUntil(() => details.gameObject.activeSelf && details.SelectedItemType == EInGameMenuItemType.eHero, 20));
+            Host.PressOnce(InputConsts.Action.MenuDown);
+            Assert.True(Host.RunUntil(() => details.SelectedItemId == vigour && selector.IsCurrentPageShowed, 20));
+            InGameDetailsPageViewController.SkillDetails shown = (InGameDetailsPageViewController.SkillDetails)Host.Get(details, "m_skillDetails");
+            Assert.True(shown.m_lockedPanel.activeSelf && shown.m_BuyToUnlockText.gameObject.activeSelf);
+            Assert.Equal("15", shown.m_UnlockPrice.text);
+
+            Host.PressOnce(InputConsts.Action.MenuConfirm);
+            Assert.True(SpecialManager.Instance.GetSpecialById(vigour).IsUnlocked());
+            Assert.Equal(5.0f, brigade.brigadeStatistics.CurrentMemory);
+            Assert.False(shown.m_lockedPanel.activeSelf);
+            EngineLoop.RunFrame();
+            Assert.True(memoryAnimator.GetCurrentAnimatorStateInfo(0).IsName("Bounce"));
         }
     }
 }
