@@ -504,5 +504,122 @@ namespace Storybook.Tests
             EngineLoop.RunFrame();
             Assert.True(memoryAnimator.GetCurrentAnimatorStateInfo(0).IsName("Bounce"));
         }
+
+        private static MapWorldUI World(Transform page, ObjectId id, string room, Vector2 roomAt)
+        {
+            GameObject go = new GameObject("World" + id.Id, typeof(RectTransform));
+            go.SetActive(false);
+            go.transform.SetParent(page, false);
+            MapWorldUI world = go.AddComponent<MapWorldUI>();
+            Host.Set(world, "m_worldId", id);
+            Host.Set(world, "m_worldTitleText", new ObjectId(room + ".world"));
+            Host.Set(world, "m_startZoom", 2.0f);
+            GameObject element = new GameObject(room, typeof(RectTransform));
+            element.transform.SetParent(go.transform, false);
+            ((RectTransform)element.transform).anchoredPosition = roomAt;
+            MapElementUI mark = element.AddComponent<MapElementUI>();
+            Host.Set(mark, "m_roomId", Host.Id(room));
+            GameObject focus = new GameObject(room + "Focus");
+            focus.SetActive(false);
+            Host.Set(mark, "m_focusMarker", focus);
+            Host.Set(world, "m_defaultTarget", mark);
+            return world;
+        }
+
+        [Fact]
+        public void TheMapScreenOpensOnTheCurrentRoomAndItsLegendAndNextMapFollowThePad()
+        {
+            Host.BuildMenuInputBoot();
+            foreach (int action in new[] { InputConsts.Action.MenuNextMap, InputConsts.Action.MenuPrevMap, InputConsts.Action.MenuMapLegend })
+            {
+                Rewired.ReInput.mapping.SetAction(action, "A" + action, InputConsts.Category.Menu);
+            }
+            Host.Build<SaveSystem>();
+            Host.Build<CoroutineSystem>();
+            Host.Build<LevelSystem>();
+            Host.ObserveItems();
+            Host.Build<NPCSystem>();
+            English();
+            Host.Build<HintSystem>(h => Host.Set(h, "gameEventObserver", new GameEventObserver()));
+            RoomCoordinator coordinator = Host.Build<RoomCoordinator>();
+            MapInfoCollector collector = Host.Build<MapInfoCollector>(m => { Host.Set(m, "m_poolSize", 4); Host.Set(m, "m_worldPoolSize", 2); });
+            Host.Build<MapElementNotifier>(n =>
+            {
+                n.NpcMapModule = new NpcMapModule();
+                n.ChestMapModule = new ChestMapModule();
+                n.gameEventObserver = new GameEventObserver();
+            });
+            RoomActivator hall = Host.Build<RoomActivator>(r =>
+            {
+                r.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
+                Host.Set(r, "m_roomId", Host.Id("Hall"));
+            }, "Hall");
+            EngineLoop.RunFrame();
+            LevelSystem.Instance.LoadComplete();
+            GameObject brigade = new GameObject("Brigade");
+            brigade.AddComponent<FormationReference>();
+            hall.gameObject.SendMessage("OnTriggerEnter2D", brigade.AddComponent<BoxCollider2D>());
+            EngineLoop.RunFrame();
+            ((List<ObjectId>)Host.Get(collector, "m_visitedWorlds")).Add(Host.Id("Cave"));
+
+            GameObject go = new GameObject("Map", typeof(RectTransform));
+            go.SetActive(false);
+            Animator animator = go.AddComponent<Animator>();
+            Host.Clip(animator, "Enter", 0.06f, "OnEnterAnimationFadeFull", 0.02f).AddEvent(new AnimationEvent { functionName = "EnterAnimationFinished", time = 0.06f });
+            animator.AddState(0, "Idle", 1.0f, "", true);
+            AnimationClip transition = Host.Clip(animator, "Switch", 0.06f, "OnTransitionAnimationBegin", 0.0f);
+            transition.AddEvent(new AnimationEvent { functionName = "OnTransitionAnimationUpdateInfos", time = 0.02f });
+            transition.AddEvent(new AnimationEvent { functionName = "OnTransitionAnimationEnd", time = 0.06f });
+            animator.AddTransition(0, "Enter", "Idle");
+            animator.AddTransition(0, null, "Switch", "Transition");
+            animator.AddTransition(0, "Switch", "Idle");
+            MapPage map = go.AddComponent<MapPage>();
+            MapWorldUI home = World(go.transform, coordinator.LevelId, "Hall", new Vector2(10.0f, 20.0f));
+            MapWorldUI cave = World(go.transform, Host.Id("Cave"), "Grotto", new Vector2(-5.0f, 0.0f));
+            RectTransform page = (RectTransform)go.transform;
+            page.sizeDelta = new Vector2(200.0f, 200.0f);
+            MapNavigatorUI navigator = Host.Build<MapNavigatorUI>(n =>
+            {
+                Host.Set(n, "m_root", (RectTransform)new GameObject("NavRoot", typeof(RectTransform)).transform);
+                Host.Set(n, "m_page", page);
+                Host.Set(n, "m_minZoom", 0.5f);
+                Host.Set(n, "m_maxZoom", 4.0f);
+            });
+            GameObject legendObject = new GameObject("Legend");
+            legendObject.SetActive(false);
+            Host.ViewAnimator(legendObject);
+            MapLegendUI legend = legendObject.AddComponent<MapLegendUI>();
+            TMPro.TextMeshProUGUI chests = new GameObject("Chests").AddComponent<TMPro.TextMeshProUGUI>();
+            Host.Set(map, "m_commonMapBackground", new GameObject("Background"));
+            Host.Set(map, "m_legenda", legend);
+            Host.Set(map, "m_maps", new List<MapWorldUI> { home, cave });
+            Host.Set(map, "m_worldHint", Text("Hint"));
+            Host.Set(map, "m_hintIcon", new GameObject("HintIcon").AddComponent<UnityEngine.UI.Image>());
+            Host.Set(map, "m_navigator", navigator);
+            Host.Set(map, "m_npcCountText", new GameObject("Npcs").AddComponent<TMPro.TextMeshProUGUI>());
+            Host.Set(map, "m_chestCountText", chests);
+            Host.Set(map, "m_worldTitleText", Text("WorldTitle"));
+            go.SetActive(true);
+
+            // Opened, the map shows the current world focused on the brigade's room.
+            Assert.True(Host.RunUntil(() => map.IsIdle, 20));
+            Assert.True(home.gameObject.activeSelf && !cave.gameObject.activeSelf);
+            Assert.True(((GameObject)Host.Get(home.GetElementFromId(Host.Id("Hall")), "m_focusMarker")).activeSelf);
+            Assert.Equal(new Vector2(-20.0f, -40.0f), page.anchoredPosition);
+            Assert.Equal(new ObjectId("Hall.world"), ((TextMeshLocalizer)Host.Get(map, "m_worldTitleText")).TextId);
+            Assert.Equal("0/0", chests.text);
+
+            Host.PressOnce(InputConsts.Action.MenuMapLegend);
+            Assert.True(legendObject.activeSelf);
+            Assert.True(Host.RunUntil(() => legend.IsIdle, 10));
+            Host.PressOnce(InputConsts.Action.MenuMapLegend);
+            Assert.True(Host.RunUntil(() => !legendObject.activeSelf, 20));
+
+            // The next visited world follows through the transition.
+            Host.PressOnce(InputConsts.Action.MenuNextMap);
+            Assert.True(Host.RunUntil(() => cave.gameObject.activeSelf && map.IsIdle, 20));
+            Assert.False(home.gameObject.activeSelf);
+            Assert.Equal(new ObjectId("Grotto.world"), ((TextMeshLocalizer)Host.Get(map, "m_worldTitleText")).TextId);
+        }
     }
 }
