@@ -35,7 +35,7 @@ namespace Storybook.Tests
             Build<SceneReferenceSystem>();
             Build<LastUpdateObserver>();
             Build<MainRespawnSystem>();
-            Build<EffectSystem>(e => Set(e, "m_effectPools", new List<ObjectPool> { OloEffect("Dash effect Id"), OloEffect("Comet effect Id") }));
+            Build<EffectSystem>(e => Set(e, "m_effectPools", new List<ObjectPool> { OloEffect("Dash effect Id"), OloEffect("Comet effect Id"), OloEffect("Spin circle effect Id"), OloEffect("Spin smoke effect Id") }));
             Build<CameraSystem.CameraSystem>(c => c.Camera = c.gameObject.AddComponent<Com.LuisPedroFonseca.ProCamera2D.ProCamera2D>());
             Build<SaveSystem>();
             Build<FormationStartPointSystem>(f => { f.firstLevelName = ""; f.savableObject = Savable(f.gameObject); });

@@ -161,5 +161,77 @@ namespace Storybook.Tests
             Assert.True(bars.GetCurrentAnimatorStateInfo(0).IsName("Up"));
             Assert.True(Host.RunUntil(() => b.Active == b.Manager.standardFormation, 150));
         }
+    
+        private static Host.SpecialBrigade BuildWheelOnGround(ObjectId protection)
+        {
+            Host.BuildInputBoot();
+            Host.SpecialBrigade b = Host.BuildSpecialBrigade(m =>
+            {
+                m.wheelFormation.wheelConfiguration.charaHeightRef = 1.0f;
+                m.wheelFormation.fallbackFormation = StandardFormation.STANDARD_FORMATION_ID;
+                m.brigade.brigadeStatistics.staminaSingleDose = 2.0f;
+                foreach (Character chara in m.brigade.allCharacterList)
+                {
+                    chara.terrainLayer = 1 << Host.GroundLayer;
+                    chara.groundCheckerRadius = 0.45f;
+                    chara.parryModule.protectionModuleList = new[] { new ProtectionModule { protectionModuleId = protection } };
+                }
+            });
+            Tap(InputConsts.Action.WheelActivation);
+            Assert.True(Host.RunUntil(() => b.Active == b.Manager.wheelFormation, 3));
+            // the stand-in's bodies don't collide: the wheel rests on the ground with no gravity
+            Rigidbody2D wheel = b.Manager.wheelFormation.wheelConfiguration.GetWheelBody();
+            foreach (Rigidbody2D body in new List<Rigidbody2D>(b.Characters.ConvertAll(c => c.RigidBody)) { wheel })
+            {
+                body.gravityScale = 0.0f;
+                body.velocity = Vector2.zero;
+            }
+            Vector2 at = wheel.position;
+            WheelConfiguration shape = b.Manager.wheelFormation.wheelConfiguration;
+            float under = Mathf.Min(shape.GetRadius(), shape.GetCharaRadius() * shape.spinningRadiusMultiplier) - 0.05f;
+            Host.BuildGround(new Vector2(at.x, at.y - under - 0.5f), new Vector2(60.0f, 1.0f));
+            Assert.True(Host.RunUntil(() => b.Manager.wheelFormation.IsFormationOnGround(), 100));
+            return b;
+        }
+
+        [Fact]
+        public void HeldSpinChargesChoosesADirectionAndSpinsProtectedForStaminaThenExits()
+        {
+            ObjectId protection = new ObjectId("Spin protection module");
+            Host.SpecialBrigade b = BuildWheelOnGround(protection);
+            WheelSpinLogic spin = b.Manager.wheelFormation.wheelController.wheelSpinLogic;
+            spin.spinChargeDuration = 0.2f;
+            spin.spinningDuration = 0.4f;
+            Brigade.SpecialManager.skillList.Find(k => k.specialId == spin.spinSpecialId).staminaDoseRequired = 1.0f;
+            float stamina = b.Brigade.brigadeStatistics.CurrentStamina;
+            spin.spinChargingUI.gameObject.SetActive(false);
+            spin.spinChooseDirectionUI.gameObject.SetActive(false);
+            List<WheelSpinLogic.SpinState> states = new List<WheelSpinLogic.SpinState>();
+            spin.SubscribeToWheelSpinStateEvent(states.Add);
+            Func<bool> shielded = () => b.Characters.TrueForAll(c => c.parryModule.protectionModuleList[0].moduleEnabled);
+
+            // held: the charge shows its gauge, then the direction chooser
+            Host.Pad.SetAxis(InputConsts.Action.SpinActivation, 1.0f);
+            Assert.True(Host.RunUntil(() => spin.IsSpinActive, 3));
+            Assert.True(spin.spinChargingUI.gameObject.activeSelf);
+            Assert.True(Host.RunUntil(() => spin.spinChooseDirectionUI.gameObject.activeSelf, 20));
+            Assert.False(spin.spinChargingUI.gameObject.activeSelf);
+            Assert.False(shielded());
+
+            // the stick to the right: the spin starts, protected, paid in stamina
+            Host.Pad.SetAxis(InputConsts.Action.Horizontal, 1.0f);
+            Assert.True(Host.RunUntil(shielded, 3));
+            Assert.False(spin.spinChooseDirectionUI.gameObject.activeSelf);
+            Assert.Equal(stamina - 2.0f, b.Brigade.brigadeStatistics.CurrentStamina, 2);
+            Host.RunUntil(() => false, 5);
+            Assert.True(b.Manager.wheelFormation.wheelConfiguration.GetWheelBody().velocity.x > 0.0f);
+
+            // the timer ends it: the spin exits and the protection is off
+            Host.Pad.SetAxis(InputConsts.Action.Horizontal, 0.0f);
+            Host.Pad.SetAxis(InputConsts.Action.SpinActivation, 0.0f);
+            Assert.True(Host.RunUntil(() => states.Contains(WheelSpinLogic.SpinState.EXITING), 40));
+            Assert.False(shielded());
+            Assert.Equal(new[] { WheelSpinLogic.SpinState.CHARGING, WheelSpinLogic.SpinState.CHOOSE_DIRECTION, WheelSpinLogic.SpinState.SPINNING, WheelSpinLogic.SpinState.EXITING }, states.GetRange(0, 4));
+        }
     }
 }
