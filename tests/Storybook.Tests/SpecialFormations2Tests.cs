@@ -233,5 +233,58 @@ namespace Storybook.Tests
             Assert.False(shielded());
             Assert.Equal(new[] { WheelSpinLogic.SpinState.CHARGING, WheelSpinLogic.SpinState.CHOOSE_DIRECTION, WheelSpinLogic.SpinState.SPINNING, WheelSpinLogic.SpinState.EXITING }, states.GetRange(0, 4));
         }
+
+        [Fact]
+        public void WallJumpPressedAgainstAWallChargesSpinsAndLeapsAwayFromIt()
+        {
+            Host.SpecialBrigade b = BuildWheelOnGround(new ObjectId("Spin protection module"));
+            WheelWallJump wallJump = b.Manager.wheelFormation.wheelController.wallJumpLogic;
+            wallJump.wallJumpChargeDuration = 0.1f;
+            wallJump.spinningDuration = 0.1f;
+            wallJump.jumpSpeed = 10.0f;
+            wallJump.jumpAngle = 60.0f;
+            List<WheelWallJump.WallJumpState> states = new List<WheelWallJump.WallJumpState>();
+            wallJump.SubscribeToWheelWallJumpStateEvent(states.Add);
+
+            // lifted off the ground against a wall on its right: the wheel is on the wall, in the air
+            Rigidbody2D wheel = b.Manager.wheelFormation.wheelConfiguration.GetWheelBody();
+            float radius = b.Manager.wheelFormation.wheelConfiguration.GetRadius();
+            Vector2 at = wheel.position + new Vector2(0.0f, 10.0f);
+            wheel.position = at;
+            foreach (Character chara in b.Characters)
+            {
+                chara.RigidBody.position += new Vector2(0.0f, 10.0f);
+            }
+            Host.BuildGround(new Vector2(at.x + radius + 0.55f, at.y), new Vector2(1.0f, 20.0f), "Wall");
+            Assert.True(Host.RunUntil(() => b.Manager.wheelFormation.IsOnWallRight() && !b.Manager.wheelFormation.IsFormationOnGround(), 5));
+
+            // the press: charge, spin, then the leap up and to the left, away from the wall
+            Tap(InputConsts.Action.WallJumpActivation);
+            Assert.True(Host.RunUntil(() => wallJump.IsWallJumpActive, 3));
+            Assert.True(Host.RunUntil(() => states.Contains(WheelWallJump.WallJumpState.EXITING), 30));
+            Assert.Equal(new[] { WheelWallJump.WallJumpState.CHARGING, WheelWallJump.WallJumpState.SPINNING, WheelWallJump.WallJumpState.EXITING },
+                states.FindAll(s => s != WheelWallJump.WallJumpState.END && s != WheelWallJump.WallJumpState.WAIT_ACTIVATION).ToArray());
+            Assert.True(wheel.velocity.x < -4.0f);
+            Assert.True(wheel.velocity.y > 8.0f);
+        }
+
+        [Fact]
+        public void AWheelFallingFasterThanItsCapIsSlowedToTheCap()
+        {
+            Host.SpecialBrigade b = BuildWheelOnGround(new ObjectId("Spin protection module"));
+            b.Manager.wheelFormation.wheelController.wheelMaxFallSpeedLogic.maxFallSpeed = 5.0f;
+            Rigidbody2D wheel = b.Manager.wheelFormation.wheelConfiguration.GetWheelBody();
+            wheel.velocity = new Vector2(0.0f, -12.0f);
+            b.Characters.ForEach(c => c.RigidBody.velocity = new Vector2(1.0f, -9.0f));
+            EngineLoop.RunFrame();
+            Assert.Equal(-5.0f, wheel.velocity.y, 1);
+            Assert.All(b.Characters, c => Assert.Equal(-5.0f, c.RigidBody.velocity.y, 1));
+            Assert.Equal(1.0f, b.Characters[0].RigidBody.velocity.x, 1);
+
+            // a fall under the cap is left alone
+            wheel.velocity = new Vector2(0.0f, -3.0f);
+            EngineLoop.RunFrame();
+            Assert.Equal(-3.0f, wheel.velocity.y, 1);
+        }
     }
 }
