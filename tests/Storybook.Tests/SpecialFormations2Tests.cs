@@ -286,5 +286,56 @@ namespace Storybook.Tests
             EngineLoop.RunFrame();
             Assert.Equal(-3.0f, wheel.velocity.y, 1);
         }
+
+        [Fact]
+        public void TimeBendingFollowsItsSkillGamesFillWhilePlayedDepletesWhenStoppedAndIsFullWhenWon()
+        {
+            Host.BuildInputBoot();
+            Host.Build<SaveSystem>();
+            GameObject machine = new GameObject("Clock");
+            machine.SetActive(false);
+            SkillGameObj game = machine.AddComponent<SkillGameObj>();
+            game.gameEventObserver = new GameEventObserver();
+            game.depletionUnitPerSec = new AnimationCurve(new Keyframe(0.0f, 0.0f), new Keyframe(1.0f, 0.0f));
+            game.unitFillPerInteraction = 3.0f;
+            game.specialAreaIcon = new GameObject("Icon").AddComponent<SpecialAreaIcon>();
+            GameObject hud = new GameObject("SkillGameHUD");
+            hud.SetActive(false);
+            hud.AddComponent<BarGauge>().enabled = false;
+            game.skillGameHUD = hud.AddComponent<SkillGameHUD>();
+            game.skillGameHUD.skillGameObject = game;
+            game.skillGameHUD.pressIcon = Icon();
+            TimeBendingObj bending = machine.AddComponent<TimeBendingObj>();
+            bending.linkedSkillGameObj = game;
+            bending.depletionPercentageSpeed = 1.0f;
+            bending.timeBendingObjAnimator = machine.AddComponent<Animator>();
+            bending.timeBendingPercentageParam = new ObjectId("Time bending");
+            machine.SetActive(true);
+            EngineLoop.RunFrame();
+            Func<float> bent = () => bending.timeBendingObjAnimator.GetFloat(bending.timeBendingPercentageParam);
+
+            // played: the bending eases toward the fill above the start level
+            game.StartGame(null);
+            EngineLoop.RunFrame();
+            for (int i = 0; i < 10; i++)
+            {
+                game.SkillGameInteraction();
+                EngineLoop.RunFrame();
+            }
+            float played = bent();
+            Assert.InRange(played, 0.05f, 1.0f);
+            Assert.True(played < (game.GetFillPercentage() - 0.5f) / 0.5f);
+
+            // stopped: it depletes at its speed
+            game.EndSkillGame();
+            Host.RunUntil(() => false, 5);
+            Assert.Equal(played - 5 * 0.02f, bent(), 2);
+
+            // won: it is pinned at full
+            game.StartGame(null);
+            Assert.True(Host.RunUntil(() => { game.SkillGameInteraction(); return game.IsGameWon(); }, 100));
+            EngineLoop.RunFrame();
+            Assert.Equal(1.0f, bent());
+        }
     }
 }
