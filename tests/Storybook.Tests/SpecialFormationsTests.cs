@@ -6,7 +6,7 @@ using Xunit.Abstractions;
 
 namespace Storybook.Tests
 {
-    public class SpecialFormationsTests : IDisposable
+    public partial class SpecialFormationsTests : IDisposable
     {
         private readonly ITestOutputHelper m_out;
 

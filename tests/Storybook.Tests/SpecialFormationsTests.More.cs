@@ -6,34 +6,9 @@ using Xunit.Abstractions;
 
 namespace Storybook.Tests
 {
-    public class SpecialFormations2Tests : IDisposable
+    /// <summary>The glide, pyramid and skill game, and the wheel's spin, wall jump and fall cap.</summary>
+    public partial class SpecialFormationsTests
     {
-        private readonly ITestOutputHelper m_out;
-
-        public SpecialFormations2Tests(ITestOutputHelper output)
-        {
-            m_out = output;
-            Host.ResetWorld();
-            Host.ResetInput();
-        }
-
-        public void Dispose()
-        {
-            foreach (Debug.Entry entry in Debug.Logs)
-            {
-                m_out.WriteLine(entry.type + ": " + entry.message);
-            }
-            Host.ResetInput();
-            Host.ResetWorld();
-        }
-
-        private static void Tap(int action)
-        {
-            Host.Pad.SetButton(action, true);
-            EngineLoop.RunFrame();
-            Host.Pad.SetButton(action, false);
-        }
-
         [Fact]
         public void JumpThenDoubleJumpThenAFreshJumpPressInTheAirGlides()
         {
