@@ -138,16 +138,22 @@ namespace Storybook.Tests
             Collider2D hero = Hero();
             EngineLoop.RunFrame();
 
-            MainRespawnSystem.Instance.CheckpointSystem.TryActivate(checkpoint);
-            Physics2DHost.SendTrigger(ContactPhase2D.Enter, trigger.collider2d, hero);
-            EngineLoop.RunFrame();
-            Physics2DHost.SendTrigger(ContactPhase2D.Exit, trigger.collider2d, hero);
-            MainRespawnSystem.Instance.CheckpointSystem.SignalRespawn(RespawnType.QUICK);
+            PassAfterCheckpointThenRespawn(checkpoint, trigger, hero);
 
             // Saved before it fired: the spent one-time trigger fires again.
             Physics2DHost.SendTrigger(ContactPhase2D.Enter, trigger.collider2d, hero);
             EngineLoop.RunFrame();
             Assert.Equal("Again", fsm.ActiveStateName);
+        }
+
+        /// <summary>A checkpoint is reached, then the hero passes the trigger and a quick respawn follows.</summary>
+        private static void PassAfterCheckpointThenRespawn(ObjectId checkpoint, HiddenTrigger trigger, Collider2D hero)
+        {
+            MainRespawnSystem.Instance.CheckpointSystem.TryActivate(checkpoint);
+            Physics2DHost.SendTrigger(ContactPhase2D.Enter, trigger.collider2d, hero);
+            EngineLoop.RunFrame();
+            Physics2DHost.SendTrigger(ContactPhase2D.Exit, trigger.collider2d, hero);
+            MainRespawnSystem.Instance.CheckpointSystem.SignalRespawn(RespawnType.QUICK);
         }
 
         [Fact]
@@ -162,11 +168,7 @@ namespace Storybook.Tests
             off.triggerGameObject.GameObject.Value = trigger.gameObject;
             Host.Fsm("Mute", off).SendEvent("GO");
 
-            MainRespawnSystem.Instance.CheckpointSystem.TryActivate(checkpoint);
-            Physics2DHost.SendTrigger(ContactPhase2D.Enter, trigger.collider2d, hero);
-            EngineLoop.RunFrame();
-            Physics2DHost.SendTrigger(ContactPhase2D.Exit, trigger.collider2d, hero);
-            MainRespawnSystem.Instance.CheckpointSystem.SignalRespawn(RespawnType.QUICK);
+            PassAfterCheckpointThenRespawn(checkpoint, trigger, hero);
 
             // Muted: nothing was saved or restored, so the one-time trigger stays spent.
             Physics2DHost.SendTrigger(ContactPhase2D.Enter, trigger.collider2d, hero);
