@@ -254,6 +254,26 @@ namespace Storybook
             bloodParticles.Configure(Mathf.Atan2(direction.y, direction.x), maxAngleVariation);
         }
 
+        /// <summary>
+        /// Launches a gib (GibEffect) from position with its parameters: a random angle and speed
+        /// from their ranges, blood and a tint that ends it.
+        /// </summary>
+        public void SpawnGibEffect(ObjectId effectId, Vector3 position, GibsParams gibParams)
+        {
+            ObjectPool pool;
+            GameObject effectGO = GetFreeObject(effectId, false, out pool);
+            GibEffect gibEffect = GetEffectComponent<GibEffect>(effectGO);
+            if (gibEffect == null)
+            {
+                return;
+            }
+
+            Place(effectGO, pool, position, Quaternion.identity);
+            // Activated first: OnEnable finds the rigidbody that Configure launches.
+            effectGO.SetActive(true);
+            gibEffect.Configure(position, gibParams);
+        }
+
         private void CreatePools()
         {
             foreach (ObjectPool pool in m_effectPools)

@@ -153,6 +153,7 @@ namespace Storybook {
 		private int FindParameterIndex(ObjectId parameterId) {
 			int index = -1;
 			if (!m_parameterMap.TryGetValue(parameterId, out index)) {
+				index = -1;
 			}
 			return index;
 		}

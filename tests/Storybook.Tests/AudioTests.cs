@@ -30,6 +30,11 @@ namespace Storybook.Tests
                     soundComponentGameObject = Host.Target(sound.gameObject), soundComponentId = "", soundEventId = "Hit",
                     soundEventParameterId = "Size", soundEventParamaterValue = 0.5f,
                 },
+                new SoundEventSetParameter
+                {
+                    soundComponentGameObject = Host.Target(sound.gameObject), soundComponentId = "", soundEventId = "Hit",
+                    soundEventParameterId = "Missing", soundEventParamaterValue = 9.0f,
+                },
             }, "STOP");
             fsm.Fsm.GetState("STOP").AddActions(new SoundEventStop { soundComponentGameObject = Host.Target(sound.gameObject), soundComponentId = "", soundEventId = "Hit" });
 
@@ -38,6 +43,9 @@ namespace Storybook.Tests
             float size;
             Host.Instance(sound).getParameterValueByIndex(1, out size);
             Assert.Equal(0.5f, size);
+            float pitch;
+            Host.Instance(sound).getParameterValueByIndex(0, out pitch);
+            Assert.Equal(0.0f, pitch);
 
             fsm.SendEvent("STOP");
             EngineLoop.RunFrame();
