@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using HutongGames.PlayMaker;
 using HutongGames.PlayMaker.Actions;
+using Storybook.ActionScript;
 using UnityEngine;
 using Xunit;
 
@@ -198,6 +199,58 @@ namespace Storybook.Tests
             EngineLoop.RunFrame();
             Assert.True(animator.GetBool(anim.NormalDeadParam.Id));
             Assert.False(animator.GetBool(anim.freezeParam.Id));
+        }
+
+        [Fact]
+        public void SpawnEnemyGibsLaunchesThePooledGibsWithinTheirRangesWithBloodAndFinishes()
+        {
+            Effects.BloodParticleBehaviour blood = EffectPrefab<Effects.BloodParticleBehaviour>("EnemyBloodEffect");
+            blood.particleSystemOwners = new List<GameObject>();
+            Effects(blood.gameObject, Gib("Head"), Gib("Body"), Gib("Arm"));
+            Character enemy = Enemy("Goblin", new Vector3(4, 1, 0));
+            SpawnEnemyGibs gibs = new SpawnEnemyGibs { HeadGib = Params("Head", 30, 60), BodyGib = Params("Body", 100, 150), SecondaryGib = Params("Arm", 0, 10) };
+            PlayMakerFSM fsm = enemy.GetComponent<PlayMakerFSM>();
+            fsm.Fsm.AddState("Dead", gibs);
+            EngineLoop.RunFrame();
+
+            fsm.SetState("Dead");
+            Assert.True(gibs.Finished);
+            Assert.True(GameObject.Find("EnemyBloodEffect(Clone)").activeSelf);
+            Effects.GibEffect[] launched = Resources.FindObjectsOfTypeAll<Effects.GibEffect>().Where(g => g.gameObject.activeSelf).ToArray();
+            Assert.Equal(3, launched.Length);
+            foreach ((string name, GibsParams gib) in new[] { ("Head", gibs.HeadGib), ("Body", gibs.BodyGib), ("Arm", gibs.SecondaryGib) })
+            {
+                Effects.GibEffect copy = launched.Single(g => g.name.StartsWith(name));
+                Vector2 velocity = copy.GetComponent<Rigidbody2D>().velocity;
+                Assert.InRange(Mathf.Atan2(velocity.y, velocity.x) * Mathf.Rad2Deg, gib.minSpawnAngle - 0.01f, gib.maxSpawnAngle + 0.01f);
+                Assert.InRange(velocity.magnitude, gib.minSpeed - 0.01f, gib.maxSpeed + 0.01f);
+                Assert.True(Vector3.Distance(new Vector3(4, 1, 0), copy.transform.position) < 0.01f);
+            }
+
+            gibs.SecondaryGib = Params("Arm", 10, 0);
+            fsm.SetState("Idle");
+            fsm.SetState("Dead");
+            Assert.Contains(Debug.Logs, l => l.type == LogType.Error && l.message.Contains("Invalid Rotation"));
+            Effects.GibEffect refused = Resources.FindObjectsOfTypeAll<Effects.GibEffect>().Single(g => g.name.StartsWith("Arm") && g.gameObject.activeSelf && !launched.Contains(g));
+            Assert.Equal(Vector2.zero, refused.GetComponent<Rigidbody2D>().velocity);
+            Assert.True(gibs.Finished);
+        }
+
+        /// <summary>A gib prefab: a body that GibEffect launches.</summary>
+        private static GameObject Gib(string name)
+        {
+            GameObject go = new GameObject(name);
+            go.SetActive(false);
+            go.AddComponent<Rigidbody2D>();
+            go.AddComponent<Effects.GibEffect>();
+            return go;
+        }
+
+        private static GibsParams Params(string prefab, float minAngle, float maxAngle)
+        {
+            GibsParams gib = new GibsParams { minSpawnAngle = minAngle, maxSpawnAngle = maxAngle, minSpeed = 5, maxSpeed = 8 };
+            gib.SetGibPrefabName(prefab);
+            return gib;
         }
 
         [Fact]

@@ -26,6 +26,14 @@ namespace Storybook.ActionScript
 		public override void OnEnter () 
 		{			
 			base.OnEnter();
+			Vector3 position = Owner.transform.position;
+			EffectSystem.Instance.SpawnGibEffect(HeadGib.GetPrefabObjectId(), position, HeadGib);
+			EffectSystem.Instance.SpawnGibEffect(BodyGib.GetPrefabObjectId(), position, BodyGib);
+			if (SecondaryGib != null)
+			{
+				EffectSystem.Instance.SpawnGibEffect(SecondaryGib.GetPrefabObjectId(), position, SecondaryGib);
+			}
+			Finish();
 		}		
 	}
 }
