@@ -239,10 +239,8 @@ namespace Storybook.Tests
         /// <summary>A gib prefab: a body that GibEffect launches.</summary>
         private static GameObject Gib(string name)
         {
-            GameObject go = new GameObject(name);
-            go.SetActive(false);
+            GameObject go = EffectPrefab<Effects.GibEffect>(name).gameObject;
             go.AddComponent<Rigidbody2D>();
-            go.AddComponent<Effects.GibEffect>();
             return go;
         }
 
