@@ -11,8 +11,7 @@ public class AudioOptions : MonoBehaviour
     [SerializeField] public SystemLanguage m_locale = SystemLanguage.Unknown;
 
     /// <summary>
-    /// Changed only through SetSubtitles and committed by ApplyChanges; RestoreValues does not
-    /// reset it.
+    /// Changed only through SetSubtitles and committed by ApplyChanges; RestoreValues resets it.
     /// </summary>
     bool m_tempSubtiles = false;
     float m_tempSfxVolume = 1.0f;
@@ -117,6 +116,7 @@ public class AudioOptions : MonoBehaviour
         SetSfxTempVolume(m_sfxVolume);
         SetMusicTempVolume(m_musicVolume);
         SetTempLocale(m_locale);
+        SetSubtitles(m_subtitles);
     }
 
     void Start()
