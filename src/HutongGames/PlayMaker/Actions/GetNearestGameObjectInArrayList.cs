@@ -57,7 +57,7 @@ namespace HutongGames.PlayMaker.Actions
 
             // When sourceObject is used, sourcePosition is an offset. For example, (0,1) from an
             // object at (3,4) gives (3,5).
-            if (!sourceObject.IsNone)
+            if (!sourceObject.IsNone && sourceObject.Value != null)
             {
                 sourcePos += (Vector2)sourceObject.Value.transform.position;
             }
