@@ -102,6 +102,7 @@ namespace HutongGames.PlayMaker.Actions
 
 			// Every entry whose key equals the event name fires its event, so duplicate keys send
 			// several FSM events for one Spine event.
+			if (events != null)
 			foreach (AnimEvent animationEvent in events)
 			{
 				if (animationEvent.Value != null && animationEvent.Key.Value == e.Data.Name)
