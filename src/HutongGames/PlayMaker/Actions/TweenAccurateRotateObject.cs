@@ -226,7 +226,7 @@ namespace HutongGames.PlayMaker.Actions
                 if (m_stateDeltaTime >= 0)
                 {
                     // Do move
-                    var step = m_stateDeltaTime / time.Value;
+                    var step = 1f - m_stateDeltaTime / time.Value;
                     // The derivative of the ease gives the angular speed per unit of step.
                     // Dividing by time converts it to degrees per second.
                     var force = m_derivativeEasingFunction(0, angle.Value, step);
