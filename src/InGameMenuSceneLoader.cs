@@ -20,8 +20,12 @@ public class InGameMenuSceneLoader : MonoBehaviour
     void Start()
     {
         var scene = SceneManager.GetSceneByName(m_inGameMenuSceneName);
-        // If the scene is already loaded, nothing is started and IsSceneLoaded stays false.
-        if (!scene.isLoaded)
+        // If the scene is already loaded, nothing is started and IsSceneLoaded is set at once.
+        if (scene.isLoaded)
+        {
+            m_completed = true;
+        }
+        else
         {
             m_operation = SceneManager.LoadSceneAsync(m_inGameMenuSceneName, LoadSceneMode.Additive);
             // Removing the handler before adding it keeps OnCompleted from being attached twice.
