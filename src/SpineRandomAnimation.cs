@@ -55,13 +55,13 @@ public class SpineRandomAnimation : MonoBehaviour
 		} 
 		else 
 		{
-			// Draws again until the pick differs from the current animation. With nothing on the
+			// Draws again until the pick differs from the current animation, unless the list holds only one. With nothing on the
 			// track the current name is empty, so the first draw is accepted.
 			do 
 			{
 				int index = Random.Range (0, animations.Length);
 				animationName = animations [index];
-			} while (currentAnimationName == animationName);
+			} while (currentAnimationName == animationName && animations.Length > 1);
 		}
 
 		state.AddAnimation (trackIndex, animationName, false, 0f);
