@@ -78,15 +78,16 @@ namespace Storybook.Tests
             bossFsm.Fsm.Variables.AddVariable(new FsmFloat("MaxHealth") { Value = 200.0f });
             EngineLoop.RunFrame();
 
-            Host.Fsm(new BossHUDPlaymakerAction
+            PlayMakerFSM setup = Host.Fsm(new BossHUDPlaymakerAction
             {
                 gameObject = Host.Target(boss),
                 healthVarName = "Health",
                 maxHealthVarName = "MaxHealth",
                 bossId = "Kraken",
                 bossHUDId = "BossHUD",
-            });
+            }, "FINISHED");
             EngineLoop.RunFrames(2);
+            Assert.Equal("FINISHED", setup.ActiveStateName);
             Assert.Same(kraken, icon.sprite);
             Assert.Equal(0.25f, bar.size, 3);
             health.Value = 100.0f;

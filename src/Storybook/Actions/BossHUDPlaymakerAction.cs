@@ -34,6 +34,7 @@ namespace Storybook.Actions
             if(string.IsNullOrEmpty(bossHUDId))
             {
                 Debug.LogError("bossHUDId is null!");                
+                OnCompletion();
                 return;
             }
             // Reuses the preallocated ids by resetting their value each time the state is entered.
@@ -48,6 +49,7 @@ namespace Storybook.Actions
             if(bossHUD == null)
             {
                 Debug.LogError("Hud doesn't have BossGUI component!");
+                OnCompletion();
                 return;
             }
 
@@ -64,6 +66,7 @@ namespace Storybook.Actions
             : go.GetComponent<PlayMakerFSM>(),healthVarName.Value,maxHealthVarName.Value);
 
             bossHUD.SetBossIcon(mBossIconId);
+            OnCompletion();
         }
 
         private void OnCompletion()
