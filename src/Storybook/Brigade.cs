@@ -270,6 +270,8 @@ namespace Storybook
         AddCharacterById(charactersIdInBrigade[i]);
       }
   
+      // The initial members are the state to return to on a checkpoint respawn.
+      m_addedCharacterFromLastCheckpoint.Clear();
       BrigadeInputManager.formationManager = m_formationManager;
 
       brigadeStatistics.SetupFromAwake();

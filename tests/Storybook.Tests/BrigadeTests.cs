@@ -103,5 +103,17 @@ namespace Storybook.Tests
             Assert.Equal(1, deaths);
             Assert.All(brigade.CharacterList, c => Assert.True(c.IsDead));
         }
+
+        [Fact]
+        public void CheckpointRespawnBeforeAnyActivationKeepsTheStartingSquadAndDropsLaterRecruits()
+        {
+            Brigade brigade = Host.BuildBrigade();
+            Character recruit = brigade.allCharacterList[3];
+            brigade.AddCharacterById(recruit.characterId, true);
+
+            MainRespawnSystem.Instance.CheckpointSystem.SignalRespawn(RespawnType.DEATH);
+            Assert.Equal(3, brigade.GetCharacterCount());
+            Assert.Null(recruit.BelongingBrigade);
+        }
     }
 }
