@@ -248,11 +248,13 @@ namespace Storybook {
         }
 
         /// <summary>
-        /// Needs m_dbInfo and m_image; a hero item that reaches here has m_dbInfo null.
+        /// Uses m_dbInfo and m_image; a hero item that reaches here has m_dbInfo null and keeps its sprite.
         /// </summary>
         protected override void OnSetLocked()
         {
             base.OnSetLocked();
+            if (m_dbInfo == null)
+                return;
             if (m_dbInfo.SmallLockedIcon != null) {
                 m_image.sprite = m_dbInfo.SmallLockedIcon;
             }
@@ -264,7 +266,8 @@ namespace Storybook {
         protected override void OnSetUnlocked()
         {
             base.OnSetUnlocked();
-            m_image.sprite = m_dbInfo.SmallIcon;
+            if (m_dbInfo != null)
+                m_image.sprite = m_dbInfo.SmallIcon;
         }
 
         protected void StartUnlockAnimation() {
