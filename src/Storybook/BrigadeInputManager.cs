@@ -193,9 +193,12 @@ namespace Storybook
 
         private void OnDestroy()
         {
-            // Clears the static slot even when this instance is not the one stored in it, for
-            // example the duplicate destroyed in Awake.
-            s_inputManagerInstance = null;
+            // Clears the static slot only when this instance is the one stored in it, so the
+            // duplicate destroyed in Awake leaves it alone.
+            if (s_inputManagerInstance == this)
+            {
+                s_inputManagerInstance = null;
+            }
         }
 
         private void Start()
@@ -214,6 +217,7 @@ namespace Storybook
             if (m_isBrigadeActionsLocked)
             {
                 ResetInputManager();
+                TimeFreezingActivation = false;
             }
         }
         
