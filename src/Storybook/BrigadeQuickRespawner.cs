@@ -145,9 +145,17 @@ namespace Storybook
                         CameraSystem.CameraSystem.Instance.EnableRails(0.0f, targeter.transform);
                     else
                         CameraSystem.CameraSystem.Instance.SetTargetAndRemoveAll(targeter.transform);
-                    // With no active respawn point, ExecuteRespawn returns early, and MOVE_BRIGADE
-                    // would then dereference a null point.
+                    // With no active respawn point, ExecuteRespawn returns early, and the sequence
+                    // is abandoned with the brigade shown and damageable again.
                     ExecuteRespawn();
+                    if (m_ActiveRespawnPoint == null)
+                    {
+                        Brigade.SetVisibility(true);
+                        Brigade.DamageEnabled = true;
+                        m_RespawnSystem.SignalEndRespawn(RespawnType.QUICK);
+                        m_QuickRespawnState = QuickRespawnState.IDLE;
+                        break;
+                    }
                     m_QuickRespawnState = QuickRespawnState.WAIT_RESPAWN_EFFECT;
                     break;
 

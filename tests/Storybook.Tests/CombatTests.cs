@@ -119,6 +119,21 @@ namespace Storybook.Tests
             Assert.Equal(-15.0f, brigade.GetFormationManager().GetActiveFormation().GetFormationPosition().x, 1);
             Assert.True(brigade.IsBrigadeVisible());
         }
+
+        [Fact]
+        public void ImmediateRespawnAttackWithNoQuickRespawnPointShowsTheBrigadeAgainWhereItIs()
+        {
+            Brigade brigade = Host.BuildBrigade();
+            Host.Build<BrigadeQuickRespawner>(r => { r.Brigade = brigade; r.WaitTime = 0.1f; r.BrigadeFreezeTime = 0.1f; });
+            EngineLoop.RunFrame();
+            List<RespawnType> ends = new List<RespawnType>();
+            MainRespawnSystem.Instance.SubscribeToEndRespawn(ends.Add);
+
+            brigade.GetCharacterAt(0).ReceiveAttack(Attack(10.0f, immediateRespawn: true));
+            Assert.True(Host.RunUntil(() => ends.Count > 0 && brigade.DamageEnabled, 400));
+            Assert.Equal(RespawnType.QUICK, ends[0]);
+            Assert.True(brigade.IsBrigadeVisible());
+        }
     
         [Fact]
         public void StandardAttackHitsTheEnemiesOfTheAttackersGroupAndEnemyAttacksHitTheBrigade()
