@@ -49,7 +49,7 @@ namespace Storybook.BulletSystem.ActionScripts
                 mParameters.originTransform = Owner.transform;
                 // This writes the owner's own rotation, since originTransform is the owner's
                 // transform and not a copy.
-                mParameters.originTransform.rotation = new Quaternion();
+                mParameters.originTransform.rotation = Quaternion.identity;
                 mParameters.targetTransform = target.transform;
 
                 mBulletSystem.Fire(mToSpawn, mParameters);
