@@ -61,9 +61,9 @@ namespace Storybook.BulletSystem
             { 
                 mBoundingBox = mBoundingBoxUpdater.GetBoundingBox(mBoundingBoxId);
                 // Fits the collider to the box, e.g. min (-0.5, -0.1) and max (0.5, 0.1) gives
-                // size (1, 0.2) and offset (-0.5, -0.1).
+                // size (1, 0.2) and offset (0, 0).
                 mBoxCollider2D.size = mBoundingBox.max - mBoundingBox.min;
-                mBoxCollider2D.offset = mBoundingBox.min;
+                mBoxCollider2D.offset = (mBoundingBox.max + mBoundingBox.min) * 0.5f;
             }
 
             mDistanceCovered = 0f;
@@ -78,7 +78,14 @@ namespace Storybook.BulletSystem
 
             // Stores the pool parent so ResetParent can move the arrow back after it has stuck to
             // a target.
-            mOriginalParent = transform.parent;
+            if (transform.parent == mParentGameObject.transform)
+            {
+                ResetParent();
+            }
+            else
+            {
+                mOriginalParent = transform.parent;
+            }
 
             ArrowFireParams param = (ArrowFireParams)mParameters;
 
