@@ -181,6 +181,21 @@ namespace Storybook.Tests
         }
 
         [Fact]
+        public void ATargetSetDuringAnExclusiveTargetIsTheOnlyOneALaterExclusiveTargetGivesBack()
+        {
+            CameraSystem.CameraSystem cameraSystem = Host.BuildCamera();
+            Transform splash = Host.At("Splash", 2.0f).transform;
+            Transform hero = Host.At("Hero", 4.0f).transform;
+            Transform particle = Host.At("Particle", 6.0f).transform;
+            cameraSystem.SetTargetAndRemoveAll(splash);
+            cameraSystem.SetExclusiveTarget(particle);
+            cameraSystem.SetTargetAndRemoveAll(hero);
+
+            cameraSystem.UnsetExlusiveTarget(cameraSystem.SetExclusiveTarget(particle));
+            Assert.Equal(hero, Assert.Single(cameraSystem.Camera.CameraTargets).TargetTransform);
+        }
+
+        [Fact]
         public void FollowCameraClosesOnItsTargetEachFixedStepAndHoldsStillWithoutOne()
         {
             GameObject hero = Host.At("Hero", 10.0f, 4.0f);

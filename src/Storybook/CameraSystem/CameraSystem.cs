@@ -151,6 +151,7 @@ namespace Storybook.CameraSystem
 			// Clear Exclusive Target
 			m_ExclusiveTarget = INVALID_TARGET;
 			m_ExclusiveTargetTransform = null;
+			m_ExclusiveTargetCache.Clear();
 
 			// Clear Table
 			m_Targets.Clear();
@@ -188,9 +189,15 @@ namespace Storybook.CameraSystem
 			// Clear Exclusive Target
 			m_ExclusiveTarget = INVALID_TARGET;
 			m_ExclusiveTargetTransform = null;
+			m_ExclusiveTargetCache.Clear();
 
 			// Clear Table
 			m_Targets.Clear();
+
+			// Referense rails component
+			Rails rcam = Camera.GetComponent<Rails>();
+			rcam.DisableTargets(InfluenceTime);
+			mRailsEnabled = false;
 
 			// Clear all targets, do not clear Rails Target because it removes all targets same time and flickering occurs
 			for(int t = Camera.CameraTargets.Count -1; 0 <= t; t--)
@@ -198,11 +205,6 @@ namespace Storybook.CameraSystem
 				var cameraTarget = Camera.CameraTargets[t];
 				Camera.RemoveCameraTarget(cameraTarget.TargetTransform, InfluenceTime);
 			}
-
-			// Referense rails component
-			Rails rcam = Camera.GetComponent<Rails>();
-			rcam.DisableTargets(InfluenceTime);
-			mRailsEnabled = false;
 
 
 			// Prepeare return Value & cach for later.
