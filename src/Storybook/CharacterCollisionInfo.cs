@@ -151,12 +151,12 @@ namespace Storybook
 			RaycastHit2D hit = Physics2D.Raycast(groundLeft, Vector2.down, distance, m_layerMask );
 			bool groundCheckLeft = hit.collider != null && !hit.collider.isTrigger && hit.normal.y > 0.0f && Mathf.Abs( hit.normal.x ) < m_wallXThreshold ;
 			if( groundCheckLeft )
-				result = Mathf.Min( result, hit.distance ) ;
+				result = Mathf.Min( result, Mathf.Max( 0.0f, hit.distance - m_groundCheckerRadius ) ) ;
 
 			hit = Physics2D.Raycast(groundRight, Vector2.down, distance, m_layerMask );
 			bool groundCheckRight = hit.collider != null && !hit.collider.isTrigger && hit.normal.y > 0.0f && Mathf.Abs( hit.normal.x ) < m_wallXThreshold ;
 			if( groundCheckRight )
-				result = Mathf.Min( result, hit.distance ) ;
+				result = Mathf.Min( result, Mathf.Max( 0.0f, hit.distance - m_groundCheckerRadius ) ) ;
 
 			return result ;
 		}
