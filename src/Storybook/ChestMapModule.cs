@@ -71,9 +71,10 @@ namespace Storybook
 
         public void RestoreTransitionState()
         {
-            // Example: 5 opened with 2 since the checkpoint gives 3. The transition counter is not
-            // cleared here, so a second respawn before a new checkpoint subtracts it again.
+            // Example: 5 opened with 2 since the checkpoint gives 3. The transition counter is
+            // cleared here, so a second respawn before a new checkpoint does not subtract it again.
             m_openedChestCount -= m_openedChestCountTransition;
+            m_openedChestCountTransition = 0;
         }
 
         public void ResetTransitionState()

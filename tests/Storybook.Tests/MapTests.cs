@@ -187,6 +187,17 @@ namespace Storybook.Tests
         }
 
         [Fact]
+        public void ASecondRespawnBeforeANewCheckpointDoesNotRewindTheSameChestsAgain()
+        {
+            ChestMapModule chests = new ChestMapModule();
+            chests.AddChestOpened();
+            chests.ChestOpenedEvent();
+            chests.RestoreTransitionState();
+            chests.RestoreTransitionState();
+            Assert.Equal(1, chests.GetOpenedChestCount());
+        }
+
+        [Fact]
         public void RespawnRewindsTheChestsOpenedAndNpcsRescuedSinceTheCheckpoint()
         {
             Host.SpecialBrigade team = Host.BuildSpecialBrigade();
