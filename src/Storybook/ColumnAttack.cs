@@ -219,7 +219,7 @@ namespace Storybook {
         }
 
         /// <summary>
-        /// Same random choice as above, but the elevator module is not null-checked here.
+        /// Same random choice as above, with the elevator module null-checked.
         /// </summary>
         private void PerformRandomAttack(IFormation formation) {
             //No enemies found, so, choose a random chara to stream somewhere :)
@@ -232,13 +232,16 @@ namespace Storybook {
             Character c = formation.GetCharacterInSlot(chaId);
             // Skipped if busy.
             if (!c.attackManager.IsPerformingAttack()) {
-                // Null would throw on the next line.
+                // Null for characters without an elevator module.
                 ElevatorCannonAttack attack = c.attackManager.elevatorAttackModule;
 
-                // Uppercut technique.
-                var technique = attack.GetUppercutTechnique();
-                // Starts it.
-                attack.StartAttackTecnique(technique, false, 0f, 0f);
+                // Skipped if missing.
+                if (attack != null) {
+                    // Uppercut technique.
+                    var technique = attack.GetUppercutTechnique();
+                    // Starts it.
+                    attack.StartAttackTecnique(technique, false, 0f, 0f);
+                }
             }
         }
     }
