@@ -75,14 +75,14 @@ namespace Storybook
 			if (formationManager != null)
 			{
 				// The comet formation is only set when a formation manager exists; the special
-				// manager block below dereferences it, so both must be present together.
+				// manager block below dereferences it, so it runs only when the formation is set.
 				m_cometFormation = startFormation.GetFormationManager ().cometFormation;
 				m_cometFormation.SubscribeToCometStateEvent (m_cometFormationEventMethod);
 				m_brigade = formationManager.brigade;
 			}
 
 			SpecialManager specialManager = Brigade.SpecialManager;
-			if (specialManager != null)
+			if (specialManager != null && m_cometFormation != null)
 			{
 				ISpecial special = specialManager.GetSpecialById (cometSpecialId);
 				m_cometFormation.SetCometSpecial (special);
