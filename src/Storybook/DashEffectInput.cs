@@ -31,8 +31,8 @@ namespace Storybook
             DashFormation dashFormation = m_formationModule.Formation as DashFormation;
 
             SpecialManager specialManager = Brigade.SpecialManager;
-            // Without a special manager no character is found, and a later ACTIVATED event would
-            // then use a null character.
+            // Without a special manager no character is found, and a later ACTIVATED event then
+            // spawns no effect.
             if (specialManager != null)
             {
                 ISpecial special = specialManager.GetSpecialById(dashSpecialId);
@@ -63,6 +63,10 @@ namespace Storybook
             {
                 case DashFormation.ActivationState.ACTIVATED:
                 {
+                    if (m_arthur == null)
+                    {
+                        break;
+                    }
                     m_dashEffect = EffectSystem.Instance.SpawnOLOGfxEffect(dashEffectId, m_arthur.RigidBody.worldCenterOfMass, Quaternion.identity);
                     Vector3 scaling = m_dashEffect.transform.localScale;
                     // The effect is mirrored horizontally when the character faces left, so it
@@ -81,6 +85,10 @@ namespace Storybook
                 break;
                 case DashFormation.ActivationState.TERMINATED:
                 {
+                    if (m_dashEffect == null)
+                    {
+                        break;
+                    }
                     OLOGfxEffect ologfxEffect = m_dashEffect.GetComponent<OLOGfxEffect>();
                     ologfxEffect.StopAnimation();
                 }
