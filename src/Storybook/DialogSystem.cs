@@ -88,11 +88,14 @@ namespace Storybook
         }
 
         /// <summary>
-        /// Any instance being destroyed, the duplicate included, clears the shared reference.
+        /// Only the registered instance clears the shared reference when it is destroyed.
         /// </summary>
         private void OnDestroy()
         {
-            m_instance = null;
+            if( m_instance == this )
+            {
+                m_instance = null;
+            }
         }
 
         #endregion
