@@ -88,6 +88,7 @@ namespace Storybook
         {
             if (!Brigade.BrigadeInputManager.InteractionDisabled)
             {
+                mActivatingCollider = other;
                 ActivateInteractionArea(other);
             }
             else
