@@ -73,7 +73,10 @@ namespace Storybook
             {
                 // Falls back to the attached rigidbody for colliders on child objects; a collider
                 // without a rigidbody would make this lookup fail.
-                chara = collider.attachedRigidbody.GetComponent<Character>();
+                if (collider.attachedRigidbody != null)
+                {
+                    chara = collider.attachedRigidbody.GetComponent<Character>();
+                }
             }
             if (chara != null)
             {
@@ -142,16 +145,16 @@ namespace Storybook
             int collisionCount = System.Math.Min(numCollisions, colliders.Length);
 
             // Updates the AttackTechnique Collider size.
-            if (attackTechnique.tecniqueCollider != null )
+            if (m_boxTecniqueCollider != null )
             {
                 // Size and offset are computed in world space, then brought back to local space so
                 // the collider follows the object's scale.
                 m_hitColliderSize = maxWorldPos - minWorldPos;
 
-                m_hitColliderOffset = transform.position;
-                // Offset is position minus box center, so a box centered 1 unit right of the
-                // object gives an offset of -1 on x.
-                m_hitColliderOffset -= ((maxWorldPos + minWorldPos) * 0.5f);
+                m_hitColliderOffset = ((maxWorldPos + minWorldPos) * 0.5f);
+                // Offset is box center minus position, so a box centered 1 unit right of the
+                // object gives an offset of +1 on x.
+                m_hitColliderOffset -= (Vector2)transform.position;
 
                 m_boxTecniqueCollider.size = transform.InverseTransformVector(m_hitColliderSize);
                 m_boxTecniqueCollider.offset = transform.InverseTransformVector(m_hitColliderOffset);

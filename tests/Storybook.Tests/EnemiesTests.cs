@@ -386,5 +386,33 @@ namespace Storybook.Tests
             Assert.Equal(new[] { 20f }, damages);
             Assert.True(Host.RunUntil(() => !go.activeSelf, 20));
         }
+
+        [Fact]
+        public void ExplosionOverAWallWithoutABodyStillHitsTheCharacterInItsDamageBoxAndPutsItsHitBoxOverIt()
+        {
+            GameObject go = new GameObject("Explosion");
+            go.SetActive(false);
+            go.AddComponent<Animator>();
+            BoxCollider2D hitBox = go.AddComponent<BoxCollider2D>();
+            go.AddComponent<BoundingBoxUpdater>();
+            new GameObject("bbox_damage").transform.SetParent(go.transform, false);
+            go.transform.Find("bbox_damage").localPosition = new Vector3(3, 0, 0);
+            ExplosionEffect explosion = go.AddComponent<ExplosionEffect>();
+            explosion.waitForAnimationState = "End";
+            go.layer = 2;
+            explosion.collisionMaskLayer = 1;
+            explosion.attackTechnique = new AttackTecnique { attackData = new AttackData { DamageMin = 20, DamageMax = 20 }, tecniqueCollider = hitBox };
+            Host.At("Wall", 3).AddComponent<BoxCollider2D>();
+            Character near = Enemy("Near", new Vector3(3, 0, 0), e => e.AddComponent<BoxCollider2D>());
+            List<float> damages = new List<float>();
+            near.damageReceivedEvent.damageEvent = new EventWithParameters();
+            near.damageReceivedEvent.damageEvent.AddListener(p => damages.Add(near.ReceivedAttackInfo.Damage));
+            go.SetActive(true);
+            EngineLoop.RunFrame();
+
+            explosion.SendEvent("Damage");
+            Assert.Equal(new[] { 20f }, damages);
+            Assert.Equal(3f, hitBox.offset.x, 3);
+        }
     }
 }
