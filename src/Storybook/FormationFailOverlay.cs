@@ -107,9 +107,10 @@ namespace Storybook
 
         public void ShowFailOverlay(IFormationConfiguration formationConfiguration, Vector2 formationPoint, float terrainAngle)
         { 
-            // One pooled puppet per brigade character, so there must be at least maxPuppetCount
-            // puppets or the index goes out of range.
-            for (int i = 0; i < brigade.GetCharacterCount(); ++i)
+            // One pooled puppet per brigade character; characters beyond the pool size get no
+            // puppet.
+            int puppetCount = Mathf.Min(brigade.GetCharacterCount(), m_puppetSpriteList.Count);
+            for (int i = 0; i < puppetCount; ++i)
             {
                 SpriteRenderer puppetSpriteRenderer = m_puppetSpriteList[i];
 
