@@ -81,6 +81,9 @@ namespace Storybook
         [NonSerialized]
         private List<IFormation> m_addedFormationFromLastCheckpoint = new List<IFormation>();
 
+        [NonSerialized]
+        private HashSet<IFormation> m_unavailableFormations = new HashSet<IFormation>();
+
         private FormationManagerSaveState m_formationManagerSaveState = new FormationManagerSaveState();
 
         public FormationManager()
@@ -102,12 +105,16 @@ namespace Storybook
 
         public void PrepareFormationManagerSaveState()
         {
-            // Rebuilt from m_formationList, which also keeps formations later marked unavailable
-            // by a checkpoint respawn, so their ids are saved too.
+            // Rebuilt from m_formationList, skipping formations later marked unavailable
+            // by a checkpoint respawn, so their ids are not saved.
             m_formationManagerSaveState.availableFormationList.Clear();
 
             for (int i = 0; i < m_formationList.Count; ++i)
             {
+                if (m_unavailableFormations.Contains(m_formationList[i]))
+                {
+                    continue;
+                }
                 m_formationManagerSaveState.availableFormationList.Add(m_formationList[i].GetFormationID());
             }
         }
@@ -481,6 +488,7 @@ namespace Storybook
             {
                 if (m_formationList[i] == formation)
                 {
+                    m_unavailableFormations.Remove(formation);
                     formation.SetFormationAvailable(true);
                     return;
                 }
@@ -497,6 +505,7 @@ namespace Storybook
             formation.ConfigureSlots(brigade);
             formation.SetupAudioInput(false);
             formation.SetupEffectInput(false);
+			m_unavailableFormations.Remove(formation);
 			formation.SetFormationAvailable(true);
 			
 			// record all formations added
@@ -510,6 +519,7 @@ namespace Storybook
 		public void RemoveFormation(IFormation formation)
 		{
 			// This one is removed because we did respawn on a checkpoint
+			m_unavailableFormations.Add(formation);
 			formation.SetFormationAvailable(false);
 		}
 		
