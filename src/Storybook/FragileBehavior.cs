@@ -34,6 +34,10 @@ namespace Storybook
 				// occluded takes effect here.
 				Collider.isTrigger = m_enableTrigger;
 			}
+			else
+			{
+				Collider.isTrigger = true;
+			}
 		}
 
 		private void OnTriggerEnter2D(Collider2D collision)
