@@ -81,6 +81,7 @@ namespace Storybook
         //-----------------------------------------------------
         private void OnLoadError(ObjectId slotId, SaveGameMessage saveGameMessage)
         {
+            m_IsLoadInProgress = false;
         }
         // -----------------------------------------------------        
     }
