@@ -39,7 +39,7 @@ namespace Storybook
 		public void FixedUpdate(float jumpInput, IFormation formation)
 		{
 			// Glide only arms after a double jump and fires on a fresh press while airborne.
-			if (m_glideSpecial.IsUnlocked ())
+			if (m_glideSpecial != null && m_glideSpecial.IsUnlocked ())
 			{
 				if (!m_logicEnabled)
 				{
@@ -64,7 +64,7 @@ namespace Storybook
 						if (m_readyForGlideInput)
 						{
 							bool glideActivation = jumpInput > 0.5f;
-							if (glideActivation)
+							if (glideActivation && m_glideFormation != null)
 							{
 								m_glideFormation.ActivationRequest ();
 								m_logicEnabled = false;
