@@ -281,8 +281,8 @@ namespace Storybook
                 if (!hangConfiguration.IsHangCharaNearest())
                 {
                     // Slot 0 stays put and pairs i and Count - i are swapped; with 5 slots that
-                    // swaps 1 with 4, and 2 and 3 stay where they are.
-                    int halfCount = m_slotList.Count / 2;
+                    // swaps 1 with 4 and 2 with 3.
+                    int halfCount = (m_slotList.Count + 1) / 2;
                     for (int i = 1; i < halfCount; i++)
                     {
                         Character tmp = m_slotList[i];
