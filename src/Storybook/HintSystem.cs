@@ -88,6 +88,11 @@ namespace Storybook
 
         public ObjectId GetActiveHint()
         {
+            if (m_currentLevelId == null)
+            {
+                return null;
+            }
+
             return GetActiveHint(m_currentLevelId);
         }
 
