@@ -58,6 +58,7 @@ namespace Storybook {
 		public void LoadCallback() {
 			if (showOnLoadComplete) {
 				SetHUDStatus (true);
+				mVisible = true;
 			}
 			// Unsubscribe - important to not cause problems in a reload!
 			LevelSystem.Instance.UnsubscribeFromLoadComplete (LoadCallback);
