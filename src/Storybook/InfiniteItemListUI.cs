@@ -104,7 +104,11 @@ namespace Storybook
                 m_windowItemsList[WindowIndex].Deselected();
                 m_windowItemsList[WindowIndex].UnfreezeNewMarker();
             }
-            m_windowItemsOffsetInDataPool = 0;
+            if (m_windowItemsOffsetInDataPool != 0)
+            {
+                m_windowItemsOffsetInDataPool = 0;
+                UpdateItemsContent();
+            }
             m_scrollItemIndex = 0;
         }
         //-----------------------------------------------------
