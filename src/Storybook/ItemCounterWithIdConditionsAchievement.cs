@@ -102,10 +102,10 @@ namespace Storybook
                         {
                             ++group.m_conditionIdCounter;
 
-                            // This is >=, so a group that is already complete adds to the group
-                            // counter again on every further match. Example: with conditionIdCount
-                            // 2, the third match makes the group counter 2.
-                            if (group.m_conditionIdCounter >= group.conditionIdCount)
+                            // This is ==, so a group adds to the group counter only once, on the
+                            // match that completes it. Example: with conditionIdCount 2, the third
+                            // match leaves the group counter at 1.
+                            if (group.m_conditionIdCounter == group.conditionIdCount)
                                 ++m_conditionGroupCounter;
 
                             break;

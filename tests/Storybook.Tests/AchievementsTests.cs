@@ -71,6 +71,37 @@ namespace Storybook.Tests
         }
 
         [Fact]
+        public void AGroupMatchedAgainAfterItIsCompleteDoesNotCountAsAnotherGroup()
+        {
+            Host.Build<SaveSystem>();
+            Host.Build<GameState>();
+            m_steam.Achievements.Add("Armoury");
+            ItemCounterWithIdConditionsAchievement armoury = new ItemCounterWithIdConditionsAchievement
+            {
+                gameId = Host.Id("Armoury"), platformId = 5, conditionGroupCount = 2,
+                conditionGroupList = new List<ItemCounterWithIdConditionsAchievement.ConditionGroup>
+                {
+                    new ItemCounterWithIdConditionsAchievement.ConditionGroup { groupId = Host.Id("Blades"), conditionIdList = new List<ObjectId> { Host.Id("Sword") }, conditionIdCount = 1 },
+                    new ItemCounterWithIdConditionsAchievement.ConditionGroup { groupId = Host.Id("Axes"), conditionIdList = new List<ObjectId> { Host.Id("Axe") }, conditionIdCount = 1 },
+                },
+            };
+            Host.Build<AchievementSystem>(a =>
+            {
+                a.counterAchievementList = new List<ItemCounterAchievement>();
+                a.counterWithIdConditionsAchievementList = new List<ItemCounterWithIdConditionsAchievement> { armoury };
+                a.valueCompareAchievementList = new List<ValueCompareAchievement>();
+            });
+            EngineLoop.RunFrame();
+
+            armoury.NotifyProgression(Host.Id("Sword").Id);
+            armoury.NotifyProgression(Host.Id("Sword").Id);
+            Assert.True(armoury.Locked);
+            armoury.NotifyProgression(Host.Id("Axe").Id);
+            Assert.False(armoury.Locked);
+            Assert.True(m_steam.Achievements.Find("Armoury").State);
+        }
+
+        [Fact]
         public void AchievementHintUnlockerGivesTheHintOfTheAchievementLevelReached()
         {
             Host.Build<SaveSystem>();
