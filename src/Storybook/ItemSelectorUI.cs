@@ -245,7 +245,7 @@ namespace Storybook
                 }
             }
 
-            if (m_animateMarkerMovement)
+            if (m_animateMarkerMovement && m_selectionMarker != null)
             {
                 // An exponential approach; it never lands exactly on the target, and higher
                 // m_markerSpeed closes the gap faster.
