@@ -188,7 +188,7 @@ namespace Storybook {
 
 		bool canUseDoubleJump(){
 			// The counter is checked first so TryUse is not called when no double jumps are left.
-			return m_doubleJumpCounter > 0 && m_doubleJumpSpecial.TryUse();
+			return m_doubleJumpCounter > 0 && m_doubleJumpSpecial != null && m_doubleJumpSpecial.TryUse();
 		}
 	}
 }
