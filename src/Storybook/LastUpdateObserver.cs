@@ -49,7 +49,7 @@ namespace Storybook {
 
             // Keyed by GameObject instance id, so a second register for one object replaces its
             // listener.
-            foreach (var keyValuePair in lastUpdateListeners) {
+            foreach (var keyValuePair in new List<KeyValuePair<int, ILastUpdateListener>>(lastUpdateListeners)) {
                 keyValuePair.Value.LastFrameUpdate();
             }
         }

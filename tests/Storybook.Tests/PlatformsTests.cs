@@ -293,6 +293,44 @@ namespace Storybook.Tests
             Assert.False(scenery.activeSelf);
         }
 
+        /// <summary>A listener that, on its first last-frame update, registers one more object.</summary>
+        private class LateRegistrar : MonoBehaviour, ILastUpdateListener
+        {
+            public int calls;
+
+            private void Start()
+            {
+                LastUpdateObserver.Instance.Register(gameObject, this);
+            }
+
+            public void LastFrameUpdate()
+            {
+                if (calls++ == 0)
+                {
+                    LastUpdateObserver.Instance.Register(new GameObject("Late"), this);
+                }
+            }
+        }
+
+        [Fact]
+        public void AListenerRegisteringAfterTheCullingGroupLeftTheLastUpdateLoopDoesNotBreakIt()
+        {
+            Host.BootLevelSystems();
+            GameObject scenery = new GameObject("Scenery");
+            Host.Build<GameObjectCullingGroup>(g =>
+            {
+                g.gameObject.AddComponent<Rigidbody2D>();
+                g.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
+                Host.Set(g, "gameObjectGroupList", new List<GameObject> { scenery });
+            });
+            LateRegistrar registrar = Host.Build<LateRegistrar>();
+            EngineLoop.RunFrames(2);
+
+            Assert.False(scenery.activeSelf);
+            Assert.DoesNotContain(Debug.Logs, l => l.type == LogType.Exception);
+            Assert.Equal(3, registrar.calls);
+        }
+
         [Fact]
         public void CopyPositionMovesItsBodyOntoTheTargetEachFixedStep()
         {
