@@ -209,14 +209,14 @@ namespace Storybook
         }
 
         /// <summary>
-        /// True only between loads: mAsyncOp is cleared after activation, and the LOAD coroutine
-        /// group must also be done.
+        /// True only between loads and while the load events fire: mAsyncOp is cleared after
+        /// activation, and the LOAD coroutine group must also be done.
         /// </summary>
         public bool IsLoadComplete()
         {
             bool isAsyncNull = (mAsyncOp == null);
             bool isGroupFinished = CoroutineSystem.Instance.IsGroupFinished( CoroutineSystem.CoroutineGroup.LOAD );
-            return  isAsyncNull && isGroupFinished;
+            return  (mSystemState == LevelSystemState.IDLE || mSystemState == LevelSystemState.WAIT_CORUTINE) && isAsyncNull && isGroupFinished;
         }
 
         /// <summary>
