@@ -54,7 +54,7 @@ namespace Storybook
             float minPos = (- lineSize * 0.5f);
 
             // Compute position
-            m_distanceBetweenChara = lineSize / (m_slotCount - 1.0f);
+            m_distanceBetweenChara = charaGap;
             for (int i = 0; i < m_slotCount; ++i)
             {
                 PositionCharacterData playerDataPosition = GetPositionCharaData(i);

@@ -190,6 +190,18 @@ namespace Storybook.Tests
         }
 
         [Fact]
+        public void LineFormationOfASingleHeroGivesItARealPosition()
+        {
+            Brigade brigade = Host.BuildFormationBrigade(1);
+            FormationManager manager = brigade.GetFormationManager();
+            Assert.True(Host.RunUntil(manager.IsFormationReady));
+            Tap(Action.LineActivation);
+            Assert.True(Host.RunUntil(manager.IsFormationReady));
+            Assert.Same(manager.lineFormation, manager.GetActiveFormation());
+            Assert.False(float.IsNaN(brigade.CharacterList[0].transform.position.x));
+        }
+
+        [Fact]
         public void ColumnFormationStacksTheHeroesAndJumpsAndRuns()
         {
             Brigade brigade = Host.BuildFormationBrigade(3, m => m.columnFormation.columnController.jumpLogic.jumpSpeed = 6.0f);
