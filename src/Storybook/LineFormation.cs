@@ -79,11 +79,11 @@ namespace Storybook
         {
             BoxCollider2D trigger = m_formationConfiguration.FormationTrigger as BoxCollider2D;
             // A trigger taller than the threshold means the line is tilted; such a shape is
-            // reported as not in shape instead of being checked for breaks.
+            // reported as in shape instead of being checked for breaks.
             bool forceFormationValid = trigger.size.y > verticalShapeThreshold;
             bool isHanging = m_formationModule.IsHanging;
 
-            return !m_formationBroken && !forceFormationValid && !isHanging;
+            return (!m_formationBroken || forceFormationValid) && !isHanging;
         }
 
         protected override void RunTimeIntegrityCheck()
