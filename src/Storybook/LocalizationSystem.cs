@@ -31,8 +31,8 @@ namespace Storybook
 
         /// <summary>
         /// Reads a semicolon-separated file from StreamingAssets and appends to items without
-        /// clearing it first; call Clear beforehand to avoid duplicates. Only the ENG column is
-        /// read into the value.
+        /// clearing it first; call Clear beforehand to avoid duplicates. The LOC_TXT column is
+        /// read into the value, falling back to ENG when it is empty.
         /// </summary>
         public void Load()
         {
@@ -49,7 +49,7 @@ namespace Storybook
             for (int i = 0; i < localizationList.Count; ++i)
             {
                 string TEXT_ID = localizationList[i].TEXT_ID;
-                string TEXT = localizationList[i].ENG;
+                string TEXT = string.IsNullOrEmpty(localizationList[i].LOC_TXT) ? localizationList[i].ENG : localizationList[i].LOC_TXT;
 
                 LocalizationItem item = new LocalizationItem(TEXT_ID, TEXT);
 

@@ -48,6 +48,38 @@ namespace Storybook.Tests
         }
     
         [Fact]
+        public void LocalizationShowsTheLocalizedColumnOfTheLocaleFileAndEnglishWhereItIsEmpty()
+        {
+            string oldPath = Application.streamingAssetsPath;
+            Application.streamingAssetsPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "storybook-text-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                System.IO.Directory.CreateDirectory(Application.streamingAssetsPath);
+                System.IO.File.WriteAllText(System.IO.Path.Combine(Application.streamingAssetsPath, "French.csv"),
+                    "TEXT_ID;NOTE;ENG;LOC_TXT\nMENU_PLAY;Main menu, start button;Play;Jouer\nMENU_QUIT;Main menu, quit button;Quit;\n");
+                Host.Build<PlatformSystem>();
+                LocalizationSystem localization = Host.Build<LocalizationSystem>(l =>
+                {
+                    l.fallbackLanguage = SystemLanguage.English;
+                    l.AllLocalizations = new List<LocalizationData>
+                    {
+                        new LocalizationData { language = SystemLanguage.English, items = new List<LocalizationItem> { new LocalizationItem("MENU_PLAY", "Play") } },
+                        new LocalizationData { language = SystemLanguage.French, fileName = "French.csv", items = new List<LocalizationItem>() },
+                    };
+                });
+
+                localization.SetCurrentLocale(SystemLanguage.French);
+                Assert.Equal("Jouer", localization.GetLocalizedString(new ObjectId("MENU_PLAY")));
+                Assert.Equal("Quit", localization.GetLocalizedString(new ObjectId("MENU_QUIT")));
+            }
+            finally
+            {
+                System.IO.Directory.Delete(Application.streamingAssetsPath, true);
+                Application.streamingAssetsPath = oldPath;
+            }
+        }
+
+        [Fact]
         public void MovieViewShowsTheLocalizedSubtitleOfTheVideoTimeAndExitsAtTheEnd()
         {
             Host.Build<PlatformSystem>();
