@@ -786,6 +786,9 @@ namespace Storybook
         /// </summary>
         public void OnSaveSlotLoadEvent(ObjectId slotId, SaveGameMessage saveGameMessage)
         {
+            if (savableObject == null)
+                return;
+
             mSaveState = savableObject.RetrieveSavableData(null) as MapInfoCollectorSaveState;
 
             RestoreState();
