@@ -48,10 +48,10 @@ namespace Storybook {
 			}
 		}
 		public void Update(bool mermanSongActivation){
-			if (m_mermanSongSpecial.IsUnlocked ()) {
+			if (m_mermanSongSpecial != null && m_mermanSongSpecial.IsUnlocked ()) {
 				// TryUse only runs when activation is pressed, so cooldown or charges are spent
 				// only on a real attempt.
-				if (mermanSongActivation && m_mermanSongSpecial.TryUse ()) {
+				if (mermanSongActivation && m_mermanSongChara != null && m_mermanSongSpecial.TryUse ()) {
 					PerformMermanSongAttack ();
 				}
 			}
