@@ -57,7 +57,7 @@ namespace Storybook
 				{
 					m_text.TextId = character.NameTextId;
 
-					// Only QUEST, WAITING and ACCOMPLISHED set a sprite; any other state besides
+					// Only QUEST, WAITING, ACCOMPLISHED and RETURN set a sprite; any other state besides
 					// FINISHED and NONE shows the icon with its previous sprite.
 					if (npcState != Npc.State.FINISHED && npcState != Npc.State.NONE)
 					{
@@ -70,6 +70,7 @@ namespace Storybook
 							m_questIcon.sprite = MenuDB.Instance.NPCCommonInfoUIDB.QuestWaitingImg;
 							break;
 						case Npc.State.ACCOMPLISHED:
+						case Npc.State.RETURN:
 							m_questIcon.sprite = MenuDB.Instance.NPCCommonInfoUIDB.QuestReturnImg;
 							break;
 						}
@@ -106,7 +107,8 @@ namespace Storybook
 			// entry clears the item's change status.
 			if (!IsNewMarkerFreezed)
 			{
-				m_statuChangeListener.ResetItemStatus(m_item.Id);
+				if (GetStatusListener () != null)
+					m_statuChangeListener.ResetItemStatus(m_item.Id);
 				SetOld();
 			}
 			
