@@ -147,7 +147,7 @@ namespace Storybook
                         SavableObject.SaveMode.SAVE_ALWAYS
                         ) as NPCSystemSaveState;
 
-                // Replays saved entries into the map; NPCs already registered before Start lose
+                // Replays saved entries into the map; NPCs already registered before Start keep
                 // their scene reference here.
                 RestoreSaveState();
             }       
@@ -167,7 +167,13 @@ namespace Storybook
             foreach(var data in m_saveState.NPCDataList)
             {
                 // Later entries with the same Id overwrite earlier ones.
-                m_npcDataMap[data.npcId] = data;
+                NPCData restored = data;
+                NPCData existing;
+                if (m_npcDataMap.TryGetValue(data.npcId, out existing))
+                {
+                    restored.npcReference = existing.npcReference;
+                }
+                m_npcDataMap[data.npcId] = restored;
             }
         }
     }
