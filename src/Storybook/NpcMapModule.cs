@@ -159,10 +159,10 @@ namespace Storybook
                             }
                         }
                     }
-                    else
+                    else if (npcMapElementLocation != null)
                     {
-                        // Reached for NPCs already rescued or outside the current scene; the
-                        // dictionary must hold a location for this NPC here.
+                        // Reached for NPCs already rescued or outside the current scene whose
+                        // location is recorded in the dictionary.
                         MapLocation libraryLocation = npcMapElementLocation.GetLibraryLocation();
                         switch (newState)
                         {
