@@ -57,7 +57,7 @@ namespace Storybook
             StorybookSaveGameDataConfig config = SaveSystem.Instance.SaveGameDataConfig as StorybookSaveGameDataConfig;
 
             // Other slots are ignored; only the settings slot holds options.
-            if (slotId == config.GetSettingsSlotId())
+            if (savableObject != null && slotId == config.GetSettingsSlotId())
             {
                 // Null section id; the data comes from the settings slot matched above.
                 mSaveState = savableObject.RetrieveSavableData(null) as OptionsSaveState;
