@@ -64,13 +64,13 @@ namespace Storybook
         public ObjectId value = new ObjectId("Value Id", ObjectId.Usage.Animator);
 
         /// <summary>
-        /// Unlike the other parameter types, the value is shared by reference rather than copied by
-        /// SetId, so later changes to toCopy's value are seen here.
+        /// Like the other parameter types, the value is copied by SetId, so it is not shared with
+        /// toCopy.
         /// </summary>
         public void CopyParameter(EventObjectIdParameter toCopy)
         {
             parameterId.SetId(toCopy.parameterId);
-            value = toCopy.value;
+            value.SetId(toCopy.value);
         }
     }
 
