@@ -384,8 +384,8 @@ namespace Storybook
         public void StopFollow()
         {            
             m_State = PathFollowState.IDLE;
-            // Play(false) starts this system only, without its children.
-            particle.Play(false);
+            // Stop(false) stops this system only, without its children.
+            particle.Stop(false);
             enabled = false;
         }      
 
