@@ -208,7 +208,7 @@ namespace Storybook
                                                                               SavableObject.SaveMode.SAVE_ALWAYS) as PortalSystemSaveData;
 
             // Copies the loaded flags onto the runtime locations. A saved list shorter than the
-            // current location count throws here.
+            // current location count is padded with the current location values.
             ApplyPortalSystemSaveData();
 
             SaveSystem saveSystem = SaveSystem.Instance;
@@ -375,12 +375,26 @@ namespace Storybook
                 for (int j = 0; j < portalLocationList.Count; j++)
                 {
                     PortalLocationInfo portalLocationInfo = portalLocationList[j];
-                    portalLocationInfo.locked = locationLockedList[locationIndex];
+                    if (locationIndex < locationLockedList.Count)
+                    {
+                        portalLocationInfo.locked = locationLockedList[locationIndex];
+                    }
+                    else
+                    {
+                        locationLockedList.Add(portalLocationInfo.locked);
+                    }
                     locationIndex++;
 
                     if (locationLastUsedList != null)
                     {
-                        portalLocationInfo.lastUsed = locationLastUsedList[locationUsedIndex];
+                        if (locationUsedIndex < locationLastUsedList.Count)
+                        {
+                            portalLocationInfo.lastUsed = locationLastUsedList[locationUsedIndex];
+                        }
+                        else
+                        {
+                            locationLastUsedList.Add(portalLocationInfo.lastUsed);
+                        }
                         locationUsedIndex++;
                     }
                 }

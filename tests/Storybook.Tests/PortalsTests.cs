@@ -75,6 +75,32 @@ namespace Storybook.Tests
         }
 
         [Fact]
+        public void PortalSystemLoadsASaveMadeBeforeALocationWasAddedAndStillResetsOnGameExit()
+        {
+            SaveSystem saves = Host.BuildSaveSystem();
+            GameState gameState = Host.Build<GameState>();
+            SavableUID uid = Host.NewUid();
+            PortalSystem.PortalSystemSaveData saved = new PortalSystem.PortalSystemSaveData { savableUID = uid };
+            saved.locationLockedList.Add(false);
+            saved.locationLastUsedList.Add(true);
+            saves.WriteSavableSection(saved, new ObjectId("Checkpoint"));
+            Host.Build<PortalSystem>(s =>
+            {
+                s.savableObject = Host.Savable(uid);
+                s.portalTypeLocationList = new List<PortalTypeLocation> { new PortalTypeLocation { portalTypeId = new ObjectId("Book"),
+                    portalLocationList = new List<PortalLocationInfo> { Location("A", true), Location("B", true) } } };
+            });
+            EngineLoop.RunFrame();
+
+            // The saved flag reaches A; B, added after the save, keeps its inspector value.
+            Assert.False(PortalSystem.Instance.GetPortalLocation(new ObjectId("Book"), new ObjectId("A")).locked);
+            Assert.True(PortalSystem.Instance.GetPortalLocation(new ObjectId("Book"), new ObjectId("B")).locked);
+            gameState.SetGameExitState();
+            EngineLoop.RunFrame();
+            Assert.True(PortalSystem.Instance.GetPortalLocation(new ObjectId("Book"), new ObjectId("A")).locked);
+        }
+
+        [Fact]
         public void PortalControllerOpensTheBookOnInteractionBrowsesItsDestinationsAndClosesIt()
         {
             Host.BuildInputBoot();
