@@ -26,7 +26,8 @@ namespace Storybook {
 			if (specialManager != null) {
 				m_pullPushAreaSet = specialManager.GetSpecialAreaSet (pullPushSpecialId);
 				ISpecial ps = specialManager.GetSpecialById (pullPushSpecialId);
-				m_pullPushFormation.SetPullPushSpecial (ps);
+				if (m_pullPushFormation != null)
+					m_pullPushFormation.SetPullPushSpecial (ps);
 			}
 		}
 		public void Update(bool pullPushActivation, IFormation startFormation){
@@ -36,7 +37,7 @@ namespace Storybook {
 			// Interaction is re-enabled every frame and disabled again below only while an area is
 			// selected.
 			Brigade.BrigadeInputManager.InteractionDisabled = false;
-			if (m_pullPushAreaSet.Count > 0) {
+			if (m_pullPushAreaSet != null && m_pullPushAreaSet.Count > 0) {
 				SpecialArea seekAreaSelected = null;
 				bool frontSideRight = startFormation.GetCharacterInSlot (0).GetCharacterSide == CharacterSide.RIGHT;
 				Vector2 formationPos = (Vector2)startFormation.GetFormationPosition ();
