@@ -215,7 +215,7 @@ namespace Storybook
                             // Moving forward: the characters in slots slotId to endSlotId - 1 come
                             // from one slot later; with the character at 1 and target 3, new slots
                             // 1 and 2 take old 2 and 3.
-                            if (id < slotId || id > endSlotId)
+                            if (id < slotId || id >= endSlotId)
                             {
                                 m_slotList[id] = previousFormation.GetCharacterInSlot(id);
                             }
@@ -229,7 +229,7 @@ namespace Storybook
                         {
                             // Moving back: the characters in slots endSlotId + 1 to slotId come
                             // from one slot earlier.
-                            if (id < endSlotId || id > slotId)
+                            if (id <= endSlotId || id > slotId)
                             {
                                 m_slotList[id] = previousFormation.GetCharacterInSlot(id);
                             }
