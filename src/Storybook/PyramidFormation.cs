@@ -206,7 +206,7 @@ namespace Storybook
                     // one; with 7 slots and the character at 2, old 3 to 6 fill slots 2 to 5.
                     int endSlotId = (m_slotList.Count - 1);
                     // remap others
-                    for (int id = 0; id < m_slotList.Count; id++)
+                    for (int id = 0; id < endSlotId; id++)
                     {
                         if (id < slotId)
                         {
