@@ -96,8 +96,8 @@ namespace Storybook
                     m_FSM.FsmVariables.GetFsmBool(M_ACTIVE_VAR_NAME).Value = m_rotateBehaviorSaveState.active;
                     m_FSM.FsmVariables.GetFsmBool(M_STARTED_VAR_NAME).Value = m_rotateBehaviorSaveState.started;
                     // Only the sign of the angle is stored, for example -35 becomes -1, so the FSM
-                    // gets a direction and not a magnitude.
-                    m_FSM.FsmVariables.GetFsmFloat(M_ANGLE_VAR_NAME).Value = m_rotateBehaviorSaveState.angleSign;
+                    // gets the original magnitude with the saved direction.
+                    m_FSM.FsmVariables.GetFsmFloat(M_ANGLE_VAR_NAME).Value = Mathf.Abs(m_angle) * m_rotateBehaviorSaveState.angleSign;
                     m_FSM.FsmVariables.GetFsmInt(M_INTERNAL_STATE_VAR_NAME).Value = m_rotateBehaviorSaveState.internalState;
                     m_FSM.FsmVariables.GetFsmFloat(M_STATE_DELTA_TIME_VAR_NAME).Value = m_rotateBehaviorSaveState.stateDeltaTime;
                     m_FSM.FsmVariables.GetFsmFloat(M_SWEEPED_ANGLE_VAR_NAME).Value = m_rotateBehaviorSaveState.sweepedAngle;
