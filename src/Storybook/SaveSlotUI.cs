@@ -144,6 +144,7 @@ namespace Storybook
                 {
                     OnSaveSlotDeleteDone();
                 }
+                UnsubscribeToSaveEvents();
                 m_interactable = true;
             }
         }

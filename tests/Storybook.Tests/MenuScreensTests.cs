@@ -107,6 +107,10 @@ namespace Storybook.Tests
             Assert.False(saveSystem.IsSlotSaved(Host.Slot0));
             Assert.Equal(new ObjectId("Empty"), Title(saved));
             Assert.False(savedTime.enabled);
+
+            // The delete leaves no load listener behind: another slot's load is not taken for its own.
+            saveSystem.LoadSlot(Host.SettingsSlot, null, SaveSystem.OperationMode.BLOCKING);
+            Assert.Equal(1, loads);
         }
 
         /// <summary>Text boot: the platform icons and an English locale with no file of its own.</summary>
