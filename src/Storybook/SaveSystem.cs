@@ -692,8 +692,8 @@ namespace Storybook {
             // stale data.
             this.m_prepareSavableDataEvent.FireEvent(slotId, sectionId, message);
             // If no listener has written anything for this section, dictionary stays null and
-            // nothing is written. In that case no completion event is raised and the pending
-            // operation is not reset here.
+            // nothing is written. In that case the pending operation is reset and completion is
+            // reported without touching the disk.
             this.m_savableSectionDictionary.TryGetValue(sectionId, out dictionary);
             if (dictionary != null)
             {
@@ -751,6 +751,11 @@ namespace Storybook {
                         this.NotifySaveSectionCompleted(message, slotId, sectionId);
                     }
                 }
+            }
+            else
+            {
+                this.m_saveSystemOperation.ResetOperation();
+                this.NotifySaveSectionCompleted(message, slotId, sectionId);
             }
         }
 

@@ -95,6 +95,17 @@ namespace Storybook.Tests
         }
 
         [Fact]
+        public void SlotSaveWithNothingWrittenStillEndsAndFreesTheSystem()
+        {
+            SaveSystem saveSystem = Boot();
+            List<ObjectId> saved = new List<ObjectId>();
+            saveSystem.SubscribeToSlotSavedEvent((slot, message) => saved.Add(slot));
+
+            saveSystem.SaveSlot(Host.Slot1, new SaveGameMessage(), OperationMode.ASYNC);
+            Assert.True(Host.RunUntilSaved(() => saved.Contains(Host.Slot1) && !saveSystem.IsSystemBusy()));
+        }
+
+        [Fact]
         public void SectionSaveInCurrentSlotUpdatesTheSummaryAndDeleteRemovesTheSlot()
         {
             SaveSystem saveSystem = Boot();
