@@ -199,8 +199,11 @@ namespace Storybook
 
         private void FadeOutEnd()
         {
-            tintEffect.StopAndClear();
-            tintEffect.enabled = false;
+            if (tintEffect)
+            {
+                tintEffect.StopAndClear();
+                tintEffect.enabled = false;
+            }
             m_fadeOutStarted = false;
             StopAnimation();
         }
