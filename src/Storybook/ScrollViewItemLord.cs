@@ -141,9 +141,10 @@ namespace Storybook
 
         internal bool SelectNextElement()
         {
-            // The upper limit is Count rather than Count minus one because index 0 is the
-            // character, so the last skill is at index Count.
-            if (m_selectedElement < m_skillsActions.Count)
+            // The upper limit is the visible skill count rather than that count minus one because
+            // index 0 is the character, so the last visible skill is at index equal to that count.
+            int visibleSkills = Math.Min(m_skillsActions.Count, m_dbInfo.SkillActions.Count);
+            if (m_selectedElement < visibleSkills)
             {
                 m_selectedElement++;
                 SelectElement(m_selectedElement);
