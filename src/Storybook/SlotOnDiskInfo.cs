@@ -261,7 +261,14 @@ namespace Storybook
                         // not a gameplay slot.
                         slotInfo.dateModified = System.DateTime.Now.Ticks;;
                         slotInfo.playsessionTime = GameTimeManager.Instance.GetPlaySessionTime();
-                        slotInfo.sectorNameId.SetId( SectorNameSystem.Instance.LastSectorNameId );
+                        if ( slotInfo.sectorNameId == null )
+                        {
+                            slotInfo.sectorNameId = new ObjectId( SectorNameSystem.Instance.LastSectorNameId );
+                        }
+                        else
+                        {
+                            slotInfo.sectorNameId.SetId( SectorNameSystem.Instance.LastSectorNameId );
+                        }
                     }
                 }
                 else
@@ -330,7 +337,14 @@ namespace Storybook
                     {
                         slotInfo.dateModified = System.DateTime.Now.Ticks;;
                         slotInfo.playsessionTime = GameTimeManager.Instance.GetPlaySessionTime();
-                        slotInfo.sectorNameId.SetId( SectorNameSystem.Instance.LastSectorNameId );
+                        if ( slotInfo.sectorNameId == null )
+                        {
+                            slotInfo.sectorNameId = new ObjectId( SectorNameSystem.Instance.LastSectorNameId );
+                        }
+                        else
+                        {
+                            slotInfo.sectorNameId.SetId( SectorNameSystem.Instance.LastSectorNameId );
+                        }
                     }
                 }
                 else
