@@ -152,6 +152,9 @@ namespace Storybook {
 		/// gone.
 		/// </summary>
 		private void OnDestroy() {
+			if (!m_LoadComplete) {
+				LevelSystem.Instance.UnsubscribeFromLoadComplete(LoadCallback);
+			}
 			foreach (KeyValuePair<ObjectId, SoundEvent> entry in m_soundEventMap) {
 				entry.Value.Stop(true);
 			}
