@@ -62,9 +62,8 @@ namespace Storybook
 		{
 			// Cleared before the list is emptied because deactivated objects no longer count as
 			// live for the next enable.
-			m_liveSpawnedObjectsCounterOffset = 0;
-
 			enabled = false;
+			m_liveSpawnedObjectsCounterOffset = 0;
 
 			for (int i = 0; i < m_spawnedObjectList.Count; ++i)
 			{
