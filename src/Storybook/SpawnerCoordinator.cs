@@ -76,7 +76,7 @@ namespace Storybook
 		{
 			// Ignored unless manual mode is on and waves remain, so extra calls cannot start waves
 			// past the end.
-			m_startNextSpawnerWave = (ManualWaveSpawn && (m_finishedSpawnerWaveCounter < m_spawnerWaveList.Count));
+			m_startNextSpawnerWave = (ManualWaveSpawn && (m_useSpawnerWaveCounter < m_spawnerWaveList.Count));
 		}
 
 		/// <summary>

@@ -143,6 +143,43 @@ namespace Storybook.Tests
         }
 
         [Fact]
+        public void ManualWaveStartBeyondTheLastWaveIsIgnored()
+        {
+            Arena arena = LoadArena(2, 1, 3, c => c.ManualWaveSpawn = true);
+            int completed = 0, ends = 0;
+            arena.coordinator.WaveCompletedEvent.spawnerWaveCompletedEvent.AddListener(p => completed++);
+            arena.coordinator.EndEvent.endSpawnerEvent.AddListener(p => ends++);
+            arena.coordinator.StartNextWave();
+            Assert.True(Host.RunUntil(() => Live().Count == 1));
+            KillAll();
+            Assert.True(Host.RunUntil(() => completed == 1));
+            arena.coordinator.StartNextWave();
+            Assert.True(Host.RunUntil(() => Live().Count == 1));
+            Assert.Equal(20f, Live()[0].transform.position.x);
+
+            // both waves started: one more start spawns nothing
+            arena.coordinator.StartNextWave();
+            Assert.False(Host.RunUntil(() => Live().Count > 1, 20));
+            KillAll();
+            Assert.True(Host.RunUntil(() => ends == 1));
+        }
+
+        [Fact]
+        public void CoordinatorDeactivatedWhileASpawnerSpawnsRunsItsWavesAgainWhenReactivated()
+        {
+            Arena arena = LoadArena(2, 2, 4, c => c.SpawnerWaveList[0].SpawnerList[0].SpawnDelay = 1.0f);
+            Assert.True(Host.RunUntil(() => Live().Count == 1));
+            arena.coordinator.Deactivate();
+            Assert.Empty(Live());
+
+            arena.coordinator.Activate();
+            Assert.True(Host.RunUntil(() => Live().Count == 2));
+            KillAll();
+            Assert.True(Host.RunUntil(() => Live().Count == 2));
+            Assert.All(Live(), c => Assert.Equal(20f, c.transform.position.x));
+        }
+
+        [Fact]
         public void TriggeredCoordinatorIsSavedAtACheckpointAndRestoredOnRespawn()
         {
             Arena arena = LoadArena(1, 2, 2, c =>
