@@ -181,8 +181,13 @@ namespace Storybook
             m_charaSpecialDictionary.TryGetValue(charaId, out charaSpecialList);
 
             // The caller's list is cleared and refilled. A character with no specials gets a null
-            // list from TryGetValue, and the loop then throws.
+            // list from TryGetValue and is left with an empty list.
             specialCharaList.Clear();
+
+            if (charaSpecialList == null)
+            {
+                return;
+            }
 
             for (int i = 0; i < charaSpecialList.Count; i++)
             {
