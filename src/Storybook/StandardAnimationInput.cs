@@ -274,7 +274,9 @@ namespace Storybook
             // Exit Testudo
             m_standardModule.IsTestudoExiting = m_animator.GetBool(isTestudoExitingParam.Id);
 
-            if(m_standardModule.IsTestudoTerminated == false)
+            AttackModule activeAttackModule = m_attackModuleManager.GetActiveModule();
+            bool isAttackOverridingSide = (activeAttackModule != null && activeAttackModule.AttackOverrideSide == true);
+            if(m_standardModule.IsTestudoTerminated == false && isAttackOverridingSide == false)
             {
                 int baseCharaCount = m_standardModule.GetBaseCharaCount();
                 // Each row is split in half by truncation. With base 4, slots 0 and 1 face left
