@@ -373,6 +373,7 @@ namespace Storybook
 		public void CopyTo(ref AttackInfo other) {
 			other.AttackType = AttackType;
 			other.Damage = Damage;
+			other.Mode = Mode;
 			other.Impulse = Impulse;
 			other.ImmediateRespawn = ImmediateRespawn;
 			other.FromBerseker = FromBerseker;
