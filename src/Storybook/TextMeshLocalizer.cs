@@ -75,8 +75,9 @@ namespace Storybook
             else if (m_cachedFont != null)
                 m_text.font = m_cachedFont;
 
-            // This line has no null check on TextPlatformIconsSytem.Instance, unlike OnEnable.
-            m_text.spriteAsset = TextPlatformIconsSytem.Instance.GetCurrentSpriteAsset();
+            // The sprite asset is only updated when TextPlatformIconsSytem.Instance exists, as in OnEnable.
+            if (TextPlatformIconsSytem.Instance != null)
+                m_text.spriteAsset = TextPlatformIconsSytem.Instance.GetCurrentSpriteAsset();
         }
 
         private void OnSpriteAssetChance(TMP_SpriteAsset spriteAsset)
