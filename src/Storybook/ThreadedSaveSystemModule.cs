@@ -13,8 +13,8 @@ namespace Storybook
         }
 
         /// <summary>
-        /// Starting a new operation before the previous one has run changes the paths and message
-        /// that the queued work item reads.
+        /// Each queued work item sets the paths and message it reads, and operations run one at
+        /// a time.
         /// </summary>
         public void StartLoad( LoadCompleted loadCompletedDelegate,
                                string saveGameDir,
@@ -23,16 +23,20 @@ namespace Storybook
                                SaveGameMessage saveGameMessage
                              )
         {
-            m_loadCompletedEvent = loadCompletedDelegate;
-
-            m_saveGameDir = saveGameDir;
-            m_slotDir = slotDir;
-            m_filename = filename;
-            m_saveGameMessage = saveGameMessage;
-
             m_loadCompleted = false;
 
-            System.Threading.ThreadPool.QueueUserWorkItem( LoadProcedure );
+            System.Threading.ThreadPool.QueueUserWorkItem( state => {
+                lock ( m_operationLock ) {
+                    m_loadCompletedEvent = loadCompletedDelegate;
+
+                    m_saveGameDir = saveGameDir;
+                    m_slotDir = slotDir;
+                    m_filename = filename;
+                    m_saveGameMessage = saveGameMessage;
+
+                    LoadProcedure( state );
+                }
+            } );
         }
 
         /// <summary>
@@ -48,18 +52,22 @@ namespace Storybook
                                SaveGameMessage saveGameMessage
                              )
         {
-            m_saveCompletedEvent = saveCompletedDelegate;
-
-            m_saveGameDir = saveGameDir;
-            m_slotDir = slotDir;
-            m_filename = filename;
-            m_memStreamBuffer = memStreamBuffer;
-            m_dataLenght = dataLenght;
-            m_saveGameMessage = saveGameMessage;
-
             m_saveCompleted = false;
 
-            System.Threading.ThreadPool.QueueUserWorkItem( SaveProcedure );
+            System.Threading.ThreadPool.QueueUserWorkItem( state => {
+                lock ( m_operationLock ) {
+                    m_saveCompletedEvent = saveCompletedDelegate;
+
+                    m_saveGameDir = saveGameDir;
+                    m_slotDir = slotDir;
+                    m_filename = filename;
+                    m_memStreamBuffer = memStreamBuffer;
+                    m_dataLenght = dataLenght;
+                    m_saveGameMessage = saveGameMessage;
+
+                    SaveProcedure( state );
+                }
+            } );
         }
 
         public void StartDeleteSlot( DeleteSlotCompleted deleteSlotCompletedDelegate,
@@ -68,15 +76,19 @@ namespace Storybook
                                      SaveGameMessage saveGameMessage
                                    )
         {
-            m_deleteSlotCompletedEvent = deleteSlotCompletedDelegate;
-
-            m_saveGameDir = saveGameDir;
-            m_slotDir = slotDir;
-            m_saveGameMessage = saveGameMessage;
-
             m_deleteSlotCompleted = false;
 
-            System.Threading.ThreadPool.QueueUserWorkItem( DeleteSlotProcedure );
+            System.Threading.ThreadPool.QueueUserWorkItem( state => {
+                lock ( m_operationLock ) {
+                    m_deleteSlotCompletedEvent = deleteSlotCompletedDelegate;
+
+                    m_saveGameDir = saveGameDir;
+                    m_slotDir = slotDir;
+                    m_saveGameMessage = saveGameMessage;
+
+                    DeleteSlotProcedure( state );
+                }
+            } );
         }
 
         /// <summary>
@@ -136,6 +148,7 @@ namespace Storybook
         // Variables
         //
         private ISaveSystemModule m_saveSystemModule;
+        private readonly object m_operationLock = new object();
 
         /// <summary>
         /// Start as true, so no operation counts as in progress before the first one is started.
