@@ -496,6 +496,7 @@ namespace Storybook.Triggers
                         {
                             if ( !oneTime || !mHasInteracted )
                             {
+                                mHasInteracted      = true;
                                 mLeverState = LeverTriggerState.Deactivating;
                                 mAnimator.SetTrigger( TRIGGER_DESACTIVATE );
                             }
