@@ -308,9 +308,8 @@ namespace Storybook
             //diagonale constraints between chara on the left or right of the wheel
             for (int i = 0; i < m_slotCount / 2; ++i)
             {
-                // The opposite slot is a fixed five steps ahead, not half the slot count, so it
-                // lands exactly across only for ten slots.
-                int offset = 5;
+                // The opposite slot is half the slot count ahead, so it lands across the ring.
+                int offset = m_slotCount / 2;
                 int rightIndex = (i + offset) % m_slotCount;
                 GameObject firstChara = m_physicsSlotList[i];
                 GameObject secondChara = m_physicsSlotList[rightIndex];
