@@ -68,8 +68,8 @@ namespace Storybook
 			m_wheelBrakeDuration = brakeDuration;
 
 			m_angularSpeed = angularSpeed;
-			// Holds the plain radius until squared on the next line; the squared value is not used
-			// afterwards.
+			// Holds the plain radius until squared on the next line; the squared value turns the
+			// cross product below into an angular speed.
 			float wheelRadiusSquared = m_wheelConfiguration.GetCharaRadius();
 			wheelRadiusSquared *= wheelRadiusSquared;
 
@@ -82,7 +82,7 @@ namespace Storybook
 			Vector2 wheelToChara = charaBody.position - m_wheelBody.position;
 			// 2D cross product of offset and velocity: its sign gives the character's turning
 			// direction around the wheel centre.
-			float charaSlotAngularSpeed = (wheelToChara.x * charaBody.velocity.y - wheelToChara.y * charaBody.velocity.x);
+			float charaSlotAngularSpeed = (wheelToChara.x * charaBody.velocity.y - wheelToChara.y * charaBody.velocity.x) / wheelRadiusSquared;
 			
 			float charaAngularSpeedToReach = Mathf.Abs(angularSpeed - charaSlotAngularSpeed);
 			// force = inertia × speed gap / chargeDuration / radius; chargeDuration must be above
