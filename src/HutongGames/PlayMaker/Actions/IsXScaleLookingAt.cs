@@ -65,7 +65,7 @@ namespace HutongGames.PlayMaker.Actions
 				return;
 			}
 
-			if (targetObject.IsNone)
+			if (targetObject.IsNone || targetObject.Value == null)
 			{
 				target = targetPosition.Value;
 			}
