@@ -131,7 +131,10 @@ namespace Storybook
 
         private void OnDestroy()
         {
-            m_instance = null;
+            if (m_instance == this)
+            {
+                m_instance = null;
+            }
         }
 
 		// coroutine

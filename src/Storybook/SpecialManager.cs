@@ -88,7 +88,10 @@ namespace Storybook
 
         private void OnDestroy()
         {
-            s_specialManagerInstance = null;
+            if (s_specialManagerInstance == this)
+            {
+                s_specialManagerInstance = null;
+            }
         }
 
         /// <summary>

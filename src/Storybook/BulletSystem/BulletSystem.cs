@@ -42,7 +42,10 @@ namespace Storybook.BulletSystem
 
         private void OnDestroy()
         {
-            m_instance = null;
+            if (m_instance == this)
+            {
+                m_instance = null;
+            }
         }
 
         public static BulletSystem Instance
