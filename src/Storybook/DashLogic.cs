@@ -54,7 +54,7 @@ namespace Storybook
 			}
 
 			SpecialManager specialManager = Brigade.SpecialManager;
-			if (specialManager != null)
+			if (specialManager != null && m_dashFormation != null)
 			{
 				ISpecial special = specialManager.GetSpecialById (dashSpecialId);
 				m_dashFormation.SetDashSpecial (special);
