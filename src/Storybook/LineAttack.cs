@@ -139,9 +139,11 @@ namespace Storybook {
 			Character chara = formation.GetCharacterInSlot (charaNum);
 			if (!chara.attackManager.IsPerformingAttack ()) {
 				ConveyorBeltAttack tapisAttackModule =  chara.attackManager.tapisAttackModule;
-				ConveyorBeltTechnique baseAttack = tapisAttackModule.GetUppercutTechnique ();
-				baseAttack.SetImpulseDirection (CalculateDirectionToHop (charaCount, charaNum));
-				tapisAttackModule.StartAttackTecnique (baseAttack, false, 0f, 0f);
+				if (tapisAttackModule != null) {
+					ConveyorBeltTechnique baseAttack = tapisAttackModule.GetUppercutTechnique ();
+					baseAttack.SetImpulseDirection (CalculateDirectionToHop (charaCount, charaNum));
+					tapisAttackModule.StartAttackTecnique (baseAttack, false, 0f, 0f);
+				}
 			}
 		}
 		/// <summary>
