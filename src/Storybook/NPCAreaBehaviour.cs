@@ -119,6 +119,7 @@ namespace Storybook
         {
             if ( Brigade.BrigadeInputManager.InteractionDisabled == false )
             {
+                mActivatingCollider = other;
                 ActivateInteractionArea( other );
             }
             else
