@@ -969,7 +969,7 @@ namespace Storybook
 		public void StartAttack() {
 			// A new continuous attack cannot start while any module of this character is still
 			// performing.
-			if (!m_attackingChara.attackManager.IsPerformingAttack ()) {
+			if (m_attackingChara != null && !m_attackingChara.attackManager.IsPerformingAttack ()) {
 				SimpleAttack simpleAttack = m_attackingChara.attackManager.simpleAttackModule;
 				if(simpleAttack != null)
 				{
