@@ -92,6 +92,10 @@ namespace Storybook
 				// Reapplies the last value passed to ManageTrigger.
 				m_boxCollider.isTrigger = m_enableTrigger;
 			}
+			else
+			{
+				m_boxCollider.isTrigger = true;
+			}
 		}
 
 		private void Awake()
