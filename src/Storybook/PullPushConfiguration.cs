@@ -105,7 +105,7 @@ namespace Storybook
             m_pullPushSlotIndex = m_slotCount / 2;
             float lineSize = (m_slotCount - 2) * charaGap;
             float minPos = (-lineSize * 0.5f);
-            float distanceBetweenChara = lineSize / (m_slotCount - 2.0f);
+            float distanceBetweenChara = charaGap;
 
             // Compute position
             PositionCharacterData playerDataPosition = GetPositionCharaData(m_pullPushSlotIndex);
