@@ -33,7 +33,7 @@ namespace Storybook {
         private Brigade m_brigade;
 
         /// <summary>
-        /// Stays null when no SpecialManager exists, and Update would then throw on input.
+        /// Stays null when no SpecialManager exists, and Update then ignores the input.
         /// </summary>
         [System.NonSerialized]
         private ISpecial m_bersekerSpecial;
@@ -111,7 +111,7 @@ namespace Storybook {
             if (!m_brigade.IsBerseker) {
 
                 // Check if we activate the berseker ability
-                if (bersekerActivation && m_bersekerSpecial.TryUse()) {
+                if (bersekerActivation && m_bersekerSpecial != null && m_bersekerSpecial.TryUse()) {
 
                     // Called only after TryUse succeeds and while not already in berserk mode, so
                     // the timer never restarts mid-mode.

@@ -38,7 +38,7 @@ namespace Storybook
 
 		public bool IsHangSpecialUnlocked()
 		{
-			return m_hangSpecial.IsUnlocked ();
+			return m_hangSpecial != null && m_hangSpecial.IsUnlocked ();
 		}
 
 		public void SetupHangLogic(IFormation formation, int charaTestIndex, ACTIVATION_MODE mode)

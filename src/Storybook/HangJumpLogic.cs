@@ -142,7 +142,7 @@ namespace Storybook
 
 		private bool canUseDoubleJump()
 		{
-			if (m_doubleJumpCounter > 0)
+			if (m_doubleJumpCounter > 0 && m_doubleJumpSpecial != null)
 			{
 				// Consumes the special's use only when counter charges remain.
 				return m_doubleJumpSpecial.TryUse ();

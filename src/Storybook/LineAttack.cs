@@ -28,9 +28,9 @@ namespace Storybook {
 		}
 		public void Update(bool attackInput, bool cannonAttackInput, IFormation formation){
 			// Without the cannon skill unlocked, the cannon input falls back to the basic attack.
-			if (attackInput ||(cannonAttackInput && !m_tapisCannonSkill.IsUnlocked())) {
+			if (attackInput ||(cannonAttackInput && (m_tapisCannonSkill == null || !m_tapisCannonSkill.IsUnlocked()))) {
 				PerformBasicAttack (formation);
-			} else if (cannonAttackInput && m_tapisCannonSkill.IsUnlocked ()) {
+			} else if (cannonAttackInput && m_tapisCannonSkill != null && m_tapisCannonSkill.IsUnlocked ()) {
 				PerformEnemyBulletAttack (formation);
 			}
 		}
@@ -167,7 +167,7 @@ namespace Storybook {
 			if (m_attackList.Contains (LineAttackType.ENEMYBULLET)) {
 				EnemyBulletTechnique enemyBullet = attack.GetEnemyBulletTechnique ();
 				// The bomb special being unlocked decides which vomit attack type the bullet uses.
-				enemyBullet.attackType = mEnemyBombSpecial.IsUnlocked () ? AttackType.ENEMY_BULLET_BELT : AttackType.ENEMY_BULLET;
+				enemyBullet.attackType = mEnemyBombSpecial != null && mEnemyBombSpecial.IsUnlocked () ? AttackType.ENEMY_BULLET_BELT : AttackType.ENEMY_BULLET;
 				attack.StartAttackTecnique (enemyBullet, false, 0f, 0f);
 			} else if (m_attackList.Contains (LineAttackType.UPPERCUT)) {
 				ConveyorBeltTechnique uppercut = attack.GetUppercutTechnique ();

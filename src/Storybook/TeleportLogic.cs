@@ -81,7 +81,7 @@ namespace Storybook {
         }
 
         public void Update (float horizontalActivation, float verticalActivation) {
-            if (m_teleportSpecial.IsUnlocked ()) {
+            if (m_teleportSpecial != null && m_teleportSpecial.IsUnlocked ()) {
                 // Each axis has a 0.5 activation threshold. Horizontal input is checked first, so
                 // diagonals teleport sideways.
                 bool activation = Mathf.Abs (horizontalActivation) > 0.5f || Mathf.Abs (verticalActivation) > 0.5f;

@@ -188,8 +188,7 @@ namespace Storybook
             formation.AddSpecial(testudoSpecialId);
 
             SpecialManager specialManager = Brigade.SpecialManager;
-            // Without a special manager the special stays null and Update would throw, so setup
-            // must run with one present.
+            // Without a special manager the special stays null and Update treats it as locked.
             if (specialManager != null)
             {
                 m_testudoSpecial = specialManager.GetSpecialById(testudoSpecialId);
@@ -258,7 +257,7 @@ namespace Storybook
             // start before the last has terminated.
             if (!m_waitForTestudoTerminated)
             {
-                if (m_testudoSpecial.IsUnlocked())
+                if (m_testudoSpecial != null && m_testudoSpecial.IsUnlocked())
                 {
                     if (testudoActivation)
                     {

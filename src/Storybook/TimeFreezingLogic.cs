@@ -62,7 +62,7 @@ namespace Storybook
             {
                 m_freezeSpecial = specialManager.GetSpecialById(freezeSpecialId);
                 // Only the character whose id matches the special's associated chara fires; if
-                // none matches, the field stays null and a successful use would throw.
+                // none matches, the field stays null and the freeze is not used.
                 ObjectId timeFreezingCharaId    = m_freezeSpecial.GetAssociatedCharaId();
 
                 for (int iChara = 0; iChara < formation.GetCharacterCount(); iChara++)
@@ -85,7 +85,7 @@ namespace Storybook
         {
             // When the special is locked the edge flag is cleared, so unlocking while held counts
             // as a new press.
-            if (m_freezeSpecial.IsUnlocked())
+            if (m_freezeSpecial != null && m_freezeSpecial.IsUnlocked())
             {
                 if (timeFreezingActivation)
                 {
@@ -93,7 +93,7 @@ namespace Storybook
                     // button must be released before retrying.
                     if (!m_tryFreezeInPreviousFrame)
                     {
-                        if (m_freezeSpecial.TryUse())
+                        if (m_timeFreezingChara != null && m_freezeSpecial.TryUse())
                         {
                             // Position
 

@@ -199,7 +199,7 @@ namespace Storybook
 		/// </summary>
 		public void Update(bool spinActivation, float horizontal, float dt)
 		{
-			if (!m_spinSpecial.IsUnlocked())
+			if (m_spinSpecial == null || !m_spinSpecial.IsUnlocked())
 			{
 				return;
 			}

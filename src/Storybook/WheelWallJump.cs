@@ -189,7 +189,7 @@ namespace Storybook
         /// <param name="dt">The dt.</param>
         public void FixedUpdate(bool wallJumpInput, float dt)
         {
-            if (m_wallJumpSpecial.IsUnlocked())
+            if (m_wallJumpSpecial != null && m_wallJumpSpecial.IsUnlocked())
             {
                 switch (m_currentState)
                 {
