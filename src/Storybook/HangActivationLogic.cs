@@ -65,7 +65,7 @@ namespace Storybook
 		public void Update(bool interaction, IFormation formation)
 		{
 			// Selection runs only while not hanging and with at least one registered swing area.
-			if (m_hangSwingAreaSet.Count > 0 && !m_hangFormation.hangConfiguration.IsJointEnabled ())
+			if (m_hangSwingAreaSet != null && m_hangSwingAreaSet.Count > 0 && !m_hangFormation.hangConfiguration.IsJointEnabled ())
             {
 				Character character = formation.GetCharacterInSlot (m_charaTestIndex);
 				SpecialArea closestHangArea = null;

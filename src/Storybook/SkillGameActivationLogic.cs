@@ -41,7 +41,7 @@ namespace Storybook {
             bool validStartShape = !m_startFormation.GetFormationModule ().IsHanging && m_startFormation.IsInTargetShape ();
             Vector2 starttFormationPosition = m_startFormation.GetFormationPosition ();
 
-            if (m_skillGameAreaSet.Count > 0) {
+            if (m_skillGameAreaSet != null && m_skillGameAreaSet.Count > 0) {
                 SpecialArea areaToSelect = null;
                 // Only the first area the set yields is examined, because the loop always breaks
                 // after one iteration; an area whose game is already won leaves nothing selected.
