@@ -155,12 +155,13 @@ namespace Storybook
         }
 
         /// <summary>
-        /// Indices below zero or above the slot count are ignored and leave the selection
-        /// unchanged.
+        /// Indices below zero are ignored and leave the selection unchanged; an index past this
+        /// hero's last skill selects that skill, since the slots after it are hidden.
         /// </summary>
         internal void SelectElement(int elemIdx)
         {
             if (elemIdx < 0) return;
+            elemIdx = Math.Min(elemIdx, m_dbInfo.SkillActions.Count);
             if (elemIdx == 0)
             {
                 SelectFirstElement();
