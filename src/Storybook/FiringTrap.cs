@@ -182,6 +182,11 @@ namespace Storybook
         {
             m_pausableObject.UnsubscribeFromGamePauseEvent();
         }
+
+        void OnDestroy()
+        {
+            LevelSystem.Instance.UnsubscribeFromLoadComplete(LoadCallback);
+        }
         #endregion
 
         #region Trap Activation

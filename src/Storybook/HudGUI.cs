@@ -64,6 +64,10 @@ namespace Storybook {
 			LevelSystem.Instance.UnsubscribeFromLoadComplete (LoadCallback);
 		}
 
+		void OnDestroy () {
+			LevelSystem.Instance.UnsubscribeFromLoadComplete (LoadCallback);
+		}
+
 		public GameObject GetGameObject () {
 			return gameObject;
 		}

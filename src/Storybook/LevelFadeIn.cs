@@ -15,6 +15,11 @@ namespace Storybook
 			LevelSystem.Instance.SubscribeToLoadComplete(LoadCallback);
 		}
 
+		private void OnDestroy()
+		{
+			LevelSystem.Instance.UnsubscribeFromLoadComplete(LoadCallback);
+		}
+
 		void Update()
 		{
 			// Polls the loading progressor's fade-out request; disabling the component ensures the

@@ -118,6 +118,11 @@ namespace Storybook
             LevelSystem.Instance.SubscribeToLoadComplete( LoadCallback );
         }
 
+        void OnDestroy()
+        {
+            LevelSystem.Instance.UnsubscribeFromLoadComplete( LoadCallback );
+        }
+
         /// <summary>
         /// m_levelLoaded is set first so the replayed HandleEvent calls run instead of queueing
         /// again.

@@ -66,6 +66,11 @@ namespace Storybook
 
         }
 
+        void OnDestroy()
+        {
+            LevelSystem.Instance.UnsubscribeFromLoadComplete(OnLoadCompleted);
+        }
+
         void Update()
         {
             switch(m_portalControllerState)

@@ -100,6 +100,12 @@ namespace Storybook
         }
 
         /// Unity message
+        private void OnDestroy()
+        {
+            LevelSystem.Instance.UnsubscribeFromLoadComplete(LoadCallback);
+        }
+
+        /// Unity message
         public void OnTriggerEnter2D(Collider2D other)
         {
             // An empty collisionTag accepts any collider; otherwise only colliders with that tag

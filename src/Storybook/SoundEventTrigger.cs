@@ -107,6 +107,12 @@ namespace Storybook
         }
 
         /// Unity message
+        private void OnDestroy()
+        {
+            LevelSystem.Instance.UnsubscribeFromLoadComplete(LoadCallback);
+        }
+
+        /// Unity message
         private void OnTriggerEnter2D(Collider2D other)
         {
             // An empty collisionTag accepts any collider; otherwise the tag must match.

@@ -146,6 +146,11 @@ namespace Storybook
 			m_liveSpawnedObjectsCounterOffset = m_liveSpawnedObjectsCounter;
 		}
 
+		private void OnDestroy()
+		{
+			LevelSystem.Instance.UnsubscribeFromLoadComplete(LoadCallback);
+		}
+
 		private void Start()
 		{
 			m_spawnerSystem = SpawnerSystem.Instance;
