@@ -141,8 +141,7 @@ namespace Storybook
         public GameObject SpawnBombEffect(ObjectId effectId)
         {
             ObjectPool pool;
-            GameObject effectGO = GetFreeObject(effectId, false, out pool);
-            return effectGO;
+            return GetFreeObject(effectId, false, out pool);
         }
 
         /// <summary>

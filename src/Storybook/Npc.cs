@@ -162,7 +162,7 @@ namespace Storybook
         /// </summary>
         private void Update()
         {
-            if (m_brigadeInArea && Brigade.BrigadeInputManager.Interaction && (bool)targetFSM)
+            if (m_brigadeInArea && Brigade.BrigadeInputManager.Interaction && targetFSM != null)
             {
                 targetFSM.SendEvent(interactionEventName);
             }

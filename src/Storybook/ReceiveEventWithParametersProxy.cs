@@ -20,7 +20,7 @@ namespace Storybook
 
         public void Receive(EventParameters parameters)
         {
-            if (!(bool)targetFSM)
+            if (targetFSM == null)
             {
                 Debug.LogError("ReceiveEventWithParametersProxy: no target FSM on " + gameObject.name);
                 return;

@@ -117,8 +117,7 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object
         {
-            T copy = (T)Copier.Copy(original, parent, instantiateInWorldSpace, null, null);
-            return copy;
+            return (T)Copier.Copy(original, parent, instantiateInWorldSpace, null, null);
         }
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
