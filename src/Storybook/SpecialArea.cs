@@ -53,8 +53,8 @@ namespace Storybook
         {
             bool unlocked = m_areaSpecial.IsUnlocked();
             bool brigadeAlive = !m_brigade.IsBrigadeDead();
-            IFormation specialManager = m_brigade.GetFormationManager().GetActiveFormation();
-            bool buttonPressable = specialManager.CanStartSpecial(areaSpecialId);
+            IFormation activeFormation = m_brigade.GetFormationManager().GetActiveFormation();
+            bool buttonPressable = activeFormation.CanStartSpecial(areaSpecialId);
 
             return unlocked && brigadeAlive && buttonPressable;
         }
