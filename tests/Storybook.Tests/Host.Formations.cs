@@ -7,7 +7,7 @@ using Object = UnityEngine.Object;
 namespace Storybook.Tests
 {
     /// <summary>
-    /// The scene's part for the formation jobs: the boot systems a level holds, a brigade of real
+    /// The scene's part for the formation tests: the boot systems a level holds, a brigade of real
     /// characters with its FormationManager and formation assets, ground colliders, and input set on
     /// the Rewired stand-in.
     /// </summary>
@@ -20,7 +20,7 @@ namespace Storybook.Tests
         /// <summary>Sets an action's value on player 0 (read from the next frame on).</summary>
         public static void Press(int actionId, float value = 1.0f)
         {
-            ReInput.players.GetPlayer(0).SetAxis(actionId, value);
+            ReInput.players.GetPlayer(InputConsts.Player.Player0).SetAxis(actionId, value);
             if (!s_pressedActions.Contains(actionId))
             {
                 s_pressedActions.Add(actionId);
@@ -32,7 +32,7 @@ namespace Storybook.Tests
         {
             foreach (int action in s_pressedActions)
             {
-                ReInput.players.GetPlayer(0).SetAxis(action, 0.0f);
+                ReInput.players.GetPlayer(InputConsts.Player.Player0).SetAxis(action, 0.0f);
             }
             s_pressedActions.Clear();
             EngineLoop.RunFrame();

@@ -87,7 +87,7 @@ namespace Storybook.Tests
         /// <summary>The first player's input, as the device gives it.</summary>
         public static Rewired.Player Pad
         {
-            get { return ReInput.players.GetPlayer(0); }
+            get { return ReInput.players.GetPlayer(InputConsts.Player.Player0); }
         }
     }
 }

@@ -152,7 +152,7 @@ namespace Storybook.Tests
         /// <summary>
         /// A brigade held in the standard formation by the given characters, as far as level
         /// objects read it (its formation trigger with a FormationReference); the brigade's own
-        /// callbacks are left out (issue 6 brings the brigade in), so its objects stay inactive.
+        /// callbacks are left out, so its objects stay inactive.
         /// Also the brigade input manager, locked, whose flags the caller sets.
         /// </summary>
         public static Collider2D StandingBrigade(params Character[] characters)
