@@ -125,13 +125,14 @@ namespace Storybook
 
 		private void CometFormationEvent(CometFormation.ActivationState cometState)
 		{
-			// INIT turns protection, contact attack and motion block on; every other state turns
+			// ACTIVATED turns protection, contact attack and motion block on; every other state turns
 			// them off, and only TERMINATED also explodes.
 			if (cometState == CometFormation.ActivationState.ACTIVATED)
 			{
 				EnableProtectionModule (true);
 				cometContactAttack.StartAttack ();
-				// hits are heard only while the special runs: the controller that asked for it has ended
+				// Listens for hits while the special runs, since the controller that asked for it has
+				// already ended this logic.
 				ResetLogic ();
 				m_cometFormation.GetFormationModule ().IsMotionBlocked = true;
 			}

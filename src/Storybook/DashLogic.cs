@@ -97,12 +97,13 @@ namespace Storybook
 
 		private void DashFormationEvent(DashFormation.ActivationState dashState)
 		{
-			// Any state other than INIT ends the dash effects, including aborts.
+			// Any state other than ACTIVATED ends the dash effects, including aborts.
 			if (dashState == DashFormation.ActivationState.ACTIVATED)
 			{
 				EnableProtectionModule (true);
 				dashAttack.StartAttack ();
-				// hits are heard only while the special runs: the controller that asked for it has ended
+				// Listens for hits while the special runs, since the controller that asked for it has
+				// already ended this logic.
 				ResetLogic ();
 				m_dashFormation.GetFormationModule ().IsMotionBlocked = true;
 			}
