@@ -55,8 +55,9 @@ public class SpineRandomAnimation : MonoBehaviour
 		} 
 		else 
 		{
-			// Draws again until the pick differs from the current animation, unless the list holds only one. With nothing on the
-			// track the current name is empty, so the first draw is accepted.
+			// Draws again until the pick differs from the current animation, unless the list holds
+			// only one. With nothing on the track the current name is empty, so the first draw is
+			// accepted.
 			do 
 			{
 				int index = Random.Range (0, animations.Length);
