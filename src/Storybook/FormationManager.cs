@@ -81,9 +81,6 @@ namespace Storybook
         [NonSerialized]
         private List<IFormation> m_addedFormationFromLastCheckpoint = new List<IFormation>();
 
-        [NonSerialized]
-        private HashSet<IFormation> m_unavailableFormations = new HashSet<IFormation>();
-
         private FormationManagerSaveState m_formationManagerSaveState = new FormationManagerSaveState();
 
         public FormationManager()
@@ -111,7 +108,7 @@ namespace Storybook
 
             for (int i = 0; i < m_formationList.Count; ++i)
             {
-                if (m_unavailableFormations.Contains(m_formationList[i]))
+                if (!m_formationList[i].IsFormationAvailable())
                 {
                     continue;
                 }
@@ -488,7 +485,6 @@ namespace Storybook
             {
                 if (m_formationList[i] == formation)
                 {
-                    m_unavailableFormations.Remove(formation);
                     formation.SetFormationAvailable(true);
                     return;
                 }
@@ -505,7 +501,6 @@ namespace Storybook
             formation.ConfigureSlots(brigade);
             formation.SetupAudioInput(false);
             formation.SetupEffectInput(false);
-			m_unavailableFormations.Remove(formation);
 			formation.SetFormationAvailable(true);
 			
 			// record all formations added
@@ -519,7 +514,6 @@ namespace Storybook
 		public void RemoveFormation(IFormation formation)
 		{
 			// This one is removed because we did respawn on a checkpoint
-			m_unavailableFormations.Add(formation);
 			formation.SetFormationAvailable(false);
 		}
 		

@@ -141,6 +141,11 @@ namespace Storybook
             m_formationAvailable = value;
         }
 
+        public bool IsFormationAvailable()
+        {
+            return m_formationAvailable;
+        }
+
         public bool CanBeActivated()
         {
             if (!m_formationAvailable)

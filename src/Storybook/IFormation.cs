@@ -34,6 +34,7 @@ namespace Storybook
       IFormationConfiguration GetFormationConfiguration();
 
       void SetFormationAvailable(bool value);
+      bool IsFormationAvailable();
       bool CanBeActivated();
       bool IsActivationRequest();
       void BreakFormation();
