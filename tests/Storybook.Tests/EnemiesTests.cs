@@ -353,23 +353,15 @@ namespace Storybook.Tests
         [Fact]
         public void ExplosionAnimationEventHitsTheCharactersInsideItsScaledDamageBoxThenItEnds()
         {
-            GameObject go = new GameObject("Explosion");
-            go.SetActive(false);
-            Animator animator = go.AddComponent<Animator>();
+            ExplosionEffect explosion = InactiveExplosion();
+            GameObject go = explosion.gameObject;
+            Animator animator = go.GetComponent<Animator>();
             animator.AddState("Idle");
             animator.AddState("Blast", 0.1f);
             animator.AddState("End");
             animator.AddTransition("Idle", "Blast", "StartTrigger");
             animator.AddTransition("Blast", "End");
-            go.AddComponent<BoxCollider2D>();
-            go.AddComponent<BoundingBoxUpdater>();
-            new GameObject("bbox_damage").transform.SetParent(go.transform, false);
             go.transform.Find("bbox_damage").localScale = new Vector3(4, 2, 1);
-            ExplosionEffect explosion = go.AddComponent<ExplosionEffect>();
-            explosion.waitForAnimationState = "End";
-            go.layer = 2;
-            explosion.collisionMaskLayer = 1;
-            explosion.attackTechnique = new AttackTecnique { attackData = new AttackData { DamageMin = 20, DamageMax = 20 } };
             Character near = Enemy("Near", new Vector3(3, 0, 0), e => e.AddComponent<BoxCollider2D>());
             Character far = Enemy("Far", new Vector3(6, 0, 0), e => e.AddComponent<BoxCollider2D>());
             List<float> damages = new List<float>();
@@ -390,18 +382,11 @@ namespace Storybook.Tests
         [Fact]
         public void ExplosionOverAWallWithoutABodyStillHitsTheCharacterInItsDamageBoxAndPutsItsHitBoxOverIt()
         {
-            GameObject go = new GameObject("Explosion");
-            go.SetActive(false);
-            go.AddComponent<Animator>();
-            BoxCollider2D hitBox = go.AddComponent<BoxCollider2D>();
-            go.AddComponent<BoundingBoxUpdater>();
-            new GameObject("bbox_damage").transform.SetParent(go.transform, false);
+            ExplosionEffect explosion = InactiveExplosion();
+            GameObject go = explosion.gameObject;
+            BoxCollider2D hitBox = go.GetComponent<BoxCollider2D>();
+            explosion.attackTechnique.tecniqueCollider = hitBox;
             go.transform.Find("bbox_damage").localPosition = new Vector3(3, 0, 0);
-            ExplosionEffect explosion = go.AddComponent<ExplosionEffect>();
-            explosion.waitForAnimationState = "End";
-            go.layer = 2;
-            explosion.collisionMaskLayer = 1;
-            explosion.attackTechnique = new AttackTecnique { attackData = new AttackData { DamageMin = 20, DamageMax = 20 }, tecniqueCollider = hitBox };
             Host.At("Wall", 3).AddComponent<BoxCollider2D>();
             Character near = Enemy("Near", new Vector3(3, 0, 0), e => e.AddComponent<BoxCollider2D>());
             List<float> damages = new List<float>();
@@ -413,6 +398,26 @@ namespace Storybook.Tests
             explosion.SendEvent("Damage");
             Assert.Equal(new[] { 20f }, damages);
             Assert.Equal(3f, hitBox.offset.x, 3);
+        }
+
+        /// <summary>
+        /// An inactive explosion on layer 2 that hits layer 1 for 20 damage, with its hit box and
+        /// its damage box child bbox_damage; each test shapes it before activating it.
+        /// </summary>
+        private static ExplosionEffect InactiveExplosion()
+        {
+            GameObject go = new GameObject("Explosion");
+            go.SetActive(false);
+            go.AddComponent<Animator>();
+            go.AddComponent<BoxCollider2D>();
+            go.AddComponent<BoundingBoxUpdater>();
+            new GameObject("bbox_damage").transform.SetParent(go.transform, false);
+            ExplosionEffect explosion = go.AddComponent<ExplosionEffect>();
+            explosion.waitForAnimationState = "End";
+            go.layer = 2;
+            explosion.collisionMaskLayer = 1;
+            explosion.attackTechnique = new AttackTecnique { attackData = new AttackData { DamageMin = 20, DamageMax = 20 } };
+            return explosion;
         }
     }
 }
