@@ -43,14 +43,14 @@ namespace Storybook {
 
             if (m_skillGameAreaSet != null && m_skillGameAreaSet.Count > 0) {
                 SpecialArea areaToSelect = null;
-                // Only the first area the set yields is examined, because the loop always breaks
-                // after one iteration; an area whose game is already won leaves nothing selected.
+                // The first area the set yields whose game is not won yet is selected; won areas
+                // are skipped.
                 foreach (SpecialArea skillGameArea in m_skillGameAreaSet) {
                     SkillGameObjReference skillGameReference = skillGameArea.GetComponent<SkillGameObjReference> ();
                     if (!skillGameReference.skillGameObj.IsGameWon()) {
                         areaToSelect = skillGameArea;
+                        break;
                     }
-                    break;
                 }
 
                 if (m_specialAreaSelected != null) {

@@ -115,10 +115,24 @@ namespace Storybook.Tests
             game.specialAreaIcon.specialArea = area;
             game.specialAreaIcon.specialAreaInteractionIcon = Icon();
             machine.SetActive(true);
+            // a second game's area over the first, entered after it
+            GameObject machine2 = new GameObject("Machine2");
+            machine2.transform.position = machine.transform.position;
+            machine2.AddComponent<Rigidbody2D>().isKinematic = true;
+            BoxCollider2D box2 = machine2.AddComponent<BoxCollider2D>();
+            box2.isTrigger = true;
+            box2.size = box.size;
+            SpecialArea area2 = machine2.AddComponent<SpecialArea>();
+            area2.areaSpecialId = special;
+            SkillGameObj game2 = machine2.AddComponent<SkillGameObj>();
+            game2.gameEventObserver = new GameEventObserver();
+            machine2.AddComponent<SkillGameObjReference>().skillGameObj = game2;
             EngineLoop.RunFrame();
             Physics2DHost.SendTrigger(ContactPhase2D.Enter, box, b.Manager.standardFormation.GetFormationTrigger());
+            Physics2DHost.SendTrigger(ContactPhase2D.Enter, box2, b.Manager.standardFormation.GetFormationTrigger());
             EngineLoop.RunFrame();
             Assert.True(area.SpecialAreaSelected);
+            Assert.False(area2.SpecialAreaSelected);
 
             // interaction: the pyramid is made and the game shows its gauge at the start level
             Tap(InputConsts.Action.Interaction);
@@ -135,6 +149,10 @@ namespace Storybook.Tests
             Host.RunUntil(() => false, 3);
             Assert.True(bars.GetCurrentAnimatorStateInfo(0).IsName("Up"));
             Assert.True(Host.RunUntil(() => b.Active == b.Manager.standardFormation, 150));
+
+            // the won game's area is passed over for the second game's
+            Assert.True(Host.RunUntil(() => area2.SpecialAreaSelected, 100));
+            Assert.False(area.SpecialAreaSelected);
         }
     
         private static Host.SpecialBrigade BuildWheelOnGround(ObjectId protection)
