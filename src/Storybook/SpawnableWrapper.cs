@@ -14,6 +14,8 @@ namespace Storybook
             if (m_lastSpawner != null)
             {
                 EndEvent.RemoveListener(m_lastSpawner.OnEndEvent);
+                // The previous spawner no longer owns this object.
+                m_lastSpawner.ForgetSpawnedObject(gameObject);
             }
 
             EndEvent.AddListener(spawner.OnEndEvent);

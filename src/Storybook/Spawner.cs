@@ -56,6 +56,15 @@ namespace Storybook
 		}
 
 		/// <summary>
+		/// Drop an object that a spawner has taken again from the pool, so that this spawner
+		/// neither counts nor deactivates it.
+		/// </summary>
+		public void ForgetSpawnedObject(GameObject spawnedObject)
+		{
+			m_spawnedObjectList.Remove(spawnedObject);
+		}
+
+		/// <summary>
 		/// Deactivate the spawner.
 		/// </summary>
 		public void Deactivate()

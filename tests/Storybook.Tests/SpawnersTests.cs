@@ -180,6 +180,48 @@ namespace Storybook.Tests
         }
 
         [Fact]
+        public void AnEnemyThatAnotherCoordinatorTookFromThePoolIsNotDeactivatedByTheFirst()
+        {
+            SpawnerCoordinator other = null;
+            Arena arena = LoadArena(2, 1, 1, c =>
+            {
+                c.ManualWaveSpawn = true;
+                c.Loop = true;
+                SpawnerWave second = c.SpawnerWaveList[1];
+                c.SpawnerWaveList.RemoveAt(1);
+                other = Host.Build<SpawnerCoordinator>(o =>
+                {
+                    o.GameObserver = new GameEventObserver();
+                    o.ManualWaveSpawn = true;
+                    o.SpawnerWaveList.Add(second);
+                });
+            });
+            int completed = 0;
+            arena.coordinator.WaveCompletedEvent.spawnerWaveCompletedEvent.AddListener(p => completed++);
+            arena.coordinator.StartNextWave();
+            Assert.True(Host.RunUntil(() => Live().Count == 1));
+            KillAll();
+            Assert.True(Host.RunUntil(() => completed == 1));
+
+            // the pool's one goblin, taken again by the other coordinator's spawner
+            other.StartNextWave();
+            Assert.True(Host.RunUntil(() => Live().Count == 1));
+            Assert.Equal(20f, Live()[0].transform.position.x);
+            arena.coordinator.Deactivate();
+            Assert.Single(Live());
+        }
+
+        [Fact]
+        public void AnEnemyASpawnerTakesAgainFromThePoolIsCountedOnce()
+        {
+            Arena arena = LoadArena(1, 2, 1, c => c.SpawnerWaveList[0].SpawnerList[0].SpawnDelay = 1.0f);
+            Assert.True(Host.RunUntil(() => Live().Count == 1));
+            KillAll();
+            Assert.True(Host.RunUntil(() => Live().Count == 1, 100));
+            Assert.Equal(1, arena.coordinator.GetActiveSpawnedObjectsCount());
+        }
+
+        [Fact]
         public void TriggeredCoordinatorIsSavedAtACheckpointAndRestoredOnRespawn()
         {
             Arena arena = LoadArena(1, 2, 2, c =>
