@@ -476,10 +476,19 @@ namespace Storybook
         }
 
         /// <summary>
-        /// Drops every subscriber so the event holds no references after this object is gone.
+        /// Drops every subscriber so the event holds no references after this object is gone, and
+        /// leaves the save and level systems' events, which outlive it.
         /// </summary>
         void OnDestroy()
         {
+            // Either system may already be torn down during shutdown, hence the null checks.
+            SaveSystem saveSystem = SaveSystem.Instance;
+            if (saveSystem != null)
+                saveSystem.UnsubscribeFromSlotLoadEvent(m_onSaveSlotLoadMethod);
+            LevelSystem levelSystem = LevelSystem.Instance;
+            if (levelSystem != null)
+                levelSystem.UnsubscribeFromLoadComplete(SceneLoadedCallback);
+
             if (m_visitingNewRoomEvent != null)
             {
                 Delegate[] tmp = m_visitingNewRoomEvent.GetInvocationList();

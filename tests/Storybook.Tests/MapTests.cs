@@ -83,6 +83,14 @@ namespace Storybook.Tests
             Assert.Empty(room.ReadyNPCs);
             Assert.Equal(1, collector.GetOpenedChestCount(level));
             Assert.Equal(1, collector.GetFoundNPCCount(level));
+
+            // destroyed, it leaves the save and level systems' events
+            object slotLoaded = Host.Get(collector, "m_onSaveSlotLoadMethod");
+            UnityEngine.Object.Destroy(collector.gameObject);
+            EngineLoop.RunFrame();
+            Assert.False(((EventPublisher<ObjectId, SaveGameMessage>)Host.Get(SaveSystem.Instance, "m_onSlotLoaded")).ContainsListenerMethod((ListenerMethod<ObjectId, SaveGameMessage>)slotLoaded));
+            Delegate loaded = (Delegate)typeof(LevelSystem).GetField("OnLoadComplete", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+            Assert.True(loaded == null || Array.TrueForAll(loaded.GetInvocationList(), d => d.Target != (object)collector));
         }
 
         [Fact]
